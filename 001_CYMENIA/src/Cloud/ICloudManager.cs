@@ -1,0 +1,34 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace CYMENIA.Cloud
+{
+    public interface ICloudManager
+    {
+        bool IsLoggedIn { get; }
+        bool IsLoginBusy { get; }
+        bool RequiresReAuthentication { get; }
+
+        /// <summary>
+        /// May be null. HasCurrentUser reports whether a user is present.
+        /// </summary>
+        UserAccountModel? CurrentUser { get; }
+        bool HasCurrentUser { get; }
+
+        Task LoginAsync(bool silent = false);
+        Task LogoutAsync();
+        Task<bool> VerifyCurrentUserAsync(bool silent);
+
+        Task<AgreementModel> GetAgreementAsync(AgreementType type);
+        Task<bool> AcceptAgreementAsync(AgreementModel agreement);
+
+        /// <summary>
+        /// Callers must handle a default T, which DisabledCloudManager always returns.
+        /// </summary>
+        Task<T> GetAsync<T>(string url, CancellationToken? cancellationToken = null);
+        Task<T> PostAsync<T>(string url, Object content, CancellationToken? cancellationToken = null);
+
+        Task DebugClearAccessTokenAsync(bool accessToken, bool refreshToken);
+    }
+}

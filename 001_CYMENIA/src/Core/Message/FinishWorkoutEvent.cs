@@ -1,0 +1,10 @@
+namespace CYMENIA.Core.Message
+{
+    /// <summary>
+    /// Carries no data; receipt of the type is the whole signal.
+    /// </summary>
+    public class FinishWorkoutEvent
+    {
+        public FinishWorkoutEvent() { }
+    }
+}

@@ -1,0 +1,50 @@
+namespace CYMENIA.IO.Devices.DeviceServices.HeartRate
+{
+    using CYMENIA.Common;
+    using CYMENIA.IO.Bluetooth;
+
+    public class HeartRateHandler : BaseBluetoothHandler<HeartRateSettings>
+    {
+        public HeartRateHandler(IBluetoothDevice device, IBluetoothService serviceInstance)
+            : base("Heart Rate", device, serviceInstance, false, BluetoothCharacteristicType.HeartRateMeasurement)
+        {
+        }
+
+        public override MeasurementType[] MeasurementTypes
+        {
+            get
+            {
+                return new MeasurementType[]
+                {
+                    MeasurementType.Heart,
+                    MeasurementType.RRInterval,
+                };
+            }
+        }
+
+        protected override void OnHandleValue(BluetoothCharacteristicType dataType, byte[] data)
+        {
+            if (this.IsDisposed || !this.Enabled)
+                return;
+
+            if (dataType == BluetoothCharacteristicType.HeartRateMeasurement)
+            {
+                HeartRateMeasurementData measurement = HeartRateMeasurementData.Parse(data);
+
+                // A heart rate of 0 drops the whole packet, RR intervals included.
+                if (measurement.HeartRate != 0)
+                {
+                    RaiseMeasurementReceived(MeasurementType.Heart, measurement.HeartRate);
+
+                    if (measurement.HasRRIntervals)
+                    {
+                        // Only the first RR interval of a packet is raised; any others are
+                        // discarded.
+                        if (measurement.RRIntervals.Length > 0)
+                            RaiseMeasurementReceived(MeasurementType.RRInterval, measurement.RRIntervals[0]);
+                    }
+                }
+            }
+        }
+    }
+}

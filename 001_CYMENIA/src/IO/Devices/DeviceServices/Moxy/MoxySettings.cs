@@ -1,0 +1,9 @@
+namespace CYMENIA.IO.Devices.DeviceServices.Moxy
+{
+    using Newtonsoft.Json;
+
+    [JsonObject]
+    public class MoxySettings : BaseDeviceServiceSettings
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace CYMENIA.UI.Orientation
+{
+	public enum LayoutOrientation
+	{
+        Portrait,
+        Landscape
+    }
+}

@@ -1,0 +1,14 @@
+namespace CYMENIA.UI.Pages.RecordPage.Notifications
+{
+    /// <summary>
+    /// Notice shown when the athlete list, after filtering, is empty.
+    /// </summary>
+    public class NoAthletesViewModel : NotificationViewModel
+    {
+        public NoAthletesViewModel()
+        {
+            HeaderText = "No Athletes Found";
+            MessageText = "Change your search filter or Add a New Athlete.";
+        }
+    }
+}

@@ -1,0 +1,5 @@
+namespace CYMENIA.UI.ViewCells
+{
+    public delegate string TextViewCellGetFunc();
+    public delegate void TextViewCellSetFunc(string value);
+}

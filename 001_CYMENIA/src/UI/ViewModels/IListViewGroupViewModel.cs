@@ -1,0 +1,7 @@
+namespace CYMENIA.UI.ViewModels
+{
+    public interface IListViewGroupViewModel
+    {
+        string Title { get; }
+    }
+}

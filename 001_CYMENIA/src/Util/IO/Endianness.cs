@@ -1,0 +1,10 @@
+namespace CYMENIA.Util.IO
+{
+    public enum Endianness
+    {
+
+        LittleEndian,
+
+        BigEndian
+    }
+}

@@ -1,0 +1,9 @@
+namespace CYMENIA.PDF
+{
+	public interface IPdfImage
+	{
+		string Name { get; }
+		double Width { get; }
+		double Height { get; }
+	}
+}

@@ -1,0 +1,12 @@
+namespace CYMENIA.PDF
+{
+	/// <summary>
+	/// This class has no members.
+	/// </summary>
+	class PdfSettings
+	{
+		public PdfSettings()
+		{
+		}
+	}
+}

@@ -1,0 +1,116 @@
+using System;
+using CYMENIA.Core.Message;
+using CYMENIA.IO.Devices;
+using CYMENIA.IO.Devices.Analysis;
+using CYMENIA.IO.Devices.Connections;
+using CYMENIA.Main;
+using CYMENIA.IO.Devices.DeviceServices.PeldeTix;
+using CYMENIA.Threading;
+using CYMENIA.Util;
+using CYMENIA.UI.Strings;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace CYMENIA.UI.Controls
+{
+    public partial class GasCalibrationIndicator : ContentView, IDisposable
+    {
+        /// <summary>
+        /// The constructor reads this before any caller can set it, so the startup hide always
+        /// happens. Changing it afterwards only affects later reports and connection checks.
+        /// </summary>
+        public bool DoHideWhenNotCalibrating = true;
+        const double MaxProgress = 100;
+        const double MinProgress = 5; // force it to always show at least a small amount of progress so they know its calibrating when its < 1%
+
+
+        public GasCalibrationIndicator() : base()
+        {
+            InitializeComponent();
+
+            if (DoHideWhenNotCalibrating)
+            {
+                // default to hidden during startup until the device connects and can be polled for correct value
+                base.Opacity = 0;
+            }
+
+            // no progress until we get the first report
+            progressCtrl.Progress = MinProgress;
+
+            MessageHelper.Subscribe<VO2GasCalibrationEvent>(this, (sender, message) =>
+            {
+                ThreadHelper.RunOnMainThread(() =>
+                {
+                    // A null report, or one with null Details, counts as calibrated, so the
+                    // control hides and the bar shows full.
+                    bool doCalibrate = false;
+                    double progress = 0;
+                    if (message != null && message.Details != null)
+                    {
+                        doCalibrate = !message.Details.IsCalibrated;
+                        progress = message.Details.CalibrationProgress;
+                    }
+
+                    if (DoHideWhenNotCalibrating)
+                    {
+                        base.Opacity = (doCalibrate ? CYMENIA.Constants.OPACTY_FULL : CYMENIA.Constants.OPACTY_ZERO);
+                    }
+                    // While calibrating, a report of 0.4 still draws 5 and a report of 60 draws
+                    // 60. Once calibrated, the bar stays at 100.
+                    progressCtrl.Progress = doCalibrate
+                        ? Math.Max(MinProgress, progress)
+                        : MaxProgress;
+                }, true);
+            });
+
+            // this also fires when the device is initially seen.. so we don't really need the bluetooth_connect messages but use of this we get more details when available
+            DefaultServiceLocator.Get<DeviceCentral>().ConnectedDevicesChanged += DeviceCentral_ConnectedDevicesChanged;
+            UpdateVisibility();
+		}
+
+        private void DeviceCentral_ConnectedDevicesChanged(object sender, EventArgs e)
+        {
+            UpdateVisibility();
+        }
+
+        /// <summary>
+        /// This can only hide, never show. Any early return leaves doCalibrate false, so a missing
+        /// locator entry, device or handler hides the control. Only a gas calibration report can
+        /// make it visible.
+        /// </summary>
+        private void UpdateVisibility()
+        {
+            bool doCalibrate = false;
+            try
+            {
+                DeviceCentral deviceCentral = DefaultServiceLocator.Get<DeviceCentral>();
+                if (deviceCentral == null)
+                    return;
+                IDevice connectedDevice = deviceCentral.FindConnectedDeviceWithServiceHandler<IPeldeTixHandler>();
+                if (connectedDevice == null)
+                    return;
+                IPeldeTixHandler masterService = connectedDevice.GetServiceHandler<IPeldeTixHandler>();
+                if (masterService == null)
+                    return;
+                doCalibrate = !masterService.IsAmbientGasCalibrated;
+            }
+            finally
+            {
+                if (!doCalibrate && DoHideWhenNotCalibrating)
+                {
+                    base.Opacity = CYMENIA.Constants.OPACTY_ZERO;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Both subscriptions are removed here. Until this runs, DeviceCentral's event keeps a
+        /// reference to this control.
+        /// </summary>
+        public void Dispose()
+        {
+            DefaultServiceLocator.Get<DeviceCentral>().ConnectedDevicesChanged -= DeviceCentral_ConnectedDevicesChanged;
+            MessageHelper.Unsubscribe<VO2GasCalibrationEvent>(this);
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using CYMENIA.Common;
+using CYMENIA.UI.Common;
+using CYMENIA.UI.Controls;
+using CYMENIA.UI.Dialogs;
+using Xamarin.Forms;
+
+namespace CYMENIA.UI.Pages.AthleteProfilePage
+{
+    public partial class AthleteEditProfilePage : BasePage
+    {
+        public AthleteEditProfilePage(AthleteProfilePageModel viewModel)
+        {
+            InitializeComponent();
+            // Fields bound in the layout read from and write to this supplied model.
+            BindingContext = viewModel;
+        }
+    }
+}

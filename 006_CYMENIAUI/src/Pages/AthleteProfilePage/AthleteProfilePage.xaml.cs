@@ -1,0 +1,57 @@
+using CYMENIA.Threading;
+using CYMENIA.UI.Controls;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace CYMENIA.UI.Pages.AthleteProfilePage
+{
+	[XamlFilePath("Pages/AthleteProfilePage/AthleteProfilePage.xaml")]
+	public class AthleteProfilePage : TabPage.TabPage
+	{
+		public AthleteProfilePage()
+			: base("Athlete Profile Page")
+		{
+			this.InitializeComponent();
+
+			this.BindingContext = new AthleteProfilePageModel(true);
+		}
+
+		protected override void OnSafeAppearing()
+		{
+			Device.BeginInvokeOnMainThread(() => this.OnIsCurrentTabChanged());
+		}
+
+		protected override void OnDisappearing()
+		{
+			base.OnDisappearing();
+			Device.BeginInvokeOnMainThread(() => this.OnIsCurrentTabChanged());
+		}
+
+		protected override void OnIsCurrentTabChanged()
+		{
+			var context = this.BindingContext as AthleteProfilePageModel;
+			if (context != null)
+			{
+				if (this.IsCurrentTab)
+				{
+					context.PageAppearing();
+				}
+				else
+				{
+					context.PageDisappearing();
+				}
+			}
+
+			if (!this.IsCurrentTab)
+			{
+				NavigationUtil.PopToRootAsync(this.Navigation).Forget();
+			}
+		}
+
+		[System.CodeDom.Compiler.GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
+		private void InitializeComponent()
+		{
+			global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(AthleteProfilePage));
+		}
+	}
+}

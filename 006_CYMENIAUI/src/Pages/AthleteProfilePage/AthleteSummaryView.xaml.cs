@@ -1,0 +1,13 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace CYMENIA.UI.Pages.AthleteProfilePage {
+    [XamlFilePath("Pages/AthleteProfilePage/AthleteSummaryView.xaml")]
+    public partial class AthleteSummaryView : ContentView {
+
+        public AthleteSummaryView() {
+            // Loads the layout from the XAML file; named child elements are null until then.
+            InitializeComponent();
+        }
+    }
+}

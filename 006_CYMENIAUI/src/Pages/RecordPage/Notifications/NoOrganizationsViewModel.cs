@@ -1,0 +1,14 @@
+namespace CYMENIA.UI.Pages.RecordPage.Notifications
+{
+    /// <summary>
+    /// Notice shown when the organization list is empty.
+    /// </summary>
+    public class NoOrganizationsViewModel : NotificationViewModel
+    {
+        public NoOrganizationsViewModel()
+        {
+            HeaderText = "No Organizations Found";
+            MessageText = "Change your search filter or Add a New Organization.";
+        }
+    }
+}

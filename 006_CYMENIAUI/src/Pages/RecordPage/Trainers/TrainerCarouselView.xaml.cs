@@ -1,0 +1,43 @@
+using CYMENIA.UI.Controls.Carousel;
+
+namespace CYMENIA.UI.Pages.RecordPage.Trainers
+{
+    using Humanizer;
+    using OxyPlot;
+    using OxyPlot.Axes;
+    using OxyPlot.Series;
+    using CYMENIA.Common.Databoard;
+    using CYMENIA.Common.Model;
+    using CYMENIA.UI.Model;
+    using CYMENIA.UI.Utility;
+
+    using CYMENIA.UI.Pages.RecordPage.Configuration_and_Connection__Page;
+    using CYMENIA.UI.Pages.Trainers;
+
+    using Xamarin.CommunityToolkit.ObjectModel;
+    using Xamarin.Essentials;
+    using Xamarin.Forms;
+    using Xamarin.Forms.Xaml;
+
+    using CYMENIA.Common;
+    using CYMENIA.MVVM.ViewModels;
+    using CYMENIA.UI.Controls.Databoard;
+    using CYMENIA.UI.Controls.PagerControl;
+    using CYMENIA.UI.Controls.PopupDialog;
+    using CYMENIA.UI.Controls.ThemeControls;
+
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class TrainerCarouselView : CarouselLayoutView
+    {
+        /// <summary>
+        /// Title, toolbar items, board and tiles are all bound, so the view shows nothing until a
+        /// view model becomes its binding context.
+        /// </summary>
+        public TrainerCarouselView()
+        {
+            // Builds the board from the XAML and sets the DataboardView field; code using that
+            // field must come after this call.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,177 @@
+using System.Collections.Generic;
+
+using CYMENIA.Common.Data;
+using CYMENIA.Common.Data.Protocols;
+using CYMENIA.Data;
+using CYMENIA.Data.DataBoards;
+using CYMENIA.IO.Devices;
+using CYMENIA.IO.Devices.DeviceServices.FitnessMachine;
+using CYMENIA.UI.Controls.Databoard;
+using CYMENIA.Util;
+
+namespace CYMENIA.UI.Pages.RecordPage.Trainers
+{
+    /// <summary>
+    /// Builds the trainer control board on a grid 9 wide and 7 high: rows 0-2 target, rows 3-4
+    /// secondary, rows 5-6 live readings.
+    /// </summary>
+    public static class TrainerCarouselViewModelFactory
+    {
+        /// <summary>
+        /// Returns null when no fitness machine is connected or it exposes no fitness machine
+        /// handler; callers must handle null.
+        /// </summary>
+        public static TrainerCarouselViewModel Create(ActiveSession session)
+        {
+            var trainer = DefaultServiceLocator.Get<DeviceCentral>().FindConnectedFitnessMachine();
+            if (trainer == null)
+            {
+                return null;
+            }
+
+            var handler = trainer.GetServiceHandler<IFitnessMachineHandler>();
+            if (handler == null)
+            {
+                return null;
+            }
+
+            var databoard = new CYMENIA.Data.DataBoards.Databoard(9, 7);
+            databoard.CanSelectTiles = false;
+
+            DataboardTileSettings settings;
+            DataboardTile tile;
+
+            if (session.HasProtocolPlan)
+            {
+                // Power is the default for any plan intensity type other than Speed.
+                var primary = MeasurementType.Power;
+                var secondary = MeasurementType.AveragePower;
+
+                if (session.ProtocolPlan.IntensityType == ProtocolIntensityType.Power)
+                {
+                    secondary = MeasurementType.AveragePower;
+                    primary = MeasurementType.Power;
+                }
+                else if (session.ProtocolPlan.IntensityType == ProtocolIntensityType.Speed)
+                {
+                    secondary = MeasurementType.AverageSpeed;
+                    primary = MeasurementType.Speed;
+                }
+
+                // Only power targets get the control and sync tiles; speed targets take the full
+                // 9-wide rows instead.
+                if (primary == MeasurementType.Power)
+                {
+                    settings = new DataboardTileSettings(new TileSize(6, 3), DataboardTileType.ProtocolTarget, primary);
+                    databoard.AddTile(settings, out tile);
+                    tile.Location = new TileLocation(0, 0);
+
+                    settings = new DataboardTileSettings(new TileSize(3, 3), DataboardTileType.TrainerControl);
+                    databoard.AddTile(settings, out tile);
+                    tile.Location = new TileLocation(6, 0);
+                }
+                else
+                {
+                    settings = new DataboardTileSettings(new TileSize(9, 3), DataboardTileType.ProtocolTarget, primary);
+                    databoard.AddTile(settings, out tile);
+                    tile.Location = new TileLocation(0, 0);
+                }
+
+                if (primary == MeasurementType.Power)
+                {
+                    settings = new DataboardTileSettings(new TileSize(6, 2), DataboardTileType.LiveValue, secondary);
+                    databoard.AddTile(settings, out tile);
+                    tile.Location = new TileLocation(0, 3);
+
+                    settings = new DataboardTileSettings(new TileSize(3, 2), DataboardTileType.TrainerSync);
+                    databoard.AddTile(settings, out tile);
+                    tile.Location = new TileLocation(6, 3);
+                }
+                else
+                {
+                    settings = new DataboardTileSettings(new TileSize(9, 2), DataboardTileType.LiveValue, secondary);
+                    databoard.AddTile(settings, out tile);
+                    tile.Location = new TileLocation(0, 3);
+                }
+            }
+            else
+            {
+                var primary = MeasurementType.Power;
+
+                // Speed is chosen only when the trainer measures speed but not power.
+                if (handler.HasSpeedMeasurement && !handler.HasPowerMeasurement)
+                {
+                    primary = MeasurementType.Speed;
+                }
+
+                // Without a plan the target tile is 6 wide even when no control tile fills columns
+                // 6-8.
+                settings = new DataboardTileSettings(new TileSize(6, 3), DataboardTileType.ProtocolTarget, primary);
+                databoard.AddTile(settings, out tile);
+                tile.Location = new TileLocation(0, 0);
+
+                // The control tile needs a power target and a trainer that accepts target power.
+                if (primary == MeasurementType.Power && handler.CanSetTargetPower)
+                {
+                    settings = new DataboardTileSettings(new TileSize(3, 3), DataboardTileType.TrainerControl);
+                    databoard.AddTile(settings, out tile);
+                    tile.Location = new TileLocation(6, 0);
+                }
+            }
+
+            // Order sets the placement priority: speed, inclination, cadence, then power.
+            var descriptors = new List<MeasurementType>();
+
+            if (handler.HasSpeedMeasurement)
+            {
+                descriptors.Add(MeasurementType.Speed);
+            }
+
+            if (handler.HasInclinationMeasurement)
+            {
+                descriptors.Add(MeasurementType.Inclination);
+            }
+
+            if (handler.HasCadenceMeasurement)
+            {
+                descriptors.Add(MeasurementType.Cadense);
+            }
+
+            if (handler.HasPowerMeasurement)
+            {
+                descriptors.Add(MeasurementType.Power);
+            }
+
+            // At most three readings fit in the bottom row at columns 0, 3 and 6; any fourth is
+            // dropped. For example, with all four measured, power is not shown.
+            if (descriptors.Count > 0)
+            {
+                settings = new DataboardTileSettings(new TileSize(3, 2), DataboardTileType.LiveValue, descriptors[0]);
+                databoard.AddTile(settings, out tile);
+                tile.Location = new TileLocation(0, 5);
+            }
+
+            if (descriptors.Count > 1)
+            {
+                settings = new DataboardTileSettings(new TileSize(3, 2), DataboardTileType.LiveValue, descriptors[1]);
+                databoard.AddTile(settings, out tile);
+                tile.Location = new TileLocation(3, 5);
+            }
+
+            if (descriptors.Count > 2)
+            {
+                settings = new DataboardTileSettings(new TileSize(3, 2), DataboardTileType.LiveValue, descriptors[2]);
+                databoard.AddTile(settings, out tile);
+                tile.Location = new TileLocation(6, 5);
+            }
+
+            return new TrainerCarouselViewModel(new TrainerDataboardViewModel(databoard));
+        }
+
+        public static bool HasConnectedTrainer()
+        {
+            var trainer = DefaultServiceLocator.Get<DeviceCentral>().FindConnectedFitnessMachine();
+            return trainer != null;
+        }
+    }
+}

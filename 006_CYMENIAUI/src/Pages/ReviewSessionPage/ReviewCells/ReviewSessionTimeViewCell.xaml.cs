@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewCells
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ReviewSessionTimeViewCell : ViewCell
+    {
+        public ReviewSessionTimeViewCell()
+        {
+            // Fails unless HumanTimeFormatConverter is reachable as a static resource.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using CYMENIA.Data;
+using CYMENIA.UI.ViewModels;
+
+namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
+{
+    /// <summary>
+    /// Adds no behaviour of its own to the base view model; OnModelChanged only calls the base.
+    /// </summary>
+    public class ReviewSessionTimeViewModel : ViewModel<BaseSession>
+    {
+        public ReviewSessionTimeViewModel( BaseSession session ) : base( session )
+        {
+        }
+
+        protected override void OnModelChanged( BaseSession newModel, BaseSession oldModel )
+        {
+            base.OnModelChanged( newModel, oldModel );
+        }
+    }
+}
