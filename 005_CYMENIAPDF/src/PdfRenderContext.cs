@@ -701,7 +701,7 @@ namespace CYMENIA.PDF
                      x + width, y + height - curveBottomRight / 2, pen );
         }
 
-        public void DrawCircle(PdfScreenPoint center, double r, PdfColor fill, PdfColor stroke, double thickness)
+        public void DrawCircle(PdfScreenPoint center, double r, PdfColor fill, PdfColor stroke, double thickness = 0)
         {
             DrawCircle(center.X, center.Y, r, fill, stroke, thickness);
         }

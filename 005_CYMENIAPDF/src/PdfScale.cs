@@ -147,9 +147,9 @@ namespace CYMENIA.PDF
         {
             //title
             if (titleLocation == null)
-                context.DrawText(new PdfScreenPoint(Bounds.Left + Width / 2.0, Bounds.Top), Title, PdfColors.Black, 16, PdfHorizontalAlignment.Center);
+                context.DrawText(new PdfScreenPoint(Bounds.Left + Width / 2.0, Bounds.Top), Title, PdfColors.Black, 16, PdfHorizontalAlignment.Center, PdfVerticalAlignment.Top);
             else
-                context.DrawText(titleLocation.Value, Title, PdfColors.Black, 16, PdfHorizontalAlignment.Center);
+                context.DrawText(titleLocation.Value, Title, PdfColors.Black, 16, PdfHorizontalAlignment.Center, PdfVerticalAlignment.Top);
 
             //sections
             if (Math.Abs(ScaleEnd - ScaleStart) < double.Epsilon) return 0;

@@ -61,7 +61,7 @@ namespace CYMENIA.PDF
                 // A cell's Width and Height are spans in whole columns and rows, not points.
                 var rect = new PdfRect(bounds.Left + cell.Column * cellWidth, bounds.Top + headerHeight + cell.Row * cellHeight, cell.Width * cellWidth, cell.Height * cellHeight);
                 // HAlign and VAlign of the cell are not passed to the text drawing here.
-                context.DrawMultilineText(cell.Contents, ContentFontSize, rect, hmargin, hmargin, fill: PdfColors.Black, lineStretch: PdfRenderContext.LineStretch.Start);
+                context.DrawMultilineText(cell.Contents, ContentFontSize, rect, hmargin, hmargin, stroke: PdfColors.Black, stretch: PdfRenderContext.LineStretch.Start);
                 context.DrawRectangle(rect, PdfColors.Transparent, BorderColor, 0.5);
             }
         }
