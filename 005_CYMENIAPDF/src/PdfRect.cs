@@ -10,10 +10,10 @@ namespace CYMENIA.PDF
         public readonly double Width;
         public readonly double Height;
 
-        public PdfRect(double left, double top, double width, double height)
+        public PdfRect(double x, double y, double width, double height)
         {
-            Left = left;
-            Top = top;
+            Left = x;
+            Top = y;
             Width = width;
             Height = height;
         }

@@ -287,7 +287,7 @@ namespace CYMENIA.PDF
             return DrawImageSetWidth(image, destWidth, x, y, hAlign, vAlign);
         }
 
-        public double DrawImageSetWidth(IPdfImage image, double destWidth, double x, double y, PdfHorizontalAlignment hAlign, PdfVerticalAlignment vAlign)
+        public double DrawImageSetWidth(IPdfImage image, double destWidth, double x, double y, PdfHorizontalAlignment hAlign = PdfHorizontalAlignment.Left, PdfVerticalAlignment vAlign = PdfVerticalAlignment.Top)
         {
             if (image == null)
                 return 0;

@@ -44,7 +44,7 @@ namespace CYMENIA.Common.Analysis
         /// Returns the first item assignable to T, in insertion order, so a derived type also
         /// matches. If there is no match, defaultValue is returned unchanged, which may be null.
         /// </summary>
-        public T FindByType<T>(T defaultValue)
+        public T FindByType<T>(T defaultValue = default)
         where T : IAnalysisItem
         {
             foreach (var item in _items)

@@ -31,7 +31,7 @@ namespace CYMENIA.Common.DataProcessing
 
       // Only the plot and live branches below use this flag; maximal use cases return before it is
       // read.
-      bool isPeldeTixData = TypeExtensions.MeasurementTypeDeviceType.DeviceType(id.Type) == DeviceType.PeldeTixUnit;
+      bool isPeldeTixData = Data.TypeExtensions.MeasurementTypeDeviceType.DeviceType(id.Type) == DeviceType.PeldeTixUnit;
 
       // These plot cases are checked before the device check, so these types get this smoothing
       // even when they come from that device.
@@ -94,8 +94,8 @@ namespace CYMENIA.Common.DataProcessing
       switch (id.Type)
       {
         // V'O2 and V'CO2
-        case MeasurementType.Oxygen:
-        case MeasurementType.CarbonDioxide:
+        case MeasurementType.OxygenConsumption:
+        case MeasurementType.CarbonDioxideProduction:
           return new SimpleMovingAverageDataProcessor(id, 60);
         // C', F', HbT, SmO2, TSI, HbDiff
         case MeasurementType.CarbohydrateOxidation:
@@ -127,8 +127,8 @@ namespace CYMENIA.Common.DataProcessing
       // sample-count average used for maximal data.
       switch (id.Type)
       {
-        case MeasurementType.Oxygen:
-        case MeasurementType.CarbonDioxide:
+        case MeasurementType.OxygenConsumption:
+        case MeasurementType.CarbonDioxideProduction:
           return new TimeWeightedMovingAverageDataProcessor(id, TimeSpan.FromSeconds(60));
         case MeasurementType.CarbohydrateOxidation:
         case MeasurementType.FatOxidation:

@@ -12,7 +12,7 @@ namespace CYMENIA.Common.Data.Protocols
         {
             switch (type)
             {
-                case ProtocolIntensityType.Power:
+                case ProtocolIntensityType.Wattage:
                 default:
                     return MeasurementType.CyclingPower;
                 case ProtocolIntensityType.Speed:
@@ -24,7 +24,7 @@ namespace CYMENIA.Common.Data.Protocols
         {
             switch (type)
             {
-                case ProtocolIntensityType.Power:
+                case ProtocolIntensityType.Wattage:
                 default:
                     return MeasurementType.StepPowerIntensity;
                 case ProtocolIntensityType.Speed:
@@ -40,7 +40,7 @@ namespace CYMENIA.Common.Data.Protocols
         {
             switch (type)
             {
-                case ProtocolIntensityType.Power:
+                case ProtocolIntensityType.Wattage:
                 default:
                     return 0;
                 case ProtocolIntensityType.Speed:
@@ -52,7 +52,7 @@ namespace CYMENIA.Common.Data.Protocols
         {
             switch (type)
             {
-                case ProtocolIntensityType.Power:
+                case ProtocolIntensityType.Wattage:
                 default:
                     return "Power";
                 case ProtocolIntensityType.Speed:

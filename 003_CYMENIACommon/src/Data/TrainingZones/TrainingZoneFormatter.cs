@@ -85,7 +85,6 @@ namespace CYMENIA.Common.Data.TrainingZones
         {
             switch (_zone.ZoneType)
             {
-                case TrainingZoneTypes.None:
                 case TrainingZoneTypes.VeryLight:
                     return "Warm Up";
                 case TrainingZoneTypes.Light:

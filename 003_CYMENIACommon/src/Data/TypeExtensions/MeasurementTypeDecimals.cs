@@ -5,7 +5,7 @@ public static class MeasurementTypeDecimals
     /// <summary>
     /// Anything not listed uses two decimals. The explicit 2 cases give the same result.
     /// </summary>
-    public static int Decimals(MeasurementType type)
+    public static int Decimals(this MeasurementType type)
     {
         switch (type)
         {

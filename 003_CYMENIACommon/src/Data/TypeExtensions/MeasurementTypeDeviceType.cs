@@ -13,7 +13,7 @@ namespace CYMENIA.Common.Data.TypeExtensions
         /// here, including Lactate, RPE, UserDefined and the carbohydrate and fat oxidation types,
         /// falls through to Unknown.
         /// </summary>
-        public static DeviceType DeviceType(MeasurementType type)
+        public static DeviceType DeviceType(this MeasurementType type)
         {
             // Adding a MeasurementType means adding it here too, otherwise it silently reports
             // Unknown rather than failing.

@@ -246,7 +246,7 @@ namespace CYMENIA.Common.Data.TypeExtensions
                 case ProtocolSettingType.Step3Size:
                     // Any intensity mode other than Power is treated as speed. A new non-speed
                     // mode would be labeled km/h unless this line changes.
-                    return intensityType == ProtocolIntensityType.Power ? MeasurementUnit.Watts : MeasurementUnit.KilometersPerHour;
+                    return intensityType == ProtocolIntensityType.Wattage ? MeasurementUnit.Watts : MeasurementUnit.KilometersPerHour;
  
                 case ProtocolSettingType.Duration:
                 case ProtocolSettingType.StepDuration:
@@ -281,8 +281,7 @@ namespace CYMENIA.Common.Data.TypeExtensions
             // result.
             switch(type)
             {
-                case ProtocolMetaFieldType.ProtocolStartWeight:
-                case ProtocolMetaFieldType.ProtocolEndWeight:
+                case ProtocolMetaFieldType.RmrGoalWeight:
                     // Pounds are returned only for WeightUnit.Pound; every other weight unit falls
                     // back to kilograms.
                     return userWeightUnit == WeightUnit.Pound ? MeasurementUnit.Pound : MeasurementUnit.Kilogram;

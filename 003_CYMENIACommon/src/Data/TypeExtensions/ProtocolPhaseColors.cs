@@ -10,7 +10,7 @@ namespace CYMENIA.Common.Data.TypeExtensions
     /// </summary>
     public static class ProtocolPhaseColors
     {
-        public static RGBAColor Color(ProtocolPhaseType type)
+        public static RGBAColor Color(this ProtocolPhaseType type)
         {
             switch(type)
             {

@@ -8,7 +8,7 @@ namespace CYMENIA.Common.Data.TypeExtensions
     /// </summary>
     public static class ProtocolPhaseNames
     {
-        public static string DisplayName(ProtocolPhaseType type)
+        public static string DisplayName(this ProtocolPhaseType type)
         {
             switch(type)
             {

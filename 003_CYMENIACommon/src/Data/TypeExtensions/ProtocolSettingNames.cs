@@ -9,7 +9,7 @@ namespace CYMENIA.Common.Data.TypeExtensions
     /// </summary>
     public static class ProtocolSettingNames
     {
-        public static string DisplayName(ProtocolSettingType type)
+        public static string DisplayName(this ProtocolSettingType type)
         {
             switch(type)
             {

@@ -34,7 +34,7 @@ namespace CYMENIA.Common.Data.TypeExtensions
 				case ProtocolSettingType.Step3Size:
 					// The list matches the intensity cases in DefaultUnits. If the two lists drift
 					// apart, a value can be converted from a unit it was never stored in.
-					return intensityType == ProtocolIntensityType.Power ? MeasurementType.StepPowerIntensity : MeasurementType.StepSpeedIntensity;
+					return intensityType == ProtocolIntensityType.Wattage ? MeasurementType.StepPowerIntensity : MeasurementType.StepSpeedIntensity;
             }
 
             return MeasurementType.None;
@@ -45,7 +45,7 @@ namespace CYMENIA.Common.Data.TypeExtensions
         /// a speed setting whose user unit is mph shows the converted value to one decimal place
         /// followed by "mph".
         /// </summary>
-        public static string GetFormattedDisplayValue(IProtocolSetting setting, ProtocolIntensityType intensityType, MeasurementUnitConvertTable convertTable)
+        public static string GetFormattedDisplayValue(this IProtocolSetting setting, ProtocolIntensityType intensityType, MeasurementUnitConvertTable convertTable)
         {
             var defaultUnit = MeasurementTypeUnits.DefaultUnits(intensityType, setting.Type);
 
@@ -159,13 +159,13 @@ namespace CYMENIA.Common.Data.TypeExtensions
                     // In Power mode, starting intensities and step sizes have a floor of 10 W.
                     // Interval step size and recovery intensity in Power mode may go down to 0. In
                     // speed mode every intensity is 0 to 100 km/h with one decimal.
-                    return intensityType == ProtocolIntensityType.Power ? new ProtocolSettingValueRange(10, 2000, 0) : new ProtocolSettingValueRange(0, 100, 1);
+                    return intensityType == ProtocolIntensityType.Wattage ? new ProtocolSettingValueRange(10, 2000, 0) : new ProtocolSettingValueRange(0, 100, 1);
 
                 case ProtocolSettingType.IntervalStepSize:
-                    return intensityType == ProtocolIntensityType.Power ? new ProtocolSettingValueRange(0, 2000, 0) : new ProtocolSettingValueRange(0, 100, 1);
+                    return intensityType == ProtocolIntensityType.Wattage ? new ProtocolSettingValueRange(0, 2000, 0) : new ProtocolSettingValueRange(0, 100, 1);
 
                 case ProtocolSettingType.RecoveryIntensity:
-                    return intensityType == ProtocolIntensityType.Power ? new ProtocolSettingValueRange(0, 2000, 0) : new ProtocolSettingValueRange(0, 100, 1);
+                    return intensityType == ProtocolIntensityType.Wattage ? new ProtocolSettingValueRange(0, 2000, 0) : new ProtocolSettingValueRange(0, 100, 1);
 
                 case ProtocolSettingType.StepDuration:
                 case ProtocolSettingType.IntervalDuration:

@@ -8,7 +8,7 @@ public static class HeightUnitHelper
         {
             case HeightUnit.Inch:
                 return "inches";
-            case HeightUnit.Centimeters:
+            case HeightUnit.Centimeter:
             // Any value other than Inch, including ones added to the enum later, falls through to
             // the metric label.
             default:

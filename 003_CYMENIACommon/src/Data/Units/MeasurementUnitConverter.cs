@@ -15,8 +15,8 @@ public static class MeasurementUnitConverter
     {
         var fromUnit = data.MeasurementUnit;
         var toUnit = targetUnit;
-        // Default as a target means keep the source unit, so the data comes back unchanged.
-        if (targetUnit == MeasurementUnit.Default)
+        // None as a target means keep the source unit, so the data comes back unchanged.
+        if (targetUnit == MeasurementUnit.None)
         {
             toUnit = fromUnit;
         }
@@ -197,8 +197,8 @@ public static class MeasurementUnitConverter
             return value;
         }
 
-        // Default on either side has no scale, so the value is passed through as it is.
-        if (from == MeasurementUnit.Default || to == MeasurementUnit.Default)
+        // None on either side has no scale, so the value is passed through as it is.
+        if (from == MeasurementUnit.None || to == MeasurementUnit.None)
         {
             return value;
         }
@@ -243,9 +243,9 @@ public static class MeasurementUnitConverter
         IEnumerable<IProtocolDataPoint> data, MeasurementUnit convertFrom,
         MeasurementUnit convertTo)
     {
-        // Default as a target means keep the source unit, so the input enumerable is returned as
+        // None as a target means keep the source unit, so the input enumerable is returned as
         // it is.
-        if (convertTo == MeasurementUnit.Default)
+        if (convertTo == MeasurementUnit.None)
         {
             convertTo = convertFrom;
         }

@@ -14,7 +14,7 @@ public static class WeightUnitHelper
         {
             case WeightUnit.Pound:
                 return Math.Abs(value - 1) < double.Epsilon ? "lb" : "lbs";
-            case WeightUnit.Kilograms:
+            case WeightUnit.Kilogram:
             default:
                 return "kg";
         }

@@ -294,23 +294,23 @@ namespace CYMENIA.Common.Reporting.Reports
 			// there.
 			var package = new AnalysisPackage(_factory);
 
-			var rawMeasurementDataStudy			= Analysis.Studies.RawMeasurementDataStudy.Create(package, _session, _convertTable);
+			Analysis.Studies.RawMeasurementDataStudy.Create(package, _session, _convertTable);
 			
 			// The smoothed data set is only computed when plots, the analysis report, metric
 			// tables or smooth data are asked for. AddPlots returns early without it, so any new
 			// consumer of smoothed data must be added to this condition.
 			if (settings.IncludePlots || settings.IncludeAnalysisReport || settings.IncludeReportMetricTables || settings.IncludeSmoothData)
 			{
-				var smoothMeasurementDataStudy		= Analysis.Studies.Smooth.SmoothMeasurementDataStudy.Create(package, _session);
+				Analysis.Studies.Smooth.SmoothMeasurementDataStudy.Create(package, _session);
 			}
 
 			// Compute report values
-			var metricsStudy		= Analysis.Studies.MeasurementStatistics.MeasurementStatisticsStudy.Create(package, _session);
+			Analysis.Studies.MeasurementStatistics.MeasurementStatisticsStudy.Create(package, _session);
 			
-			var protocolDataStudy	= Analysis.Studies.Protocol.ProtocolActualDataStudy.Create(package, _session, _convertTable);
+			Analysis.Studies.Protocol.ProtocolActualDataStudy.Create(package, _session, _convertTable);
 			
 			// Compute other metrics
-			var ventilatoryTreshold = VentilatoryThresholdStudy.Create(package, _session);
+			VentilatoryThresholdStudy.Create(package, _session);
 
 			return package;
 		}
@@ -502,7 +502,7 @@ namespace CYMENIA.Common.Reporting.Reports
 			var actualData							= package.FindByType<ProtocolActualData>();
 			// With no plan, the intensity type stays null; resting tests also pass null, as they
 			// have no intensity.
-			ProtocolPlanType? protocolPlanType		= _session.ProtocolPlan == null ? ProtocolPlanType.Undefined : ((ProtocolPlanType?)_session.ProtocolPlan.Type);
+			ProtocolPlanType? protocolPlanType		= _session.ProtocolPlan == null ? ProtocolPlanType.None : ((ProtocolPlanType?)_session.ProtocolPlan.Type);
 			ProtocolIntensityType? intesityPercType	= (_session.ProtocolPlan == null || (protocolPlanType == ProtocolPlanType.RestingTest)) ? null : (ProtocolIntensityType?)(_session.ProtocolPlan.IntensityType);
 
 			// The plot factory needs raw, smoothed and statistics data; if any is missing, no

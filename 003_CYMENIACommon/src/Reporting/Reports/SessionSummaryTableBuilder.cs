@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CYMENIA.Common.Tables;
-using CYMENIA.Common.Tables.Video;
 using CYMENIA.Common.Translation;
 using static CYMENIA.Common.Data.IMeasurementSessionExtensions;
 
@@ -44,7 +43,7 @@ namespace CYMENIA.Common.Reporting.Reports
 			columnData.Add(TableValue("Athlete Weight[kg]", session.AthleteWeightKilograms()));
 			columnData.Add(TableValue("Athlete Height[m]", session.AthleteHeightMeters()));
 
-			columnData.Add(TableValue("ProtocolType", session.HasProtocolPlan ? session.ProtocolPlan.Type : Data.Protocols.ProtocolPlanType.Undefined));
+			columnData.Add(TableValue("ProtocolType", session.HasProtocolPlan ? session.ProtocolPlan.Type : Data.Protocols.ProtocolPlanType.None));
 
 			return TableFactory.CreateSingleRowTable(TranslatedText.UnTranslatedText(DefaultReportFactory.SummaryTableName), columnData);
 		}

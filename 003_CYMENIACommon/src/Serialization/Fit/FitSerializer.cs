@@ -355,7 +355,7 @@ namespace CYMENIA.Common.Serialization.Fit {
 				// Assume speed or if indeterminate, speed is the target
 				var targetType = WktStepTarget.Speed;
 				// Any intensity type other than Power falls back to a speed target.
-				if ( protocolData.IntensityType == ProtocolActualData.ActualIntensityType.Power ) {
+				if ( protocolData.IntensityType == ProtocolIntensityType.Wattage ) {
 					targetType = WktStepTarget.Power;
 				}
 

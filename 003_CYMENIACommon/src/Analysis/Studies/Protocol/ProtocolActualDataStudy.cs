@@ -18,7 +18,7 @@ namespace CYMENIA.Common.Analysis.Studies.Protocol
 		/// </summary>
 		public static ProtocolActualData Create(IMeasurementSession session, IMeasurementFactory factory, MeasurementUnitConvertTable convertTable = null)
 		{
-			var intensityType = session.HasProtocolPlan ? session.ProtocolPlan.IntensityType : ProtocolIntensityType.Normal;
+			var intensityType = session.HasProtocolPlan ? session.ProtocolPlan.IntensityType : ProtocolIntensityType.Wattage;
 			var targetMeasurement = intensityType.GetTargetMeasurementType();
 
 			// A session without protocol data gives an empty point list, so the result has no

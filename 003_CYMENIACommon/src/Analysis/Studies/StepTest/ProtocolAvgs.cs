@@ -96,7 +96,7 @@ namespace CYMENIA.Common.Analysis.Studies.StepTest
 
                         // The planned step value is used unless a measured intensity average
                         // exists for the window.
-                        var stepLevel = step.Value;
+                        double stepLevel = step.Value;
                         double intensityAvg;
                         if (intensity != null && AverageMeasurementDataHelper.CalculateAverageMeasurementInTimeRange(intensity, avgStartTime, stepEndTime, out intensityAvg))
                         {

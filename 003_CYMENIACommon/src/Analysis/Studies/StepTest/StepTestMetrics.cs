@@ -9,6 +9,7 @@ namespace CYMENIA.Common.Analysis.Studies.StepTest
     using CYMENIA.Common.Analysis.Studies.TrainingZones;
     using CYMENIA.Common.Analysis.Studies.VentilatoryThreshold;
     using CYMENIA.Common.Data;
+    using PointValue = CYMENIA.Common.Analysis.Studies.PointValue;
     using CYMENIA.Common.Data.MaximalMetrics;
     using CYMENIA.Common.Data.Protocols;
     using CYMENIA.Common.Data.TrainingZones;

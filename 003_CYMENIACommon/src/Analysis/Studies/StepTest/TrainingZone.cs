@@ -117,8 +117,8 @@ namespace CYMENIA.Common.Analysis.Studies.StepTest
         {
             switch (unit)
             {
-                case MeasurementUnit.Kph:
-                case MeasurementUnit.Mph:
+                case MeasurementUnit.KilometersPerHour:
+                case MeasurementUnit.MilesPerHour:
                     return 2;
                 default:
                     return 0;
@@ -132,8 +132,8 @@ namespace CYMENIA.Common.Analysis.Studies.StepTest
         {
             switch (unit)
             {
-                case MeasurementUnit.Kph:
-                case MeasurementUnit.Mph:
+                case MeasurementUnit.KilometersPerHour:
+                case MeasurementUnit.MilesPerHour:
                     return 0.25;
                 default:
                     return 5;
@@ -253,8 +253,8 @@ namespace CYMENIA.Common.Analysis.Studies.StepTest
         {
             switch (unit)
             {
-                case MeasurementUnit.Kph:
-                case MeasurementUnit.Mph:
+                case MeasurementUnit.KilometersPerHour:
+                case MeasurementUnit.MilesPerHour:
                     return "Speed";
                 case MeasurementUnit.Watts:
                     return "Power";

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CYMENIA.Common.Analysis.Graphing;
 using CYMENIA.Common.Data;
 using CYMENIA.Common.Data.TrainingZones;
 using CYMENIA.Common.Data.Units;

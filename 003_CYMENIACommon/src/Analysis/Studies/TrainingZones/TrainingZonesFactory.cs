@@ -6,6 +6,8 @@ using CYMENIA.Common.Analysis.Studies.StepTest;
 using CYMENIA.Common.Analysis.Studies.VentilatoryThreshold;
 using CYMENIA.Common.Data;
 using CYMENIA.Common.Data.TrainingZones;
+using TrainingZone = CYMENIA.Common.Data.TrainingZones.TrainingZone;
+using TrainingZoneTypes = CYMENIA.Common.Data.TrainingZones.TrainingZoneTypes;
 using CYMENIA.Common.Data.Units;
 
 namespace CYMENIA.Common.Analysis.Studies.TrainingZones
@@ -99,7 +101,7 @@ namespace CYMENIA.Common.Analysis.Studies.TrainingZones
             hr = ResolveAndRoundPoint(hr, 1.0);
             intensity = ResolveAndRoundPoint(intensity, GetIntensityResolution(intensityUnit), GetIntensityDecimals(intensityUnit));
             calories = ResolveAndRoundPoint(calories, 10);
-            return new TrainingZone(type, hr, vo2, calories, intensity, intensityUnit);
+            return new TrainingZone(type, hr, vo2, calories, intensity, intensityUnit, 0);
         }
 
         /// <summary>

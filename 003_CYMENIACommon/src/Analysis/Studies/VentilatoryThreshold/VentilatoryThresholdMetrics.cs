@@ -6,6 +6,7 @@ using CYMENIA.Common.Analysis.Studies.TrainingZones;
 using CYMENIA.Common.Data;
 using CYMENIA.Common.Data.Protocols;
 using CYMENIA.Common.Data.TrainingZones;
+using TrainingZone = CYMENIA.Common.Data.TrainingZones.TrainingZone;
 using CYMENIA.Common.Data.Units;
 
 namespace CYMENIA.Common.Analysis.Studies.VentilatoryThreshold

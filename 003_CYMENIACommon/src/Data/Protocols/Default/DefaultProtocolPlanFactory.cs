@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using CYMENIA.Common.Data.Athletes;
 using CYMENIA.Common.Diagnostics;
 
 namespace CYMENIA.Common.Data.Protocols.Default

@@ -36,7 +36,7 @@ namespace CYMENIA.Common.Reporting.Reports.BasicMeasurementReport
             var stringBuilder = new StringBuilder();
             AppendLabelWithValue(stringBuilder, "Workout Name", session.Name ?? "");
 
-            if (session.ActivityType != ActivityType.Unspecified)
+            if (session.ActivityType != ActivityType.Unknown)
             {
                 AppendLabelWithValue(stringBuilder, "Workout Activity", DescriptionHelper.GetEnumDescription(session.ActivityType));
             }
@@ -98,7 +98,7 @@ namespace CYMENIA.Common.Reporting.Reports.BasicMeasurementReport
         {
             var stringBuilder = new StringBuilder();
             AppendLabelWithValue(stringBuilder, "Workout Name", session.Name ?? "");
-            if (session.ActivityType != ActivityType.Unspecified)
+            if (session.ActivityType != ActivityType.Unknown)
             {
                 AppendLabelWithValue(stringBuilder, "Workout Activity", DescriptionHelper.GetEnumDescription(session.ActivityType));
             }

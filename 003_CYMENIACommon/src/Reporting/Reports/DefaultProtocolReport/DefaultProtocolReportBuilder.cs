@@ -1,9 +1,4 @@
 using CYMENIA.Common.Analysis;
-using CYMENIA.Common.DependencyInjection;
-using CYMENIA.Common.Files;
-using CYMENIA.Common.IsoTime;
-using CYMENIA.Common.Logging;
-using CYMENIA.Common.Reporting.MultiSessionTrendsReport;
 using CYMENIA.Common.Reporting.Pdf;
 using CYMENIA.Common.Reporting.Reports.PdfPages;
 using CYMENIA.Common.Reporting.Tables;

@@ -5,14 +5,9 @@ using CYMENIA.PDF;
 using CYMENIA.Common.Reporting.Reports.Tables;
 using CYMENIA.Common.Reporting.Tables;
 using System.Collections.Generic;
-using CYMENIA.Common.Analysis.Studies.Longitudinal;
-using CYMENIA.Common.Analysis.Studies.Noninvasive;
 using CYMENIA.Common.Analysis.Studies.Rmr;
-using CYMENIA.Common.Analysis.Studies.Steady;
 using CYMENIA.Common.Reporting.Model;
-using CYMENIA.Common.Temperature;
 using CYMENIA.Common.Translation;
-using CYMENIA.Common.Utils.Linq;
 using System.Linq;
 using System;
 

@@ -7,9 +7,7 @@ using CYMENIA.Common.Data;
 using CYMENIA.Common.Data.TypeExtensions;
 using CYMENIA.Common.Tables;
 using CYMENIA.PDF;
-using CYMENIA.Common.Temperature;
 using CYMENIA.Common.Translation;
-using CYMENIA.Common.Reporting.Pages;
 using CYMENIA.Common.Reporting.Pdf;
 using CYMENIA.Common.Analysis.Studies.Protocol;
 
@@ -83,9 +81,9 @@ namespace CYMENIA.Common.Reporting.Reports.PdfPages
             {
                 context.DrawRectangle(
                     new PdfRect(pt.X, pt.Y, plotWidth, plotHeight),
-                    backgroundColor: PdfColors.WhiteHalfSmoke,
-                    borderColor: PdfColors.Transparent,
-                    borderThickness: 0);
+                    fill: PdfColors.WhiteHalfSmoke,
+                    stroke: PdfColors.Transparent,
+                    thickness: 0);
 
                 //Protocol stages
 
@@ -116,7 +114,7 @@ namespace CYMENIA.Common.Reporting.Reports.PdfPages
             }
 
             context.DrawTitleRectangle(context.Translate(plot.Identifier), 12, pt.X, pt.Y, plotWidth, plotHeight,
-                    backgroundColor: PdfColors.Transparent, borderColor: PdfColors.Gray);
+                    fill: PdfColors.Transparent, stroke: PdfColors.Gray);
         }
         /// <summary>
         /// Lays out the labels from right to left, two metrics per row: the first in the right half

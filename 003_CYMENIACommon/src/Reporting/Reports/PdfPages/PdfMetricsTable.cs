@@ -188,7 +188,7 @@ namespace CYMENIA.Common.Reporting.Reports.PdfPages
             {
                 if (IsMultiline)
                 {
-                    context.DrawMultilineText(Value.ToString(), FontSize, rc, 0, 0, IsBold, Color, PdfRenderContext.LineStretch.None);
+                    context.DrawMultilineText(Value.ToString(), FontSize, rc, 0, 0, IsBold, Color, PdfRenderContext.LineStretch.Start);
                 }
                 else
                 {

@@ -121,7 +121,7 @@ namespace CYMENIA.Common.Reporting.Reports.PdfPages
 
 			// Non-default channels get a one-based channel number, so channel index 1 reads as " -
 			// 2".
-			if (id.Channel != MeasurementDeviceChannelType.Default)
+			if (id.Channel != MeasurementChannel.Default)
 				type += $" - {$" {(int)id.Channel + 1}"}";
 
 			return type;
@@ -289,7 +289,7 @@ namespace CYMENIA.Common.Reporting.Reports.PdfPages
 
 			DrawText(p, title, VmColor, MainTitleFontSize);
 			IPdfImage logoImage = this.ImageFactory.Create(this.Document.Factory, ReportImageType.ReportLogo);
-			base.DrawImageSetBounds(logoImage, 150, 60, logoXPosition, yPosition, logoH);
+			base.DrawImageSetBounds(logoImage, 150, 60, logoXPosition, yPosition, logoH, PdfVerticalAlignment.Bottom);
 		}
 
 		/// <summary>
@@ -304,7 +304,7 @@ namespace CYMENIA.Common.Reporting.Reports.PdfPages
 
 			DrawText(p, title, VmColor, fontSize);
 			IPdfImage logoImage = this.ImageFactory.Create(this.Document.Factory, ReportImageType.ReportLogo);
-			base.DrawImageSetBounds(logoImage, 150, 60, logoXPosition, yPosition, logoH);
+			base.DrawImageSetBounds(logoImage, 150, 60, logoXPosition, yPosition, logoH, PdfVerticalAlignment.Bottom);
 		}
 
 		internal void DrawHeader(TranslationID title, double x, double y)
@@ -313,12 +313,19 @@ namespace CYMENIA.Common.Reporting.Reports.PdfPages
 			DrawText(p, title, VmColor, 16.0, PdfHorizontalAlignment.Left);
 		}
 
+		internal void DrawText(PdfScreenPoint p, string text, PdfColor fill, double fontSize = ContentFontSize, PdfHorizontalAlignment halign = PdfHorizontalAlignment.Center, PdfVerticalAlignment valign = PdfVerticalAlignment.Middle)
+		{
+			base.DrawText(p, text, fill, fontSize, halign, valign);
+		}
+
+		internal void DrawText(PdfScreenPoint p, TranslationID text) => DrawText(p, text, DefaultTitleColor, ContentFontSize);
+
 		internal void DrawText(PdfScreenPoint p, TranslationID text, PdfColor fill, double fontSize, PdfHorizontalAlignment halign = PdfHorizontalAlignment.Center, PdfVerticalAlignment valign = PdfVerticalAlignment.Middle, bool isBold = false, double rotate = 0, PdfSize? maxSize = null, string fontFamily = null, bool isItalic = false)
 		{
 			base.DrawText(p, this.Translate(text), fill, fontSize, halign, valign, isBold, rotate, maxSize, fontFamily, isItalic);
 		}
 
-		public double DrawMultilineText(TranslationID text, double fontSize, PdfRect rect, double xTextMargin, double yTextMargin, bool isBold = false, PdfColor stroke = default(PdfColor), PdfRenderContext.LineStretch stretch = PdfRenderContext.LineStretch.Height)
+		public double DrawMultilineText(TranslationID text, double fontSize, PdfRect rect, double xTextMargin, double yTextMargin, bool isBold = false, PdfColor stroke = default(PdfColor), PdfRenderContext.LineStretch stretch = PdfRenderContext.LineStretch.Start)
         {
             return base.DrawMultilineText(this.Translate(text), fontSize, rect, xTextMargin, yTextMargin, isBold, stroke, stretch);
         }
@@ -451,7 +458,7 @@ namespace CYMENIA.Common.Reporting.Reports.PdfPages
             {
                 title = title + " - (" + Session.CloudIdentification + ")";
             }
-            base.DrawDataCellMultiline(infoRect, PdfColors.Gray, title, PdfColors.Gray, ScalePadding, noteValue, PdfColors.Black);
+            base.DrawDataCellMultiline(infoRect, PdfColors.Gray, title, PdfColors.Gray, ScalePadding, noteValue, PdfColors.Black, 12);
 
 			// Row 2
 			xPos = leftTableMarder;
@@ -480,7 +487,7 @@ namespace CYMENIA.Common.Reporting.Reports.PdfPages
 		internal void DrawFooter(double yOffset, double logoXMiddle, double siteXMiddle, double disclaimerXMiddle)
 		{
 			IPdfImage footerImage = this.ImageFactory.Create(this.Document.Factory, ReportImageType.ReportLogoCube);
-			base.DrawImageSetWidth(footerImage, 32.0, logoXMiddle, yOffset + 22);
+			base.DrawImageSetWidth(footerImage, 32.0, logoXMiddle, yOffset + 22, PdfHorizontalAlignment.Center);
 
 			PdfScreenPoint p = new PdfScreenPoint(siteXMiddle, yOffset + 19.8);
 			base.DrawText(p, "www.product-site.example", VmColor, 12.0, PdfHorizontalAlignment.Center, PdfVerticalAlignment.Bottom);
@@ -725,7 +732,7 @@ namespace CYMENIA.Common.Reporting.Reports.PdfPages
 					// Marks are small tabs standing on the bottom edge of the graph, with only the
 					// top corners rounded.
 					var markRect = new PdfRect(pt.X + marksPosition, pt.Y + height - markHeight, markWidth, markHeight);
-					base.DrawRoundedRectangle(markRect, 4.0, markColor, PdfColors.Transparent, 0, PdfRenderContext.RoundedRectangleCorners.TL | PdfRenderContext.RoundedRectangleCorners.TR);
+					base.DrawRoundedRectangle(markRect, 4.0, markColor, PdfColors.Transparent, 0, PdfRenderContext.RoundedRectangleCorners.TopLeft | PdfRenderContext.RoundedRectangleCorners.TopRight);
 				}
 			}
 			finally

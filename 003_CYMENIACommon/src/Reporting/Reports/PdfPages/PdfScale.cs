@@ -162,7 +162,7 @@ namespace CYMENIA.Common.Reporting.Reports.PdfPages {
 
 			var indicatorRect = new PdfRect(new PdfScreenPoint(indicatorX, barYStart), ScaleValueIndicatorSize);
 
-			var scaleIndicatorStyle = (IndicatorStyle == PdfScaleIndicatorStyles.Rectangle) ? PdfRenderContext.RoundedRectangleCorners.None : PdfRenderContext.RoundedRectangleCorners.All;
+			var scaleIndicatorStyle = (IndicatorStyle == PdfScaleIndicatorStyles.Box) ? PdfRenderContext.RoundedRectangleCorners.None : PdfRenderContext.RoundedRectangleCorners.All;
 			// Corner radius is capped at 25 and at the indicator's smaller side.
 			var arcSize = Math.Min(Math.Min(indicatorRect.Width, indicatorRect.Height), 25);
 			context.DrawRoundedRectangle(indicatorRect.Left, indicatorRect.Top, indicatorRect.Width, indicatorRect.Height, arcSize, PdfColors.White, PdfColors.Black, IndicatorBorderThickness, scaleIndicatorStyle);

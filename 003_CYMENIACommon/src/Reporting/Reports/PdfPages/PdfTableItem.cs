@@ -70,7 +70,7 @@ namespace CYMENIA.Common.Reporting.Reports.PdfPages {
 				var cellRect = new PdfRect(startY, startX, totalWidth * columnWidth, rowHeight);
 
 				page.DrawText(new PdfScreenPoint(cellRect.Left + textMargins, cellRect.Top + cellRect.Height / 2), columnText, columnColor, columnFontSize, PdfHorizontalAlignment.Left, PdfVerticalAlignment.Middle,
-					boundsSize: new PdfSize(cellRect.Width, cellRect.Height));
+					maxSize: new PdfSize(cellRect.Width, cellRect.Height));
 
 				page.DrawRectangle(cellRect, PdfColors.Transparent, gridBoxColor, 0.5);
 				startY += cellRect.Width;

@@ -7,6 +7,10 @@ using CYMENIA.Common.Reporting.Reports.PdfPages;
 using CYMENIA.Common.Translation;
 using CYMENIA.Common.Util;
 using CYMENIA.PDF;
+using PdfScale = CYMENIA.Common.Reporting.Reports.PdfPages.PdfScale;
+using PdfScaleSection = CYMENIA.Common.Reporting.Reports.PdfPages.PdfScaleSection;
+using PdfScaleStyles = CYMENIA.Common.Reporting.Reports.PdfPages.PdfScaleStyles;
+using PdfScaleIndicatorStyles = CYMENIA.Common.Reporting.Reports.PdfPages.PdfScaleIndicatorStyles;
 using System;
 using System.Collections.Generic;
 using static CYMENIA.Common.Reporting.Reports.PdfPages.PdfPageBase;
@@ -512,7 +516,7 @@ namespace CYMENIA.Common.Reporting.Reports.RmrReport
                 {
                     // Maintaining weight shows only the daily total. All other goals show the
                     // deficit, the goal weight and the weeks needed.
-                    case WeightLossGoals.Maintain:
+                    case RmrWeightLossGoals.MaintainWeight:
                         return Translate(TranslationID.Report_RMR_CaloricBalance_MaintainWeight, metrics.Tdee);
                     default:
                         return Translate(TranslationID.Report_RMR_CaloricBalance_Other, metrics.WeightLossCaloricDeficit, metrics.GoalWeight, metrics.WeeksToReachGoalWeight);
@@ -600,11 +604,11 @@ namespace CYMENIA.Common.Reporting.Reports.RmrReport
             DrawText(new PdfScreenPoint(x + width * 1.5, yOffset + aeeHeight + offsetFromTop), formattedMetrics.ReeString, PdfColors.Black, 12, PdfHorizontalAlignment.Center, PdfVerticalAlignment.Top, false);
             DrawText(new PdfScreenPoint(x + width * 1.5, yOffset + aeeHeight + offsetFromTop + 12), "kcal/day", PdfColors.Black, 12, PdfHorizontalAlignment.Center, PdfVerticalAlignment.Top, false);
 
-            DrawText(new PdfScreenPoint(x + width - 4, barStart + aeeHeight / 2 - 6), TranslationID.Report_RMR_CaloricBalance_EnergyYouExert_Title, PdfColors.Gray, 10, PdfHorizontalAlignment.Right, PdfVerticalAlignment.Center, false);
-            DrawText(new PdfScreenPoint(x + width - 4, barStart + aeeHeight / 2 + 6), TranslationID.Report_RMR_CaloricBalance_StayingActive_Title, PdfColors.Gray, 10, PdfHorizontalAlignment.Right, PdfVerticalAlignment.Center, false);
+            DrawText(new PdfScreenPoint(x + width - 4, barStart + aeeHeight / 2 - 6), TranslationID.Report_RMR_CaloricBalance_EnergyYouExert_Title, PdfColors.Gray, 10, PdfHorizontalAlignment.Right, PdfVerticalAlignment.Middle, false);
+            DrawText(new PdfScreenPoint(x + width - 4, barStart + aeeHeight / 2 + 6), TranslationID.Report_RMR_CaloricBalance_StayingActive_Title, PdfColors.Gray, 10, PdfHorizontalAlignment.Right, PdfVerticalAlignment.Middle, false);
 
-            DrawText(new PdfScreenPoint(x + width - 4, reeStart + reeHeight / 2 - 6), TranslationID.Report_RMR_CaloricBalance_EnergyUsed_Title, PdfColors.Gray, 10, PdfHorizontalAlignment.Right, PdfVerticalAlignment.Center, false);
-            DrawText(new PdfScreenPoint(x + width - 4, reeStart + reeHeight / 2 + 6), TranslationID.Report_RMR_CaloricBalance_BodyAtRest_Title, PdfColors.Gray, 10, PdfHorizontalAlignment.Right, PdfVerticalAlignment.Center, false);
+            DrawText(new PdfScreenPoint(x + width - 4, reeStart + reeHeight / 2 - 6), TranslationID.Report_RMR_CaloricBalance_EnergyUsed_Title, PdfColors.Gray, 10, PdfHorizontalAlignment.Right, PdfVerticalAlignment.Middle, false);
+            DrawText(new PdfScreenPoint(x + width - 4, reeStart + reeHeight / 2 + 6), TranslationID.Report_RMR_CaloricBalance_BodyAtRest_Title, PdfColors.Gray, 10, PdfHorizontalAlignment.Right, PdfVerticalAlignment.Middle, false);
 
             // Reset yOffset.
             yOffset = yStart;
@@ -627,9 +631,9 @@ namespace CYMENIA.Common.Reporting.Reports.RmrReport
             DrawText(new PdfScreenPoint(x + width * 2.5 + 5, ingestiocStart + offsetFromTop + 12), "kcal/day", PdfColors.Black, 12, PdfHorizontalAlignment.Center, PdfVerticalAlignment.Top, false);
             // These three lines are centred on the ingestion bar's middle, 12 apart, and
             // left-aligned just past its right edge.
-            DrawText(new PdfScreenPoint(x + width * 3 + 5 + 5, ingestiocStart + ingestionHeight / 2 - 12), TranslationID.Report_RMR_CaloricBalance_YouMustConsistently_Title, PdfColors.Gray, 10, PdfHorizontalAlignment.Left, PdfVerticalAlignment.Center, false);
-            DrawText(new PdfScreenPoint(x + width * 3 + 5 + 5, ingestiocStart + ingestionHeight / 2), TranslationID.Report_RMR_CaloricBalance_EatLessThanYouBurn_Title, PdfColors.Gray, 10, PdfHorizontalAlignment.Left, PdfVerticalAlignment.Center, false);
-            DrawText(new PdfScreenPoint(x + width * 3 + 5 + 5, ingestiocStart + ingestionHeight / 2 + 12), TranslationID.Report_RMR_CaloricBalance_ToLoseWeight_Title, PdfColors.Gray, 10, PdfHorizontalAlignment.Left, PdfVerticalAlignment.Center, false);
+            DrawText(new PdfScreenPoint(x + width * 3 + 5 + 5, ingestiocStart + ingestionHeight / 2 - 12), TranslationID.Report_RMR_CaloricBalance_YouMustConsistently_Title, PdfColors.Gray, 10, PdfHorizontalAlignment.Left, PdfVerticalAlignment.Middle, false);
+            DrawText(new PdfScreenPoint(x + width * 3 + 5 + 5, ingestiocStart + ingestionHeight / 2), TranslationID.Report_RMR_CaloricBalance_EatLessThanYouBurn_Title, PdfColors.Gray, 10, PdfHorizontalAlignment.Left, PdfVerticalAlignment.Middle, false);
+            DrawText(new PdfScreenPoint(x + width * 3 + 5 + 5, ingestiocStart + ingestionHeight / 2 + 12), TranslationID.Report_RMR_CaloricBalance_ToLoseWeight_Title, PdfColors.Gray, 10, PdfHorizontalAlignment.Left, PdfVerticalAlignment.Middle, false);
 
             // Draw bottom rectangle.
             yOffset = yStart + height - 22;

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using CYMENIA.Common.Analysis.Studies.Ree;
 using CYMENIA.Common.Analysis.Studies.Rmr;
-using CYMENIA.Common.Analysis.Studies.Shared;
 using CYMENIA.Common.Data;
-using CYMENIA.Common.Measurements;
 using CYMENIA.Common.Tables;
 
 namespace CYMENIA.Common.Reporting.Reports.RmrReport
@@ -30,7 +27,7 @@ namespace CYMENIA.Common.Reporting.Reports.RmrReport
 
             // When the goal is to maintain weight, the text "MaintainWeight" takes the place of a
             // kilogram amount in the same column.
-            if(metrics.WeightLossGoalEnum == RmrWeightLossGoal.MaintainWeight)
+            if(metrics.WeightLossGoalEnum == RmrWeightLossGoals.MaintainWeight)
             {
                 metricsRow.Add(TableValue("Weight Loss Goal[kg]", "MaintainWeight"));
             }

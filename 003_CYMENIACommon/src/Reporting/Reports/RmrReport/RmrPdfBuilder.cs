@@ -6,9 +6,7 @@ using CYMENIA.Common.Analysis.Studies;
 using CYMENIA.Common.Analysis.Studies.Rmr;
 using CYMENIA.Common.Data;
 using CYMENIA.Common.Data.Protocols;
-using CYMENIA.Common.Measurements;
 using CYMENIA.Common.Plot;
-using CYMENIA.Common.Plot.Exporting;
 using CYMENIA.Common.Reporting.Model;
 using CYMENIA.Common.Reporting.Pdf;
 using CYMENIA.Common.Reporting.Reports.PdfPages;
@@ -79,7 +77,7 @@ namespace CYMENIA.Common.Reporting.Reports.RmrReport
                 builder.AddPdfItemPages(pdfItems, settings);
             }
 
-            return new PdfReportItem(builder.Create(), isLicenceFake: false);
+            return new PdfReportItem(builder.Create(), isprivate: false);
         }
     }
 }

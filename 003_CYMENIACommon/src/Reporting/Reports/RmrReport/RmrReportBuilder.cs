@@ -6,17 +6,12 @@ using CYMENIA.Common.Tables;
 using CYMENIA.Common.Translation;
 using CYMENIA.Common.Reporting.Pdf;
 using CYMENIA.Common.Reporting.Tables;
-using CYMENIA.Common.Temperature;
 using CYMENIA.Common.Analysis;
 using CYMENIA.Common.Analysis.Studies.Rmr;
 using CYMENIA.Common.Reporting.Model;
-using CYMENIA.Common.Reporting.Reports.Csv;
-using CYMENIA.Common.Analysis.Studies.Map;
-using CYMENIA.Common.Interpretation.Rmr;
 using CYMENIA.Common.Reporting.Reports.PdfPages;
 using CYMENIA.Common.Analysis.Studies.Protocol;
 using CYMENIA.Common.Reporting.Reports.Tables;
-using CYMENIA.Common.Analysis.Studies.Steady;
 
 namespace CYMENIA.Common.Reporting.Reports.RmrReport
 {

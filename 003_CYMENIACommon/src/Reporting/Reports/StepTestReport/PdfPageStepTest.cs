@@ -13,6 +13,8 @@ using CYMENIA.Common.Data;
 using CYMENIA.Common.Data.MaximalMetrics;
 using CYMENIA.Common.Data.Protocols;
 using CYMENIA.Common.Data.TrainingZones;
+using TrainingZone = CYMENIA.Common.Data.TrainingZones.TrainingZone;
+using TrainingZoneTypes = CYMENIA.Common.Data.TrainingZones.TrainingZoneTypes;
 using CYMENIA.Common.Data.TypeExtensions;
 using CYMENIA.Common.Data.Units;
 using CYMENIA.Common.Reporting.Model;
@@ -20,6 +22,10 @@ using CYMENIA.Common.Reporting.Reports.PdfPages;
 using CYMENIA.Common.Translation;
 using CYMENIA.Common.Util;
 using CYMENIA.PDF;
+using PdfScale = CYMENIA.Common.Reporting.Reports.PdfPages.PdfScale;
+using PdfScaleSection = CYMENIA.Common.Reporting.Reports.PdfPages.PdfScaleSection;
+using PdfScaleStyles = CYMENIA.Common.Reporting.Reports.PdfPages.PdfScaleStyles;
+using PdfScaleIndicatorStyles = CYMENIA.Common.Reporting.Reports.PdfPages.PdfScaleIndicatorStyles;
 
 namespace CYMENIA.Common.Reporting.Reports.StepTestReport
 {
@@ -216,8 +222,7 @@ namespace CYMENIA.Common.Reporting.Reports.StepTestReport
                               footerTextRect,
                               0,
                               0,
-                              alignBottom: false,
-                              color: PdfColors.Gray);
+                              stroke: PdfColors.Gray);
 
         }
         //**********************************************************************
@@ -295,7 +300,7 @@ namespace CYMENIA.Common.Reporting.Reports.StepTestReport
                   if (!VT1.Value.IsHeartRateZero)
                     vt1String = MeasurementType.HeartRate.FormattedValue(VT1.Value.HeartRateValue);
 
-                DrawText(point, vt1String, PdfColors.DarkRed, 30, PdfHorizontalAlignment.Center, PdfVerticalAlignment.Center, true);
+                DrawText(point, vt1String, PdfColors.DarkRed, 30, PdfHorizontalAlignment.Center, PdfVerticalAlignment.Middle, true);
 
                 
                 rowMargin = levelValueRightMargin;
@@ -307,7 +312,7 @@ namespace CYMENIA.Common.Reporting.Reports.StepTestReport
                   if (!VT2.Value.IsHeartRateZero)
                     vt2String = MeasurementType.HeartRate.FormattedValue(VT2.Value.HeartRateValue);
 
-                DrawText(point, vt2String, PdfColors.DarkRed, 30, PdfHorizontalAlignment.Center, PdfVerticalAlignment.Center, true);
+                DrawText(point, vt2String, PdfColors.DarkRed, 30, PdfHorizontalAlignment.Center, PdfVerticalAlignment.Middle, true);
 
 
                 // Second column - hr unit
@@ -360,13 +365,13 @@ namespace CYMENIA.Common.Reporting.Reports.StepTestReport
                 rowMargin = levelLabelRightMargin;
                 y = yOffset + lineHeight * (2.7 + verticalMargin);
                 point = new PdfScreenPoint(rowMargin, y);
-                DrawText(point, vt1, PdfColors.DarkSlateGray, 30, PdfHorizontalAlignment.Center, PdfVerticalAlignment.Center, true);
+                DrawText(point, vt1, PdfColors.DarkSlateGray, 30, PdfHorizontalAlignment.Center, PdfVerticalAlignment.Middle, true);
 
                 
                 rowMargin = levelValueRightMargin;
                 y = yOffset + lineHeight * (2.7 + verticalMargin);
                 point = new PdfScreenPoint(rowMargin, y);
-                DrawText(point, vt2, PdfColors.DarkSlateGray, 30, PdfHorizontalAlignment.Center, PdfVerticalAlignment.Center, true);
+                DrawText(point, vt2, PdfColors.DarkSlateGray, 30, PdfHorizontalAlignment.Center, PdfVerticalAlignment.Middle, true);
 
 
                 rowMargin = levelGroupRightMargin;
@@ -405,7 +410,7 @@ namespace CYMENIA.Common.Reporting.Reports.StepTestReport
                   }
                 }
                 
-                DrawText(point, cal1, PdfColors.Black, 30, PdfHorizontalAlignment.Center, PdfVerticalAlignment.Center, true);
+                DrawText(point, cal1, PdfColors.Black, 30, PdfHorizontalAlignment.Center, PdfVerticalAlignment.Middle, true);
 
                 rowMargin = levelValueRightMargin;
                 y = yOffset + 92.4;
@@ -426,7 +431,7 @@ namespace CYMENIA.Common.Reporting.Reports.StepTestReport
                     }
                   }
                 }
-                DrawText(point, cal2, PdfColors.Black, 30, PdfHorizontalAlignment.Center, PdfVerticalAlignment.Center, true);
+                DrawText(point, cal2, PdfColors.Black, 30, PdfHorizontalAlignment.Center, PdfVerticalAlignment.Middle, true);
 
                 rowMargin = levelGroupRightMargin;
                 y = yOffset + 90.2;
@@ -445,11 +450,11 @@ namespace CYMENIA.Common.Reporting.Reports.StepTestReport
             TranslationID labelID = TranslationID.Report_StepTest_VentilatoryThresholds_Detail_Three;
             PdfColor color = PdfColor.FromRgb(54, 177, 237);
             PdfScreenPoint detail1Point = new PdfScreenPoint(rowMargin, rowDetails);
-            DrawText(detail1Point, titleID, color, 10, PdfHorizontalAlignment.Left, PdfVerticalAlignment.Center);
+            DrawText(detail1Point, titleID, color, 10, PdfHorizontalAlignment.Left, PdfVerticalAlignment.Middle);
             detail1Point = new PdfScreenPoint(detail1Point.X, detail1Point.Y + 12);
-            DrawText(detail1Point, valueID, color, 10, PdfHorizontalAlignment.Left, PdfVerticalAlignment.Center);
+            DrawText(detail1Point, valueID, color, 10, PdfHorizontalAlignment.Left, PdfVerticalAlignment.Middle);
             detail1Point = new PdfScreenPoint(detail1Point.X, detail1Point.Y + 12);
-            DrawText(detail1Point, labelID, color, 10, PdfHorizontalAlignment.Left, PdfVerticalAlignment.Center);
+            DrawText(detail1Point, labelID, color, 10, PdfHorizontalAlignment.Left, PdfVerticalAlignment.Middle);
         }
 
         //**********************************************************************
@@ -485,7 +490,7 @@ namespace CYMENIA.Common.Reporting.Reports.StepTestReport
                                      gap,
                                      PdfScaleStyles.RoundedCorners,
                                      PdfScaleIndicatorStyles.RoundedCorners,
-                                     textOffset: 25);
+                                     barMargin: 25);
 
             foreach (var range in vo2MaxScale.Ranges)
                 scale.Sections.Add(new PdfScaleSection(range.Vo2Range.X, range.Vo2Range.Y, GetColor(range.RangeType), range.GetTranslatedTitle()));
@@ -501,8 +506,7 @@ namespace CYMENIA.Common.Reporting.Reports.StepTestReport
                               new PdfRect(left + 5, textTopY, barWidthPerPers - 10 + 25, scaleTextHeight),
                               0,
                               0,
-                              alignBottom: false,
-                              color: PdfColors.Gray);
+                              stroke: PdfColors.Gray);
         }
         //**********************************************************************
         private void DrawTrainingZones(double yOffset,
@@ -583,7 +587,7 @@ namespace CYMENIA.Common.Reporting.Reports.StepTestReport
                 var zoneTitle = zoneLabel.Item3;
 
                 DrawRoundedRectangle(point.X, point.Y, zoneOffset, zonesTableHeight, 10, zoneColor, PdfColors.Transparent, 0, corners);
-                DrawText(new PdfScreenPoint(point.X + zoneOffset / 2, point.Y + zonesTableHeight / 2), zoneTranslationId, PdfColors.Black, 14, PdfHorizontalAlignment.Center, PdfVerticalAlignment.Center);
+                DrawText(new PdfScreenPoint(point.X + zoneOffset / 2, point.Y + zonesTableHeight / 2), zoneTranslationId, PdfColors.Black, 14, PdfHorizontalAlignment.Center, PdfVerticalAlignment.Middle);
 
                 DrawText(new PdfScreenPoint(point.X + zoneOffset / 2, point.Y - 5), zoneTitle, PdfColors.Gray, 12, PdfHorizontalAlignment.Center, PdfVerticalAlignment.Bottom);
             }
@@ -647,9 +651,8 @@ namespace CYMENIA.Common.Reporting.Reports.StepTestReport
                               footerTextRect,
                               0,
                               0,
-                              alignBottom: false,
-                              color: PdfColors.Gray,
-                              renderContext: PdfRenderContext.LineStretch.JustifySpreadToMargins
+                              stroke: PdfColors.Gray,
+                              stretch: PdfRenderContext.LineStretch.Fill
                               );
 
             // At most five messages are listed, 10 apart, starting 14 below the heading. After the
@@ -658,14 +661,14 @@ namespace CYMENIA.Common.Reporting.Reports.StepTestReport
             if (validationCodes.Any())
             {
                 point = new PdfScreenPoint(XMargin + horPadding, yOffset + height - 81.84);
-                DrawText(point, TranslationID.Report_StepTest_TrainingZones_Validation_Title, VmColor, 10, PdfHorizontalAlignment.Left, PdfVerticalAlignment.Center);
+                DrawText(point, TranslationID.Report_StepTest_TrainingZones_Validation_Title, VmColor, 10, PdfHorizontalAlignment.Left, PdfVerticalAlignment.Middle);
                 point = new PdfScreenPoint(point.X, point.Y + 14);
 
                 int index = 0;
                 foreach (var message in AnalysisValidationCodeMessage.ToMessage(validationCodes))
                 {
                     index++;
-                    DrawText(new PdfScreenPoint(point.X, point.Y), $"{index}. {Translate(message)}", PdfColors.Gray, 10, PdfHorizontalAlignment.Left, PdfVerticalAlignment.Center);
+                    DrawText(new PdfScreenPoint(point.X, point.Y), $"{index}. {Translate(message)}", PdfColors.Gray, 10, PdfHorizontalAlignment.Left, PdfVerticalAlignment.Middle);
                     point = new PdfScreenPoint(point.X, point.Y + 10);
 
                     if (index >= 5)

@@ -4,11 +4,16 @@ using CYMENIA.Common.Analysis.Studies.Protocol;
 using CYMENIA.Common.Analysis.Studies.StepTest;
 using CYMENIA.Common.Data;
 using CYMENIA.Common.Data.TrainingZones;
+using TrainingZone = CYMENIA.Common.Data.TrainingZones.TrainingZone;
 using CYMENIA.Common.Data.Units;
 using CYMENIA.Common.Reporting.Model;
 using CYMENIA.Common.Reporting.Reports.PdfPages;
 using CYMENIA.Common.Translation;
 using CYMENIA.PDF;
+using PdfScale = CYMENIA.Common.Reporting.Reports.PdfPages.PdfScale;
+using PdfScaleSection = CYMENIA.Common.Reporting.Reports.PdfPages.PdfScaleSection;
+using PdfScaleStyles = CYMENIA.Common.Reporting.Reports.PdfPages.PdfScaleStyles;
+using PdfScaleIndicatorStyles = CYMENIA.Common.Reporting.Reports.PdfPages.PdfScaleIndicatorStyles;
 
 namespace CYMENIA.Common.Reporting.Reports.StepTestReport
 {

@@ -9,6 +9,7 @@ using CYMENIA.Common.Data;
 using CYMENIA.Common.Data.MaximalMetrics;
 using CYMENIA.Common.Data.Protocols;
 using CYMENIA.Common.Data.TrainingZones;
+using TrainingZone = CYMENIA.Common.Data.TrainingZones.TrainingZone;
 using CYMENIA.Common.Data.TypeExtensions;
 using CYMENIA.Common.Data.Units;
 using CYMENIA.Common.Tables;

@@ -45,7 +45,7 @@ namespace CYMENIA.Common.Reporting.Reports.StepTestReport
             var vtMetrics = package.FindByType<VentilatoryThresholdMetrics>();
             var acutalData = package.FindByType<ProtocolActualData>();
             // A session without a plan counts as Manual, so it fails the step-test check below.
-            var planType = (session.ProtocolPlan != null ? session.ProtocolPlan.Type : ProtocolPlanType.Manual);
+            var planType = (session.ProtocolPlan != null ? session.ProtocolPlan.Type : ProtocolPlanType.None);
 
             // A report needs step-test metrics, both data sets and the statistics. Sessions
             // without a step-test plan give no PDF, so the caller adds a null item.

@@ -45,7 +45,7 @@ namespace CYMENIA.Common.Reporting.Reports.Tables
                 {
                     // Generic and None measurements are collected but never get a table, so they
                     // are left out of the grouped output.
-                    if (deviceType != DeviceType.Generic && deviceType != DeviceType.None)
+                    if (deviceType != DeviceType.Generic && deviceType != DeviceType.Unknown)
                     {
                         var rawMeasurementsForDevice = dates[deviceType];
                         // Always true, because a list is only created when a row is added to it.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CYMENIA.Common.Analysis.Studies.RawData.Parsing;
 using CYMENIA.Common.Data;
 using CYMENIA.Common.Tables;
 using CYMENIA.Common.Translation;

@@ -9,6 +9,7 @@ using System.Text;
 using CYMENIA.Common.Reporting.Model;
 using CYMENIA.Common.Reporting.TableEncoding;
 using CYMENIA.Common.Tables;
+using Table = CYMENIA.Common.Tables.Table;
 
 namespace CYMENIA.Common.Reporting.ReportItems.Tables.Encoding
 {
