@@ -1,6 +1,5 @@
 using System;
 
-using CYMENIA.Common.Analysis.Observations;
 using CYMENIA.Common.Data;
 using CYMENIA.Common.Data.Units;
 namespace CYMENIA.Common.Analysis.Studies.Rmr
