@@ -5,7 +5,6 @@ using CYMENIA.Common.Util;
 using CYMENIA.Common;
 using CYMENIA.BaseTypes;
 using CYMENIA.IO.Devices.DeviceServices;
-using CYMENIA.Analysis.SportObjects;
 
 
 namespace CYMENIA {

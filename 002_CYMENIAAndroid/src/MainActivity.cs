@@ -55,7 +55,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using CYMENIA.UI;
 using CYMENIA.UI.Analytics;
-using CYMENIA.UI.Message;
 using CYMENIA.UI.Themes;
 using Platform = Xamarin.Forms.Platform.Android.FormsAppCompatActivity;
 using Thread = System.Threading.Thread;

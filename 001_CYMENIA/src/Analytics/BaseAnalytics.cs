@@ -50,7 +50,7 @@ namespace CYMENIA.Analytics {
                 });
         }
 
-        public void TrackSessionFinish(ActiveSession session) {
+        public void TrackSessionFinish(Session session) {
             if (session == null) {
                 return;
             }
@@ -72,7 +72,7 @@ namespace CYMENIA.Analytics {
                 });
         }
 
-        public void TrackSessionStart(ActiveSession session) {
+        public void TrackSessionStart(Session session) {
             if (session == null) {
                 return;
             }

@@ -20,12 +20,12 @@ namespace CYMENIA.Analytics {
         /// Track a training session start event
         /// </summary>
         /// <param name="session"></param>
-        void TrackSessionStart(ActiveSession session);
+        void TrackSessionStart(Session session);
         /// <summary>
         /// Track a training session finish event
         /// </summary>
         /// <param name="session"></param>
-        void TrackSessionFinish(ActiveSession session);
+        void TrackSessionFinish(Session session);
         /// <summary>
         /// Track a training session review (view tab click) event
         /// </summary>

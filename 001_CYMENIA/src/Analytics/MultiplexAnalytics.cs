@@ -55,7 +55,7 @@ namespace CYMENIA.Analytics {
             _providers.ForEach(x => x.TrackScreenView(viewName));
         }
 
-        public void TrackSessionFinish(ActiveSession session) {
+        public void TrackSessionFinish(Session session) {
             if (session == null) {
                 return;
             }
@@ -69,7 +69,7 @@ namespace CYMENIA.Analytics {
             _providers.ForEach(x => x.TrackSessionReview(session));
         }
 
-        public void TrackSessionStart(ActiveSession session) {
+        public void TrackSessionStart(Session session) {
             if (session == null) {
                 return;
             }

@@ -16,7 +16,7 @@ using CYMENIA.IO;
 using CYMENIA.IO.Devices;
 using CYMENIA.IO.Devices.DeviceServices.PeldeTix;
 using CYMENIA.PDF;
-using CYMENIA.UI.Message;
+using CYMENIA.Core.Message;
 
 using Xamarin.Forms;
 

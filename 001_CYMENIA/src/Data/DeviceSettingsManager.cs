@@ -6,7 +6,7 @@ using CYMENIA.Data.DataAccess;
 using CYMENIA.Data.DataAccess.Local.JSON;
 using CYMENIA.BaseTypes;
 using CYMENIA.Threading;
-using CYMENIA.UI.Message;
+using CYMENIA.Core.Message;
 
 namespace CYMENIA.Data
 {

@@ -8,8 +8,7 @@ using CYMENIA.Data.DataAccess;
 using CYMENIA.Data.DataAccess.Message;
 using CYMENIA.Data.DataAccess.Sync;
 using CYMENIA.Threading;
-using CYMENIA.UI;
-using CYMENIA.UI.Message;
+using CYMENIA.Core.Message;
 using CYMENIA.Util;
 
 namespace CYMENIA.Data

@@ -14,8 +14,7 @@ using CYMENIA.Common.Data.Protocols;
 using CYMENIA.Data.Protocols;
 using CYMENIA.IO;
 using CYMENIA.IO.Devices;
-using CYMENIA.UI;
-using CYMENIA.UI.Message;
+using CYMENIA.Core.Message;
 using CYMENIA.Data.DataAccess;
 using CYMENIA.Data.DataAccess.Message;
 using CYMENIA.Data.DataAccess.Sync;
@@ -599,12 +598,12 @@ namespace CYMENIA.Data
 
         DeviceCentral GetDeviceCentral()
         {
-            return VO2Application.Current.DeviceCentral;
+            return DefaultServiceLocator.Get<DeviceCentral>();
         }
 
         SessionManager GetSessionManager()
         {
-            return VO2Application.Current.SessionManager;
+            return DefaultServiceLocator.Get<SessionManager>();
         }
 
         void BindToDevices(IEnumerable<IDevice> devices)
@@ -871,7 +870,7 @@ namespace CYMENIA.Data
         {
             var now = DateTime.Now;
             var timeout = SessionConstants.InprogressSaveTimeout;
-            if (VO2Application.BackgroundMode) {
+            if (UIHelper.BackgroundMode) {
                 timeout = SessionConstants.InprogressBackgroundSaveTimeout;
             }
             if (force || now - _lastSaveTime >= timeout) {

@@ -41,5 +41,23 @@ namespace CYMENIA.Core.Message
         {
             _delegate.Unsubscribe<TMessage>(subscriber);
         }
+
+        /// <summary>
+        /// Shows the alert without waiting for it. Empty fields get placeholder texts.
+        /// </summary>
+        public static void DisplayAlert(DisplayAlertMessage message)
+        {
+            CYMENIA.Threading.ThreadHelper.Forget(DisplayAlertAsync(message));
+        }
+
+        private static async System.Threading.Tasks.Task DisplayAlertAsync(DisplayAlertMessage message)
+        {
+            string title = string.IsNullOrEmpty(message.Title) ? "Missing DisplayAlertMessage.Title" : message.Title;
+            string text = string.IsNullOrEmpty(message.Message) ? "Missing DisplayAlertMessage.Message." : message.Message;
+            string cancel = string.IsNullOrEmpty(message.Cancel) ? "Cancel" : message.Cancel;
+            string accept = string.IsNullOrEmpty(message.Accept) ? null : message.Accept;
+            string answer = await CYMENIA.Util.UIHelper.ShowAlertAsync(title, text, accept, null, cancel);
+            message.OnCompleted?.Invoke(accept == null || answer == accept);
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using CYMENIA.Util;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -7,7 +8,6 @@ using CYMENIA.Common.Data;
 using CYMENIA.Data;
 using CYMENIA.IO.Bluetooth;
 using CYMENIA.Threading;
-using CYMENIA.UI;
 
 namespace CYMENIA.IO.Devices
 {
@@ -685,16 +685,12 @@ namespace CYMENIA.IO.Devices
         /// </summary>
         protected SessionManager GetSessionManager()
         {
-            return VO2Application.Current.SessionManager;
+            return DefaultServiceLocator.Get<SessionManager>();
         }
 
         protected Session GetCurrentSession()
         {
-            if (VO2Application.Current == null)
-            {
-                return null;
-            }
-            return VO2Application.Current.SessionManager.CurrentSession;
+            return DefaultServiceLocator.Get<SessionManager>()?.CurrentSession;
         }
 
         protected void OnInterrogationStatedChanged(DeviceInterrogationState newState, DeviceInterrogationState oldState)

@@ -5,7 +5,6 @@ using CYMENIA.Common.Diagnostics;
 using CYMENIA.Data;
 using CYMENIA.IO.Bluetooth;
 using CYMENIA.Threading;
-using CYMENIA.UI;
 
 namespace CYMENIA.IO.Devices
 {

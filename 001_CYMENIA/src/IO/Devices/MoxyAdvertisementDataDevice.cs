@@ -1,4 +1,5 @@
 using System;
+using CYMENIA.Util;
 using System.Threading.Tasks;
 using CYMENIA.BaseTypes;
 using CYMENIA.Common.Data;
@@ -7,7 +8,6 @@ using CYMENIA.Data;
 using CYMENIA.IO.Bluetooth;
 using CYMENIA.IO.Devices.DeviceServices.Moxy;
 using CYMENIA.Threading;
-using CYMENIA.UI;
 
 namespace CYMENIA.IO.Devices
 {
@@ -33,7 +33,7 @@ namespace CYMENIA.IO.Devices
             // Waiting until Interrogate runs, so handlers do not raise measurements before then.
             InterrogationState = DeviceInterrogationState.Waiting;
 
-            DeviceCentral deviceCentral = VO2Application.Current.DeviceCentral;
+            DeviceCentral deviceCentral = DefaultServiceLocator.Get<DeviceCentral>();
             DeviceScanner = deviceCentral.CreateScanner("Moxy Data Scanner " + Guid.NewGuid().ToString("n"));
         }
 

@@ -4,7 +4,6 @@ using CYMENIA.Data;
 using CYMENIA.IO.Bluetooth;
 using CYMENIA.IO.Devices.DeviceServices.Geo;
 using CYMENIA.Threading;
-using CYMENIA.UI;
 
 namespace CYMENIA.IO.Devices
 {

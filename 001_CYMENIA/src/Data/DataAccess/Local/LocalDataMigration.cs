@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using CYMENIA.Accounts;
 using CYMENIA.Cloud;
 using CYMENIA.Cloud.Internal;
 using CYMENIA.Data.DataAccess;
@@ -10,8 +9,6 @@ using CYMENIA.Data.DataAccess.Local;
 using CYMENIA.Data.DataAccess.Local.SQLite;
 using CYMENIA.Data.DataAccess.Sync;
 using CYMENIA.Data.Model;
-using CYMENIA.Organizations;
-using CYMENIA.Profiles;
 using CYMENIA.Threading;
 using CYMENIA.Util;
 

@@ -2,7 +2,7 @@ using CYMENIA.BaseTypes;
 using CYMENIA.Common.Diagnostics;
 using CYMENIA.Common.Util;
 using CYMENIA.Common.Util.Collection;
-using CYMENIA.UI.Message;
+using CYMENIA.Core.Message;
 using System;
 using CYMENIA.Data.DataAccess.Repository;
 using CYMENIA.Data.DataAccess.Message;

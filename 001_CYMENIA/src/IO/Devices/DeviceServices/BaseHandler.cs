@@ -1,4 +1,5 @@
 using System;
+using CYMENIA.Util;
 using System.Threading.Tasks;
 using CYMENIA.BaseTypes;
 using CYMENIA.Common.Data;
@@ -41,7 +42,7 @@ namespace CYMENIA.IO.Devices.DeviceServices
 
         public Session CurrentSession
         {
-            get { return VO2Application.Current?.SessionManager?.CurrentSession; }
+            get { return DefaultServiceLocator.Get<SessionManager>()?.CurrentSession; }
         }
 
 

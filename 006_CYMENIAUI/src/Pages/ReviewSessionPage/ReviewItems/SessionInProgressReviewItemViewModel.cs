@@ -18,7 +18,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
             {
                 // The session counts as active only when it matches the session manager's current
                 // session; with no current session it is always false.
-                ActiveSession curSession = DefaultServiceLocator.Get<SessionManager>().CurrentSession;
+                Session curSession = DefaultServiceLocator.Get<SessionManager>().CurrentSession;
                 return curSession != null && curSession.IdentificationEquals( Model );
             }
         }

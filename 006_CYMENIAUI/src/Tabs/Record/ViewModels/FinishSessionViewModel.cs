@@ -20,7 +20,7 @@ namespace CYMENIA.UI.Tabs.Record.ViewModels
 	/// Lets the user name a finished recording and then save or delete it, after syncing the
 	/// current session with the cloud.
 	/// </summary>
-	public class FinishSessionViewModel : PageViewModel<ActiveSession>
+	public class FinishSessionViewModel : PageViewModel<Session>
 	{
 		private readonly string _sessionIdentifier;
 		private string _sessionName;
@@ -74,7 +74,7 @@ namespace CYMENIA.UI.Tabs.Record.ViewModels
 		/// </summary>
 		public bool IsDefaultSessionName => (Model?.Name ?? "").StartsWith("Recording #");
 
-		protected override void OnModelChanged(ActiveSession newModel, ActiveSession oldModel)
+		protected override void OnModelChanged(Session newModel, Session oldModel)
 		{
 			base.OnModelChanged(newModel, oldModel);
 

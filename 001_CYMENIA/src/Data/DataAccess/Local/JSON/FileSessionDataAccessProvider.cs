@@ -5,7 +5,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using CYMENIA.Common.Compression;
 using CYMENIA.Common.Data.Protocols;
 using CYMENIA.Common.Diagnostics;
 using CYMENIA.Data.DataAccess.Local.JSON.DTO;

@@ -6,14 +6,12 @@ using System.Threading.Tasks;
 using CYMENIA.BaseTypes;
 using CYMENIA.Cloud;
 using CYMENIA.Common.Diagnostics;
-using CYMENIA.Data.Security;
 using CYMENIA.Util;
 using Xamarin.Forms;
 
 using global::SQLite;
 using SQLiteConnection = global::SQLite.SQLiteAsyncConnection;
 using CYMENIA.Data.DataAccess.Local.SQLite.DTO;
-using CYMENIA.Util.Reflection;
 
 namespace CYMENIA.Data.DataAccess.Local.SQLite
 {

@@ -9,7 +9,6 @@ using CYMENIA.Data.DataAccess.Sync;
 using CYMENIA.Data.Model;
 using CYMENIA.Data.Protocols;
 using CYMENIA.Util;
-using CYMENIA.Util.Reflection;
 
 namespace CYMENIA.Data.DataAccess.Local.SQLite
 {

@@ -10,7 +10,7 @@ using Xamarin.Essentials;
 using CYMENIA.BaseTypes;
 using CYMENIA.Common.Diagnostics;
 using CYMENIA.Cloud;
-using CYMENIA.UI.Message;
+using CYMENIA.Core.Message;
 using CYMENIA.Threading;
 using CYMENIA.Data.DataAccess.Message;
 

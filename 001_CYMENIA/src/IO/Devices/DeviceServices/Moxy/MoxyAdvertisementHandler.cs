@@ -1,4 +1,5 @@
 using System;
+using CYMENIA.Util;
 using System.Threading.Tasks;
 using CYMENIA.Common.Data;
 using CYMENIA.Data;
@@ -110,7 +111,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.Moxy
         {
             if(elapsedTime == default)
             {
-                Session session = VO2Application.Current?.SessionManager?.CurrentSession;
+                Session session = DefaultServiceLocator.Get<SessionManager>()?.CurrentSession;
                 if (session != null)
                 {
                     elapsedTime = session.ElapsedTime;

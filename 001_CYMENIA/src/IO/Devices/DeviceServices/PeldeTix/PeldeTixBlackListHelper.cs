@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using CYMENIA.UI.Message;
+using CYMENIA.Core.Message;
 
 namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
 {
@@ -51,7 +51,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
             if (lastRetVal && DateTime.Now - lastBlackListNotification > updateBlackListUiNotification)
             {
                 lastBlackListNotification = DateTime.Now;
-                UI.Message.MessageHelper.DisplayAlert(AlertMessage);
+                MessageHelper.DisplayAlert(AlertMessage);
             }
 
             return lastRetVal;

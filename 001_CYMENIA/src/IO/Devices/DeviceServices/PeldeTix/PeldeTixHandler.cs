@@ -8,7 +8,7 @@ using CYMENIA.Common.Diagnostics;
 using CYMENIA.Data;
 using CYMENIA.IO.Bluetooth;
 using CYMENIA.Threading;
-using CYMENIA.UI.Message;
+using CYMENIA.Core.Message;
 using CYMENIA.Util;
 
 namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using CYMENIA.Common.Data;
 using CYMENIA.Data;
 using CYMENIA.Threading;
-using CYMENIA.UI;
 using CYMENIA.Util;
 
 namespace CYMENIA.IO.Devices.Devices.Simulated

@@ -4,7 +4,6 @@ using CYMENIA.Common.Data;
 using CYMENIA.Data;
 using CYMENIA.IO.Devices.DeviceServices;
 using CYMENIA.Threading;
-using CYMENIA.UI;
 using CYMENIA.Util;
 
 namespace CYMENIA.IO.Devices.Devices.Simulated
