@@ -8,6 +8,7 @@ namespace CYMENIA.OxyPlot
   using CYMENIA.PDF;
 
   using global::OxyPlot;
+  using PdfRenderContext = CYMENIA.PDF.PdfRenderContext;
   using global::OxyPlot.Axes;
   using global::OxyPlot.Series;
 

@@ -22,10 +22,10 @@ namespace CYMENIA.OxyPlot
     }
 
     /// <summary>
-    /// Keys have the form "Value+{type}+{channel}", e.g. "Value+Tv+Current", and are parsed back by
+    /// Keys have the form "Value+{type}+{channel}", e.g. "Value+TidalVolume+Default", and are parsed back by
     /// GetMeasurementIdentifierFromSeriesKey.
     /// </summary>
-    public static string GetSeriesKey(MeasurementType type, MeasurementChannel channel = MeasurementChannel.Current)
+    public static string GetSeriesKey(MeasurementType type, MeasurementChannel channel = MeasurementChannel.Default)
     {
       return $"Value+{type}+{channel}";
     }
@@ -37,13 +37,13 @@ namespace CYMENIA.OxyPlot
     public static MeasurementIdentifier GetMeasurementIdentifierFromSeriesKey(string key)
     {
       var type = MeasurementType.None;
-      var channel = MeasurementChannel.Current;
+      var channel = MeasurementChannel.Default;
       // A null key throws here.
       var parts = key.Split('+');
       if (parts.Length == 3)
       {
         type = EnumUtil.Parse<MeasurementType>(parts[1], MeasurementType.None);
-        channel = EnumUtil.Parse<MeasurementChannel>(parts[2], MeasurementChannel.Current);
+        channel = EnumUtil.Parse<MeasurementChannel>(parts[2], MeasurementChannel.Default);
       }
 
       return MeasurementIdentifier.Create(channel, type);
@@ -90,10 +90,10 @@ namespace CYMENIA.OxyPlot
     {
       switch (type)
       {
-        case MeasurementType.Tv:
+        case MeasurementType.TidalVolume:
           return labelFormatterTv;
-        case MeasurementType.InspExpPhaseTime:
-        case MeasurementType.InspTime:
+        case MeasurementType.Elapsed:
+        case MeasurementType.RemainingStepTime:
           return labelFormatterTime;
         default:
           return labelFormatterDefault;

@@ -258,28 +258,6 @@ namespace CloudServer
             }
         }
 
-        /// <summary>Lets the owner (or anyone with write rights on the organization) grant another user rights; read and write both false removes the entry.</summary>
-        public Reply GrantAccess(string user, JObject body)
-        {
-            lock (_gate)
-            {
-                var org = (long?)Field(body, "OrganizationId") ?? 0;
-                var athleteId = (string)Field(body, "AthleteId") ?? "*";
-                var email = (string)Field(body, "Email");
-                if (LiveOrg(org) == null) return Reply.Fail(404, "unknown organization " + org);
-                if (!Entries(user, org).Any(e => e.AthleteId == "-" && e.Write)) return Reply.Fail(403, "no write access to organization " + org);
-                if (string.IsNullOrEmpty(email)) return Reply.Fail(400, "Email missing");
-                _db.Access.RemoveAll(e => e.User == email && e.OrganizationId == org && e.AthleteId == athleteId);
-                bool read = (bool?)Field(body, "Read") ?? false, write = (bool?)Field(body, "Write") ?? false;
-                if (read || write)
-                {
-                    _db.Access.Add(new AccessEntry { OrganizationId = org, AthleteId = athleteId, User = email, Read = read, Write = write });
-                }
-                Save();
-                return Reply.Ok(new JArray(_db.Access.Where(e => e.OrganizationId == org).Select(e => JObject.FromObject(e))));
-            }
-        }
-
         // ---- sync
 
         static JToken Field(JObject o, string name) => o?.GetValue(name, StringComparison.OrdinalIgnoreCase);

@@ -109,7 +109,6 @@ app.MapPost("/agreements/accept", H(c => Authed(c, (u, b) => store.AcceptAgreeme
 
 // Sync state and access rights (RemoteEntityAccessProvider); "0" means no organization / athlete.
 app.MapGet("/access/syncstate/{org:long}/{athlete:long}", (HttpContext c, long org, long athlete) => Authed(c, (u, _) => store.SyncState(u, org, athlete)));
-app.MapPost("/access", H(c => Authed(c, (u, b) => store.GrantAccess(u, b), true)));
 
 // Entity sync (Remote*EntityProvider): GET .../sync/{since} returns what changed after that version; POST .../sync applies a batch.
 app.MapGet("/organizations/sync/{since:long}", (HttpContext c, long since) => Authed(c, (u, _) => store.Changed(u, Kind.Organization, 0, null, since)));

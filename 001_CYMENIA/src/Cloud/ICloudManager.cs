@@ -17,8 +17,14 @@ namespace CYMENIA.Cloud
         bool HasCurrentUser { get; }
 
         Task LoginAsync(bool silent = false);
+        /// <summary>
+        /// Interactive sign-in, or sign-up when createNewAccount is set. showPrompt asks the user
+        /// first. The token (and CancelLogin) stops a sign-in that is still running.
+        /// </summary>
+        Task LoginAsync(CancellationToken? cancellationToken, bool showPrompt, bool createNewAccount);
+        void CancelLogin();
         Task LogoutAsync();
-        Task<bool> VerifyCurrentUserAsync(bool silent);
+        Task<bool> VerifyCurrentUserAsync(bool silent = true);
 
         Task<AgreementModel> GetAgreementAsync(AgreementType type);
         Task<bool> AcceptAgreementAsync(AgreementModel agreement);

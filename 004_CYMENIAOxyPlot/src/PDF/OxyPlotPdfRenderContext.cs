@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CYMENIA.OxyPlot;
 using CYMENIA.PDF;
+using PdfRenderContext = CYMENIA.PDF.PdfRenderContext;
 
 namespace CYMENIA.OxyPlot.PDF
 {
@@ -147,9 +148,9 @@ namespace CYMENIA.OxyPlot.PDF
             {
                 case VerticalAlignment.Top: return PdfVerticalAlignment.Top;
                 case VerticalAlignment.Bottom: return PdfVerticalAlignment.Bottom;
-                // OxyPlot's Middle maps to the PDF layer's Center; unknown values also centre.
+                // OxyPlot's Middle maps to the PDF layer's Middle; unknown values also centre.
                 case VerticalAlignment.Middle:
-                default: return PdfVerticalAlignment.Center;
+                default: return PdfVerticalAlignment.Middle;
             }
         }
         protected override void SetClip(OxyRect rect)

@@ -11,14 +11,16 @@ namespace CYMENIA.Cloud.Internal
     public class DefaultVO2CloudConfiguration : ICloudManagerConfiguration
     {
         /// <summary>
-        /// Always returns the same fixed address, whatever the deployment environment.
+        /// The same fixed address whatever the deployment environment, unless CYMENIA_CLOUD_URL
+        /// names another.
         /// </summary>
         public string BaseUrl
         {
             get
             {
                 var env = DeploymentEnvironmentProvider.Current;
-                return "https://cloud-service.example/api/";
+                var url = Environment.GetEnvironmentVariable("CYMENIA_CLOUD_URL");
+                return string.IsNullOrEmpty(url) ? "https://cloud-service.example/api/" : url;
             }
         }
 

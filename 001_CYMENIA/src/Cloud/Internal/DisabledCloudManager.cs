@@ -50,6 +50,15 @@ namespace CYMENIA.Cloud.Internal
             await Task.FromResult(true);
         }
 
+        public async Task LoginAsync(CancellationToken? cancellationToken, bool showPrompt, bool createNewAccount)
+        {
+            await Task.FromResult(true);
+        }
+
+        public void CancelLogin()
+        {
+        }
+
         public async Task LogoutAsync()
         {
             await Task.FromResult(true);
@@ -64,7 +73,7 @@ namespace CYMENIA.Cloud.Internal
         /// <summary>
         /// Always false, since there is no account to verify.
         /// </summary>
-        public async Task<bool> VerifyCurrentUserAsync(bool silent)
+        public async Task<bool> VerifyCurrentUserAsync(bool silent = true)
         {
             await Task.FromResult(true);
             return false;
