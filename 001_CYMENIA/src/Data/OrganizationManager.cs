@@ -19,7 +19,7 @@ namespace CYMENIA.Data
     /// </summary>
     public sealed class OrganizationManager : BaseInitializable
     {
-        public OrganizationManager(IOrganizationDataAccessProvider dataProvider, IDataSyncManager syncManager)
+        public OrganizationManager(IOrganizationDataAccessProvider dataProvider, IEntityAccessProvider entityAccess, IDataSyncManager syncManager)
         {
             _syncManager = syncManager;
             _dataAccess = dataProvider;
@@ -32,6 +32,8 @@ namespace CYMENIA.Data
             await _dataAccess.InitializeAsync();
             await _syncManager.InitializeAsync();
         }
+
+        public bool HasCurrent => Current != null;
 
         public Organization Current
         {
@@ -68,10 +70,11 @@ namespace CYMENIA.Data
             return org;
         }
 
-        public void UpdateCurrent(Organization entity)
+        public Task UpdateCurrent(Organization entity)
         {
             Current = entity;
             CurrentChanged?.Invoke(this, EventArgs.Empty);
+            return Task.CompletedTask;
         }
 
         public async Task<List<Organization>> GetAllAsync()
@@ -143,7 +146,7 @@ namespace CYMENIA.Data
             await PerformSyncAsync(force: false, silent: true);
         }
 
-        public async Task PerformSyncAsync(bool force = false, bool silent = true)
+        public async Task PerformSyncAsync(CancellationToken? cancelToken = null, bool force = false, bool silent = true)
         {
             await _syncManager.PerformAsync(force: force, silent: silent);
         }

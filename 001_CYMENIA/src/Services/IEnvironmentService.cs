@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using CYMENIA.Data.Model;
 
 namespace CYMENIA.Services
 {
@@ -14,5 +15,10 @@ namespace CYMENIA.Services
     public interface IEnvironmentService
     {
         Task<ThemeType> GetOperatingSystemThemeAsync();
+        NetworkStatus GetNetworkStatus();
+        /// <summary>
+        /// App version, platform and device of this installation.
+        /// </summary>
+        SystemMeta GetSystemMeta();
     }
 }

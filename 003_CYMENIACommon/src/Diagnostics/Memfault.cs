@@ -18,7 +18,10 @@ namespace CYMENIA.Common.Diagnostics
     private readonly String _memfaultProjectKey;
 
     private readonly HttpClient _client = new HttpClient();
-    private readonly String _URL = "https://chunks.memfault.com/api/v0/chunks/{0}";
+    // CYMENIA_MEMFAULT_URL, when set, is the chunks server in place of Memfault's (its root, or its root with "/api").
+    private readonly String _URL = (String.IsNullOrEmpty(Environment.GetEnvironmentVariable("CYMENIA_MEMFAULT_URL"))
+        ? "https://chunks.memfault.com/api"
+        : Environment.GetEnvironmentVariable("CYMENIA_MEMFAULT_URL").TrimEnd('/')) + "/v0/chunks/{0}";
     private int _retries = 0;
     private BlockingCollection<MemfaultPacket> _queue = new BlockingCollection<MemfaultPacket>();
     private bool _chunkAccepted = true;

@@ -1,10 +1,8 @@
 using CYMENIA.BaseTypes;
 using CYMENIA.Common.Diagnostics;
 using CYMENIA.Common.Util;
-using CYMENIA.Common.Util.Collection;
 using CYMENIA.Core.Message;
 using System;
-using CYMENIA.Data.DataAccess.Repository;
 using CYMENIA.Data.DataAccess.Message;
 
 namespace CYMENIA.Data.DataAccess.Sync

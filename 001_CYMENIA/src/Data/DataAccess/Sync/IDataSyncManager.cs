@@ -11,6 +11,14 @@ namespace CYMENIA.Data.DataAccess.Sync
 
         DataSyncMode Mode { get; set; }
 
+        event EventHandler ModeChanged;
+
+        bool IsBusy { get; }
+
+        event EventHandler IsBusyChanged;
+
+        bool IsSyncUnavailable { get; }
+
         void ResetLastSyncTime();
 
         /// <summary>
@@ -27,5 +35,10 @@ namespace CYMENIA.Data.DataAccess.Sync
         /// Both providers must serve the same entity type T.
         /// </summary>
         ISyncWorker<ISyncEntity> Register<T>(ISyncEntityProvider<T> first, ISyncEntityProvider<T> second) where T : ISyncEntity;
+
+        /// <summary>
+        /// The access rights of the second provider are copied into the first on each sync.
+        /// </summary>
+        void Register(IEntityAccessProvider first, IEntityAccessProvider second);
     }
 }

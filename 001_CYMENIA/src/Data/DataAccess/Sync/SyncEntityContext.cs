@@ -14,10 +14,20 @@ namespace CYMENIA.Data.DataAccess.Sync
         {
             OrganizationIdentifier = organizationIdentifier;
             AthleteIdentifier = athleteIdentifier;
+            SyncState = new SyncState();
         }
 
         public string OrganizationIdentifier { get; }
 
         public string AthleteIdentifier { get; }
+
+        public bool HasOrganizationIdentifier => !string.IsNullOrEmpty(OrganizationIdentifier);
+
+        public bool HasAthleteIdentifier => !string.IsNullOrEmpty(AthleteIdentifier);
+
+        /// <summary>
+        /// The server versions the access call found for this sync run; null on Empty.
+        /// </summary>
+        public SyncState SyncState { get; }
     }
 }

@@ -8,6 +8,15 @@ namespace CYMENIA.Data.DataAccess.Sync
     public struct SyncEntityVersion : IComparable<SyncEntityVersion>, IEquatable<SyncEntityVersion>
     {
         public static readonly SyncEntityVersion ZERO = new SyncEntityVersion(0);
+        /// <summary>
+        /// No version known; below every real version.
+        /// </summary>
+        public static readonly SyncEntityVersion INVALID = new SyncEntityVersion(-1);
+
+        public static SyncEntityVersion From(long value)
+        {
+            return new SyncEntityVersion(value);
+        }
 
         public SyncEntityVersion(long value)
         {
@@ -15,6 +24,8 @@ namespace CYMENIA.Data.DataAccess.Sync
         }
 
         public long vts { get; }
+
+        public bool IsZeroOrInvalid => vts <= 0;
 
         public SyncEntityVersion Next()
         {

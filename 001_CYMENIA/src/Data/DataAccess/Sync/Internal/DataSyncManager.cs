@@ -25,6 +25,12 @@ namespace CYMENIA.Data.DataAccess.Sync.Internal
         private readonly ICloudManager _cloudManager;
         private readonly ISyncManagerConfiguration _configuration;
         private List<ISyncWorker<ISyncEntity>> _workers = new List<ISyncWorker<ISyncEntity>>();
+        private List<EntityAccessWorker> _accessWorkers = new List<EntityAccessWorker>();
+        private bool _isBusy = false;
+        /// <summary>
+        /// Set when a sync got past the skip checks and did not succeed.
+        /// </summary>
+        private bool _lastAttemptFailed = false;
         private bool _lastSyncSuccess = false;
         private Subject<bool> _syncRequested;
         private IDisposable _syncRequestBuffer;
@@ -86,14 +92,51 @@ namespace CYMENIA.Data.DataAccess.Sync.Internal
         public DataSyncMode Mode
         {
             get => _configuration.DataSyncMode;
-            set => _configuration.DataSyncMode = value;
+            set
+            {
+                if (_configuration.DataSyncMode != value)
+                {
+                    _configuration.DataSyncMode = value;
+                    ModeChanged?.Invoke(this, EventArgs.Empty);
+                }
+            }
         }
+
+        public event EventHandler ModeChanged;
+
+        /// <summary>
+        /// True while the workers run.
+        /// </summary>
+        public bool IsBusy
+        {
+            get => _isBusy;
+            private set
+            {
+                if (_isBusy != value)
+                {
+                    _isBusy = value;
+                    IsBusyChanged?.Invoke(this, EventArgs.Empty);
+                }
+            }
+        }
+
+        public event EventHandler IsBusyChanged;
+
+        /// <summary>
+        /// A signed-in user whose last sync failed or whose sign-in has expired.
+        /// </summary>
+        public bool IsSyncUnavailable => _cloudManager.IsLoggedIn && (_cloudManager.RequiresReAuthentication || _lastAttemptFailed);
 
         /// <summary>
         /// Workers are initialized in the order they were registered.
         /// </summary>
         protected override async Task OnInitializeAsync()
         {
+            foreach (var worker in _accessWorkers)
+            {
+                await worker.InitializeAsync();
+            }
+
             foreach (ISyncWorker<ISyncEntity> worker in _workers)
             {
                 await worker.InitializeAsync();
@@ -161,7 +204,7 @@ namespace CYMENIA.Data.DataAccess.Sync.Internal
                     return;
                 }
 
-                if (Mode != DataSyncMode.Automatic)
+                if (Mode != DataSyncMode.Enabled)
                 {
                     return;
                 }
@@ -170,6 +213,16 @@ namespace CYMENIA.Data.DataAccess.Sync.Internal
                 _lastSyncAttempt = DateTime.Now;
 
                 var context = new SyncEntityContext(_configuration.CurrentOrganizationIdentifier, _configuration.CurrentAthleteIdentifier);
+
+                _lastAttemptFailed = true;
+                IsBusy = true;
+
+                // Access rights and server versions come first, so the entity workers find them in
+                // the context.
+                foreach (var accessWorker in _accessWorkers)
+                {
+                    await accessWorker.PerformAsync(context);
+                }
 
                 bool success = true;
 
@@ -186,6 +239,7 @@ namespace CYMENIA.Data.DataAccess.Sync.Internal
                 }
 
                 _lastSyncSuccess = success;
+                _lastAttemptFailed = !success;
             }
             catch (CloudLoginRequiredException e)
             {
@@ -218,6 +272,7 @@ namespace CYMENIA.Data.DataAccess.Sync.Internal
                 // added later wait for the next run.
                 notifications = new List<SyncEntityUpdateEvent>(_notifyQueue);
                 _notifyQueue.Clear();
+                IsBusy = false;
                 _sync.Release();
             }
 
@@ -252,6 +307,15 @@ namespace CYMENIA.Data.DataAccess.Sync.Internal
             Initialized = false;
 
             return worker;
+        }
+
+        /// <summary>
+        /// Each sync first copies the access rights from the second provider into the first.
+        /// </summary>
+        public void Register(IEntityAccessProvider first, IEntityAccessProvider second)
+        {
+            _accessWorkers.Add(new EntityAccessWorker(first, second));
+            Initialized = false;
         }
 
         /// <summary>

@@ -1,17 +1,21 @@
 using CYMENIA.BaseTypes;
 using CYMENIA.Cloud;
+using CYMENIA.Common.Diagnostics;
 using CYMENIA.Data.DataAccess.Sync;
+using CYMENIA.Data.DataAccess.Sync.Providers.Remote.API.DTO;
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
 namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote
 {
     /// <summary>
-    /// Shared base for the cloud providers: it resolves sync handles, builds request URLs and sends
-    /// requests with the sync timeout.
+    /// Shared base for the cloud providers: it resolves sync handles, builds request URLs, sends
+    /// requests with the sync timeout and matches per-item server results back to sent entities.
     /// </summary>
-    internal abstract class BaseRemoteEntityProvider  : BaseInitializable
+    internal abstract partial class BaseRemoteEntityProvider  : BaseInitializable
     {
         protected readonly ICloudManager _cloudManager;
         protected readonly ISyncEntityRepository<Organization> _organizationRepository;
@@ -19,6 +23,11 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote
         protected readonly ISyncEntityRepository<Model.SessionData> _sessionDataRepository;
         protected readonly ISyncEntityRepository<Model.SessionMeta> _sessionRepository;
         protected readonly ISyncEntityNotifier _notifier;
+
+        /// <summary>
+        /// The handle (remote id and version) that a server result names.
+        /// </summary>
+        protected abstract SyncEntityHandle CreateSyncEntityHandleForDTO(EntityDTO dto);
 
         /// <summary>
         /// Always Primary, so GetHandleAsync never takes its Secondary branch.
@@ -46,11 +55,12 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote
         /// </summary>
         protected bool RequiresSyncReset { get; set; }
 
-        /// <summary>
-        /// The organization repository is not initialised here.
-        /// </summary>
         protected override async Task OnInitializeAsync()
         {
+            if (_organizationRepository is IInitializable)
+            {
+                await ((IInitializable)_organizationRepository).InitializeAsync();
+            }
             if (_athleteRepository is IInitializable)
             {
                 await ((IInitializable)_athleteRepository).InitializeAsync();
@@ -109,6 +119,11 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote
             entity.SyncHandlePrimary = new SyncEntityHandle(remoteId, version);
         }
 
+        protected void AssignEntityHandle(ISyncEntity entity, SyncEntityHandle handle)
+        {
+            entity.SyncHandlePrimary = handle;
+        }
+
         protected void ClearEntityHandle(ISyncEntity entity)
         {
             entity.SyncHandlePrimary = null;
@@ -116,10 +131,10 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote
 
         /// <summary>
         /// Example: organization handle "5", path "/athletes/sync/0" and athlete handle "9" give
-        /// "organizations/5/athletes/sync/0?athleteId=9". A null or unresolved handle just leaves
-        /// out its segment.
+        /// "organizations/5/athletes/sync/0?athleteId=9"; a query parameter ("since", 5) adds
+        /// "&amp;since=5". A null or unresolved handle just leaves out its segment.
         /// </summary>
-        protected async Task<String> BuildUrl(Organization organization, Athlete athlete, string path)
+        protected async Task<String> BuildUrl(Organization organization, Athlete athlete, string path, params KeyValuePair<string, object>[] queryParams)
         {
             String url = "organizations";
             if (organization != null)
@@ -137,6 +152,16 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote
                 if (athleteHandle != null)
                 {
                     url += "?athleteId=" + athleteHandle.Value.Id;
+                }
+            }
+            if (queryParams != null && queryParams.Any())
+            {
+                foreach (var kvp in queryParams)
+                {
+                    // The first parameter opens the query string unless athleteId or the path
+                    // already did.
+                    url += url.Contains("?") ? "&" : "?";
+                    url += String.Format("{0}={1}", kvp.Key, kvp.Value);
                 }
             }
             return url;
@@ -167,7 +192,7 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote
             var organization = await _organizationRepository.GetEntityAsync(context, context.OrganizationIdentifier);
             if (organization == null)
             {
-                throw new InvalidOperationException();
+                throw new InvalidOperationException("organization null in context id:" + context.OrganizationIdentifier);
             }
             return organization;
         }
@@ -177,9 +202,159 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote
             var athlete = await _athleteRepository.GetEntityAsync(context, context.AthleteIdentifier);
             if (athlete == null)
             {
-                throw new InvalidOperationException();
+                throw new InvalidOperationException("athlete null in context id:" + context.AthleteIdentifier);
             }
             return athlete;
+        }
+
+        protected SyncEntityVersion GetCachedLatestVersion<T>(SyncEntityContext context) where T : ISyncEntity
+        {
+            return context.SyncState.GetCachedVersion<T>();
+        }
+
+        protected async Task<SyncEntityVersion> GetLatestVersionAsync<T>(SyncEntityContext context, ISyncEntityRepository<T> entityRepository) where T : ISyncEntity
+        {
+            SyncEntityVersion latestVersion;
+            if (RequiresSyncReset)
+            {
+                latestVersion = SyncEntityVersion.ZERO;
+            }
+            else
+            {
+                latestVersion = await entityRepository.GetLatestVersionAsync(context, _mode);
+            }
+
+            return latestVersion;
+        }
+
+        /// <summary>
+        /// True when there is no usable local version, or it differs from the server version cached
+        /// by the access call.
+        /// </summary>
+        protected bool RequestModifiedEntitiesRequired(SyncEntityVersion latestVersion, SyncEntityVersion cachedVersion)
+        {
+            return latestVersion.IsZeroOrInvalid || latestVersion != cachedVersion;
+        }
+
+        /// <summary>
+        /// The response item's Index points into entityList, the list sent in the request. Bad
+        /// indices are logged and skipped.
+        /// </summary>
+        protected async Task ProcessUpdateResponse<T>(EntityDTO item, IList<T> entityList, SyncEntityDelta<T> delta) where T : ISyncEntity
+        {
+            try
+            {
+                if(item == null || item.Index < 0 || item.Index >= entityList.Count)
+                {
+                    Log.Error("failed to find matching entity by response index");
+                    return;
+                }
+
+                if(entityList[item.Index] == null)
+                {
+                    Log.Error("matching entity by response index is null");
+                    return;
+                }
+
+                var entity = entityList[item.Index];
+                // The handle is stored before notifying, so listeners see the server id and
+                // version.
+                var handle = this.CreateSyncEntityHandleForDTO(item);
+                this.AssignEntityHandle(entity, handle);
+
+                // Merge, Accept, Create and Delete are all reported as accepted. Any other code is
+                // rejected.
+                if(item.ResultCode == EntityResultCode.Merge)
+                {
+                    await delta.OnCompleteItem(entity, SyncResult.ACCEPTED);
+                }
+                else if(item.ResultCode == EntityResultCode.Accept || item.ResultCode == EntityResultCode.Create)
+                {
+                    await delta.OnCompleteItem(entity, SyncResult.ACCEPTED);
+                }
+                else if(item.ResultCode == EntityResultCode.Delete)
+                {
+                    if(entity.Deleted)
+                    {
+                        await delta.OnCompleteItem(entity, SyncResult.ACCEPTED);
+                    }
+                    else
+                    {
+                        await delta.OnCompleteItem(entity, SyncResult.ACCEPTED);
+                    }
+                }
+                else
+                {
+                    //unexpected
+                    await delta.OnCompleteItem(entity, SyncResult.REJECTED);
+                }
+
+            }
+            catch(Exception exc)
+            {
+                // Swallowed so one bad item does not stop processing of the remaining responses.
+                Log.Error("failed to process update response. " + exc.Message, exc);
+            }
+        }
+
+        protected async Task ProcessUpdateResponseError<T>(EntityErrorDTO error, IList<T> entityList, SyncEntityDelta<T> delta) where T : ISyncEntity
+        {
+            try
+            {
+                if (error == null || error.Index < 0 || error.Index >= entityList.Count)
+                {
+                    Log.Error("failed to find matching entity by response error index");
+                    return;
+                }
+
+                if (entityList[error.Index] == null)
+                {
+                    Log.Error("matching entity by response error index is null");
+                    return;
+                }
+
+                var entity = entityList[error.Index];
+                // NotFound drops the stored handle, so the entity no longer refers to a remote
+                // record. Conflict flags a sync reset. Every error is reported as rejected.
+                if (error.Code == EntityErrorCode.NotFound)
+                {
+                    this.ClearEntityHandle(entity);                    
+                }
+                else if (error.Code == EntityErrorCode.Conflict)
+                {
+                    RequiresSyncReset = true;
+                }
+
+                await delta.OnCompleteItem(entity, SyncResult.REJECTED);
+            }
+            catch (Exception exc)
+            {
+                Log.Error("failed to process update response error. " + exc.Message, exc);
+            }
+        }
+
+        protected SyncEntityDelta<T> CreateSyncEntityDelta<T>(IEnumerable<T> items) where T : ISyncEntity
+        {
+            return new SyncEntityDelta<T>
+            {
+                Items = items,
+                OnCompleteItem = OnSyncCompleteItemAsync<T>
+            };
+        }
+
+        /// <summary>
+        /// Notifier failures are logged only, so they cannot abort response processing.
+        /// </summary>
+        private async Task OnSyncCompleteItemAsync<T>(T entity, SyncResult result) where T : ISyncEntity
+        {
+            try
+            {
+                await _notifier.NotifyEntityUpdateAsync(entity, result);
+            }
+            catch(Exception exc)
+            {
+                Log.Error("error during NotifyEntityUpdateAsync. " + exc.Message, exc);
+            }
         }
     }
 }

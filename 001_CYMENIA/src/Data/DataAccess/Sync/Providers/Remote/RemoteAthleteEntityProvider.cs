@@ -168,6 +168,11 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote
             }
         }
 
+        protected override SyncEntityHandle CreateSyncEntityHandleForDTO(EntityDTO dto)
+        {
+            return SyncEntityHandle.From(((AthleteDTO)dto).AthleteId.ToString(), dto.VersionTimeStamp);
+        }
+
         protected string BuildGetEndPoint(SyncEntityVersion latestVersion)
         {
             return "/athletes/sync/" + latestVersion.vts.ToString();

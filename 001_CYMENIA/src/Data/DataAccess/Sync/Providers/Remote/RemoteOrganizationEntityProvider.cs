@@ -156,6 +156,11 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote
             }
         }
 
+        protected override SyncEntityHandle CreateSyncEntityHandleForDTO(EntityDTO dto)
+        {
+            return SyncEntityHandle.From(((OrganizationDTO)dto).OrganizationId.ToString(), dto.VersionTimeStamp);
+        }
+
         protected string BuildGetEndPoint(SyncEntityVersion latestVersion)
         {
             // Combined with the "organizations" prefix, version 12 gives "organizations/sync/12".

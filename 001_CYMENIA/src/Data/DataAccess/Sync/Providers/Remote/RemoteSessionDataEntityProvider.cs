@@ -16,8 +16,8 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote
     internal class RemoteSessionDataEntityProvider : BaseRemoteEntityProvider, ISyncEntityProvider<SessionData>
     {
         public RemoteSessionDataEntityProvider(CYMENIA.Cloud.ICloudManager cloudManager,
-                                               ISyncEntityRepository<CYMENIA.Data.Model.Organization> organizationRepository,
-                                               ISyncEntityRepository<CYMENIA.Data.Model.Athlete> athleteRepository,
+                                               ISyncEntityRepository<CYMENIA.Data.Organization> organizationRepository,
+                                               ISyncEntityRepository<CYMENIA.Data.Athlete> athleteRepository,
                                                ISyncEntityRepository<CYMENIA.Data.Model.SessionMeta> sessionRepository,
                                                ISyncEntityRepository<CYMENIA.Data.Model.SessionData> dataRepository,
                                                ISyncEntityNotifier notifier)
@@ -194,6 +194,11 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote
                 // Runs on success, on empty input and after errors alike.
                 await delta.OnComplete();
             }
+        }
+
+        protected override SyncEntityHandle CreateSyncEntityHandleForDTO(EntityDTO dto)
+        {
+            return SyncEntityHandle.From(((AthleteSessionDataDTO)dto).SessionId.ToString(), dto.VersionTimeStamp);
         }
 
         /**

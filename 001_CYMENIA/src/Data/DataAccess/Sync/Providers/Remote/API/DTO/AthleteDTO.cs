@@ -1,7 +1,6 @@
 using System;
 using CYMENIA.Common.Data;
 using CYMENIA.Common.Data.Units;
-using CYMENIA.Data.Model.Importing;
 
 namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote.API.DTO
 {

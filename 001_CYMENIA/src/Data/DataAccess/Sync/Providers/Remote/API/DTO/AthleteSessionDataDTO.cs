@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using CYMENIA.Common.Data;
-using CYMENIA.Data.Model.Importing;
 
 namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote.API.DTO
 {

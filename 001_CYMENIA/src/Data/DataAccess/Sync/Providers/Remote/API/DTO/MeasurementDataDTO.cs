@@ -12,6 +12,11 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote.API.DTO
         public string Channel { get; set; }
         public IList<MeasurementDataPointDTO> Points { get; set; } = new List<MeasurementDataPointDTO>();
         public IList<string> DeviceIdentifiers { get; set; } = new List<string>();
+        /// <summary>
+        /// Append: Points holds only the points after the TotalPoints already sent.
+        /// </summary>
+        public MeasurementUpdateType UpdateType { get; set; }
+        public int TotalPoints { get; set; }
     }
 
     public class MeasurementDataPointDTO

@@ -9,6 +9,7 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote.API.DTO
     internal class ProtocolPlanDTO
     {
         public ProtocolPlanType Type { get; set; }
+        public ProtocolPlanSubType SubType { get; set; }
         public ProtocolIntensityType IntensityType { get; set; }
         public IEnumerable<ProtocolPhaseDTO> Phases { get; set; } = new List<ProtocolPhaseDTO>();
         public IList<ProtocolMetaFieldDTO> MetaFields { get; set; } = new List<ProtocolMetaFieldDTO>();

@@ -266,16 +266,8 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote.API.Transform
 
         public static bool IsIgnoredForSerialization(MeasurementType type)
         {
-            // These gas types are never sent to the server; IsIgnoredForSerialization is the one
-            // place that decides which measurement types stay local.
-            if ((type == MeasurementType.GAS_RESPIRATION_RATE)
-                || (type == MeasurementType.GAS_MINUTE_VENTILATION) || (type == MeasurementType.GAS_MINUTE_VENTILATION_BTPS)
-                || (type == MeasurementType.GAS_VOLUME) || (type == MeasurementType.GAS_VOLUME_BTPS)
-            )
-            {
-                return true;
-            }
-
+            // IsIgnoredForSerialization is the one place that decides which measurement types
+            // stay local; the derived gas types it once kept back are no MeasurementType now.
             return false;
         }
 
@@ -395,9 +387,9 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote.API.Transform
         public static MeasurementData Transform(MeasurementDataDTO dto)
         {
             // Channel and type travel as enum names; an unknown or misspelled name falls back to
-            // NONE instead of throwing.
-            var channel = EnumUtil.Parse<MeasurementChannel>(dto.Channel, MeasurementChannel.NONE);
-            var type = EnumUtil.Parse<MeasurementType>(dto.Type, MeasurementType.NONE);
+            // Default and None instead of throwing.
+            var channel = EnumUtil.Parse<MeasurementChannel>(dto.Channel, MeasurementChannel.Default);
+            var type = EnumUtil.Parse<MeasurementType>(dto.Type, MeasurementType.None);
             // The unit is not sent on the wire, so every series from the server is given the
             // default unit for its type, and a series uploaded in another unit comes back labelled
             // with the default.
@@ -447,6 +439,7 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote.API.Transform
             return new ProtocolPlanDTO
             {
                 Type = value.Type,
+                SubType = value.SubType,
                 IntensityType = value.IntensityType,
                 Phases = TransformEnumerable(value.Phases, x => Transform(x)),
                 MetaFields = TransformEnumerable(value.MetaFields, x => Transform(x))
@@ -492,7 +485,7 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote.API.Transform
 
             var phases = TransformEnumerable(dto.Phases, x => Transform(x));
             var metaFields = TransformEnumerable(dto.MetaFields, x => Transform(x));
-            return new DefaultProtocolPlan(dto.Type, dto.IntensityType, phases, metaFields);
+            return new DefaultProtocolPlan(dto.Type, dto.SubType, dto.IntensityType, phases, metaFields);
         }
 
         public static IProtocolPhase Transform(ProtocolPhaseDTO dto)
