@@ -17,7 +17,7 @@ namespace CYMENIA {
 
         public static void Initialize()
         {
-            BasicVersion commonVersion = Constants.VO2CommonLibraryVersion;
+            BasicVersion commonVersion = Common.Constants.VO2CommonLibraryVersion;
 
             // perform this check here ... ensure app and library are compatible
             if (!ExpectedVersion.Equals(commonVersion))

@@ -30,7 +30,7 @@ public class Athlete : BaseSyncEntity, IEquatable<Athlete>
     /// Default record with invalid identifiers, version zero, today's date, zero height and weight,
     /// centimetres and kilograms.
     /// </summary>
-    public Athlete() : this(false, INVALID_IDENTIFICATION, INVALID_IDENTIFICATION, SyncEntityVersion.ZERO, string.Empty, DateTime.Now, 0, HeightUnit.CENTIMETER, 0f, WeightUnit.KILOGRAM, AthleteSex.Male, null) { }
+    public Athlete() : this(false, INVALID_IDENTIFICATION, INVALID_IDENTIFICATION, SyncEntityVersion.ZERO, string.Empty, DateTime.Now, 0, HeightUnit.Centimeter, 0f, WeightUnit.Kilogram, AthleteSex.Male, null) { }
 
     public Athlete(bool isDeleted, string organizationIdentifier, string identification, SyncEntityVersion version, string name, DateTime birthDate, int height, HeightUnit heightUnit, float weight, WeightUnit weightUnit, AthleteSex sex, string notes) : base(identification, version)
     {
@@ -193,7 +193,7 @@ public class Athlete : BaseSyncEntity, IEquatable<Athlete>
         get
         {
             float height = Height;
-            if (HeightUnit == HeightUnit.INCH)
+            if (HeightUnit == HeightUnit.Inch)
             {
                 height = MeasurementUnitConverter.Inch.ToCentimeters(Height);
             }
@@ -210,7 +210,7 @@ public class Athlete : BaseSyncEntity, IEquatable<Athlete>
         get
         {
             float weight = Weight;
-            if (WeightUnit == WeightUnit.POUND)
+            if (WeightUnit == WeightUnit.Pound)
             {
                 weight = MeasurementUnitConverter.Pound.ToKilograms(Weight);
             }
@@ -267,6 +267,17 @@ public class Athlete : BaseSyncEntity, IEquatable<Athlete>
         _sex = other.Sex;
         _birthDate = other.BirthDate;
         MarkModified("Copy");
+    }
+
+    public bool NameIsEmpty => string.IsNullOrWhiteSpace(Name);
+
+    /// <summary>
+    /// The same person under another identity: equal trimmed name (case ignored) and birth day.
+    /// </summary>
+    public bool IsSimular(Athlete other)
+    {
+        return other != null && string.Equals(Name?.Trim(), other.Name?.Trim(), StringComparison.OrdinalIgnoreCase) &&
+            BirthDate.Date == other.BirthDate.Date;
     }
 
     /// <summary>

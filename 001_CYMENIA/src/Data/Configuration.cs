@@ -40,11 +40,11 @@ namespace CYMENIA.Data
                 null,                              // Current Organization Identification
                 null,                              // Current user identifier
                 DeviceErrorLevel.Diagnositic,      // Show device error level
-                VO2VenturiSize.Size5mm,            // Venturi size
+                VO2VenturiSize.Medium,             // Venturi size
                 VO2VolumeCorrectionMode.BTPS,      // Fully corrected volume level
-                VO2MaskSize.Size3,                 // CYMENIA mask size
-                VO2AutoRecalibrationMode.None,     // how often system auto re-calibrates.
-                VO2IdleTimeoutModes.NoTimeout,     // how long the system will wait on idle before entering a low power mode.
+                VO2MaskSize.Medium,                // CYMENIA mask size
+                VO2AutoRecalibrationMode.Disabled, // how often system auto re-calibrates.
+                VO2IdleTimeoutModes.Disabled,      // how long the system will wait on idle before entering a low power mode.
                 true,                              // Show share options prompt
                 30,                                // Average data interval seconds
                 PdfPageSize.A3,                    // Page size for printing
@@ -221,6 +221,31 @@ namespace CYMENIA.Data
 
         public bool JsonMigrationComplete { get; set; }
 
+        /// <summary>
+        /// Set once the offline (local) database has been copied to the cloud account.
+        /// </summary>
+        public bool LocalMigrationComplete { get; set; }
+
+        /// <summary>
+        /// How the analyzer reports its volumes; handed to its device settings.
+        /// </summary>
+        public VO2ReportingMode ReportingMode { get; set; } = VO2ReportingMode.OnPerson;
+
+        /// <summary>
+        /// Whether diagnostics chunks from the analyzer are uploaded; on unless turned off.
+        /// </summary>
+        public bool SendMemfaultData { get; set; } = true;
+
+        /// <summary>
+        /// Set once an analyzer that measures VCO2 has been connected.
+        /// </summary>
+        public bool VCO2MeasurementsEnabled { get; set; }
+
+        /// <summary>
+        /// Last activity type per protocol type and user, keyed like LastUsedProtocolPlans.
+        /// </summary>
+        public Dictionary<string, ActivityType> LastUsedActivityTypes { get; } = new Dictionary<string, ActivityType>();
+
 
         public bool SimulateBluetoothEnabled { get; set; }
 
@@ -263,8 +288,8 @@ namespace CYMENIA.Data
 
         public List<DeviceType> GetEnabledDeviceTypes()
         {
-            // Simulated, Unknown and MacOS are never offered, even when not disabled.
-            return IOHelper.DeviceTypes.Where(x => { return ((!DisabledDeviceTypes.Contains(x)) && (x != DeviceType.Simulated) && (x != DeviceType.Unknown) && (x != DeviceType.MacOS)); }).ToList();
+            // Unknown is never offered, even when not disabled.
+            return IOHelper.DeviceTypes.Where(x => { return ((!DisabledDeviceTypes.Contains(x)) && (x != DeviceType.Unknown)); }).ToList();
         }
 
         private void ValidatePreferredDevices(IList<string> deviceIdentifiers)
@@ -286,6 +311,27 @@ namespace CYMENIA.Data
                 planKey = planKey + "-" + user.Identification;
 
             LastUsedProtocolPlans[planKey] = plan;
+        }
+
+        /// <summary>
+        /// A null plan counts as plan type None.
+        /// </summary>
+        public void AddLastUsedActivityType(IProtocolPlan plan, Athlete user, ActivityType activityType)
+        {
+            LastUsedActivityTypes[GetLastUsedKey(plan?.Type ?? ProtocolPlanType.None, user)] = activityType;
+        }
+
+        /// <summary>
+        /// Null when none was stored for this protocol type and user.
+        /// </summary>
+        public ActivityType? GetLastUsedActivityType(IProtocolPlan plan, Athlete user)
+        {
+            return LastUsedActivityTypes.TryGetValue(GetLastUsedKey(plan?.Type ?? ProtocolPlanType.None, user), out var value) ? value : (ActivityType?)null;
+        }
+
+        private static string GetLastUsedKey(ProtocolPlanType planType, Athlete user)
+        {
+            return user != null ? planType + "-" + user.Identification : planType.ToString();
         }
 
         public IProtocolPlan GetLastUsedProtocolPlan(ProtocolPlanType planType, Athlete user)
@@ -335,35 +381,35 @@ namespace CYMENIA.Data
                 breathBoard.Name = "Respiratory";
                 // A 2x1 tile at (0,0) and the next at (2,0) fill one 4-wide row; the 4x1 tile
                 // takes a whole row.
-                DataboardTileSettings settings = new DataboardTileSettings(new Size(2, 1), DataboardTileType.Label, MeasurementType.VE_BTPS);
+                DataboardTileSettings settings = new DataboardTileSettings(new Size(2, 1), DataboardTileType.Label, MeasurementType.Ventilation);
                 breathBoard.AddTile(settings, out tile);
                 tile.Location = new Point(0, 0);
-                settings = new DataboardTileSettings(new Size(2, 1), DataboardTileType.Label, MeasurementType.RR);
+                settings = new DataboardTileSettings(new Size(2, 1), DataboardTileType.Label, MeasurementType.RespiratoryFrequency);
                 breathBoard.AddTile(settings, out tile);
                 tile.Location = new Point(2, 0);
-                settings = new DataboardTileSettings(new Size(4, 1), DataboardTileType.Label, MeasurementType.Tidal_Volume_BTPS);
+                settings = new DataboardTileSettings(new Size(4, 1), DataboardTileType.Label, MeasurementType.TidalVolume);
                 breathBoard.AddTile(settings, out tile);
                 tile.Location = new Point(0, 1);
-                settings = new DataboardTileSettings(new Size(2, 1), DataboardTileType.Label, MeasurementType.Time);
+                settings = new DataboardTileSettings(new Size(2, 1), DataboardTileType.Label, MeasurementType.Elapsed);
                 breathBoard.AddTile(settings, out tile);
                 tile.Location = new Point(0, 2);
-                settings = new DataboardTileSettings(new Size(2, 1), DataboardTileType.Label, MeasurementType.FEO2);
+                settings = new DataboardTileSettings(new Size(2, 1), DataboardTileType.Label, MeasurementType.FractionOfExpiredOxygen);
                 breathBoard.AddTile(settings, out tile);
                 tile.Location = new Point(2, 2);
                 DataboardCollection.Add(breathBoard);
 
                 Databoard gasBoard = new Databoard();
                 gasBoard.Name = "VO2";
-                settings = new DataboardTileSettings(new Size(4, 1), DataboardTileType.Plot, MeasurementType.Time);
+                settings = new DataboardTileSettings(new Size(4, 1), DataboardTileType.Plot, MeasurementType.Elapsed);
                 gasBoard.AddTile(settings, out tile);
                 tile.Location = new Point(0, 0);
-                settings = new DataboardTileSettings(new Size(2, 1), DataboardTileType.Label, MeasurementType.VO2);
+                settings = new DataboardTileSettings(new Size(2, 1), DataboardTileType.Label, MeasurementType.OxygenConsumptionByWeight);
                 gasBoard.AddTile(settings, out tile);
                 tile.Location = new Point(0, 1);
-                settings = new DataboardTileSettings(new Size(2, 1), DataboardTileType.Label, MeasurementType.FEO2);
+                settings = new DataboardTileSettings(new Size(2, 1), DataboardTileType.Label, MeasurementType.FractionOfExpiredOxygen);
                 gasBoard.AddTile(settings, out tile);
                 tile.Location = new Point(2, 1);
-                settings = new DataboardTileSettings(new Size(4, 1), DataboardTileType.Plot, MeasurementType.VO2_STPD);
+                settings = new DataboardTileSettings(new Size(4, 1), DataboardTileType.Plot, MeasurementType.OxygenConsumption);
                 gasBoard.AddTile(settings, out tile);
                 tile.Location = new Point(0, 2);
                 DataboardCollection.Add(gasBoard);

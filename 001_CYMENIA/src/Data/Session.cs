@@ -150,9 +150,9 @@ namespace CYMENIA.Data
                         var time = DateTime.Now;
                         _lastUpdateTime = time;
                         Data.LastSampleTime = time;
-                        // Only the first transition out of NotStarted sets the start time;
+                        // Only the first transition out of Ready sets the start time;
                         // resuming from Paused keeps it.
-                        if (oldState == SessionState.NotStarted) {
+                        if (oldState == SessionState.Ready) {
                             Meta.SetStartTime(_lastUpdateTime);
                         }
                         // Lets the next scanner update start a rescan at once rather than waiting
@@ -244,7 +244,7 @@ namespace CYMENIA.Data
             await _sessionSync.WaitAsync();
             try {
                 if (IsRecording) { return false; }
-                if (State != SessionState.NotStarted &&
+                if (State != SessionState.Ready &&
                     State != SessionState.Paused) {
                     Log.Error("'Session': failed to start recording; session is not ready", null);
                     return false;
@@ -282,7 +282,7 @@ namespace CYMENIA.Data
                 }
                 // Logged whatever the outcome; the return value reports whether recording actually
                 // started.
-                AddSessionLogItem(MeasurementRecordType.SessionStart);
+                AddSessionLogItem(MeasurementRecordType.SessionRecording);
                 return State == SessionState.Recording;
             }
             finally {
@@ -426,8 +426,8 @@ namespace CYMENIA.Data
             // the jump.
             ProtocolData.CopyTo(_futureProtocolState);
             _protocolFutureProcessor.Reset(_protocolProcessor.ElaspedTime);
-            Data.GetMeasurementsData(MeasurementType.VO2BreathFutureTarget).Clear();
-            Data.GetMeasurementsData(MeasurementType.PowerFutureTarget).Clear();
+            Data.GetMeasurementsData(MeasurementType.FutureStepSpeedIntensity).Clear();
+            Data.GetMeasurementsData(MeasurementType.FutureStepPowerIntensity).Clear();
         }
 
         public void BindToSingleDevice(IDevice device)
@@ -440,7 +440,7 @@ namespace CYMENIA.Data
                 device.ConnectedStateChanged += ConnectedStateChanged;
                 _devices.Add(device);
                 Meta.AddDeviceInformation(device);
-                AddSessionLogItem(MeasurementRecordType.DeviceBind, detail: GetDeviceNameForLog(device));
+                AddSessionLogItem(MeasurementRecordType.SessionBindDevice, detail: GetDeviceNameForLog(device));
             }
         }
 
@@ -475,6 +475,22 @@ namespace CYMENIA.Data
         }
 
         /// <summary>
+        /// Stores the training zones the user edited; null goes back to the computed ones.
+        /// </summary>
+        public void SetThresholds(CYMENIA.Common.Data.TrainingZones.TrainingZoneContainer value)
+        {
+            Meta.Thresholds = value;
+        }
+
+        /// <summary>
+        /// Stores the maximal metrics the user edited; null goes back to the computed ones.
+        /// </summary>
+        public void SetMaximal(CYMENIA.Common.Data.MaximalMetrics.MaximalMetricsContainer value)
+        {
+            Meta.Maximal = value;
+        }
+
+        /// <summary>
         /// Rebuilds the per-kilogram series from the raw series. For example, a raw value of 3200
         /// with 80 kg gives 40.0, rounded to one decimal. With weight 0 or less the processed
         /// series is left empty but is still marked modified.
@@ -483,9 +499,9 @@ namespace CYMENIA.Data
         {
             var weightKilograms = AthleteForSession.WeightKilograms;
             // Series without raw data are left untouched.
-            if (Data.ContainsMeasurementData(MeasurementType.VO2Raw)) {
-                var source = Data.GetMeasurementsData(MeasurementType.VO2Raw);
-                var processed = Data.GetMeasurementsData(MeasurementType.VO2);
+            if (Data.ContainsMeasurementData(MeasurementType.OxygenConsumption)) {
+                var source = Data.GetMeasurementsData(MeasurementType.OxygenConsumption);
+                var processed = Data.GetMeasurementsData(MeasurementType.OxygenConsumptionByWeight);
                 processed.Clear();
                 if (weightKilograms > 0.0) {
                     foreach (var dp in source) {
@@ -495,9 +511,9 @@ namespace CYMENIA.Data
                 }
                 Data.MarkModified("Data");
             }
-            if (Data.ContainsMeasurementData(MeasurementType.CO2Raw)) {
-                var source = Data.GetMeasurementsData(MeasurementType.CO2Raw);
-                var processed = Data.GetMeasurementsData(MeasurementType.CO2);
+            if (Data.ContainsMeasurementData(MeasurementType.CarbonDioxideProduction)) {
+                var source = Data.GetMeasurementsData(MeasurementType.CarbonDioxideProduction);
+                var processed = Data.GetMeasurementsData(MeasurementType.CarbonDioxideProductionByWeight);
                 processed.Clear();
                 if (weightKilograms > 0.0) {
                     foreach (var dp in source) {
@@ -534,7 +550,7 @@ namespace CYMENIA.Data
                 athlete = await DefaultServiceLocator.Get<AthleteProfileManager>().LoadAsync(OrganizationForSession, Meta.AthleteForSession.Identification);
             }
             if (athlete == null) {
-                athlete = new Athlete(false, "-1", "-1", SyncEntityVersion.ZERO, "Not Found", DateTime.MinValue, 0, CYMENIA.Common.Data.Units.HeightUnit.Centimeters, 0f, CYMENIA.Common.Data.Units.WeightUnit.Kilograms, CYMENIA.Common.Data.AthleteSex.Female, string.Empty);
+                athlete = new Athlete(false, "-1", "-1", SyncEntityVersion.ZERO, "Not Found", DateTime.MinValue, 0, CYMENIA.Common.Data.Units.HeightUnit.Centimeter, 0f, CYMENIA.Common.Data.Units.WeightUnit.Kilogram, CYMENIA.Common.Data.AthleteSex.Female, string.Empty);
             }
             return athlete;
         }
@@ -606,6 +622,10 @@ namespace CYMENIA.Data
             return DefaultServiceLocator.Get<SessionManager>();
         }
 
+        public Task<bool> SaveAsync() => GetSessionManager().SaveAsync(this);
+
+        public Task DeleteAsync() => GetSessionManager().DeleteAsync(this);
+
         void BindToDevices(IEnumerable<IDevice> devices)
         {
             // Binding replaces the whole set rather than adding to it.
@@ -641,7 +661,7 @@ namespace CYMENIA.Data
         {
             device.ConnectedStateChanged -= ConnectedStateChanged;
             _devices.Remove(device);
-            AddSessionLogItem(MeasurementRecordType.DeviceUnbind, detail: GetDeviceNameForLog(device));
+            AddSessionLogItem(MeasurementRecordType.SessionUnBindDevice, detail: GetDeviceNameForLog(device));
         }
 
         void UpdateDeviceInformation()
@@ -680,7 +700,7 @@ namespace CYMENIA.Data
                 var name = GetDeviceNameForLog(device);
                 names += name + ", ";
             }
-            AddSessionLogItem(MeasurementRecordType.DevicesConnectionStates, detail: names);
+            AddSessionLogItem(MeasurementRecordType.SessionDevicesChanged, detail: names);
 
             foreach (var device in copy) {
                 // Try to reconnect to device
@@ -716,7 +736,7 @@ namespace CYMENIA.Data
                                     if ((!IsRecording && !IsPaused) || match.IsDisposed) { break; }
 
                                     // Restart service discovery until interrogation completes
-                                    if (match.InterrogationState == DeviceInterrogationState.NotStarted ||
+                                    if (match.InterrogationState == DeviceInterrogationState.Waiting ||
                                         match.InterrogationState == DeviceInterrogationState.InProgress
                                     ) {
                                         await match.DicoverServicesAsync().TimeoutAfter(TimeSpan.FromSeconds(7));
@@ -799,12 +819,12 @@ namespace CYMENIA.Data
                                     UnbindFromSingleDevice(device);
                                 }
                             }
-                            AddSessionLogItem(MeasurementRecordType.DeviceScanStop, detail: "timeout exceeded");
+                            AddSessionLogItem(MeasurementRecordType.SessionScanStop, detail: "timeout exceeded");
                         }
                     }
                     else {
                         _deviceScanner.Start(deviceTypesToScan);
-                        AddSessionLogItem(MeasurementRecordType.DeviceScanStart);
+                        AddSessionLogItem(MeasurementRecordType.SessionScanStart);
                     }
                 }
             }
@@ -818,7 +838,7 @@ namespace CYMENIA.Data
                 try {
                     scanner?.Stop();
                     scanner?.Dispose();
-                    AddSessionLogItem(MeasurementRecordType.DeviceScanStop);
+                    AddSessionLogItem(MeasurementRecordType.SessionScanStop);
                 }
                 catch (Exception) { }
             }
@@ -853,7 +873,7 @@ namespace CYMENIA.Data
             // Check for measurement inactivity
             if (now - Data.LastSampleTime >= SessionConstants.InactivityPauseInterval) {
                 var configuration = ConfigurationManager.Current;
-                if (configuration != null && configuration.AutoPauseSessionMode == AutoPauseSessionMode.Enabled) {
+                if (configuration != null && configuration.AutoPauseSessionMode == AutoPauseSessionModes.Enabled) {
                     AddSessionLogItem(MeasurementRecordType.SessionAutoPause, detail: "measurement inactivity");
                     ThreadHelper.Forget(PauseRecordingAsync());
                 }
@@ -951,7 +971,7 @@ namespace CYMENIA.Data
                     ProtocolData.CurrentStepValue,
                     ProtocolData.CurrentStepDurationTime.TotalSeconds);
             }
-            AddSessionLogItem(MeasurementRecordType.StepChange, detail: data);
+            AddSessionLogItem(MeasurementRecordType.ProtocolStepChanged, detail: data);
             ProtocolStepChanged?.Invoke(this, EventArgs.Empty);
         }
 

@@ -482,7 +482,7 @@ namespace CYMENIA.Data
             try
             {
                 session.Data.SampleProtocolData(state.CurrentPhaseId, state.CurrentPhaseType, time, state.CurrentStepValue,
-                    state.CurrentStepCount, state.CurrentStepType, state.CurrentStepDurationTime);
+                    state.CurrentStepCount, state.CurrentStepType, state.CurrentStepDurationTime, state.CurrentStepInclineValue);
             }
             finally
             {

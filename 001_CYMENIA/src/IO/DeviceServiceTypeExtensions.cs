@@ -12,16 +12,23 @@ namespace CYMENIA.IO
         public static BluetoothServiceType[] GetBluetoothServiceType(this DeviceType deviceType)
         {
             switch (deviceType) {
-            case DeviceType.PeldeTix: return new BluetoothServiceType[] { BluetoothServiceType.PeldeTix };
-            case DeviceType.FirmwareUpdate: return new BluetoothServiceType[] { BluetoothServiceType.DeviceFirmwareUpdate };
-            case DeviceType.HeartRate: return new BluetoothServiceType[] { BluetoothServiceType.HeartRate };
-            case DeviceType.Moxy: return new BluetoothServiceType[] { BluetoothServiceType.Moxy };
-            case DeviceType.SpeedAndCadence: return new BluetoothServiceType[] {
+            case DeviceType.PeldeTixUnit: return new BluetoothServiceType[] { BluetoothServiceType.PeldeTix };
+            case DeviceType.PeldeTixDeviceFirmwareUpdate: return new BluetoothServiceType[] { BluetoothServiceType.DeviceFirmwareUpdate };
+            case DeviceType.HeartRateMonitor: return new BluetoothServiceType[] { BluetoothServiceType.HeartRate };
+            case DeviceType.MoxyUnit: return new BluetoothServiceType[] { BluetoothServiceType.Moxy };
+            case DeviceType.SpeedCadenceUnit: return new BluetoothServiceType[] {
                 BluetoothServiceType.CyclingSpeedAndCadence,
                 BluetoothServiceType.RunningSpeedAndCadence
             };
-            case DeviceType.Power: return new BluetoothServiceType[] { BluetoothServiceType.CyclingPower };
-            case DeviceType.PulseOx: return new BluetoothServiceType[] { BluetoothServiceType.PulseOximeter };
+            case DeviceType.CyclingPowerUnit: return new BluetoothServiceType[] { BluetoothServiceType.CyclingPower };
+            case DeviceType.PulseOximeter: return new BluetoothServiceType[] { BluetoothServiceType.PulseOximeter };
+            case DeviceType.ThermometerUnit: return new BluetoothServiceType[] { BluetoothServiceType.HealthThermometer };
+            case DeviceType.FitnessMachine: return new BluetoothServiceType[] {
+                BluetoothServiceType.FitnessMachine,
+                BluetoothServiceType.Trax_FE_C
+            };
+            case DeviceType.Sportamon: return new BluetoothServiceType[] { BluetoothServiceType.Sportamon };
+            case DeviceType.COREBody: return new BluetoothServiceType[] { BluetoothServiceType.CoreBody };
             }
             // Unmapped kinds get a one-element array holding the enum's default value, not an
             // empty array.

@@ -19,49 +19,20 @@ namespace CYMENIA.IO
         }
 
         /// <summary>
-        /// Intensity-driven settings are stored in litres per minute for oxygen-volume protocols
-        /// and in watts otherwise; gearing, incline, speed and similar settings carry no unit.
+        /// The unit a protocol setting is stored in: watts or km/h for intensities, minutes for
+        /// durations, percent for inclines.
         /// </summary>
         public static MeasurementUnit GetInternalMeasurementUnit(ProtocolIntensityType intensityType, ProtocolSettingType type)
         {
-            switch (type) {
-            case ProtocolSettingType.ThresholdT1:
-            case ProtocolSettingType.ThresholdT1Fixed:
-            case ProtocolSettingType.Stage2Ramp:
-            case ProtocolSettingType.ThresholdT2:
-            case ProtocolSettingType.ThresholdT2Fixed:
-            case ProtocolSettingType.ThresholdT4:
-            case ProtocolSettingType.WorkRate:
-                if (intensityType == ProtocolIntensityType.VolumeO2) {
-                    return MeasurementUnit.VolumePerMinuteMetric;
-                }
-                return MeasurementUnit.Watts;
-            case ProtocolSettingType.Resistance:
-            case ProtocolSettingType.Stage1Ramp:
-            case ProtocolSettingType.GearRatio:
-            case ProtocolSettingType.Stage3Incline:
-            case ProtocolSettingType.Stage3Speed:
-            case ProtocolSettingType.Stage3Elevation:
-                return MeasurementUnit.Unitless;
-            }
-            return MeasurementUnit.None;
+            return MeasurementTypeUnits.DefaultUnits(intensityType, type);
         }
 
         /// <summary>
-        /// Mass fields follow the user's weight unit, defaulting to kilograms for any other
-        /// setting.
+        /// Mass fields follow the user's weight unit.
         /// </summary>
         public static MeasurementUnit GetInternalMeasurementUnit(ProtocolIntensityType intensityType, WeightUnit userWeightUnit, ProtocolMetaFieldType type)
         {
-            switch (type) {
-            case ProtocolMetaFieldType.PerformanceMass:
-            case ProtocolMetaFieldType.TargetMass:
-                if (userWeightUnit == WeightUnit.Pounds) {
-                    return MeasurementUnit.BodyMassPounds;
-                }
-                return MeasurementUnit.BodyMassKilograms;
-            }
-            return MeasurementUnit.None;
+            return MeasurementTypeUnits.DefaultUnits(intensityType, userWeightUnit, type);
         }
 
         /// <summary>
@@ -77,25 +48,16 @@ namespace CYMENIA.IO
         }
 
         /// <summary>
-        /// Intensity-driven settings take the user's configured unit for oxygen consumption or
-        /// power, so they can differ from the internal unit; all others display in their internal
-        /// unit.
+        /// Intensity settings take the user's configured unit for power or speed, so they can
+        /// differ from the internal unit; all others display in their internal unit.
         /// </summary>
         public static MeasurementUnit GetDisplayMeasurementUnit(ProtocolIntensityType intensityType, ProtocolSettingType type)
         {
-            switch (type) {
-            case ProtocolSettingType.ThresholdT1:
-            case ProtocolSettingType.ThresholdT1Fixed:
-            case ProtocolSettingType.Stage2Ramp:
-            case ProtocolSettingType.ThresholdT2:
-            case ProtocolSettingType.ThresholdT2Fixed:
-            case ProtocolSettingType.ThresholdT4:
-            case ProtocolSettingType.WorkRate:
-                if (intensityType == ProtocolIntensityType.VolumeO2) {
-                    return GetDisplayMeasurementUnit(MeasurementType.MaximumOxygenConsumptionMetric);
-                }
-                else {
-                    return GetDisplayMeasurementUnit(MeasurementType.Power);
+            var target = ProtocolSettingValues.SettingTargetMeasurementType(intensityType, type);
+            if (target != MeasurementType.None) {
+                var unit = GetConfiguredDisplayMeasurementUnit(target);
+                if (unit != MeasurementUnit.None) {
+                    return unit;
                 }
             }
 
@@ -127,7 +89,7 @@ namespace CYMENIA.IO
             var displayValue = MeasurementUnitConverter.Convert(internalUnit, displayUnit, value);
             var displayAbbreviation = displayUnit.GetShortLabel();
             // Decimal places come from the per-setting definition for this intensity type.
-            var decimalPlaces = ProtocolHelper.GetSettingValues(intensityType, setting.Type).ValueDecimals;
+            var decimalPlaces = ProtocolSettingValues.GetSettingValues(intensityType, setting.Type).ValueDecimals;
             var format = CultureInfo.InvariantCulture.NumberFormat;
             // Invariant culture with the group separator removed gives a plain number, e.g. 1234.5
             // with one decimal formats as "1234.5" rather than "1,234.5".

@@ -85,17 +85,17 @@ namespace CYMENIA.IO
         {
             switch (type)
             {
-                case DeviceType.Vm:
+                case DeviceType.PeldeTixUnit:
                     return "VM Pro";
-                case DeviceType.VmUpdate:
+                case DeviceType.PeldeTixDeviceFirmwareUpdate:
                     return "VM Pro Firmware Update";
-                case DeviceType.HeartRate:
+                case DeviceType.HeartRateMonitor:
                     return "Heart Rate Monitor";
-                case DeviceType.SpeedCadence:
+                case DeviceType.SpeedCadenceUnit:
                     return "Speed Cadence";
-                case DeviceType.CyclingPower:
+                case DeviceType.CyclingPowerUnit:
                     return "Cycling Power";
-                case DeviceType.MuscleOxygenation:
+                case DeviceType.MoxyUnit:
                     return "Muscle Oxygenation";
                 case DeviceType.PulseOximeter:
                     return "Pulse Oximeter";

@@ -215,7 +215,7 @@ namespace CYMENIA.Threading
         /// Reports the outcome as a status instead of throwing. On timeout the task is left
         /// running.
         /// </summary>
-        public static async Task<TaskResponse> TimeoutAfter<TResult>(this Task<TResult> task, TimeSpan delay, CancellationToken? cancellationToken)
+        public static async Task<TaskResponse> TimeoutAfter<TResult>(this Task<TResult> task, TimeSpan delay, CancellationToken? cancellationToken = null)
         {
             if (task.IsCompleted && !task.IsCanceled && !task.IsFaulted)
                 return TaskResponse.Success;
@@ -243,7 +243,7 @@ namespace CYMENIA.Threading
             if (completedTask.IsCanceled)
                 return TaskResponse.Cancelled;
 
-            return completedTask == delayTask ? TaskResponse.Timeout : TaskResponse.Success;
+            return completedTask == delayTask ? TaskResponse.TimedOut : TaskResponse.Success;
         }
 
         /// <summary>

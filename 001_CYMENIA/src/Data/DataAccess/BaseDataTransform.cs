@@ -1,4 +1,5 @@
 using CYMENIA.Common.Diagnostics;
+using CYMENIA.Common.Util;
 using CYMENIA.Util;
 using System;
 using System.Collections.Generic;
@@ -73,7 +74,7 @@ namespace CYMENIA.Data.DataAccess
             return new Dictionary<TKey, TValue>(value);
         }
 
-        public static T EnumParse<T>(string value, T defaultValue) where T : struct
+        public static T EnumParse<T>(string value, T defaultValue) where T : struct, Enum
         {
             return EnumUtil.Parse<T>(value, defaultValue);
         }

@@ -8,6 +8,11 @@ namespace CYMENIA.Data.DataAccess
     /// </summary>
     public interface IMigrationDataAccessProvider
     {
+        /// <summary>
+        /// True when this source was already saved as migrated to this target.
+        /// </summary>
+        Task<bool> IsAthleteMigrationCompleteAsync(String sourceIdentifier, String targetIdentifier);
+        Task<bool> IsSessionMigrationCompleteAsync(String sourceIdentifier, String targetIdentifier);
         Task SaveAthleteMigrationAsync(String sourceIdentifier, String targetIdentifier);
         Task SaveSessionMigrationAsync(String sourceIdentifier, String targetIdentifier);
     }

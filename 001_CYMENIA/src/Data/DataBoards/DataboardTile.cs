@@ -171,8 +171,8 @@ namespace CYMENIA.Data.DataBoards
                 _type = settings.TileType;
                 StrokeThickness = settings.StrokeThickness;
 
-                // Missing measurement entries are set to Invalid, but a null Measurements list
-                // leaves the defaults.
+                // Missing measurement entries are set to None on the Default channel, but a null
+                // Measurements list leaves the defaults.
                 if (settings.Measurements != null)
                 {
                     if (settings.Measurements.Count > 1)
@@ -182,8 +182,8 @@ namespace CYMENIA.Data.DataBoards
                     }
                     else
                     {
-                        _secondMeasurementType = MeasurementType.Invalid;
-                        _secondMeasurementChannel = MeasurementChannel.Invalid;
+                        _secondMeasurementType = MeasurementType.None;
+                        _secondMeasurementChannel = MeasurementChannel.Default;
                     }
 
                     if (settings.Measurements.Count > 0)
@@ -193,8 +193,8 @@ namespace CYMENIA.Data.DataBoards
                     }
                     else
                     {
-                        _measurementType = MeasurementType.Invalid;
-                        _measurementChannel = MeasurementChannel.Invalid;
+                        _measurementType = MeasurementType.None;
+                        _measurementChannel = MeasurementChannel.Default;
                     }
                 }
             }

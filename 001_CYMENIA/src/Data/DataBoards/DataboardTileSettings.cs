@@ -27,7 +27,7 @@ namespace CYMENIA.Data.DataBoards
         }
 
         /// <summary>
-        /// Overloads taking only a type set the channel to Invalid.
+        /// Overloads taking only a type set the channel to Default.
         /// </summary>
         public DataboardTileSettings(Size tileSize, DataboardTileType tileType, MeasurementType type1)
         {
@@ -37,7 +37,7 @@ namespace CYMENIA.Data.DataBoards
 
             Measurements = new List<MeasurementIdentifier>()
             {
-                new MeasurementIdentifier(MeasurementChannel.Invalid, type1)
+                new MeasurementIdentifier(MeasurementChannel.Default, type1)
             };
         }
 
@@ -61,8 +61,8 @@ namespace CYMENIA.Data.DataBoards
 
             Measurements = new List<MeasurementIdentifier>()
             {
-                new MeasurementIdentifier(MeasurementChannel.Invalid, type1),
-                new MeasurementIdentifier(MeasurementChannel.Invalid, type2)
+                new MeasurementIdentifier(MeasurementChannel.Default, type1),
+                new MeasurementIdentifier(MeasurementChannel.Default, type2)
             };
         }
 

@@ -37,7 +37,7 @@ namespace CYMENIA.Data.Model
         /// <summary>
         /// Constructs a default object with the a most common set of values
         /// </summary>
-        public MeasurementData() : this(MeasurementChannel.VO2, MeasurementType.Raw, default(MeasurementUnit)) { }
+        public MeasurementData() : this(MeasurementChannel.Default, MeasurementType.None, default(MeasurementUnit)) { }
 
         public MeasurementData(MeasurementChannel channel, MeasurementType type) : 
             this(channel, type, type.DefaultUnits())

@@ -159,7 +159,7 @@ namespace CYMENIA.Data.Model
 		/// the detail.
 		/// </summary>
 		public void SampleError(DeviceError value) {
-			SampleLog(new SessionLogItem(value.Time, MeasurementRecordType.Error, value.ErrorCode, value.DeviceName));
+			SampleLog(new SessionLogItem(value.Time, MeasurementRecordType.DeviceError, value.ErrorCode, value.DeviceName));
 		}
 
 		/// <summary>
@@ -269,14 +269,12 @@ namespace CYMENIA.Data.Model
 
 		/// <summary>
 		/// Only a non-blank device id is recorded on the series. A blank one is logged as a
-		/// warning, except for the four breathing measurement types, where it passes silently.
+		/// warning, except for the two breathing measurement types, where it passes silently.
 		/// </summary>
 		private void SampleDeviceIdentifier( MeasurementData data, string deviceIdentifier, MeasurementType type ) {
 			if (string.IsNullOrWhiteSpace(deviceIdentifier)) {
-				if ((type != MeasurementType.VentilationVolume)
-					&& (type != MeasurementType.RespirationRate)
-					&& (type != MeasurementType.InspiratoryTime)
-					&& (type != MeasurementType.ExpiratoryTime)) {
+				if ((type != MeasurementType.Ventilation)
+					&& (type != MeasurementType.RespiratoryFrequency)) {
 
 					Log.Warning( "Sample Data without device Identifier: " + type.ToString() );
 				}
@@ -290,9 +288,9 @@ namespace CYMENIA.Data.Model
 		/// same state are stored once.
 		/// </summary>
 		public	void SampleProtocolData(string phaseId, ProtocolPhaseType phaseType,  TimeSpan time, float value, 
-										int stepNumber, ProtocolStepType stepType, TimeSpan expectedDuration) {
+										int stepNumber, ProtocolStepType stepType, TimeSpan expectedDuration, float inclineValue = 0f) {
 			lock (_sync) {
-				var sample = new ProtocolDataPoint(phaseId, phaseType, time, value, stepNumber, stepType, expectedDuration);
+				var sample = new ProtocolDataPoint(phaseId, phaseType, time, value, stepNumber, stepType, expectedDuration, inclineValue);
 
 				var lastSample = _protocolData.LastOrDefault();
 				if (lastSample != null && lastSample.Equals(sample)) {

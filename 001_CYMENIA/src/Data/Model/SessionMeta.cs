@@ -10,6 +10,8 @@ using CYMENIA.Data.Protocols;
 using CYMENIA.IO.Devices;
 using CYMENIA.Common.Data.Protocols.Default;
 using CYMENIA.Common.Data.Protocols;
+using CYMENIA.Common.Data.MaximalMetrics;
+using CYMENIA.Common.Data.TrainingZones;
 
 namespace CYMENIA.Data.Model
 {
@@ -33,6 +35,10 @@ namespace CYMENIA.Data.Model
 		private SessionAthlete _athleteForSession;
 		private SystemMeta _systemMeta;
 		private IProtocolPlan _protocolPlan;
+		private ActivityType _activityType;
+		private bool _summaryExcluded;
+		private TrainingZoneContainer _thresholds;
+		private MaximalMetricsContainer _maximal;
 
 		#endregion
 
@@ -55,7 +61,7 @@ namespace CYMENIA.Data.Model
 		/// Builds a session from stored or synced values. Devices are keyed by Identifier, so a
 		/// later duplicate replaces an earlier one.
 		/// </summary>
-		public SessionMeta( bool isDeleted, string organizationIdentification, string identification, SyncEntityVersion version, SessionAthlete athlete, DateTime? startTime, DateTime? endTime, string timeZoneName, TimeSpan timeZoneOffset, string name, string notes, SessionState state, IProtocolPlan plan, SystemMeta systemMeta, IList<DeviceMeta> devices, VO2VenturiSize? venturiSize, VO2VolumeCorrectionMode? volumeCorrection, VO2MaskSize? maskSize )	: base( identification, version )
+		public SessionMeta( bool isDeleted, string organizationIdentification, string identification, SyncEntityVersion version, SessionAthlete athlete, DateTime? startTime, DateTime? endTime, string timeZoneName, TimeSpan timeZoneOffset, string name, string notes, SessionState state, IProtocolPlan plan, SystemMeta systemMeta, IList<DeviceMeta> devices, VO2VenturiSize? venturiSize, VO2VolumeCorrectionMode? volumeCorrection, VO2MaskSize? maskSize, ActivityType activityType = ActivityType.Unknown, bool summaryExcluded = false, TrainingZoneContainer thresholds = null, MaximalMetricsContainer maximal = null )	: base( identification, version )
 		{
 			OrganizationId		=	organizationIdentification;
 
@@ -72,6 +78,10 @@ namespace CYMENIA.Data.Model
 			_vo2VenturiSize		=	venturiSize;
 			_vo2VolumeCorrection =	volumeCorrection;
 			_vo2MaskSize		=	maskSize;
+			_activityType		=	activityType;
+			_summaryExcluded	=	summaryExcluded;
+			_thresholds			=	thresholds;
+			_maximal			=	maximal;
 
 			_devices			=	new Dictionary<string, DeviceMeta>();
 			
@@ -272,6 +282,67 @@ namespace CYMENIA.Data.Model
 			}
 		}
 
+		/// <summary>
+		/// The kind of exercise; Unknown until the user picks one.
+		/// </summary>
+		public ActivityType ActivityType {
+			get {
+				return _activityType;
+			}
+			set {
+				if (_activityType != value) {
+					_activityType = value;
+					MarkModified("ActivityType");
+				}
+			}
+		}
+
+		/// <summary>
+		/// True leaves the session out of the athlete's summary.
+		/// </summary>
+		public bool SummaryExcluded {
+			get {
+				return _summaryExcluded;
+			}
+			set {
+				if (_summaryExcluded != value) {
+					_summaryExcluded = value;
+					MarkModified("SummaryExcluded");
+				}
+			}
+		}
+
+		/// <summary>
+		/// Training zones and thresholds the user edited; null means they are computed from the
+		/// measurements.
+		/// </summary>
+		public TrainingZoneContainer Thresholds {
+			get {
+				return _thresholds;
+			}
+			internal set {
+				if (_thresholds != value) {
+					_thresholds = value;
+					MarkModified("Thresholds");
+				}
+			}
+		}
+
+		/// <summary>
+		/// Maximal metrics the user edited; null means they are computed from the measurements.
+		/// </summary>
+		public MaximalMetricsContainer Maximal {
+			get {
+				return _maximal;
+			}
+			internal set {
+				if (!MaximalMetricsContainerHelper.Equals(_maximal, value)) {
+					_maximal = value;
+					MarkModified("Maximal");
+				}
+			}
+		}
+
 		public SessionAthlete AthleteForSession {
 			get {
 				return _athleteForSession;
@@ -337,8 +408,8 @@ namespace CYMENIA.Data.Model
 
 		/// <summary>
 		/// Copies the other session's values into this one, keeping this session's organization and
-		/// athlete identity. System info, athlete and plan are copied into new objects, but device
-		/// entries are shared with the other session.
+		/// athlete identity. System info, athlete, plan, thresholds and maximal metrics are copied
+		/// into new objects, but device entries are shared with the other session.
 		/// </summary>
 		public void CopyValuesFrom( SessionMeta other ) {
 			_name				=	other.Name;
@@ -352,6 +423,10 @@ namespace CYMENIA.Data.Model
 			_vo2VenturiSize		=	other.VO2VenturiSize;
 			_vo2VolumeCorrection =	other.VO2VolumeCorrectionMode;
 			_vo2MaskSize		=	other.VO2MaskSize;
+			_activityType		=	other.ActivityType;
+			_summaryExcluded	=	other.SummaryExcluded;
+			_thresholds			=	other.Thresholds?.Clone();
+			_maximal			=	other.Maximal?.Clone();
 			_systemMeta			=	new SystemMeta(other.SystemMeta);
 
 			_devices			=	new Dictionary<string, DeviceMeta>();
@@ -395,6 +470,10 @@ namespace CYMENIA.Data.Model
 					&& Equals(_vo2VenturiSize, other._vo2VenturiSize)
 					&& Equals(_vo2MaskSize, other._vo2MaskSize)
 					&& Equals(_vo2VolumeCorrection, other._vo2VolumeCorrection)
+					&& _activityType == other._activityType
+					&& _summaryExcluded == other._summaryExcluded
+					&& _thresholds == other._thresholds
+					&& MaximalMetricsContainerHelper.Equals(_maximal, other._maximal)
 					&& Equals(_athleteForSession, other._athleteForSession)
 					&& Equals(_systemMeta, other._systemMeta)
 					&& ProtocolPlanHelper.Equals(_protocolPlan, other._protocolPlan)

@@ -25,5 +25,13 @@ namespace CYMENIA.Data.Model
         public DateTime StartTime { get; }
         public ProtocolPlanType PlanType { get; }
         public SessionState State { get; }
+
+        /// <summary>
+        /// The same recording under another identity: equal start time and plan type.
+        /// </summary>
+        public bool IsSimular(SessionRecord other)
+        {
+            return other != null && StartTime == other.StartTime && PlanType == other.PlanType;
+        }
     }
 }

@@ -199,7 +199,7 @@ namespace CYMENIA.Data.Protocols
                 durationTime = elapsedTime;
             }
             await SetCurrentProtocolPlanStep(state.CurrentStepType, state.CurrentStepStartTime,
-                durationTime, elapsedTime, state.CurrentStepValue, state.CurrentStepCount);
+                durationTime, elapsedTime, state.CurrentStepValue, state.CurrentStepCount, state.CurrentStepInclineValue);
             return true;
         }
 
@@ -276,100 +276,100 @@ namespace CYMENIA.Data.Protocols
         {
             switch (currentPhase.PhaseType)
             {
-                case ProtocolPhaseType.WarmingUp:
+                case ProtocolPhaseType.StepTest:
                     {
-                        var startValue = currentPhase.FindSetting(ProtocolSettingType.WarmingUp_StartValue).Value;
-                        var stepValue = currentPhase.FindSetting(ProtocolSettingType.WarmingUp_ValueStep).Value;
                         var nextStepCount = _state.CurrentStepCount + 1;
-                        var nextStepTimeSpan = currentPhase.FindSetting(ProtocolSettingType.WarmingUp_StepTime).ValueAsTimeSpan;
+                        var nextStepTimeSpan = currentPhase.FindSetting(ProtocolSettingType.StepDuration).ValueAsTimeSpan;
                         // Step 1 is set by StartProtocolPhase; here the count starts at 2 and
-                        // value = start + (count - 1) * step. Example: start 50, step 25, count 3
-                        // gives 100. Math.Max only matters if the count was zero.
-                        var nextProtocolStepValue = startValue + Math.Max(1, nextStepCount - 1) * stepValue;
-                        await SetCurrentProtocolPlanStep(ProtocolStepType.Work, sessionElapsedTime,
-                            nextStepTimeSpan, TimeSpan.Zero, nextProtocolStepValue, nextStepCount);
+                        // value = start + (count - 1) * step within the step's stage. Example:
+                        // start 50, step 25, count 3 gives 100.
+                        GetStepTestStepValues(currentPhase, nextStepCount, out var nextProtocolStepValue, out var nextStepInclineValue);
+                        await SetCurrentProtocolPlanStep(ProtocolStepType.Intensity, sessionElapsedTime,
+                            nextStepTimeSpan, TimeSpan.Zero, nextProtocolStepValue, nextStepCount, nextStepInclineValue);
                     }
                     break;
-                case ProtocolPhaseType.WalkingMode:
+                case ProtocolPhaseType.IntervalTest:
                     {
-                        if (_state.CurrentStepType == ProtocolStepType.Work)
+                        if (_state.CurrentStepType == ProtocolStepType.Intensity)
                         {
-                            var nextStepTimeSpan = currentPhase.FindSetting(ProtocolSettingType.WalkingMode_ReliefTime).ValueAsTimeSpan;
-                            var nextStepValue = currentPhase.FindSetting(ProtocolSettingType.WalkingMode_ReliefValue).Value;
+                            var nextStepTimeSpan = currentPhase.FindSetting(ProtocolSettingType.RecoveryDuration).ValueAsTimeSpan;
+                            var nextStepValue = currentPhase.FindSetting(ProtocolSettingType.RecoveryIntensity).Value;
                             var nextStepCount = _state.CurrentStepCount;
-                            await SetCurrentProtocolPlanStep(ProtocolStepType.Relief, sessionElapsedTime,
+                            await SetCurrentProtocolPlanStep(ProtocolStepType.Recovery, sessionElapsedTime,
                                 nextStepTimeSpan, TimeSpan.Zero, nextStepValue, nextStepCount);
                         }
-                        else if (_state.CurrentStepType == ProtocolStepType.Relief)
+                        else if (_state.CurrentStepType == ProtocolStepType.Recovery)
                         {
-                            var nextStepTimeSpan = currentPhase.FindSetting(ProtocolSettingType.WalkingMode_WorkTime).ValueAsTimeSpan;
-                            var nextStepValue = currentPhase.FindSetting(ProtocolSettingType.WalkingMode_WorkValue).Value;
+                            var nextStepTimeSpan = currentPhase.FindSetting(ProtocolSettingType.IntervalDuration).ValueAsTimeSpan;
                             var nextStepCount = _state.CurrentStepCount + 1;
-                            await SetCurrentProtocolPlanStep(ProtocolStepType.Work, sessionElapsedTime,
+                            // Each interval is IntervalStepSize above the one before (0 by default).
+                            var nextStepValue = currentPhase.FindSetting(ProtocolSettingType.IntervalIntensity).Value
+                                + (nextStepCount - 1) * currentPhase.FindSetting(ProtocolSettingType.IntervalStepSize).Value;
+                            await SetCurrentProtocolPlanStep(ProtocolStepType.Intensity, sessionElapsedTime,
                                 nextStepTimeSpan, TimeSpan.Zero, nextStepValue, nextStepCount);
                         }
                     }
                     break;
-                case ProtocolPhaseType.ExponentialMode:
+                case ProtocolPhaseType.FiveOneFiveTest:
                     {
-                        // This mode reuses the walking-mode time and relief settings and
-                        // alternates four step types: Work, Relief, WaitingSecWork,
-                        // WaitingSecRelief, then Work again.
-                        if (_state.CurrentStepType == ProtocolStepType.Work)
+                        // This phase has the interval test's duration and recovery settings and
+                        // alternates four step types: Intensity, Recovery, IntensitySecond,
+                        // RecoverySecond, then Intensity again.
+                        if (_state.CurrentStepType == ProtocolStepType.Intensity)
                         {
-                            var nextStepTimeSpan = currentPhase.FindSetting(ProtocolSettingType.WalkingMode_ReliefTime).ValueAsTimeSpan;
-                            var nextStepValue = currentPhase.FindSetting(ProtocolSettingType.WalkingMode_ReliefValue).Value;
+                            var nextStepTimeSpan = currentPhase.FindSetting(ProtocolSettingType.RecoveryDuration).ValueAsTimeSpan;
+                            var nextStepValue = currentPhase.FindSetting(ProtocolSettingType.RecoveryIntensity).Value;
                             var nextStepCount = _state.CurrentStepCount;
-                            await SetCurrentProtocolPlanStep(ProtocolStepType.Relief, sessionElapsedTime,
+                            await SetCurrentProtocolPlanStep(ProtocolStepType.Recovery, sessionElapsedTime,
                                 nextStepTimeSpan, TimeSpan.Zero, nextStepValue, nextStepCount);
                         }
-                        else if (_state.CurrentStepType == ProtocolStepType.Relief)
+                        else if (_state.CurrentStepType == ProtocolStepType.Recovery)
                         {
-                            var nextStepTimeSpan = currentPhase.FindSetting(ProtocolSettingType.WalkingMode_WorkTime).ValueAsTimeSpan;
-                            var startValue = currentPhase.FindSetting(ProtocolSettingType.ExponentialMode_StartValue).Value;
+                            var nextStepTimeSpan = currentPhase.FindSetting(ProtocolSettingType.IntervalDuration).ValueAsTimeSpan;
+                            var startValue = currentPhase.FindSetting(ProtocolSettingType.IntervalStartingIntensity).Value;
                             var nextStepValue = startValue;
                             // The count does not increase here, so this step has the same count as
-                            // the Work step before it. For count 1 the value is the start value;
-                            // otherwise start + (count - 1) * step.
+                            // the Intensity step before it. For count 1 the value is the start
+                            // value; otherwise start + (count - 1) * step.
                             var nextStepCount = _state.CurrentStepCount;
-                            var stepValue = currentPhase.FindSetting(ProtocolSettingType.ExponentialMode_ValueStep).Value;
+                            var stepValue = currentPhase.FindSetting(ProtocolSettingType.IntervalStepSize).Value;
                             var nextStepResource = Math.Max(1, nextStepCount - 1) * stepValue;
                             nextStepValue += nextStepResource;
                             if (nextStepCount == 1)
                             {
                                 nextStepValue = startValue;
                             }
-                            await SetCurrentProtocolPlanStep(ProtocolStepType.WaitingSecWork, sessionElapsedTime,
+                            await SetCurrentProtocolPlanStep(ProtocolStepType.IntensitySecond, sessionElapsedTime,
                                 nextStepTimeSpan, TimeSpan.Zero, nextStepValue, nextStepCount);
                         }
-                        else if (_state.CurrentStepType == ProtocolStepType.WaitingSecWork)
+                        else if (_state.CurrentStepType == ProtocolStepType.IntensitySecond)
                         {
-                            var nextStepTimeSpan = currentPhase.FindSetting(ProtocolSettingType.WalkingMode_ReliefTime).ValueAsTimeSpan;
-                            var nextStepValue = currentPhase.FindSetting(ProtocolSettingType.WalkingMode_ReliefValue).Value;
+                            var nextStepTimeSpan = currentPhase.FindSetting(ProtocolSettingType.RecoveryDuration).ValueAsTimeSpan;
+                            var nextStepValue = currentPhase.FindSetting(ProtocolSettingType.RecoveryIntensity).Value;
                             var nextStepCount = _state.CurrentStepCount;
-                            await SetCurrentProtocolPlanStep(ProtocolStepType.WaitingSecRelief, sessionElapsedTime,
+                            await SetCurrentProtocolPlanStep(ProtocolStepType.RecoverySecond, sessionElapsedTime,
                                 nextStepTimeSpan, TimeSpan.Zero, nextStepValue, nextStepCount);
                         }
-                        else if (_state.CurrentStepType == ProtocolStepType.WaitingSecRelief)
+                        else if (_state.CurrentStepType == ProtocolStepType.RecoverySecond)
                         {
-                            var nextStepTimeSpan = currentPhase.FindSetting(ProtocolSettingType.WalkingMode_WorkTime).ValueAsTimeSpan;
-                            var startValue = currentPhase.FindSetting(ProtocolSettingType.ExponentialMode_StartValue).Value;
+                            var nextStepTimeSpan = currentPhase.FindSetting(ProtocolSettingType.IntervalDuration).ValueAsTimeSpan;
+                            var startValue = currentPhase.FindSetting(ProtocolSettingType.IntervalStartingIntensity).Value;
                             var nextStepValue = startValue;
-                            // Only this transition raises the count, so each count covers Work,
-                            // Relief, WaitingSecWork and WaitingSecRelief. Example: start 50, step
-                            // 10, new count 3 gives 70.
+                            // Only this transition raises the count, so each count covers
+                            // Intensity, Recovery, IntensitySecond and RecoverySecond. Example:
+                            // start 50, step 10, new count 3 gives 70.
                             var nextStepCount = _state.CurrentStepCount + 1;
-                            var stepValue = currentPhase.FindSetting(ProtocolSettingType.ExponentialMode_ValueStep).Value;
+                            var stepValue = currentPhase.FindSetting(ProtocolSettingType.IntervalStepSize).Value;
                             var nextStepResource = Math.Max(1, nextStepCount - 1) * stepValue;
                             nextStepValue += nextStepResource;
-                            await SetCurrentProtocolPlanStep(ProtocolStepType.Work, sessionElapsedTime,
+                            await SetCurrentProtocolPlanStep(ProtocolStepType.Intensity, sessionElapsedTime,
                                 nextStepTimeSpan, TimeSpan.Zero, nextStepValue, nextStepCount);
                         }
                     }
                     break;
                 default:
-                    // Phases without inner steps (cooling, recovery, finish, termination) end
-                    // after one step.
+                    // Phases without inner steps (warm-up, cool-down, resting settle-in and
+                    // measurement) end after one step.
                     await InternalNextProtocolPhase();
                     break;
             }
@@ -415,46 +415,48 @@ namespace CYMENIA.Data.Protocols
 
             switch (currentPhase.PhaseType)
             {
-                case ProtocolPhaseType.WarmingUp:
+                case ProtocolPhaseType.StepTest:
                     {
-                        var value = currentPhase.FindSetting(ProtocolSettingType.WarmingUp_StartValue).Value;
-                        var duration = currentPhase.FindSetting(ProtocolSettingType.WarmingUp_StepTime).ValueAsTimeSpan;
-                        await SetCurrentProtocolPlanStep(ProtocolStepType.Work, sessionElapsedTime, duration, TimeSpan.Zero, value, 1);
+                        GetStepTestStepValues(currentPhase, 1, out var value, out var incline);
+                        var duration = currentPhase.FindSetting(ProtocolSettingType.StepDuration).ValueAsTimeSpan;
+                        await SetCurrentProtocolPlanStep(ProtocolStepType.Intensity, sessionElapsedTime, duration, TimeSpan.Zero, value, 1, incline);
                     }
                     break;
-                case ProtocolPhaseType.WalkingMode:
+                case ProtocolPhaseType.IntervalTest:
                     {
-                        var duration = currentPhase.FindSetting(ProtocolSettingType.WalkingMode_WorkTime).ValueAsTimeSpan;
-                        var value = currentPhase.FindSetting(ProtocolSettingType.WalkingMode_WorkValue).Value;
-                        await SetCurrentProtocolPlanStep(ProtocolStepType.Work, sessionElapsedTime, duration, TimeSpan.Zero, value, 1);
+                        var duration = currentPhase.FindSetting(ProtocolSettingType.IntervalDuration).ValueAsTimeSpan;
+                        var value = currentPhase.FindSetting(ProtocolSettingType.IntervalIntensity).Value;
+                        await SetCurrentProtocolPlanStep(ProtocolStepType.Intensity, sessionElapsedTime, duration, TimeSpan.Zero, value, 1);
                     }
                     break;
-                case ProtocolPhaseType.ExponentialMode:
+                case ProtocolPhaseType.FiveOneFiveTest:
                     {
-                        var duration = currentPhase.FindSetting(ProtocolSettingType.WalkingMode_WorkTime).ValueAsTimeSpan;
-                        var value = currentPhase.FindSetting(ProtocolSettingType.ExponentialMode_StartValue).Value;
-                        await SetCurrentProtocolPlanStep(ProtocolStepType.Work, sessionElapsedTime, duration, TimeSpan.Zero, value, 1);
+                        var duration = currentPhase.FindSetting(ProtocolSettingType.IntervalDuration).ValueAsTimeSpan;
+                        var value = currentPhase.FindSetting(ProtocolSettingType.IntervalStartingIntensity).Value;
+                        await SetCurrentProtocolPlanStep(ProtocolStepType.Intensity, sessionElapsedTime, duration, TimeSpan.Zero, value, 1);
                     }
                     break;
-                case ProtocolPhaseType.Cooling:
-                case ProtocolPhaseType.Recovery:
+                case ProtocolPhaseType.CoolDown:
+                case ProtocolPhaseType.WarmUp:
                     {
-                        var duration = currentPhase.FindSetting(ProtocolSettingType.Recovery_Cooling_Time).ValueAsTimeSpan;
-                        var value = currentPhase.FindSetting(ProtocolSettingType.Recovery_Cooling_Power).Value;
-                        await SetCurrentProtocolPlanStep(ProtocolStepType.Work, sessionElapsedTime, duration, TimeSpan.Zero, value, 1);
+                        var duration = currentPhase.FindSetting(ProtocolSettingType.Duration).ValueAsTimeSpan;
+                        var value = currentPhase.FindSetting(ProtocolSettingType.Intensity).Value;
+                        // Only plans with an incline subtype give these phases an incline setting.
+                        var incline = currentPhase.FindSetting(ProtocolSettingType.Incline)?.Value ?? 0f;
+                        await SetCurrentProtocolPlanStep(ProtocolStepType.Intensity, sessionElapsedTime, duration, TimeSpan.Zero, value, 1, incline);
                     }
                     break;
-                case ProtocolPhaseType.Finish:
+                case ProtocolPhaseType.RestingSettleIn:
                     {
-                        var duration = currentPhase.FindSetting(ProtocolSettingType.Finish_Duration).ValueAsTimeSpan;
-                        // Finish and termination run for their duration with an intensity of zero.
-                        await SetCurrentProtocolPlanStep(ProtocolStepType.Work, sessionElapsedTime, duration, TimeSpan.Zero, 0, 1);
+                        var duration = currentPhase.FindSetting(ProtocolSettingType.RestingSettleInDuration).ValueAsTimeSpan;
+                        // The resting phases run for their duration with an intensity of zero.
+                        await SetCurrentProtocolPlanStep(ProtocolStepType.Intensity, sessionElapsedTime, duration, TimeSpan.Zero, 0, 1);
                     }
                     break;
-                case ProtocolPhaseType.Termination:
+                case ProtocolPhaseType.RestingMeasurement:
                     {
-                        var duration = currentPhase.FindSetting(ProtocolSettingType.Termination_Duration).ValueAsTimeSpan;
-                        await SetCurrentProtocolPlanStep(ProtocolStepType.Work, sessionElapsedTime, duration, TimeSpan.Zero, 0, 1);
+                        var duration = currentPhase.FindSetting(ProtocolSettingType.RestingMeasurementDuration).ValueAsTimeSpan;
+                        await SetCurrentProtocolPlanStep(ProtocolStepType.Intensity, sessionElapsedTime, duration, TimeSpan.Zero, 0, 1);
                     }
                     break;
                 default:
@@ -471,18 +473,48 @@ namespace CYMENIA.Data.Protocols
             return await Task.FromResult(true);
         }
 
-        private async Task SetCurrentProtocolPlanStep(ProtocolStepType type, TimeSpan startTime, TimeSpan durationTime, TimeSpan elapsedTime, float value, int stepCount)
+        /// <summary>
+        /// Value and incline of a step test step. Bruce-type plans split the steps into stages:
+        /// stage 1 runs StepLimit steps, stage 2 Step2Limit steps, then stage 3; each stage starts
+        /// at its own intensity and incline and adds its own sizes per step. Plans without a limit
+        /// stay in stage 1, and missing incline settings give 0.
+        /// </summary>
+        private static void GetStepTestStepValues(IProtocolPhase phase, int stepCount, out float value, out float incline)
+        {
+            var stages = new[]
+            {
+                new[] { ProtocolSettingType.StepStartingIntensity, ProtocolSettingType.StepSize, ProtocolSettingType.StepStartingIncline, ProtocolSettingType.StepInclineSize, ProtocolSettingType.StepLimit },
+                new[] { ProtocolSettingType.Step2StartingIntensity, ProtocolSettingType.Step2Size, ProtocolSettingType.Step2StartingIncline, ProtocolSettingType.Step2InclineSize, ProtocolSettingType.Step2Limit },
+                new[] { ProtocolSettingType.Step3StartingIntensity, ProtocolSettingType.Step3Size, ProtocolSettingType.Step3StartingIncline, ProtocolSettingType.Step3InclineSize },
+            };
+            var stage = 0;
+            while (stage < stages.Length - 1 && phase.HasSetting(stages[stage + 1][0]))
+            {
+                var limit = (int)Math.Round(phase.FindSetting(stages[stage][4])?.Value ?? 0f);
+                if (limit <= 0 || stepCount <= limit)
+                {
+                    break;
+                }
+                stepCount -= limit;
+                stage++;
+            }
+            var settings = stages[stage];
+            value = phase.FindSetting(settings[0]).Value + (stepCount - 1) * phase.FindSetting(settings[1]).Value;
+            incline = (phase.FindSetting(settings[2])?.Value ?? 0f) + (stepCount - 1) * (phase.FindSetting(settings[3])?.Value ?? 0f);
+        }
+
+        private async Task SetCurrentProtocolPlanStep(ProtocolStepType type, TimeSpan startTime, TimeSpan durationTime, TimeSpan elapsedTime, float value, int stepCount, float inclineValue = 0f)
         {
             // Store last step type to determine changes
             var lastStepType = _state.CurrentStepType;
 
-            var change = _state.SetCurrentStep(type, startTime, durationTime, elapsedTime, value, stepCount);
+            var change = _state.SetCurrentStep(type, startTime, durationTime, elapsedTime, value, stepCount, inclineValue);
             // Samples at start plus elapsed, so a step restored by GotoPrevious is sampled at its
             // resumed time, not its start.
             var protocolElapsedTime = startTime + elapsedTime;
             await SampleCurrentStepIntensity(protocolElapsedTime);
             await SampleCurrentProtocolData(protocolElapsedTime);
-            if (change && lastStepType != ProtocolStepType.Unknown)
+            if (change && lastStepType != ProtocolStepType.None)
             {
                 StepChanged?.Invoke(this, EventArgs.Empty);
             }
@@ -491,17 +523,17 @@ namespace CYMENIA.Data.Protocols
         private MeasurementType GetProtocolStepIntensityType(bool future)
         {
             MeasurementType type;
-            if (_plan.IntensityType == ProtocolIntensityType.AllometricallyScaledResistance)
+            if (_plan.IntensityType == ProtocolIntensityType.Speed)
             {
                 type = future
-                    ? MeasurementType.PlanningAllometricallyScaledResistance
-                    : MeasurementType.AllometricallyScaledResistance;
+                    ? MeasurementType.FutureStepSpeedIntensity
+                    : MeasurementType.StepSpeedIntensity;
             }
             else
             {
                 type = future
-                    ? MeasurementType.PlanningResistance
-                    : MeasurementType.Resistance;
+                    ? MeasurementType.FutureStepPowerIntensity
+                    : MeasurementType.StepPowerIntensity;
             }
             return type;
         }
@@ -525,7 +557,7 @@ namespace CYMENIA.Data.Protocols
         private async Task SampleCurrentStepIntensity(TimeSpan elasedTime)
         {
             var type = GetProtocolStepIntensityType(_isFuture);
-            var sample = new MeasurementValue(MeasurementChannel.Average, type, _state.CurrentStepValue);
+            var sample = new MeasurementValue(MeasurementChannel.Default, type, _state.CurrentStepValue);
             await GetSessionManager().SampleDataAsync(GetCurrentSession(), null, sample, elasedTime);
         }
 

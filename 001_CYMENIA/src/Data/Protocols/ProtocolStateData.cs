@@ -21,16 +21,17 @@ namespace CYMENIA.Data.Protocols
         private TimeSpan _currentStepDurationTime;
         private float _currentStepValue;
         private int _currentStepCount;
+        private float _currentStepInclineValue;
 
         #region Constructors
 
         /// <summary>
-        /// The default state has an empty phase id (so HasCurrentPhase is false), Rest phase,
+        /// The default state has an empty phase id (so HasCurrentPhase is false), no phase type,
         /// Recovery step and zero timings. Clear resets to these same values, and the two must stay
         /// in step.
         /// </summary>
         public ProtocolStateData()
-            :this(string.Empty, ProtocolPhaseType.Rest, ProtocolStepType.Recovery, TimeSpan.Zero, TimeSpan.Zero, TimeSpan.Zero, 0.0f, 0)
+            :this(string.Empty, ProtocolPhaseType.None, ProtocolStepType.Recovery, TimeSpan.Zero, TimeSpan.Zero, TimeSpan.Zero, 0.0f, 0)
         {
         }
 
@@ -46,11 +47,12 @@ namespace CYMENIA.Data.Protocols
                     value.CurrentStepElapsedTime,
                     value.CurrentStepDurationTime,
                     value.CurrentStepValue,
-                    value.CurrentStepCount)
+                    value.CurrentStepCount,
+                    value.CurrentStepInclineValue)
         {
         }
 
-        public ProtocolStateData(string protocolPhaseId, ProtocolPhaseType protocolPhaseType, ProtocolStepType currentStepType, TimeSpan currentStepStartTime, TimeSpan currentStepElapsedTime, TimeSpan currentStepDurationTime, float currentStepValue, int currentStepCount)
+        public ProtocolStateData(string protocolPhaseId, ProtocolPhaseType protocolPhaseType, ProtocolStepType currentStepType, TimeSpan currentStepStartTime, TimeSpan currentStepElapsedTime, TimeSpan currentStepDurationTime, float currentStepValue, int currentStepCount, float currentStepInclineValue = 0.0f)
         {
             _protocolPhaseId = protocolPhaseId;
             _protocolPhaseType = protocolPhaseType;
@@ -61,6 +63,7 @@ namespace CYMENIA.Data.Protocols
             _currentStepDurationTime = currentStepDurationTime;
             _currentStepValue = currentStepValue;
             _currentStepCount = currentStepCount;
+            _currentStepInclineValue = currentStepInclineValue;
         }
 
         #endregion
@@ -94,6 +97,12 @@ namespace CYMENIA.Data.Protocols
         public int CurrentStepCount => _currentStepCount;
 
         /// <summary>
+        /// The incline (in percent) the trainer is to hold during the current step; 0 for plans
+        /// without incline.
+        /// </summary>
+        public float CurrentStepInclineValue => _currentStepInclineValue;
+
+        /// <summary>
         /// The remaining time is rounded up to whole seconds. For example, a duration of 60 s with
         /// 12.3 s elapsed gives 48 s. Once the elapsed time passes the duration, the result is zero
         /// or negative.
@@ -123,14 +132,15 @@ namespace CYMENIA.Data.Protocols
         /// compared through MathUtil.FloatEquals rather than ==, so callers can skip work when
         /// nothing changed.
         /// </summary>
-        public bool SetCurrentStep(ProtocolStepType type, TimeSpan startTime, TimeSpan durationTime, TimeSpan elapsedTime, float value, int stepCount)
+        public bool SetCurrentStep(ProtocolStepType type, TimeSpan startTime, TimeSpan durationTime, TimeSpan elapsedTime, float value, int stepCount, float inclineValue = 0.0f)
         {
             var changed = false || _currentStepType != type 
                                 || _currentStepStartTime != startTime 
                                 || _currentStepDurationTime != durationTime 
                                 || _currentStepElapsedTime != elapsedTime 
                                 || _currentStepCount != stepCount 
-                                || !MathUtil.FloatEquals(_currentStepValue, value);
+                                || !MathUtil.FloatEquals(_currentStepValue, value)
+                                || !MathUtil.FloatEquals(_currentStepInclineValue, inclineValue);
 
             _currentStepType = type;
             _currentStepStartTime = startTime;
@@ -138,6 +148,7 @@ namespace CYMENIA.Data.Protocols
             _currentStepElapsedTime = elapsedTime;
             _currentStepValue = value;
             _currentStepCount = stepCount;
+            _currentStepInclineValue = inclineValue;
 
             return changed;
         }
@@ -145,7 +156,7 @@ namespace CYMENIA.Data.Protocols
         public void Clear()
         {
             _protocolPhaseId = string.Empty;
-            _protocolPhaseType = ProtocolPhaseType.Rest;
+            _protocolPhaseType = ProtocolPhaseType.None;
 
             _currentStepType = ProtocolStepType.Recovery;
             _currentStepStartTime = TimeSpan.Zero;
@@ -153,6 +164,7 @@ namespace CYMENIA.Data.Protocols
             _currentStepDurationTime = TimeSpan.Zero;
             _currentStepValue = 0.0f;
             _currentStepCount = 0;
+            _currentStepInclineValue = 0.0f;
         }
 
         /// <summary>
@@ -170,6 +182,7 @@ namespace CYMENIA.Data.Protocols
             target._currentStepDurationTime = _currentStepDurationTime;
             target._currentStepValue = _currentStepValue;
             target._currentStepCount = _currentStepCount;
+            target._currentStepInclineValue = _currentStepInclineValue;
         }
 
         #region Equality
@@ -188,7 +201,8 @@ namespace CYMENIA.Data.Protocols
                 _currentStepElapsedTime == other._currentStepElapsedTime &&
                 _currentStepDurationTime == other._currentStepDurationTime &&
                 _currentStepCount == other._currentStepCount &&
-                MathUtil.FloatEquals(_currentStepValue, other._currentStepValue);
+                MathUtil.FloatEquals(_currentStepValue, other._currentStepValue) &&
+                MathUtil.FloatEquals(_currentStepInclineValue, other._currentStepInclineValue);
         }
 
         public override bool Equals(object obj)

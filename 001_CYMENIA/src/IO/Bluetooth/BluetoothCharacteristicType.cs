@@ -166,6 +166,107 @@ namespace CYMENIA.IO.Bluetooth
 
         [BluetoothUniversalUniqueIdentifier("8EC90002-F315-4F60-9FB8-838830DAEA50")]
         [BluetoothService(BluetoothServiceType.DeviceFirmwareUpdate)]
-        DeviceFirmwareUpdatePacket
+        DeviceFirmwareUpdatePacket,
+
+        [BluetoothUniversalUniqueIdentifier("0000152A-1212-EFDE-1523-785FEABCD123")]
+        [BluetoothService(BluetoothServiceType.PeldeTix)]
+        PeldeTixGasCalbiration,
+
+        [BluetoothUniversalUniqueIdentifier("0000152B-1212-EFDE-1523-785FEABCD123")]
+        [BluetoothService(BluetoothServiceType.PeldeTix)]
+        PeldeTixFlowCalbiration,
+
+        /// <summary>
+        /// Diagnostics chunks (crash reports) from the analyzer.
+        /// </summary>
+        [BluetoothUniversalUniqueIdentifier("0000152C-1212-EFDE-1523-785FEABCD123")]
+        [BluetoothService(BluetoothServiceType.PeldeTix)]
+        VO2MemfaultData,
+
+        [BluetoothUniversalUniqueIdentifier("2ACC")]
+        [BluetoothService(BluetoothServiceType.FitnessMachine)]
+        FitnessMachineFeature,
+
+        [BluetoothUniversalUniqueIdentifier("2ACD")]
+        [BluetoothService(BluetoothServiceType.FitnessMachine)]
+        TreadmillData,
+
+        [BluetoothUniversalUniqueIdentifier("2ACE")]
+        [BluetoothService(BluetoothServiceType.FitnessMachine)]
+        CrossTrainerData,
+
+        [BluetoothUniversalUniqueIdentifier("2ACF")]
+        [BluetoothService(BluetoothServiceType.FitnessMachine)]
+        StepClimberData,
+
+        [BluetoothUniversalUniqueIdentifier("2AD0")]
+        [BluetoothService(BluetoothServiceType.FitnessMachine)]
+        StairClimberData,
+
+        [BluetoothUniversalUniqueIdentifier("2AD1")]
+        [BluetoothService(BluetoothServiceType.FitnessMachine)]
+        RowerData,
+
+        [BluetoothUniversalUniqueIdentifier("2AD2")]
+        [BluetoothService(BluetoothServiceType.FitnessMachine)]
+        IndoorBikeData,
+
+        [BluetoothUniversalUniqueIdentifier("2AD4")]
+        [BluetoothService(BluetoothServiceType.FitnessMachine)]
+        SupportedSpeedRange,
+
+        [BluetoothUniversalUniqueIdentifier("2AD5")]
+        [BluetoothService(BluetoothServiceType.FitnessMachine)]
+        SupportedInclinationRange,
+
+        [BluetoothUniversalUniqueIdentifier("2AD6")]
+        [BluetoothService(BluetoothServiceType.FitnessMachine)]
+        SupportedResistanceLevelRange,
+
+        [BluetoothUniversalUniqueIdentifier("2AD8")]
+        [BluetoothService(BluetoothServiceType.FitnessMachine)]
+        SupportedPowerRange,
+
+        [BluetoothUniversalUniqueIdentifier("2AD9")]
+        [BluetoothService(BluetoothServiceType.FitnessMachine)]
+        FitnessMachineControlPoint,
+
+        [BluetoothUniversalUniqueIdentifier("2ADA")]
+        [BluetoothService(BluetoothServiceType.FitnessMachine)]
+        FitnessMachineStatus,
+
+        /// <summary>
+        /// Pages sent by the trainer (notify).
+        /// </summary>
+        [BluetoothUniversalUniqueIdentifier("6E40FEC2-B5A3-F393-E0A9-E50E24DCCA9E")]
+        [BluetoothService(BluetoothServiceType.Trax_FE_C)]
+        FE_C_TX,
+
+        /// <summary>
+        /// Pages written to the trainer.
+        /// </summary>
+        [BluetoothUniversalUniqueIdentifier("6E40FEC3-B5A3-F393-E0A9-E50E24DCCA9E")]
+        [BluetoothService(BluetoothServiceType.Trax_FE_C)]
+        FE_C_RX,
+
+        [BluetoothUniversalUniqueIdentifier("2A1C")]
+        [BluetoothService(BluetoothServiceType.HealthThermometer)]
+        TemperatureMeasurement,
+
+        [BluetoothUniversalUniqueIdentifier("00002101-5B1E-4347-B07C-97B514DAE121")]
+        [BluetoothService(BluetoothServiceType.CoreBody)]
+        CoreBodyTemperature,
+
+        [BluetoothUniversalUniqueIdentifier("7B5A0002-4E53-4D4F-8D5B-53504F52544D")]
+        [BluetoothService(BluetoothServiceType.Sportamon)]
+        SportsmanNotification,
+
+        [BluetoothUniversalUniqueIdentifier("7B5A0003-4E53-4D4F-8D5B-53504F52544D")]
+        [BluetoothService(BluetoothServiceType.Sportamon)]
+        SportsmanWrite,
+
+        [BluetoothUniversalUniqueIdentifier("7B5A0004-4E53-4D4F-8D5B-53504F52544D")]
+        [BluetoothService(BluetoothServiceType.Sportamon)]
+        NIRS
     }
 }

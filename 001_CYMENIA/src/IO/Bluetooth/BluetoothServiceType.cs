@@ -43,6 +43,24 @@ namespace CYMENIA.IO.Bluetooth
         /// FE59 is a short identifier, while the characteristics under it use 128-bit identifiers.
         /// </summary>
         [BluetoothUniversalUniqueIdentifier("FE59")]
-        DeviceFirmwareUpdate
+        DeviceFirmwareUpdate,
+
+        [BluetoothUniversalUniqueIdentifier("1826")]
+        FitnessMachine,
+
+        /// <summary>
+        /// ANT+ FE-C pages carried over Bluetooth.
+        /// </summary>
+        [BluetoothUniversalUniqueIdentifier("6E40FEC1-B5A3-F393-E0A9-E50E24DCCA9E")]
+        Trax_FE_C,
+
+        [BluetoothUniversalUniqueIdentifier("1809")]
+        HealthThermometer,
+
+        [BluetoothUniversalUniqueIdentifier("00002100-5B1E-4347-B07C-97B514DAE121")]
+        CoreBody,
+
+        [BluetoothUniversalUniqueIdentifier("7B5A0001-4E53-4D4F-8D5B-53504F52544D")]
+        Sportamon
     }
 }

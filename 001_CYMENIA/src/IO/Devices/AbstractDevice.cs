@@ -149,13 +149,14 @@ namespace CYMENIA.IO.Devices
         }
 
         /// <summary>
-        /// Only an exact runtime type match counts; a subclass of T is not found.
+        /// T may be a handler class or an interface such as IPeldeTixHandler; any handler of that
+        /// type, including a subclass, is found.
         /// </summary>
         public bool HasServiceHandler<T>() where T : IDeviceServiceHandler
         {
             foreach (var serviceHandler in this.ServiceHandlers)
             {
-                if (typeof(T) == serviceHandler.GetType())
+                if (serviceHandler is T)
                 {
                     return true;
                 }
@@ -167,9 +168,9 @@ namespace CYMENIA.IO.Devices
         {
             foreach (var serviceHandler in this.ServiceHandlers)
             {
-                if (typeof(T) == serviceHandler.GetType())
+                if (serviceHandler is T handler)
                 {
-                    return (T)serviceHandler;
+                    return handler;
                 }
             }
             return null;
@@ -493,7 +494,7 @@ namespace CYMENIA.IO.Devices
                 var configuration = ConfigurationManager.Current;
                 if (configuration != null)
                 {
-                    if (configuration.ShowDeviceErrorLevel == DeviceErrorLevels.None)
+                    if (configuration.ShowDeviceErrorLevel == DeviceErrorLevel.None)
                     {
                         // user choose to show no errors
                         return;
@@ -529,9 +530,9 @@ namespace CYMENIA.IO.Devices
             // The UI is called outside the lock and is not awaited.
             if (reportError)
             {
-                var title = DeviceErrorToString.GetErrorHeader(error);
-                var description = DeviceErrorToString.GetErrorDescription(error);
-                var option = DeviceErrorToString.GetErrorDisplayOption(error);
+                var title = DeviceErrorToString.GetErrorHeader(error.ErrorCode);
+                var description = DeviceErrorToString.GetErrorDescription(error.ErrorCode);
+                var option = DeviceErrorDisplayOptionsHelper.GetErrorDisplayOption(error);
                 switch (option)
                 {
                     case DeviceErrorDisplayOptions.SubtleAlert:

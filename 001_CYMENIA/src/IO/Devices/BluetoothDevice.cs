@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using CYMENIA.Common.Diagnostics;
 using CYMENIA.Data;
 using CYMENIA.IO.Bluetooth;
 using CYMENIA.Threading;
+using CYMENIA.Util;
 
 namespace CYMENIA.IO.Devices
 {
@@ -175,14 +177,20 @@ namespace CYMENIA.IO.Devices
             // later wait on this new one.
             this._servicesDiscoveredCompletion = dscTask = new TaskCompletionSource<bool>();
 
-            // Discovery is requested only while connected, and it asks for every
-            // BluetoothServiceType value.
+            // Discovery is requested only while connected, and it asks for the services this
+            // kind of device supports.
             if (peripheral.State == BluetoothPeripheralState.Connected)
             {
-                var uuids = ((BluetoothServiceType[])Enum.GetValues(typeof(BluetoothServiceType))).Select(x => BluetoothHelper.GetBluetoothUniveralUniqueIdentifier(x));
-
-                peripheral.DiscoverServices(uuids.ToArray());
+                peripheral.DiscoverServices(GetSupportedServiceUUID().ToArray());
             }
+        }
+
+        /// <summary>
+        /// Every BluetoothServiceType value; a device that speaks only some services narrows this.
+        /// </summary>
+        protected virtual IEnumerable<Guid> GetSupportedServiceUUID()
+        {
+            return ((BluetoothServiceType[])Enum.GetValues(typeof(BluetoothServiceType))).Select(x => BluetoothHelper.GetBluetoothUniveralUniqueIdentifier(x));
         }
 
         public override void Interrogate(TimeSpan maximumInterrogationTime, Action<IDevice> onSuccess)

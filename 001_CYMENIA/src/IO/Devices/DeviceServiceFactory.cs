@@ -10,6 +10,13 @@ using CYMENIA.IO.Devices.DeviceServices.Moxy;
 using CYMENIA.IO.Devices.DeviceServices.SpeedCadence;
 using CYMENIA.IO.Devices.DeviceServices.RunningSpeedCadence;
 using CYMENIA.IO.Devices.DeviceServices.PeldeTix;
+using CYMENIA.IO.Devices.DeviceServices.PulseOximeter;
+using CYMENIA.IO.Devices.DeviceServices.HealthThermometer;
+using CYMENIA.IO.Devices.DeviceServices.FitnessMachine;
+using CYMENIA.IO.Devices.DeviceServices.FEC;
+using CYMENIA.IO.Devices.DeviceServices.CoreBody;
+using CYMENIA.IO.Devices.DeviceServices.Sportamon;
+using CYMENIA.IO.Devices.DeviceServices.SportamonFyer;
 
 namespace CYMENIA.IO.Devices
 {
@@ -36,6 +43,16 @@ namespace CYMENIA.IO.Devices
                 case BluetoothServiceType.CyclingPower: return new CyclingPowerHandler(device, serviceInstance);
                 case BluetoothServiceType.RunningSpeedAndCadence: return new RunningSpeedCadenceHandler(device, serviceInstance);
                 case BluetoothServiceType.Moxy: return new MoxyHandler(device, serviceInstance);
+                case BluetoothServiceType.PulseOximeter: return new PulseOximeterHandler(device, serviceInstance);
+                case BluetoothServiceType.HealthThermometer: return new HealthThermometerHandler(device, serviceInstance);
+                case BluetoothServiceType.FitnessMachine: return new FitnessMachineHandler(device, serviceInstance);
+                case BluetoothServiceType.Trax_FE_C: return new FECHandler(device, serviceInstance);
+                case BluetoothServiceType.CoreBody: return new CoreBodyHandler(device, serviceInstance);
+                // The Fyer model sends only NIRS packets in its own layout.
+                case BluetoothServiceType.Sportamon:
+                    return device.DisplayName.Contains("Fyer")
+                        ? new SportamonFyerHandler(device, serviceInstance)
+                        : new SportamonHandler(device, serviceInstance);
             }
             return null;
         }

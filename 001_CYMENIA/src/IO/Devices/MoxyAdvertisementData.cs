@@ -1,9 +1,10 @@
 using System;
 using System.Text;
-using Util = CYMENIA.Common.Util;
 
 namespace CYMENIA.IO.Devices
 {
+    using Util = CYMENIA.Common.Util;
+
     /// <summary>
     /// Parse the manufacturing data from the Moxy advertisement packet
     /// </summary>

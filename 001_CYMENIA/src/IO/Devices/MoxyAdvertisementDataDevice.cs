@@ -167,7 +167,7 @@ namespace CYMENIA.IO.Devices
 
                 // While connected, the scanner looks only for heart-rate devices. It stops on
                 // disconnect.
-                DeviceScanner.Start(new[] { DeviceType.HeartRate });
+                DeviceScanner.Start(new[] { DeviceType.HeartRateMonitor });
 
                 if (IsConnected && LastConnectDisconnectAttempt.LastConnectionWasByUser)
                 {
@@ -240,8 +240,8 @@ namespace CYMENIA.IO.Devices
                 {
                     MeasurementValueBatch batch = serviceHandler.CreateMeasurementBatch();
 
-                    batch.Add(MeasurementType.MoxyTotalHemaglobin, tHb);
-                    batch.Add(MeasurementType.MoxyOhygenSaturation, deltatHb);
+                    batch.Add(MeasurementType.THb, tHb);
+                    batch.Add(MeasurementType.SmO2, deltatHb);
 
                     serviceHandler.RaiseMeasurementReceived(batch);
                 }

@@ -4,6 +4,7 @@ using CYMENIA.Data;
 using CYMENIA.IO.Bluetooth;
 using CYMENIA.IO.Devices.DeviceServices.Geo;
 using CYMENIA.Threading;
+using CYMENIA.Util;
 
 namespace CYMENIA.IO.Devices
 {

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using CYMENIA.BaseTypes;
 using CYMENIA.Common.Diagnostics;
 using CYMENIA.Data.Model;
+using CYMENIA.Util;
 
 namespace CYMENIA.Data.DataAccess.Local
 {
@@ -18,6 +19,12 @@ namespace CYMENIA.Data.DataAccess.Local
 		public DataMigration( string name )
 		{
 			Name = name;
+		}
+
+		protected void CheckNotDisposed()
+		{
+			if ( IsDisposed )
+				throw new ObjectDisposedException( GetType().Name );
 		}
 
 		protected async Task<bool> Perform(
@@ -93,7 +100,7 @@ namespace CYMENIA.Data.DataAccess.Local
 				// values, not created blindly.
 				targetAthlete = await target.LoadAsync( targetOrganizationIdentification, targetEntityIdentifier );
 				targetAthlete.CopyValuesFrom( sourceAthlete );
-				await target.SaveAsync( targetAthlete, true );
+				await target.SaveAsync( targetAthlete );
 				// The migration is recorded only after the save succeeds, so a failed save is
 				// retried on a later run.
 				await migrationDataProvider.SaveAthleteMigrationAsync( sourceAthlete.Identification, targetAthlete.Identification );
@@ -137,13 +144,14 @@ namespace CYMENIA.Data.DataAccess.Local
 
 			if ( !isComplete )
 			{
-				var sourceSession = await source.LoadAsync( sourceAthlete, sourceSessionRecord.Identification );
-				var targetSession = await target.LoadAsync( targetAthlete, targetEntityIdentifier );
+				var sessionManager = DefaultServiceLocator.Get<SessionManager>();
+				var sourceSession = await source.LoadAsync( sessionManager, sourceAthlete, sourceSessionRecord.Identification );
+				var targetSession = await target.LoadAsync( sessionManager, targetAthlete, targetEntityIdentifier );
 				// Meta and data are copied separately onto the target session, keeping the
 				// target's own identification.
 				targetSession.Meta.CopyValuesFrom( sourceSession.Meta );
 				targetSession.Data.CopyValuesFrom( sourceSession.Data );
-				await target.SaveAsync( targetSession, false, true );
+				await target.SaveAsync( targetSession, false );
 				await migrationDataProvider.SaveSessionMigrationAsync( sourceSession.Identification, targetSession.Identification );
 			}
 			// Always returns true; failures surface only as exceptions caught by the caller.

@@ -7,7 +7,7 @@ using CYMENIA.Util;
 namespace CYMENIA.Data.DataAccess.Local
 {
 	/// <summary>
-	/// Purges all sqlite data that is older than 60 days. 
+	/// Purges synced deleted sessions older than 60 days from the sqlite database. 
 	/// </summary>
 	public class DatabaseCleanup : DataMigration
 	{

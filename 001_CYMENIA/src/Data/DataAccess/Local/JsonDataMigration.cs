@@ -13,9 +13,20 @@ namespace CYMENIA.Data.DataAccess.Local
     /// Copies athletes and sessions from the file store into the current data providers once, then
     /// marks the migration complete in the configuration.
     /// </summary>
-    public class JsonDataMigration
+    public class JsonDataMigration : DataMigration
     {
+        public JsonDataMigration()
+            : base("Upgrade Data")
+        {
+        }
+
         public bool IsMigrationRequired { get => !ConfigurationManager.Current.JsonMigrationComplete; }
+
+        public override Task<bool> IsRequiredAsync() => Task.FromResult(IsMigrationRequired);
+
+        public override Task<bool> Perform(IDataMigrationProgress progress) => Perform();
+
+        protected override Task OnInitializeAsync() => NoOp.Task();
 
         public async Task<bool> Perform()
         {

@@ -59,7 +59,7 @@ namespace CYMENIA.Data.DataAccess.Local
 
                 foreach (Athlete sourceAthlete in sourceAthletes)
                 {
-                    int count = await _sourceSessionData.GetSessionCount(sourceAthlete, false);
+                    int count = (await _sourceSessionData.LoadAllAsync(sourceAthlete)).Count();
 
                     if (count > 0)
                     {
@@ -185,7 +185,7 @@ namespace CYMENIA.Data.DataAccess.Local
 
             current.LocalMigrationComplete = flag;
 
-            await current.SaveAsync();
+            await ConfigurationManager.SaveAsync();
         }
 
         private async Task SyncAllAthleteData(IDataMigrationProgress progress)

@@ -16,7 +16,7 @@ namespace CYMENIA.IO.Devices.DeviceServices
         public BaseDeviceServiceSettings()
         {
             Enabled = true;
-            MeasurementChannel = MeasurementChannel.None;
+            MeasurementChannel = MeasurementChannel.Default;
         }
         #endregion
 

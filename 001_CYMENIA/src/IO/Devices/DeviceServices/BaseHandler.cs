@@ -53,8 +53,8 @@ namespace CYMENIA.IO.Devices.DeviceServices
         {
             get
             {
-                // Handlers with a single channel always report None, whatever the saved value.
-                if (!SupportsMultipleMeasurementChannels) { return MeasurementChannel.None; }
+                // Handlers with a single channel always report Default, whatever the saved value.
+                if (!SupportsMultipleMeasurementChannels) { return MeasurementChannel.Default; }
 
                 T settings = GetServiceSettings();
                 return settings.MeasurementChannel;

@@ -1,7 +1,6 @@
 using CYMENIA.Data;
 using CYMENIA.IO.Bluetooth;
 using CYMENIA.IO.Devices;
-using CYMENIA.IO.Devices.Data;
 using System;
 using System.Collections.Generic;
 using System.Reactive.Disposables;

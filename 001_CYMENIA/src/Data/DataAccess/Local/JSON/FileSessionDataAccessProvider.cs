@@ -149,13 +149,13 @@ namespace CYMENIA.Data.DataAccess.Local.JSON
         {
             // Meta files sit directly in this folder, and data files with the same name sit in its
             // Data subfolder.
-            return (_saveType == SessionSaveType.Complete) ? 
+            return (_saveType == SessionSaveType.Normal) ? 
                 await GetRecordingsFolderAsync(userIdentifier) : await GetRecordingsInProgressFolderAsync(userIdentifier);
         }
 
         private async Task<string> GetTargetDataFolder(string userIdentifier)
         {
-            return (_saveType == SessionSaveType.Complete) ?
+            return (_saveType == SessionSaveType.Normal) ?
                 await GetRecordingsDataFolderAsync(userIdentifier) : await GetRecordingsDataInProgressFolderAsync(userIdentifier);
         }
 
@@ -245,7 +245,7 @@ namespace CYMENIA.Data.DataAccess.Local.JSON
             SessionMeta meta = sessionModel.Meta;
             if (meta != null)
             {
-                if (_saveType == SessionSaveType.Complete)
+                if (_saveType == SessionSaveType.Normal)
                 {
                     // Only the Complete provider forces the state. In-progress sessions keep the
                     // state read from disk.

@@ -13,7 +13,12 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
     /// </summary>
     internal class DBAthleteDataAccessProvider : DBSyncEntityProvider<Athlete, Local.SQLite.DTO.AthleteDTO, Local.SQLite.DTO.CacheAthleteDTO>, IAthleteDataAccessProvider
     {
-        public DBAthleteDataAccessProvider(DBProvider database, ISyncEntityNotifier notifier)
+        /// <summary>
+        /// The access provider and organization store come from the app's registrations; access
+        /// itself is checked by the managers, so this store keeps no reference to them.
+        /// </summary>
+        public DBAthleteDataAccessProvider(DBProvider database, ISyncEntityNotifier notifier,
+            IOrganizationDataAccessProvider organizations, IEntityAccessProvider entityAccess)
             : base("DBAthleteDataAccessProvider", "AthleteDTO", SyncEntityProviderMode.Secondary, database, notifier)
         {
         }
@@ -52,17 +57,17 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
         protected override Athlete CreateNew(SyncEntityContext context, string entityId)
         {
             return new Athlete(
-                isReadOnly: false,
-                organizationIdentification: context.OrganizationIdentifier,
+                isDeleted: false,
+                organizationIdentifier: context.OrganizationIdentifier,
                 identification: entityId,
                 version: SyncEntityVersion.ZERO,
                 name: string.Empty,
                 birthDate: DateTime.MinValue,
-                height: 0.0f,
-                heightUnit: HeightUnit.Centimetre,
+                height: 0,
+                heightUnit: HeightUnit.Centimeter,
                 weight: 0.0f,
                 weightUnit: WeightUnit.Kilogram,
-                sex: AthleteSex.Other,
+                sex: AthleteSex.Male,
                 notes: string.Empty);
         }
 

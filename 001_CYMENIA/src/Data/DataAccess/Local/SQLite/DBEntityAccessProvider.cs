@@ -111,21 +111,21 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
                 {
                     orgIdentifier = organization.SyncHandlePrimary.Value.Id;
                 }
-                else if (entity is Athlete athlete)
+                else if (entity is Athlete athleteEntity)
                 {
-                    var org = await FindOrganization(athlete.OrganizationIdentifier);
+                    var org = await FindOrganization(athleteEntity.OrganizationIdentifier);
                     if (org == null)
                     {
                         return EntityAccess.None;
                     }
                     // An owning organization that is still local-only makes its children
                     // unrestricted as well.
-                    if (!org.IsSyncHandlePrimaryValid)
+                    if (org.SyncHandlePrimary?.IsValid != true)
                     {
                         return EntityAccess.All;
                     }
                     orgIdentifier = org.SyncHandlePrimary.Value.Id;
-                    athleteIdentifier = athlete.SyncHandlePrimary.Value.Id;
+                    athleteIdentifier = athleteEntity.SyncHandlePrimary.Value.Id;
                 }
                 else if (entity is Model.SessionMeta meta)
                 {
@@ -134,7 +134,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
                     {
                         return EntityAccess.None;
                     }
-                    if (!org.IsSyncHandlePrimaryValid)
+                    if (org.SyncHandlePrimary?.IsValid != true)
                     {
                         return EntityAccess.All;
                     }
@@ -147,7 +147,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
                     {
                         return EntityAccess.None;
                     }
-                    if (!athlete.IsSyncHandlePrimaryValid)
+                    if (athlete.SyncHandlePrimary?.IsValid != true)
                     {
                         return EntityAccess.All;
                     }
@@ -160,7 +160,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
                     {
                         return EntityAccess.None;
                     }
-                    if (!org.IsSyncHandlePrimaryValid)
+                    if (org.SyncHandlePrimary?.IsValid != true)
                     {
                         return EntityAccess.All;
                     }
@@ -171,7 +171,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
                     {
                         return EntityAccess.None;
                     }
-                    if (!athlete.IsSyncHandlePrimaryValid)
+                    if (athlete.SyncHandlePrimary?.IsValid != true)
                     {
                         return EntityAccess.All;
                     }
@@ -356,7 +356,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
             var entity = await FindEntity(dto);
             if (entity != null)
             {
-                list.Add(new SyncEntityUpdateEvent(entity, result));
+                list.Add(new SyncEntityUpdateEvent { Entity = entity, Result = result });
             }
         }
 

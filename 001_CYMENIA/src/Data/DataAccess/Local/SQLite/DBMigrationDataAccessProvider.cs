@@ -28,6 +28,18 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
 
         #region IMigrationDataAccessProvider
 
+        public async Task<bool> IsAthleteMigrationCompleteAsync(string sourceIdentifier, string targetIdentifier)
+        {
+            var dto = await _database.Connection.FindAsync<AthleteMigrationDTO>(sourceIdentifier);
+            return dto != null && dto.TargetIdentification == targetIdentifier;
+        }
+
+        public async Task<bool> IsSessionMigrationCompleteAsync(string sourceIdentifier, string targetIdentifier)
+        {
+            var dto = await _database.Connection.FindAsync<SessionMigrationDTO>(sourceIdentifier);
+            return dto != null && dto.TargetIdentification == targetIdentifier;
+        }
+
         /// <summary>
         /// Saves a tracking record for an athlete that has been migrated
         /// from one athlete identity to another identity.

@@ -20,8 +20,12 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
     {
         #region Constructors
 
+        /// <summary>
+        /// The access provider comes from the app's registrations; access itself is checked by the
+        /// managers, so this store keeps no reference to it.
+        /// </summary>
         public DBOrganizationDataAccessProvider(
-            DBProvider database, ISyncEntityNotifier notifier)
+            DBProvider database, ISyncEntityNotifier notifier, IEntityAccessProvider entityAccess)
             : base("DBOrganizationDataAccessProvider", "OrganizationDTO", SyncEntityProviderMode.Secondary, database, notifier)
         {
         }

@@ -23,8 +23,18 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
         #region Fields
 
         private SQLiteConnection _connection;
+        private readonly ICloudManager _cloudManager;
 
         #endregion
+
+        /// <summary>
+        /// The cloud manager's current user picks the database file; a DisabledCloudManager opens
+        /// the shared offline ("default") database.
+        /// </summary>
+        public DBProvider(ICloudManager cloudManager)
+        {
+            _cloudManager = cloudManager;
+        }
 
         #region Protected Methods
 
@@ -42,13 +52,19 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
             get { return _connection; }
         }
 
+        /// <summary>
+        /// True while the open database belongs to a cloud user, whose entities follow the access
+        /// rights the cloud sends; the offline database has none.
+        /// </summary>
+        public bool UseAccessRestrictions { get; private set; }
+
         #endregion
 
         #region Public Methods
 
         public async Task ResetConnectionAsync()
         {
-            var cloudManager = DefaultServiceLocator.Get<ICloudManager>();
+            var cloudManager = _cloudManager;
             var environment = DeploymentEnvironmentProvider.Current;
 
             await ResetConnectionAsync(environment, cloudManager.CurrentUser);
@@ -76,6 +92,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
             // The second argument is SQLite-net's storeDateTimeAsTicks set to false, so dates are
             // stored as text.
             _connection = new SQLiteConnection(fullDatabasePath, false);
+            UseAccessRestrictions = user != null;
 
             // Table creation and migration run on every reconnect.
             await SetupDatabaseSchema(existingDatabase);
@@ -163,6 +180,27 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
             await _connection.CreateTableAsync<AthleteMigrationDTO>();
 
             await _connection.CreateTableAsync<SessionMigrationDTO>();
+
+            await _connection.CreateTableAsync<AccessDTO>();
+        }
+
+        /// <summary>
+        /// Removes sessions deleted on this device whose deletion has been synced (VTS 1) and whose
+        /// start lies more than maxAge ago: meta and data rows and their cached copies.
+        /// </summary>
+        public async Task CleanDatabase(TimeSpan maxAge)
+        {
+            var ids = await _connection.QueryScalarsAsync<string>(
+                "select Id from SessionMetaDTO where Deleted = 1 and VTS = 1 and StartTime < ?",
+                DateTimeOffset.Now - maxAge);
+
+            foreach (var id in ids)
+            {
+                await _connection.ExecuteAsync("delete from SessionMetaDTO where Id = ?", id);
+                await _connection.ExecuteAsync("delete from CacheSessionMetaDTO where Id = ?", id);
+                if (await _connection.ExecuteAsync("delete from SessionDataDTO where Id = ? and Deleted = 1 and VTS = 1", id) > 0)
+                    await _connection.ExecuteAsync("delete from CacheSessionDataDTO where Id = ?", id);
+            }
         }
 
         private async Task<SchemeHistoryDTO> GetSchemaVersion()

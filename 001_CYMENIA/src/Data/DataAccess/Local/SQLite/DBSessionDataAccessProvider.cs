@@ -23,7 +23,12 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
 
         #region Constructors
 
-        public DBSessionDataAccessProvider(DBProvider database, ISyncEntityNotifier notifier)
+        /// <summary>
+        /// The access provider, organization and athlete stores come from the app's registrations;
+        /// access itself is checked by the managers, so this store keeps no reference to them.
+        /// </summary>
+        public DBSessionDataAccessProvider(DBProvider database, ISyncEntityNotifier notifier,
+            IOrganizationDataAccessProvider organizations, IAthleteDataAccessProvider athletes, IEntityAccessProvider entityAccess)
         {
             _metaProvider = new DBSessionMetaProvider(database, notifier);
             _dataProvider = new DBSessionDataProvider(database, notifier);
@@ -112,6 +117,31 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
 
             session.Meta.ClearModified();
             session.Data.ClearModified();
+        }
+
+        /// <summary>
+        /// Restores the athlete's most recently deleted session: meta and data lose their deleted
+        /// flag and are saved again, so the restore also goes out with the next sync. Returns
+        /// false when the athlete has no deleted session.
+        /// </summary>
+        public async Task<bool> UndoDeleteAsync(Athlete user)
+        {
+            var sessionIdentification = await _metaProvider.FindLastDeletedIdentificationAsync(user);
+            if (string.IsNullOrEmpty(sessionIdentification))
+            {
+                return false;
+            }
+
+            var context = new SyncEntityContext(user.OrganizationIdentifier, user.Identification);
+            var sessionMeta = await _metaProvider.LoadAsync(context, sessionIdentification);
+            var sessionData = await _dataProvider.LoadAsync(context, sessionIdentification);
+
+            sessionMeta.ClearDeleted();
+            await _metaProvider.SaveAsync(sessionMeta);
+            sessionData.ClearDeleted();
+            await _dataProvider.SaveAsync(sessionData);
+
+            return true;
         }
 
         #endregion

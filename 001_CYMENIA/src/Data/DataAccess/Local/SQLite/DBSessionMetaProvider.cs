@@ -9,6 +9,7 @@ using CYMENIA.Data.DataAccess.Sync;
 using CYMENIA.Data.Model;
 using CYMENIA.Data.Protocols;
 using CYMENIA.Util;
+using CYMENIA.Common.Util;
 
 namespace CYMENIA.Data.DataAccess.Local.SQLite
 {
@@ -57,6 +58,22 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
                 ).Select(DataTransformer.Transform).ToList();
         }
 
+        /// <summary>
+        /// The id of the athlete's session deleted last, or null when none is deleted. A soft
+        /// delete rewrites the row, which gives it the table's highest rowid, so the deleted row
+        /// with the highest rowid is the latest deletion.
+        /// </summary>
+        public async Task<string> FindLastDeletedIdentificationAsync(Athlete athlete)
+        {
+            var query = new SQLBuilder("select Id from " + TableName);
+            query.Where("AthleteId = ?");
+            query.Where("Deleted = 1");
+            query.Where("StartTime IS NOT NULL");
+
+            return await GetDatabase().Connection.ExecuteScalarAsync<string>(
+                query.Create() + " ORDER BY rowid DESC LIMIT 1", athlete.Identification);
+        }
+
         #endregion
 
         #region DBSyncEntityProvider
@@ -72,8 +89,8 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
                 SyncEntityVersion.ZERO,
                 new SessionAthlete(
                     context.AthleteIdentifier,
-                    0, CYMENIA.Common.Data.Units.WeightUnit.Kilograms,
-                    0, CYMENIA.Common.Data.Units.HeightUnit.Centimeters),
+                    0, CYMENIA.Common.Data.Units.WeightUnit.Kilogram,
+                    0, CYMENIA.Common.Data.Units.HeightUnit.Centimeter),
                 null, null,
                 TimeZoneInfo.Local.DisplayName,
                 TimeZoneInfo.Local.GetUtcOffset(DateTime.Now),

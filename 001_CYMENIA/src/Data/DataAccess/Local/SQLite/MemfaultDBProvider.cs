@@ -94,7 +94,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
         /// </summary>
         public async Task<int> CountChunks()
         {
-            var builder = SQLBuilder.RowCount(typeof(MemfaultPacket).Name);
+            var builder = new SQLBuilder("select count(*) from " + typeof(MemfaultPacket).Name);
             var query = builder.Create();
             return await Connection.ExecuteScalarAsync<int>(query);
         }
@@ -112,6 +112,19 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
 
             int rowsReturned = await Connection.InsertAsync(packet);
             return (rowsReturned == 1);
+        }
+
+        /// <summary>
+        /// Removes the given chunks, matched by serial number, packet number and content, once they
+        /// have been uploaded.
+        /// </summary>
+        public async Task DeleteChunks(IEnumerable<MemfaultPacket> packets)
+        {
+            var query = "delete from " + typeof(MemfaultPacket).Name + " where SerialNumber = ? and PacketNumber = ? and RawChunk = ?";
+            foreach (var packet in packets)
+            {
+                await Connection.ExecuteAsync(query, packet.SerialNumber, packet.PacketNumber, packet.RawChunk);
+            }
         }
 
         /// <summary>

@@ -4,7 +4,6 @@ using CYMENIA.Common.Diagnostics;
 using CYMENIA.Common.Util;
 using CYMENIA.IO.Bluetooth;
 using CYMENIA.IO.Devices.DeviceServices.FitnessMachine;
-using CYMENIA.IO.Devices.SensorData;
 
 namespace CYMENIA.IO.Devices.DeviceServices.CoreBody
 {
@@ -14,8 +13,8 @@ namespace CYMENIA.IO.Devices.DeviceServices.CoreBody
     /// </summary>
     public class CoreBodyHandler : BaseBluetoothHandler<CoreBodySettings>
     {
-        public CoreBodyHandler(IBluetoothDevice device, IBluetoothService serviceInstance, IDeviceServiceHandlerListener listener)
-            : base("CORE Body Thermometer", device, serviceInstance, listener, false, new BluetoothCharacteristicType[]
+        public CoreBodyHandler(IBluetoothDevice device, IBluetoothService serviceInstance)
+            : base("CORE Body Thermometer", device, serviceInstance, false, new BluetoothCharacteristicType[]
             {
                 BluetoothCharacteristicType.CoreBodyTemperature
             })
@@ -28,10 +27,10 @@ namespace CYMENIA.IO.Devices.DeviceServices.CoreBody
             {
                 return new MeasurementType[]
                 {
-                    MeasurementType.CoreBodyTemperature,
-                    MeasurementType.CoreSkinTemperature,
-                    MeasurementType.CoreBodyAdjTemperature,
-                    MeasurementType.CoreBodyTemperatureHSI
+                    MeasurementType.BodyTemperature,
+                    MeasurementType.SkinTemperature,
+                    MeasurementType.CoreData,
+                    MeasurementType.CoreHSI
                 };
             }
         }
@@ -56,23 +55,23 @@ namespace CYMENIA.IO.Devices.DeviceServices.CoreBody
                         // Zero means missing or invalid, since the parser maps both 0 and 0x7FFF
                         // to 0.
                         if (!MathUtil.FloatEquals(measuremnt.BodyTemperature,0)) {
-                            batch.Add(MeasurementType.CoreBodyTemperature, measuremnt.BodyTemperature);
+                            batch.Add(MeasurementType.BodyTemperature, measuremnt.BodyTemperature);
                         }
 
                         if (measuremnt.Flags.HasFlag(CoreBodyMeasurementFlags.HasSkinTemp)) {
                             if (!MathUtil.FloatEquals(measuremnt.SkinTemperature, 0)) {
-                                batch.Add(MeasurementType.CoreSkinTemperature, measuremnt.SkinTemperature);
+                                batch.Add(MeasurementType.SkinTemperature, measuremnt.SkinTemperature);
                             }
                         }
 
                         if (measuremnt.Flags.HasFlag(CoreBodyMeasurementFlags.HasHSI)) {
-                            batch.Add(MeasurementType.CoreBodyTemperatureHSI, measuremnt.CoreHSI);
+                            batch.Add(MeasurementType.CoreHSI, measuremnt.CoreHSI);
                         }
 
                         // CoreData is added only when at least one other value is already in the
                         // batch.
                         if (measuremnt.Flags.HasFlag(CoreBodyMeasurementFlags.HasCoreReserved) && !batch.IsEmpty) {                            
-                            batch.Add(MeasurementType.CoreBodyAdjTemperature, measuremnt.CoreData);
+                            batch.Add(MeasurementType.CoreData, measuremnt.CoreData);
                         }
 
                         RaiseMeasurementReceived(batch);

@@ -17,7 +17,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.CyclingPower
         {
         }
 
-        public override Common.Data.MeasurementType[] MeasurementTypes { get { return new Common.Data.MeasurementType[] { Common.Data.MeasurementType.Watts }; } }
+        public override Common.Data.MeasurementType[] MeasurementTypes { get { return new Common.Data.MeasurementType[] { Common.Data.MeasurementType.CyclingPower }; } }
         public override bool SupportsMultipleMeasurementChannels { get { return true; } }
 
         protected override void OnHandleValue(Bluetooth.BluetoothCharacteristicType dataType, byte[] data)
@@ -32,7 +32,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.CyclingPower
             {
                 CyclingPowerMeasurementData dat = CyclingPowerMeasurementData.Parse( data );
 
-                RaiseMeasurementReceived( Common.Data.MeasurementType.Watts, dat.Power );
+                RaiseMeasurementReceived( Common.Data.MeasurementType.CyclingPower, dat.Power );
             }
         }
     }

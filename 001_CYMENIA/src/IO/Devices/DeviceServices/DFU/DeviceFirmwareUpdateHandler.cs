@@ -10,7 +10,6 @@ using CYMENIA.Common.Data;
 using CYMENIA.Common.Diagnostics;
 using CYMENIA.IO.Bluetooth;
 
-using CYMENIA.Services.Bluetooth;
 using CYMENIA.Services.Firmware;
 
 using CYMENIA.Threading;
@@ -51,7 +50,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.DFU
         {
             get
             {
-                return new List<MeasurementType> () { MeasurementType.FirmwareUpdateProgress }.ToArray ();
+                return new MeasurementType[0];
             }
         }
 
@@ -184,7 +183,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.DFU
                     {
                         var q = await ThreadHelper.TimeoutAfter ( writeOp.Task, TimeSpan.FromSeconds ( 6 ), _cancelToken );
 
-                        if ( q != BluetoothError.Success )
+                        if ( q != TaskResponse.Success )
                         {
                             throw new FirmwareUpdateException ( "unexpected error occurred while writing to device." );
                         }
@@ -423,7 +422,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.DFU
 
                     int status = GetStatusCode ( response, DFU.OP_CODE_SELECT_OBJECT_KEY );
 
-                    if ( status == SecureDfuError.EXT_ERROR )
+                    if ( status == SecureDfuError.EXTENDED_ERROR )
                     {
                         throw new FirmwareUpdateException ( string.Format ( "Selecting object failed: {0}", response [ 3 ] ) );
                     }
@@ -462,7 +461,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.DFU
 
                     int status = GetStatusCode ( response, DFU.OP_CODE_PACKET_RECEIPT_NOTIF_REQ_KEY );
 
-                    if ( status == SecureDfuError.EXT_ERROR )
+                    if ( status == SecureDfuError.EXTENDED_ERROR )
                     {
                         throw new FirmwareUpdateException ( string.Format ( "Sending the number of packets failed: {0}", response [ 3 ] ) );
                     }
@@ -496,7 +495,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.DFU
 
                     int status = GetStatusCode ( response, DFU.OP_CODE_CREATE_KEY );
 
-                    if ( status == SecureDfuError.EXT_ERROR )
+                    if ( status == SecureDfuError.EXTENDED_ERROR )
                     {
                         throw new FirmwareUpdateException ( string.Format ( "Creating Command object failed: {0}", response [ 3 ] ) );
                     }
@@ -521,7 +520,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.DFU
 
                     int status = GetStatusCode ( response, DFU.OP_CODE_EXECUTE_KEY );
 
-                    if ( status == SecureDfuError.EXT_ERROR )
+                    if ( status == SecureDfuError.EXTENDED_ERROR )
                     {
                         throw new FirmwareUpdateException ( string.Format ( "Executing object failed: {0}", response [ 3 ] ) );
                     }
@@ -546,7 +545,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.DFU
 
                     int status = GetStatusCode ( response, DFU.OP_CODE_CALCULATE_CHECKSUM_KEY );
 
-                    if ( status == SecureDfuError.EXT_ERROR )
+                    if ( status == SecureDfuError.EXTENDED_ERROR )
                     {
                         throw new FirmwareUpdateException ( string.Format ( "Receiving Checksum failed: {0}", response[3] ) );
                     }
@@ -575,13 +574,13 @@ namespace CYMENIA.IO.Devices.DeviceServices.DFU
                 response [1] != request ||
                ( response [2] != SecureDfuError.SUCCESS && 
                  response [2] != SecureDfuError.OP_CODE_NOT_SUPPORTED &&
-                 response [2] != SecureDfuError.INVALID_PARAMETER &&
+                 response [2] != SecureDfuError.INVALID_PARAM &&
                  response [2] != SecureDfuError.INSUFFICIENT_RESOURCES &&
                  response [2] != SecureDfuError.INVALID_OBJECT &&
                  response [2] != SecureDfuError.UNSUPPORTED_TYPE &&
                  response [2] != SecureDfuError.OPERATION_NOT_PERMITTED &&
                  response [2] != SecureDfuError.OPERATION_FAILED &&
-                 response [2] != SecureDfuError.EXT_ERROR ) )
+                 response [2] != SecureDfuError.EXTENDED_ERROR ) )
             {
                 throw new FirmwareUnknownResponseException (
                           response != null && response.Length > 2 ? SecureDfuError.parse ( response [2] ) : "Invalid response received",

@@ -9,6 +9,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.DFU
         /// <summary>
         /// Response codes; they are combined with 0x0200 before lookup in parse.
         /// </summary>
+        public const int SUCCESS = 0x01;
         public const int OP_CODE_NOT_SUPPORTED = 0x02;
         public const int INVALID_PARAM = 0x03;
         public const int INSUFFICIENT_RESOURCES = 0x04;

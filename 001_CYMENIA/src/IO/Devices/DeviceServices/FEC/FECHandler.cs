@@ -20,8 +20,8 @@ namespace CYMENIA.IO.Devices.DeviceServices.FEC
     /// </summary>
     public class FECHandler : BaseBluetoothHandler<FitnessMachineSettings>, IFitnessMachineHandler
     {
-        public FECHandler(IBluetoothDevice device, IBluetoothService serviceInstance, IDeviceServiceHandlerListener listener)
-            : base("FE-C Trainer", device, serviceInstance, listener, false, new BluetoothCharacteristicType[]
+        public FECHandler(IBluetoothDevice device, IBluetoothService serviceInstance)
+            : base("FE-C Trainer", device, serviceInstance, false, new BluetoothCharacteristicType[]
             {
                 BluetoothCharacteristicType.FE_C_RX,
                 BluetoothCharacteristicType.FE_C_TX
@@ -86,15 +86,15 @@ namespace CYMENIA.IO.Devices.DeviceServices.FEC
                 var measurementTypes = new System.Collections.Generic.List<MeasurementType>();
                 if (HasPowerMeasurement && Settings.RecordPower)
                 {
-                    measurementTypes.Add(MeasurementType.BikePower);
+                    measurementTypes.Add(MeasurementType.CyclingPower);
                 }
                 if (HasSpeedMeasurement && Settings.RecordSpeed)
                 {
-                    measurementTypes.Add(MeasurementType.BikeSpeed);
+                    measurementTypes.Add(MeasurementType.Speed);
                 }
                 if (HasCadenceMeasurement && Settings.RecordCadence)
                 {
-                    measurementTypes.Add(MeasurementType.BikeCadence);
+                    measurementTypes.Add(MeasurementType.Cadence);
                 }
                 return measurementTypes.ToArray();
             }
@@ -110,15 +110,15 @@ namespace CYMENIA.IO.Devices.DeviceServices.FEC
                 var measurementTypes = new System.Collections.Generic.List<MeasurementType>();
                 if (HasPowerMeasurement)
                 {
-                    measurementTypes.Add(MeasurementType.BikePower);
+                    measurementTypes.Add(MeasurementType.CyclingPower);
                 }
                 if (HasSpeedMeasurement)
                 {
-                    measurementTypes.Add(MeasurementType.BikeSpeed);
+                    measurementTypes.Add(MeasurementType.Speed);
                 }
                 if (HasCadenceMeasurement)
                 {
-                    measurementTypes.Add(MeasurementType.BikeCadence);
+                    measurementTypes.Add(MeasurementType.Cadence);
                 }
                 return measurementTypes.ToArray();
             }
@@ -335,7 +335,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.FEC
                                     // The raw speed is in m/s; for example, 8.5 m/s becomes 30.6
                                     // km/h, rounded to two decimals.
                                     var kmh = (float)Math.Round(Common.Data.Units.MeasurementUnitConverter.Meter.PerSecondToKilometersPerHour(this._lastSpeed), 2);
-                                    batch.Add(MeasurementType.BikeSpeed, MathUtil.Clamp(SPEED_MIN, kmh, SPEED_MAX));
+                                    batch.Add(MeasurementType.Speed, MathUtil.Clamp(SPEED_MIN, kmh, SPEED_MAX));
                                 }
                             }
 
@@ -376,14 +376,14 @@ namespace CYMENIA.IO.Devices.DeviceServices.FEC
                                 // until a non-zero power has been seen.
                                 if ((packet.InstantaneousPower > 1 && !MathUtil.IsFloatZero(packet.InstantaneousPower)) || !MathUtil.IsFloatZero(_lastPower)) {
                                     _lastPower = packet.InstantaneousPower;
-                                    batch.Add(MeasurementType.BikePower, MathUtil.Clamp(POWER_MIN, _lastPower, POWER_MAX));
+                                    batch.Add(MeasurementType.CyclingPower, MathUtil.Clamp(POWER_MIN, _lastPower, POWER_MAX));
                                 }
                             }
 
                             if (Settings.RecordCadence) {
                                 if ((packet.InstantaneousCadence > 1 && !MathUtil.IsFloatZero(packet.InstantaneousCadence)) || !MathUtil.IsFloatZero(_lastCadence)) {
                                     _lastCadence = packet.InstantaneousCadence;
-                                    batch.Add(MeasurementType.BikeCadence, MathUtil.Clamp(CADENCE_MIN, _lastCadence, CADENCE_MAX));
+                                    batch.Add(MeasurementType.Cadence, MathUtil.Clamp(CADENCE_MIN, _lastCadence, CADENCE_MAX));
                                 }
                             }
                             

@@ -9,7 +9,6 @@ using CYMENIA.Common.Data.Units;
 using CYMENIA.Common.Diagnostics;
 using CYMENIA.Data;
 using CYMENIA.IO.Bluetooth;
-using CYMENIA.IO.Devices.Abstract;
 using CYMENIA.Threading;
 using CYMENIA.Util;
 using CYMENIA.Util.IO;
@@ -43,9 +42,8 @@ public class FitnessMachineHandler : BaseBluetoothHandler<FitnessMachineSettings
 
     public FitnessMachineHandler(
         IBluetoothDevice device,
-        IBluetoothService serviceInstance,
-        IDeviceServiceHandlerListener listener)
-        : base("FTMS Trainer", device, serviceInstance, listener, false,
+        IBluetoothService serviceInstance)
+        : base("FTMS Trainer", device, serviceInstance, false,
             new BluetoothCharacteristicType[]
             {
                 BluetoothCharacteristicType.FitnessMachineStatus,
@@ -96,7 +94,7 @@ public class FitnessMachineHandler : BaseBluetoothHandler<FitnessMachineSettings
             // the array order is stable for callers.
             if (HasPowerMeasurement && Settings.RecordPower)
             {
-                types.Add(MeasurementType.Power);
+                types.Add(MeasurementType.CyclingPower);
             }
 
             if (HasSpeedMeasurement && Settings.RecordSpeed)
@@ -131,7 +129,7 @@ public class FitnessMachineHandler : BaseBluetoothHandler<FitnessMachineSettings
 
             if (HasPowerMeasurement)
             {
-                types.Add(MeasurementType.Power);
+                types.Add(MeasurementType.CyclingPower);
             }
 
             if (HasSpeedMeasurement)
@@ -285,14 +283,14 @@ public class FitnessMachineHandler : BaseBluetoothHandler<FitnessMachineSettings
             using var responseOp = _controlContext.WaitForValue();
 
             if (await ThreadHelper.TimeoutAfter(writeOp.Task, TimeSpan.FromSeconds(5), _cancelToken.Token) !=
-                BluetoothError.None)
+                TaskResponse.Success)
             {
                 Log.Warning("FTMS failed send write timeout");
                 return false;
             }
 
             if (await ThreadHelper.TimeoutAfter(responseOp.Task, TimeSpan.FromSeconds(5), _cancelToken.Token) !=
-                BluetoothError.None)
+                TaskResponse.Success)
             {
                 Log.Warning("FTMS failed send read timeout");
                 return false;
@@ -373,7 +371,7 @@ public class FitnessMachineHandler : BaseBluetoothHandler<FitnessMachineSettings
     /// Pausing stops base recording through StopRecordingAsync, but the trainer gets a Pause
     /// command, not a Stop.
     /// </summary>
-    public override async Task<bool> PauseRecordingAsync()
+    public async Task<bool> PauseRecordingAsync()
     {
         if (await base.StopRecordingAsync())
         {
@@ -603,7 +601,7 @@ public class FitnessMachineHandler : BaseBluetoothHandler<FitnessMachineSettings
 
                     if (Settings.RecordPower)
                     {
-                        batch.Add(MeasurementType.Power, Math.Max(0, measurement.InstantPower));
+                        batch.Add(MeasurementType.CyclingPower, Math.Max(0, measurement.InstantPower));
                     }
                 }
 
@@ -649,7 +647,7 @@ public class FitnessMachineHandler : BaseBluetoothHandler<FitnessMachineSettings
 
                     if (Settings.RecordPower)
                     {
-                        batch.Add(MeasurementType.Power, Math.Max(0, measurement.AveragePower));
+                        batch.Add(MeasurementType.CyclingPower, Math.Max(0, measurement.AveragePower));
                     }
                 }
 
@@ -852,7 +850,7 @@ public class FitnessMachineHandler : BaseBluetoothHandler<FitnessMachineSettings
         {
         }
 
-        public override byte[] GetPayload() => new byte[] { (byte)Type, (byte)FitnessMachineStopPauseType.Pause };
+        public override byte[] GetPayload() => new byte[] { (byte)Type, (byte)FitnessMachineStopPauseType.Paused };
     }
 }
 

@@ -6,7 +6,6 @@ using CYMENIA.Common;
 using CYMENIA.Common.Data;
 using CYMENIA.Common.Data.Units;
 using CYMENIA.Common.Diagnostics;
-using CYMENIA.Services.Configuration;
 using CYMENIA.Threading;
 using CYMENIA.Util;
 
@@ -57,8 +56,8 @@ namespace CYMENIA.IO.Devices.DeviceServices.Geo
             get
             {
                 return new[] { 
-                                MeasurementType.DistanceValue, 
-                                MeasurementType.ElevationValue, 
+                                MeasurementType.Distance, 
+                                MeasurementType.Elevation, 
                                 MeasurementType.Longitude, 
                                 MeasurementType.Latitude 
                              };
@@ -98,7 +97,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.Geo
 
                     ListenerSettings ls = new ListenerSettings ();
 
-                    ls.ActivityType = ActivityType.Fitness;
+                    ls.ActivityType = Plugin.Geolocator.Abstractions.ActivityType.Fitness;
                     // Background updates follow the LocationAlways permission recorded by
                     // CheckLocationAvailable.
                     ls.AllowBackgroundUpdates = _locationAlwaysMode;
@@ -249,18 +248,18 @@ namespace CYMENIA.IO.Devices.DeviceServices.Geo
             // consumers keep receiving a steady series while stationary.
             if ( DateTime.Now - LastDataUpdate > InactivityCheckInterval )
             {
-                MeasurementValue v = Device.GetMostRecentData ( MeasurementIdentifier.Create ( MeasurementType.DistanceValue ) );
+                MeasurementValue v = Device.GetMostRecentData ( MeasurementIdentifier.Create ( MeasurementType.Distance ) );
 
                 if ( v != null )
                 {
-                    RaiseMeasurementReceived ( MeasurementType.DistanceValue, v.Value );
+                    RaiseMeasurementReceived ( MeasurementType.Distance, v.Value );
                 }
 
-                v = Device.GetMostRecentData ( MeasurementIdentifier.Create ( MeasurementType.ElevationValue ) );
+                v = Device.GetMostRecentData ( MeasurementIdentifier.Create ( MeasurementType.Elevation ) );
 
                 if ( v != null )
                 {
-                    RaiseMeasurementReceived ( MeasurementType.ElevationValue, v.Value );
+                    RaiseMeasurementReceived ( MeasurementType.Elevation, v.Value );
                 }
 
                 v = Device.GetMostRecentData ( MeasurementIdentifier.Create ( MeasurementType.Longitude ) );
@@ -307,7 +306,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.Geo
 
             // Running distance continues from the device's most recent stored value. Zero or
             // missing starts from 0.
-            MeasurementValue d = Device.GetMostRecentData ( MeasurementIdentifier.Create ( MeasurementType.DistanceValue ) );
+            MeasurementValue d = Device.GetMostRecentData ( MeasurementIdentifier.Create ( MeasurementType.Distance ) );
 
             if ( d != null && d.Value > 0 )
             {
@@ -355,7 +354,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.Geo
                 }
             }
 
-            d = Device.GetMostRecentData ( MeasurementIdentifier.Create ( MeasurementType.ElevationValue ) );
+            d = Device.GetMostRecentData ( MeasurementIdentifier.Create ( MeasurementType.Elevation ) );
 
             // Without a positive stored elevation, the raw altitude is taken no matter how
             // accurate it is.
@@ -392,8 +391,8 @@ namespace CYMENIA.IO.Devices.DeviceServices.Geo
 
             GeoLocationData data = new GeoLocationData ( dist, elevationValue, longitudeValue, latitudeValue );
 
-            RaiseMeasurementReceived ( MeasurementType.DistanceValue, data.Distance );
-            RaiseMeasurementReceived ( MeasurementType.ElevationValue, data.Elevation );
+            RaiseMeasurementReceived ( MeasurementType.Distance, data.Distance );
+            RaiseMeasurementReceived ( MeasurementType.Elevation, data.Elevation );
             RaiseMeasurementReceived ( MeasurementType.Longitude, data.Longitude );
             RaiseMeasurementReceived ( MeasurementType.Latitude, data.Latitude );
 

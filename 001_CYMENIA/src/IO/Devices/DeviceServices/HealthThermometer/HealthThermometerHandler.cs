@@ -11,8 +11,8 @@ namespace CYMENIA.IO.Devices.DeviceServices.HealthThermometer
     /// </summary>
     public class HealthThermometerHandler : BaseBluetoothHandler<HealthThermometerSettings>
     {
-        public HealthThermometerHandler(IBluetoothDevice device, IBluetoothService serviceInstance, IDeviceServiceHandlerListener listener)
-            : base("Health Thermometer", device, serviceInstance, listener, false, BluetoothCharacteristicType.TemperatureMeasurement) { }
+        public HealthThermometerHandler(IBluetoothDevice device, IBluetoothService serviceInstance)
+            : base("Health Thermometer", device, serviceInstance, false, BluetoothCharacteristicType.TemperatureMeasurement) { }
 
         public override MeasurementType[] MeasurementTypes => new MeasurementType[] { MeasurementType.Temperature };
 

@@ -22,7 +22,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.HealthThermometer
                 // reading.
                 if (floatValue != 0)
                 {
-                    double val = BLEUtil.FloatToDouble(floatValue);
+                    double val = FloatToDouble(floatValue);
                     // NaN or infinite decoded values are stored as 0 so they are never reported.
                     if (double.IsNaN(val) || double.IsInfinity(val))
                         val = 0;
@@ -39,6 +39,34 @@ namespace CYMENIA.IO.Devices.DeviceServices.HealthThermometer
             {
                 Log.Error("failed to parse measurement. " + e.Message, e);
             }
+        }
+
+        /// <summary>
+        /// IEEE 11073 32-bit FLOAT: a signed 8-bit exponent of ten over a signed 24-bit mantissa;
+        /// e.g. 0xFF00016C is 364 x 10^-1 = 36.4. The reserved mantissas give NaN or infinity.
+        /// </summary>
+        private static double FloatToDouble(uint value)
+        {
+            int mantissa = (int)(value & 0x00FFFFFF);
+            if ((mantissa & 0x00800000) != 0)
+            {
+                mantissa -= 0x01000000;
+            }
+            int exponent = (sbyte)(value >> 24);
+
+            switch (mantissa)
+            {
+                case 0x007FFFFF: // NaN
+                case -0x00800000: // NRes
+                case -0x007FFFFE: // reserved
+                    return double.NaN;
+                case 0x007FFFFE:
+                    return double.PositiveInfinity;
+                case -0x007FFFFF:
+                    return double.NegativeInfinity;
+            }
+
+            return mantissa * Math.Pow(10, exponent);
         }
 
         public HealthThermometerMeasurementFlags Flags { get; }

@@ -1,6 +1,7 @@
 namespace CYMENIA.IO.Devices.DeviceServices.HeartRate
 {
     using CYMENIA.Common;
+    using CYMENIA.Common.Data;
     using CYMENIA.IO.Bluetooth;
 
     public class HeartRateHandler : BaseBluetoothHandler<HeartRateSettings>
@@ -16,8 +17,8 @@ namespace CYMENIA.IO.Devices.DeviceServices.HeartRate
             {
                 return new MeasurementType[]
                 {
-                    MeasurementType.Heart,
-                    MeasurementType.RRInterval,
+                    MeasurementType.HeartRate,
+                    MeasurementType.HeartRRInterval,
                 };
             }
         }
@@ -34,14 +35,14 @@ namespace CYMENIA.IO.Devices.DeviceServices.HeartRate
                 // A heart rate of 0 drops the whole packet, RR intervals included.
                 if (measurement.HeartRate != 0)
                 {
-                    RaiseMeasurementReceived(MeasurementType.Heart, measurement.HeartRate);
+                    RaiseMeasurementReceived(MeasurementType.HeartRate, measurement.HeartRate);
 
                     if (measurement.HasRRIntervals)
                     {
                         // Only the first RR interval of a packet is raised; any others are
                         // discarded.
                         if (measurement.RRIntervals.Length > 0)
-                            RaiseMeasurementReceived(MeasurementType.RRInterval, measurement.RRIntervals[0]);
+                            RaiseMeasurementReceived(MeasurementType.HeartRRInterval, measurement.RRIntervals[0]);
                     }
                 }
             }

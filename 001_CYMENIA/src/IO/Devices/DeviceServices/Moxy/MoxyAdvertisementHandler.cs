@@ -1,124 +1,76 @@
-using System;
-using CYMENIA.Util;
 using System.Threading.Tasks;
 using CYMENIA.Common.Data;
+using CYMENIA.Common.Diagnostics;
 using CYMENIA.Data;
-using CYMENIA.IO.Bluetooth;
 
 namespace CYMENIA.IO.Devices.DeviceServices.Moxy
 {
     /// <summary>
-    /// Handler for the advertisement-only sensor. Enabled is always true, and setting it does
-    /// nothing. Unlike BaseHandler, it raises batches without checking the device state.
+    /// Handler for the advertisement-only sensor. It declares the same two channels as
+    /// MoxyHandler, but without a Bluetooth characteristic: the device decodes each advertisement
+    /// and raises the batch through this handler. Enabled is always true, and setting it does
+    /// nothing.
     /// </summary>
-    public class MoxyAdvertisementHandler : IDeviceServiceHandler
+    public partial class MoxyAdvertisementHandler : BaseHandler<MoxySettings>
     {
         #region Constructor
 
         public MoxyAdvertisementHandler(IDevice device)
+            : base("Moxy", device)
         {
-            Device = device;
         }
-
-        #endregion
-
-        #region Fields
 
         #endregion
 
         #region Properties
 
-        /// <summary>
-        /// The name is used exactly as spelled here.
-        /// </summary>
-        public string Name => "Moyx";
+        public override bool Enabled { get { return true; } set { } }
 
-        /// <summary>
-        /// Gets the device immedaitely.
-        /// </summary>
-        public IDevice Device { get; }
+        public MoxySettings Settings => Device.GetSettings<MoxySettings>();
 
-        public bool Enabled { get { return true; } set { } }
-
-        public MoxyDeviceSettings Settings => Device.GetSettings<MoxyDeviceSettings>();
-
-        public MeasurementChannel MeasurementChannel { get; set; }
-
-        public bool SupportsMultipleMeasurementChannels => false;
+        public override bool SupportsMultipleMeasurementChannels
+        {
+            get { return true; }
+        }
 
         public float THb { get; set; }
 
         public float DeltaTHb { get; set; }
 
-        #endregion
-
-        #region Events
-
-        public event MeasurementReceivedEventHandler MeasurementReceived;
-
-        public event EventHandler<MeasurementValueBatch> MeasurementBatchReceived;
-
-        public event EventHandler<DeviceError> DeviceErrorReceived;
-
-        public MeasurementType[] MeasurementTypes
+        public override MeasurementType[] MeasurementTypes
         {
             // A new array is created on each get.
             get
             {
-                return new []
+                return new MeasurementType[]
                 {
-                    MeasurementType.MoxyOhygenSaturation,
-                    MeasurementType.MoxyTotalHemaglobin
+                    MeasurementType.SmO2,
+                    MeasurementType.THb
                 };
             }
         }
 
-        public void DiscoverCharacteristics()
-        {
+        #endregion
 
-        }
+        #region Methods
 
-        public Task<bool> StartRecordingAsync()
+        public override Task<bool> StartRecordingAsync()
         {
-            Device.LogMessage("MoxyAdvertisementHandler StartRecordingAsync");
+            Log.Debug("MoxyAdvertisementHandler StartRecordingAsync");
             return Task.FromResult<bool>(true);
         }
 
-        public Task<bool> StopRecordingAsync()
+        public override Task<bool> StopRecordingAsync()
         {
-
-            Device.LogMessage("MoxyAdvertisementHandler StopRecordingAsync");
+            Log.Debug("MoxyAdvertisementHandler StopRecordingAsync");
             return Task.FromResult<bool>(true);
         }
 
-        public bool OnSettingsUpdated(IDeviceSetting value)
+        public override bool OnSettingsUpdated(IDeviceSetting value)
         {
             return true;
         }
 
         #endregion
-
-        public void RaiseMeasurementReceived(MeasurementValueBatch batch)
-        {
-            MeasurementBatchReceived?.Invoke(this, batch);
-        }
-
-        /// <summary>
-        /// A default elapsed time means using the current session's elapsed time. With no session
-        /// it stays zero.
-        /// </summary>
-        public MeasurementValueBatch CreateMeasurementBatch(TimeSpan elapsedTime = default)
-        {
-            if(elapsedTime == default)
-            {
-                Session session = DefaultServiceLocator.Get<SessionManager>()?.CurrentSession;
-                if (session != null)
-                {
-                    elapsedTime = session.ElapsedTime;
-                }
-            }
-
-            return new MeasurementValueBatch(MeasurementChannel, elapsedTime);
-        }
     }
 }

@@ -20,8 +20,8 @@ namespace CYMENIA.IO.Devices.DeviceServices.Moxy
             {
                 return new MeasurementType[]
                 {
-                    MeasurementType.MuscleO2,
-                    MeasurementType.StO2
+                    MeasurementType.SmO2,
+                    MeasurementType.THb
                 };
             }
         }
@@ -39,18 +39,18 @@ namespace CYMENIA.IO.Devices.DeviceServices.Moxy
             if (dataType == BluetoothCharacteristicType.SmO2Measurement)
             {
                 MoxyMeasurementData measurement = MoxyMeasurementData.Parse(data);
-                // The saturation percentage feeds MuscleO2, and the total haemoglobin
-                // concentration feeds StO2.
+                // The saturation percentage feeds SmO2, and the total haemoglobin
+                // concentration feeds THb.
                 float muscleO2 = measurement.CurrentSaturatedHemoglobinPercentage;
                 float stO2 = measurement.TotalHemoglobinConcentration;
-                // The packet is dropped whole if either value is out of range, so MuscleO2 and
-                // StO2 always arrive together in one batch.
+                // The packet is dropped whole if either value is out of range, so SmO2 and THb
+                // always arrive together in one batch.
                 if (MoxyMeasurementHelper.IsValidMeasurement(muscleO2, stO2) == false)
                     return;
 
                 MeasurementValueBatch timestampedMeasurements = this.CreateMeasurementBatch(new TimeSpan());
-                timestampedMeasurements.Add(MeasurementType.MuscleO2, muscleO2);
-                timestampedMeasurements.Add(MeasurementType.StO2, stO2);
+                timestampedMeasurements.Add(MeasurementType.SmO2, muscleO2);
+                timestampedMeasurements.Add(MeasurementType.THb, stO2);
 
                 this.RaiseMeasurementReceived(timestampedMeasurements);
             }

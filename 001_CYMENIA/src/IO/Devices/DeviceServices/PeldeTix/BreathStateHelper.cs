@@ -15,7 +15,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
             {
                 default: return Color.Transparent;
                 case BreathState.Inhale: return Color.Green;
-                case BreathState.Exhale: return UI.Themes.Theme.VmColor;
+                case BreathState.Exhale: return Color.FromRgb(27, 130, 201); // the VM brand colour, RGBAColors.VmColor
             }
         }
 

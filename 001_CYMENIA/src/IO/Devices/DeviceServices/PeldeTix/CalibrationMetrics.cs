@@ -1,7 +1,7 @@
-using Data = CYMENIA.Common.Data;
-
 namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
 {
+    using Data = CYMENIA.Common.Data;
+
     /// <summary>
     /// Immutable snapshot. GasCalibration.Validate reads only AdcValue; the other fields are
     /// carried but not checked there.

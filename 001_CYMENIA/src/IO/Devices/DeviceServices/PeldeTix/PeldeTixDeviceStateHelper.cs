@@ -16,7 +16,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
                     return "Ready";
                 case PeldeTixDeviceState.CalibrateFlowSensor:
                     return "Flow Calibration";
-                case PeldeTixDeviceState.CalibratingGas:
+                case PeldeTixDeviceState.Calibrating:
                     return "O2 Calibration";
                 default:
                     return Enum.GetName(typeof(PeldeTixDeviceState), state);

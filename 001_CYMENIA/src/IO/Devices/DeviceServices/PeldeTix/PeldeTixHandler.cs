@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using CYMENIA.Common.Data;
 using CYMENIA.Common.Data.Units;
 using CYMENIA.Common.Diagnostics;
+using CYMENIA.Common.Util;
 using CYMENIA.Data;
 using CYMENIA.IO.Bluetooth;
 using CYMENIA.Threading;
@@ -16,8 +17,10 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
     /// <summary>
     /// Handles the analyzer's Bluetooth characteristics. It turns packets into measurement batches,
     /// mirrors mask, flow-tube and timeout settings to the device, and tracks calibration state.
+    /// Firmware from protocol 1.3 on is decoded by the parser for its version (chosen from the
+    /// model number); older firmware is decoded here.
     /// </summary>
-    public class PeldeTixHandler : BaseBluetoothHandler<PeldeTixSettings>
+    public class PeldeTixHandler : BaseBluetoothHandler<PeldeTixSettings>, IPeldeTixHandler
     {
         private bool _serviceReady;
         private PeldeTixDeviceState _state;
@@ -29,21 +32,39 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
         private PeldeTixDeviceCalibrationInformation _calibrationInformation;
         private IBluetoothCharacteristic _communicationInputCharacteristic;
 
+        private PeldeTixParserBase _parser;
+        private PeldeTixDeviceVersion? _deviceVersion;
+        private VO2ReportingMode _reportingMode;
+        private PeldeTixDeviceSubState _subState;
+        private int _syringeBreathCount;
+        private float _syringeGoalVolume;
+        private float _syringeProgress;
+        private VO2SyringeVenturiFlags _syringeFlags;
+        private TankCalibrationState _tankState;
+
         private TimeSpan elapsedTimeDuringVentilatoryMeasurement;
         private PeldeTixMeasurementVentilatory latestVentilatoryMeasurement;
         private PeldeTixMeasurementGasExchange latestGasExchangeMeasurement;
         private PeldeTixMeasurementEnvironment latestEnvironmentMeasurement;
 
-        public event EventHandler<PeldeTixDeviceState> StateChanged;
-        public event EventHandler<BreathState> BreathStateChanged;
-        public event EventHandler<VO2VenturiSize> VenturiSizeChanged;
-        public event EventHandler<VO2MaskSize> MaskSizeChanged;
+        public event EventHandler<EventArgs.PeldeTixDeviceStateEventArgs> StateChanged;
+        public event EventHandler<EventArgs.PeldeTixDeviceSubStateEventArgs> SubStateChanged;
+        public event EventHandler<EventArgs.PeldeTixDeviceBreathStateEventArgs> BreathStateChanged;
+        public event EventHandler<EventArgs.PeldeTixDeviceVenturiSizeEventArgs> VenturiSizeChanged;
+        public event EventHandler<EventArgs.PeldeTixDeviceMaskSizeEventArgs> MaskSizeChanged;
         public event EventHandler<VO2VolumeCorrectionMode> VolumeCorrectionModeChanged;
         public event EventHandler<VO2AutoRecalibrationMode> AutorecalibrationModeChanged;
-        public event EventHandler<VO2IdleTimeoutModes> IdleTimeoutModeChanged;
+        public event EventHandler<EventArgs.PeldeTixDeviceIdleTimeoutModeEventArgs> IdleTimeoutModeChanged;
+        public event EventHandler<EventArgs.PeldeTixDeviceSyringeEventArgs> SyringeBreathCountChanged;
+        public event EventHandler<EventArgs.PeldeTixDeviceSyringeEventArgs> SyringeGoalVolumeChanged;
+        public event EventHandler<EventArgs.PeldeTixDeviceSyringeEventArgs> SyringeProgressChanged;
+        public event EventHandler<EventArgs.PeldeTixDeviceSyringeEventArgs> SyringeFlagsChanged;
+        public event EventHandler<EventArgs.PeldeTixDeviceErrorEventArgs> ReceivedVO2DeviceError;
+        public event EventHandler<EventArgs.PeldeTixDeviceEventArgs> ReportingModeChanged;
+        public event EventHandler<EventArgs.PeldeTixDeviceEventArgs> TankValuesChanged;
 
         /// <summary>
-        /// Subscribes to the six characteristics this handler decodes.
+        /// Subscribes to the characteristics this handler and its parsers decode.
         /// </summary>
         public PeldeTixHandler(IBluetoothDevice device, IBluetoothService serviceInstance)
             : this(device, serviceInstance,
@@ -52,7 +73,10 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
                 BluetoothCharacteristicType.PeldeTixDataMeasurement,
                 BluetoothCharacteristicType.PeldeTixVentilatory,
                 BluetoothCharacteristicType.PeldeTixGasExchange,
-                BluetoothCharacteristicType.PeldeTixEnvironment)
+                BluetoothCharacteristicType.PeldeTixEnvironment,
+                BluetoothCharacteristicType.PeldeTixGasCalbiration,
+                BluetoothCharacteristicType.PeldeTixFlowCalbiration,
+                BluetoothCharacteristicType.VO2MemfaultData)
         {
             InitSettings();
         }
@@ -77,6 +101,9 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
             VolumeCorrectionMode = settings.VolumeCorrectionMode;
             AutoRecalibrationMode = settings.AutoRecalibrationMode;
             IdleTimeoutMode = settings.IdleTimeoutMode;
+            ReportingMode = settings.ReportingMode;
+            _syringeBreathCount = settings.SyringeBreathCount;
+            _syringeGoalVolume = settings.SyringeGoalVolume;
         }
 
         /// <summary>
@@ -88,19 +115,26 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
         {
             get
             {
-                // The list is rebuilt on every read and depends on the device level. Before the
-                // model number is known, only the base types are listed.
-                var list = new List<MeasurementType> { MeasurementType.Breathing, MeasurementType.VT, MeasurementType.VE, MeasurementType.FeO2, MeasurementType.VO2, MeasurementType.VentConsume };
+                // A parser lists the types of its version. Otherwise the list is rebuilt on every
+                // read and depends on the device level; before the model number is known, only the
+                // base types are listed.
+                var parser = GetParser();
+                if (parser != null)
+                {
+                    return parser.GetMeasurementTypes();
+                }
+
+                var list = new List<MeasurementType> { MeasurementType.RespiratoryFrequency, MeasurementType.TidalVolume, MeasurementType.Ventilation, MeasurementType.FractionOfExpiredOxygen, MeasurementType.OxygenConsumption, MeasurementType.VentilationVO2 };
                 if (HasCO2())
                 {
-                    list.Add(MeasurementType.FeCO2);
-                    list.Add(MeasurementType.VCO2);
-                    list.Add(MeasurementType.RQ);
+                    list.Add(MeasurementType.FractionOfExpiredCO2);
+                    list.Add(MeasurementType.CarbonDioxideProduction);
+                    list.Add(MeasurementType.RespiratoryExchangeRatio);
                 }
 
                 if (HasExhaleTemp())
                 {
-                    list.Add(MeasurementType.ExhaleTemperature);
+                    list.Add(MeasurementType.FlowSensorTemp);
                 }
 
                 if (HasOxygenSensorHumidity())
@@ -175,12 +209,12 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
             get { return _volumeMode; }
             private set
             {
-                // Any differing value stores ATPS in both the field and the settings, so this
-                // property can only ever change to ATPS.
+                // Any differing value stores STPD in both the field and the settings, so this
+                // property can only ever change to STPD, the mode the device is sent (0).
                 if (_volumeMode != value)
                 {
-                    _volumeMode = VO2VolumeCorrectionMode.ATPS;
-                    GetServiceSettings().VolumeCorrectionMode = VO2VolumeCorrectionMode.ATPS;
+                    _volumeMode = VO2VolumeCorrectionMode.STPD;
+                    GetServiceSettings().VolumeCorrectionMode = VO2VolumeCorrectionMode.STPD;
                 }
             }
         }
@@ -221,28 +255,28 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
 
         public virtual bool IsCalibrating
         {
-            get { return State == PeldeTixDeviceState.Calibrating; }
+            get { return IsCalibratingAmbientGas; }
         }
 
         public virtual bool IsCalibrated
         {
-            get { return CalibrationInformation.IsCalibrated; }
+            get { return IsAmbientGasCalibrated; }
         }
 
         public void RequestRecalibration()
         {
-            SendCommand(PeldeTixDeviceCommandType.SetState, 1);
+            RequestAmbientGasRecalibration();
         }
 
         public void SendDFUModeCommand()
         {
-            SendCommand(PeldeTixDeviceCommandType.RequestEnterDfuMode, 0);
+            SendCommand(PeldeTixDeviceCommandType.VM_BLE_ENTER_DFU_MODE, 0);
             ((IBluetoothDevice)Device).Peripheral.AdvertisedData.Expire();
         }
 
         public void RequestForceDiffpCalib()
         {
-            SendCommand(PeldeTixDeviceCommandType.RequestForceDiffpCalib, 0);
+            SendCommand(PeldeTixDeviceCommandType.VM_BLE_FORCE_DIFFP_CALIB, 0);
         }
 
         public override bool OnSettingsUpdated(IDeviceSetting value)
@@ -257,32 +291,46 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
                 if (settings.VenturiSize != VenturiSize)
                 {
                     VenturiSize = settings.VenturiSize;
-                    SendCommand(PeldeTixDeviceCommandType.SetVenturiSize, (byte)settings.VenturiSize);
+                    SendCommand(PeldeTixDeviceCommandType.VM_BLE_SET_VENTURI_SIZE, (byte)settings.VenturiSize);
                 }
 
                 if (settings.MaskSize != MaskSize)
                 {
                     MaskSize = settings.MaskSize;
-                    SendCommand(PeldeTixDeviceCommandType.SetMaskSize, (byte)settings.MaskSize);
+                    SendCommand(PeldeTixDeviceCommandType.VM_BLE_SET_MASK_SIZE, (byte)settings.MaskSize);
                 }
 
                 if (settings.VolumeCorrectionMode != VolumeCorrectionMode)
                 {
                     VolumeCorrectionMode = settings.VolumeCorrectionMode;
-                    SendCommand(PeldeTixDeviceCommandType.SetVolumeCorrectionMode, 0);
+                    SendCommand(PeldeTixDeviceCommandType.VM_BLE_DEPRECATED_1, 0);
                 }
 
                 if (settings.AutoRecalibrationMode != AutoRecalibrationMode)
                 {
                     AutoRecalibrationMode = settings.AutoRecalibrationMode;
-                    SendCommand(PeldeTixDeviceCommandType.SetAutoRecalibMode, 1);
+                    SendCommand(PeldeTixDeviceCommandType.VM_BLE_SET_AUTO_RECALIB_MODE, 1);
                 }
 
                 if (settings.IdleTimeoutMode != IdleTimeoutMode)
                 {
                     IdleTimeoutMode = settings.IdleTimeoutMode;
-                    SendCommand(PeldeTixDeviceCommandType.SetIdleTimeoutMode, (byte)settings.IdleTimeoutMode);
+                    SendCommand(PeldeTixDeviceCommandType.VM_BLE_SET_IDLE_TIMEOUT_MODE, (byte)settings.IdleTimeoutMode);
                 }
+
+                // Reporting mode goes only to versions that know it; the syringe values are sent
+                // when a flow calibration starts.
+                if (settings.ReportingMode != ReportingMode)
+                {
+                    ReportingMode = settings.ReportingMode;
+                    if (SupportsReportingMode())
+                    {
+                        SendCommand(PeldeTixDeviceCommandType.VM_BLE_SET_VOLUME_CALC_MODE, (ushort)settings.ReportingMode);
+                    }
+                }
+
+                _syringeBreathCount = settings.SyringeBreathCount;
+                _syringeGoalVolume = settings.SyringeGoalVolume;
 
                 return true;
             }
@@ -317,11 +365,18 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
                 if (s.AthleteForSession != null)
                 {
                     athleteWeight = s.AthleteForSession.Weight;
-                    if (athleteWeight > 0 && s.AthleteForSession.WeightUnit == WeightUnit.LB)
+                    if (athleteWeight > 0 && s.AthleteForSession.WeightUnit == WeightUnit.Pound)
                     {
                         athleteWeight = MeasurementUnitConverter.Pound.ToKilograms(athleteWeight);
                     }
                 }
+            }
+
+            var parser = GetParser();
+            if (parser != null)
+            {
+                parser.OnHandleValue(dataType, data, athleteWeight);
+                return;
             }
 
             switch (dataType)
@@ -357,16 +412,16 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
                         return;
                     }
                     MeasurementValueBatch measurements = CreateMeasurementBatch();
-                    measurements.Add(MeasurementType.Breathing, val.Rf);
-                    measurements.Add(MeasurementType.VT, val.Tv);
-                    measurements.Add(MeasurementType.VE, val.Ve);
+                    measurements.Add(MeasurementType.RespiratoryFrequency, val.Rf);
+                    measurements.Add(MeasurementType.TidalVolume, val.Tv);
+                    measurements.Add(MeasurementType.Ventilation, val.Ve);
                     // Gas values are reported only when FeO2 or VO2 differs from 22. A packet
                     // where both equal 22 passes only the breathing, VT and VE values.
                     if (Math.Abs(val.FeO2 - 22f) > double.Epsilon || Math.Abs(val.VO2 - 22f) > double.Epsilon)
                     {
-                        measurements.Add(MeasurementType.FeO2, val.FeO2);
-                        measurements.Add(MeasurementType.VO2, val.VO2);
-                        measurements.Add(MeasurementType.VentConsume, val.VentilationVO2);
+                        measurements.Add(MeasurementType.FractionOfExpiredOxygen, val.FeO2);
+                        measurements.Add(MeasurementType.OxygenConsumption, val.VO2);
+                        measurements.Add(MeasurementType.VentilationVO2, val.VentilationVO2);
                         if (s != null)
                         {
                             val.VO2ByWeight = 0;
@@ -376,14 +431,14 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
                                 // This is added only when there is a session and a positive
                                 // weight.
                                 val.VO2ByWeight = (float)Math.Round(((double)val.VO2 / athleteWeight), 1);
-                                measurements.Add(MeasurementType.VO2ByWeight, val.VO2ByWeight);
+                                measurements.Add(MeasurementType.OxygenConsumptionByWeight, val.VO2ByWeight);
                             }
                         }
                     }
 
                     if (HasExhaleTemp())
                     {
-                        measurements.Add(MeasurementType.ExhaleTemperature, val.ExhaleTemp);
+                        measurements.Add(MeasurementType.FlowSensorTemp, val.ExhaleTemp);
                     }
 
                     if (HasOxygenSensorHumidity())
@@ -404,9 +459,9 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
                     {
                         return;
                     }
-                    batch.Add(MeasurementType.Breathing, latestVentilatoryMeasurement.Rf);
-                    batch.Add(MeasurementType.VT, latestVentilatoryMeasurement.Tv);
-                    batch.Add(MeasurementType.VE, latestVentilatoryMeasurement.Ve);
+                    batch.Add(MeasurementType.RespiratoryFrequency, latestVentilatoryMeasurement.Rf);
+                    batch.Add(MeasurementType.TidalVolume, latestVentilatoryMeasurement.Tv);
+                    batch.Add(MeasurementType.Ventilation, latestVentilatoryMeasurement.Ve);
                     RaiseMeasurementReceived(batch);
                     break;
                 case BluetoothCharacteristicType.PeldeTixGasExchange:
@@ -417,31 +472,31 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
                     }
 
                     MeasurementValueBatch gasExchangeBatch = CreateMeasurementBatch(elapsedTimeDuringVentilatoryMeasurement);
-                    gasExchangeBatch.Add(MeasurementType.FeO2, latestGasExchangeMeasurement.FeO2);
-                    gasExchangeBatch.Add(MeasurementType.VO2, latestGasExchangeMeasurement.VO2);
+                    gasExchangeBatch.Add(MeasurementType.FractionOfExpiredOxygen, latestGasExchangeMeasurement.FeO2);
+                    gasExchangeBatch.Add(MeasurementType.OxygenConsumption, latestGasExchangeMeasurement.VO2);
                     latestGasExchangeMeasurement.VO2ByWeight = 0f;
                     latestGasExchangeMeasurement.VCO2ByWeight = 0f;
                     if (Math.Abs(athleteWeight) > double.Epsilon)
                     {
                         latestGasExchangeMeasurement.VO2ByWeight = (float)Math.Round(((double)latestGasExchangeMeasurement.VO2 / athleteWeight), 1);
-                        gasExchangeBatch.Add(MeasurementType.VO2ByWeight, latestGasExchangeMeasurement.VO2ByWeight);
+                        gasExchangeBatch.Add(MeasurementType.OxygenConsumptionByWeight, latestGasExchangeMeasurement.VO2ByWeight);
                     }
 
                     // FeCO2, VCO2, their per-weight value and RQ are all skipped while VCO2 is
                     // zero.
                     if (Math.Abs(latestGasExchangeMeasurement.VCO2) > double.Epsilon)
                     {
-                        gasExchangeBatch.Add(MeasurementType.FeCO2, latestGasExchangeMeasurement.FeCO2);
-                        gasExchangeBatch.Add(MeasurementType.VCO2, latestGasExchangeMeasurement.VCO2);
+                        gasExchangeBatch.Add(MeasurementType.FractionOfExpiredCO2, latestGasExchangeMeasurement.FeCO2);
+                        gasExchangeBatch.Add(MeasurementType.CarbonDioxideProduction, latestGasExchangeMeasurement.VCO2);
                         if (Math.Abs(athleteWeight) > double.Epsilon)
                         {
                             latestGasExchangeMeasurement.VCO2ByWeight = (float)Math.Round(((double)latestGasExchangeMeasurement.VCO2 / athleteWeight), 1);
-                            gasExchangeBatch.Add(MeasurementType.VCO2ByWeight, latestGasExchangeMeasurement.VCO2ByWeight);
+                            gasExchangeBatch.Add(MeasurementType.CarbonDioxideProductionByWeight, latestGasExchangeMeasurement.VCO2ByWeight);
                         }
 
                         // respiratory quotient  VCO2/VO2
                         float breathingRespQuotientValue = latestGasExchangeMeasurement.VCO2 / latestGasExchangeMeasurement.VO2;
-                        gasExchangeBatch.Add(MeasurementType.RQ, breathingRespQuotientValue);
+                        gasExchangeBatch.Add(MeasurementType.RespiratoryExchangeRatio, breathingRespQuotientValue);
                     }
 
                     if (!Single.IsNaN(latestGasExchangeMeasurement.VO2) && Math.Abs(latestGasExchangeMeasurement.VO2) > double.Epsilon)
@@ -449,7 +504,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
                         // Uses Ve from the latest ventilatory packet, not from this one. For
                         // example, Ve 60 with VO2 3000 gives 60 / 3 = 20.
                         var ventilation_VO2 = (float)(latestVentilatoryMeasurement.Ve / (latestGasExchangeMeasurement.VO2 * 0.001));
-                        gasExchangeBatch.Add(MeasurementType.VentConsume, ventilation_VO2);
+                        gasExchangeBatch.Add(MeasurementType.VentilationVO2, ventilation_VO2);
                     }
 
                     RaiseMeasurementReceived(gasExchangeBatch);
@@ -462,7 +517,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
                     }
                     MeasurementValueBatch environmentBatch = CreateMeasurementBatch(elapsedTimeDuringVentilatoryMeasurement);
                     environmentBatch.Add(MeasurementType.AmbientPressure, latestEnvironmentMeasurement.Pressure);
-                    environmentBatch.Add(MeasurementType.ExhaleTemperature, latestEnvironmentMeasurement.Temperature);
+                    environmentBatch.Add(MeasurementType.FlowSensorTemp, latestEnvironmentMeasurement.Temperature);
                     environmentBatch.Add(MeasurementType.OxygenSensorHumidity, latestEnvironmentMeasurement.Humidity);
                     environmentBatch.Add(MeasurementType.AmbientO2, latestEnvironmentMeasurement.AmbientO2);
                     // Ambient CO2 is left out while it reads zero.
@@ -569,7 +624,11 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
 
         private readonly PeldeTixBlackListHelper blackListHelper = new PeldeTixBlackListHelper();
 
-        private bool SendCommand(PeldeTixDeviceCommandType commandType, byte value)
+        /// <summary>
+        /// Writes one command to the communication input, framed by the parser of the device's
+        /// version; older firmware takes two bytes, the command followed by a one-byte value.
+        /// </summary>
+        public bool SendCommand(PeldeTixDeviceCommandType commandType, ushort value = 0)
         {
             // Commands can only be sent once the input characteristic has been discovered. Until
             // then they are logged and reported as false.
@@ -587,8 +646,11 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
                 _serviceReady = true;
             }
 
-            // Every command is two bytes, the command type followed by a one-byte value.
-            _communicationInputCharacteristic.WriteValue(new byte[] { (byte)commandType, value });
+            var parser = GetParser();
+            var bytes = parser != null
+                ? parser.PrepCommand(commandType, value)
+                : new byte[] { (byte)commandType, (byte)value };
+            _communicationInputCharacteristic.WriteValue(bytes);
 
             return true;
         }
@@ -597,8 +659,8 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
         {
             switch (commandType)
             {
-                case PeldeTixDeviceCommandType.SetState:
-                case PeldeTixDeviceCommandType.GetState:
+                case PeldeTixDeviceCommandType.VM_BLE_SET_STATE:
+                case PeldeTixDeviceCommandType.VM_BLE_GET_STATE:
                 {
                     // Bit 2 of the state value flags persisted calibration. It is stripped before
                     // the cast, so a value of 6 means calibrated with state 2.
@@ -623,48 +685,48 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
 
                     State = newState;
                     NotifyUpdateCalibrationState();
-                    ThreadHelper.RunOnMainThread(() => { StateChanged?.Invoke(this, State); });
+                    ThreadHelper.RunOnMainThread(() => { StateChanged?.Invoke(this, new EventArgs.PeldeTixDeviceStateEventArgs(State)); });
                     break;
                 }
 
-                case PeldeTixDeviceCommandType.GetCalibrationProgress:
+                case PeldeTixDeviceCommandType.VM_BLE_GET_CALIB_PROGRESS:
                     // Clamped to the range 0 to 100, so 250 becomes 100.
                     CalibrationInformation.CalibrationProgress = Math.Min(Math.Max((int)value, 0), 100);
                     NotifyUpdateCalibrationState();
                     break;
-                case PeldeTixDeviceCommandType.GetVenturiSize:
-                    VenturiSize = EnumUtil.Convert(value, VO2VenturiSize.Standard);
+                case PeldeTixDeviceCommandType.VM_BLE_GET_VENTURI_SIZE:
+                    VenturiSize = EnumUtil.Convert(value, VO2VenturiSize.Medium);
                     ThreadHelper.RunOnMainThread(() =>
                     {
-                        VenturiSizeChanged?.Invoke(this, VenturiSize);
+                        VenturiSizeChanged?.Invoke(this, new EventArgs.PeldeTixDeviceVenturiSizeEventArgs(VenturiSize));
                     });
                     break;
 
-                case PeldeTixDeviceCommandType.GetMaskSize:
+                case PeldeTixDeviceCommandType.VM_BLE_GET_MASK_SIZE:
                     MaskSize = EnumUtil.Convert(value, VO2MaskSize.Small);
                     ThreadHelper.RunOnMainThread(() =>
                     {
-                        MaskSizeChanged?.Invoke(this, MaskSize);
+                        MaskSizeChanged?.Invoke(this, new EventArgs.PeldeTixDeviceMaskSizeEventArgs(MaskSize));
                     });
                     break;
 
-                case PeldeTixDeviceCommandType.GetVolumeCorrectionMode:
-                    VolumeCorrectionMode = EnumUtil.Convert(value, VO2VolumeCorrectionMode.ATPS);
+                case PeldeTixDeviceCommandType.VM_BLE_DEPRECATED_2:
+                    VolumeCorrectionMode = EnumUtil.Convert(value, VO2VolumeCorrectionMode.STPD);
                     ThreadHelper.RunOnMainThread(() =>
                     {
                         VolumeCorrectionModeChanged?.Invoke(this, VolumeCorrectionMode);
                     });
                     break;
 
-                case PeldeTixDeviceCommandType.GetIdleTimeoutMode:
+                case PeldeTixDeviceCommandType.VM_BLE_GET_IDLE_TIMEOUT_MODE:
                     IdleTimeoutMode = EnumUtil.Convert(value, VO2IdleTimeoutModes.Enabled);
                     ThreadHelper.RunOnMainThread(() =>
                     {
-                        IdleTimeoutModeChanged?.Invoke(this, IdleTimeoutMode);
+                        IdleTimeoutModeChanged?.Invoke(this, new EventArgs.PeldeTixDeviceIdleTimeoutModeEventArgs(IdleTimeoutMode));
                     });
                     break;
 
-                case PeldeTixDeviceCommandType.GetAutoRecalibMode:
+                case PeldeTixDeviceCommandType.VM_BLE_GET_AUTO_RECALIB_MODE:
                     AutoRecalibrationMode = EnumUtil.Convert(value, VO2AutoRecalibrationMode.Enabled);
                     ThreadHelper.RunOnMainThread(() =>
                     {
@@ -672,12 +734,12 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
                     });
                     break;
 
-                case PeldeTixDeviceCommandType.Error:
+                case PeldeTixDeviceCommandType.VM_BLE_ERROR:
                     new DeviceError(value);
-                    RaiseDeviceErrorReceived(value);
+                    OnDeviceErrorReceived(value);
                     break;
 
-                case PeldeTixDeviceCommandType.BreathStateChanged:
+                case PeldeTixDeviceCommandType.VM_BLE_BREATH_STATE_CHANGED:
                     BreathState newBreathState;
                     // Values other than 0, 1 and 2 are ignored. A repeated state is not raised
                     // again.
@@ -706,7 +768,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
                     // The field is set directly, and the event is raised here instead of through
                     // the property.
                     _breathState = newBreathState;
-                    ThreadHelper.RunOnMainThread(() => { BreathStateChanged?.Invoke(this, _breathState); });
+                    ThreadHelper.RunOnMainThread(() => { BreathStateChanged?.Invoke(this, new EventArgs.PeldeTixDeviceBreathStateEventArgs(_breathState)); });
                     break;
 
                 default:
@@ -729,7 +791,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
                 return false;
             }
 
-            return SendCommand(PeldeTixDeviceCommandType.SetState, (byte)newState);
+            return SendCommand(PeldeTixDeviceCommandType.VM_BLE_SET_STATE, (byte)newState);
         }
 
         protected override void OnBluetoothCharacteristicDiscovered(IBluetoothCharacteristic characteristic)
@@ -754,14 +816,360 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
             // fixed values rather than taken from the settings.
             if (characteristic.Type == BluetoothCharacteristicType.PeldeTixCommunicationOut)
             {
-                SendCommand(PeldeTixDeviceCommandType.GetState, 0);
+                // A parser sends what its version understands instead.
+                var parser = GetParser();
+                if (parser != null)
+                {
+                    parser.SendInitialConnectionCommands(GetServiceSettings());
+                    return;
+                }
+
+                SendCommand(PeldeTixDeviceCommandType.VM_BLE_GET_STATE, 0);
                 PeldeTixSettings settings = GetServiceSettings();
-                SendCommand(PeldeTixDeviceCommandType.SetVenturiSize, (byte)settings.VenturiSize);
-                SendCommand(PeldeTixDeviceCommandType.SetMaskSize, (byte)settings.MaskSize);
-                SendCommand(PeldeTixDeviceCommandType.SetVolumeCorrectionMode, 0);
-                SendCommand(PeldeTixDeviceCommandType.SetAutoRecalibMode, 1);
-                SendCommand(PeldeTixDeviceCommandType.SetIdleTimeoutMode, (byte)settings.IdleTimeoutMode);
+                SendCommand(PeldeTixDeviceCommandType.VM_BLE_SET_VENTURI_SIZE, (byte)settings.VenturiSize);
+                SendCommand(PeldeTixDeviceCommandType.VM_BLE_SET_MASK_SIZE, (byte)settings.MaskSize);
+                SendCommand(PeldeTixDeviceCommandType.VM_BLE_DEPRECATED_1, 0);
+                SendCommand(PeldeTixDeviceCommandType.VM_BLE_SET_AUTO_RECALIB_MODE, 1);
+                SendCommand(PeldeTixDeviceCommandType.VM_BLE_SET_IDLE_TIMEOUT_MODE, (byte)settings.IdleTimeoutMode);
             }
+        }
+
+        #endregion
+
+        #region Versions and parsers
+
+        /// <summary>
+        /// Unknown until the device information has been read; it is then fixed for the life of the
+        /// handler.
+        /// </summary>
+        public PeldeTixDeviceVersion DeviceVersion
+        {
+            get
+            {
+                if (_deviceVersion == null)
+                {
+                    var modelNumber = Device?.Information?.ModelNumber;
+                    if (string.IsNullOrEmpty(modelNumber))
+                    {
+                        return PeldeTixDeviceVersion.Unknown;
+                    }
+                    _deviceVersion = PeldeTixDeviceVersionHelper.FromModelNumber(modelNumber);
+                }
+                return _deviceVersion.Value;
+            }
+        }
+
+        private PeldeTixParserBase GetParser()
+        {
+            if (_parser == null && PeldeTixDeviceVersionHelper.HasParser(DeviceVersion))
+            {
+                _parser = CreateParser(DeviceVersion);
+            }
+            return _parser;
+        }
+
+        /// <summary>
+        /// 1.6 keeps the 1.5 protocol; 2.0 adds CO2, tank calibration and reporting modes.
+        /// </summary>
+        private PeldeTixParserBase CreateParser(PeldeTixDeviceVersion version)
+        {
+            if (version <= PeldeTixDeviceVersion.V1_3)
+            {
+                return new V1_3.PeldeTixParser_V1_3(this);
+            }
+            if (version == PeldeTixDeviceVersion.V1_4)
+            {
+                return new V1_4.PeldeTixParser_V1_4(this);
+            }
+            if (version < PeldeTixDeviceVersion.V2_0)
+            {
+                return new V1_5.PeldeTixParser_V1_5(this);
+            }
+            return new V2_0.PeldeTixParser_V2_0(this);
+        }
+
+        public bool SupportsFlowCalibration() => PeldeTixDeviceVersionHelper.SupportsFlowCalibration(DeviceVersion);
+
+        public bool SupportsAmbientGasCalibration() => PeldeTixDeviceVersionHelper.SupportsAmbientGasCalibration(DeviceVersion);
+
+        public bool SupportsMemfaultReporting() => PeldeTixDeviceVersionHelper.SupportsMemfaultReporting(DeviceVersion);
+
+        public bool SupportsGasTankCalibration() => PeldeTixDeviceVersionHelper.SupportsGasTankCalibration(DeviceVersion);
+
+        public bool SupportsAutomaticAmbientGasCalibration() => PeldeTixDeviceVersionHelper.SupportsAutomaticAmbientGasCalibration(DeviceVersion);
+
+        private bool SupportsReportingMode() => PeldeTixDeviceVersionHelper.SupportsReportingMode(DeviceVersion);
+
+        #endregion
+
+        #region Calibration and device state
+
+        /// <summary>
+        /// Ambient gas calibration state as the parsers report it.
+        /// </summary>
+        public PeldeTixDeviceGasCalibInfo GasCalibInfo { get; } = new PeldeTixDeviceGasCalibInfo();
+
+        public VO2ReportingMode ReportingMode
+        {
+            get { return _reportingMode; }
+            private set
+            {
+                if (_reportingMode != value)
+                {
+                    _reportingMode = value;
+                    GetServiceSettings().ReportingMode = value;
+                }
+            }
+        }
+
+        /// <summary>
+        /// No version reports volumes with the Haldane transform applied.
+        /// </summary>
+        public bool HaldaneTransformApplied => false;
+
+        public PeldeTixDeviceSubState SubState => _subState;
+
+        public float SyringeGoalVolume => _syringeGoalVolume;
+
+        public int SyringeBreathCount => _syringeBreathCount;
+
+        public VO2SyringeVenturiFlags SyringeFlags => _syringeFlags;
+
+        public float SyringeProgress => _syringeProgress;
+
+        public SyringeCalibrationMetrics? SyringeCalibrationMetrics { get; private set; }
+
+        public GasCalibrationMetrics? GasCalibrationMetrics { get; private set; }
+
+        public TankCalibrationMetrics? TankCalibrationMetrics { get; private set; }
+
+        public double TankPressure { get; private set; }
+
+        public double TankO2Percentage { get; private set; }
+
+        public double TankCO2Percentage { get; private set; }
+
+        public TankCalibrationState TankState => _tankState;
+
+        public bool IsCalibratingAmbientGas => State == PeldeTixDeviceState.Calibrating;
+
+        public bool IsAmbientGasCalibrated => _parser != null ? GasCalibInfo.IsCalibrated : CalibrationInformation.IsCalibrated;
+
+        public bool IsCalibratingSyringe => State == PeldeTixDeviceState.CalibrateFlowSensor;
+
+        /// <summary>
+        /// The device keeps one flag per venturi size, so the flow is calibrated for the size in
+        /// use only.
+        /// </summary>
+        public bool IsSyringeCalibrated => _syringeFlags.HasFlag(VenturiSize.GetSyringeFlag());
+
+        public bool IsCalibratingTank => State == PeldeTixDeviceState.CalibrateTank;
+
+        public bool IsTankCalibrated => TankCalibrationMetrics?.IsValid == true;
+
+        public void BeginOneLitreSyringeCalibration()
+        {
+            BeginSyringeCalibration(PeldeTixSettings.DefaultSyringeBreathCount, 1f);
+        }
+
+        public void BeginThreeLitreSyringeCalibration()
+        {
+            BeginSyringeCalibration(PeldeTixSettings.DefaultSyringeBreathCount, 3f);
+        }
+
+        /// <summary>
+        /// The goal is stored with the settings, so a later recalibration uses the same syringe.
+        /// </summary>
+        private void BeginSyringeCalibration(int breathCount, float goalVolume)
+        {
+            var settings = GetServiceSettings();
+            settings.SyringeBreathCount = breathCount;
+            settings.SyringeGoalVolume = goalVolume;
+            OnSyringeBreathCountChanged(breathCount);
+            OnSyringeVolumeChanged(goalVolume);
+            OnSyringeProgressChanged(0);
+            GetParser()?.StartSyringeCalibration(breathCount, goalVolume);
+        }
+
+        public void BeginTankCalibration(double o2Percent, double co2Percent)
+        {
+            TankO2Percentage = o2Percent;
+            TankCO2Percentage = co2Percent;
+            RaiseTankValuesChanged();
+            GetParser()?.StartTankCalibration(o2Percent, co2Percent);
+        }
+
+        public void RequestTankValues()
+        {
+            GetParser()?.RequestTankValues();
+        }
+
+        public void RequestAmbientGasRecalibration()
+        {
+            var parser = GetParser();
+            if (parser != null)
+            {
+                parser.SetState(PeldeTixDeviceState.Calibrating);
+                return;
+            }
+            RequestChangeState(PeldeTixDeviceState.Calibrating);
+        }
+
+        public void RequestFlowRecalibration()
+        {
+            BeginSyringeCalibration(SyringeBreathCount, SyringeGoalVolume);
+        }
+
+        public string GetAmbientGasCalibrationProgressString()
+        {
+            return _parser != null
+                ? GasCalibInfo.GetGasCalibrationProgressString()
+                : CalibrationInformation.GetSafeCalibrationProgressString();
+        }
+
+        public string GetFlowCalibrationProgressString()
+        {
+            return $"Calibrating: {Math.Round(SyringeProgress)}%";
+        }
+
+        /// <summary>
+        /// A calibration left running (for example by a page closed half way) is ended by
+        /// returning the device to Idle.
+        /// </summary>
+        public void EnsureNotStuckInSyringeCalibrationState()
+        {
+            if (IsCalibratingSyringe)
+            {
+                RequestChangeState(PeldeTixDeviceState.Idle);
+            }
+        }
+
+        public void EnsureNotStuckInTankCalibrationState()
+        {
+            if (IsCalibratingTank)
+            {
+                RequestChangeState(PeldeTixDeviceState.Idle);
+            }
+        }
+
+        /// <summary>
+        /// From 2.0 the device has to be told to start recording.
+        /// </summary>
+        public override async Task<bool> StartRecordingAsync()
+        {
+            GetParser()?.StartRecording();
+            return await base.StartRecordingAsync();
+        }
+
+        internal void OnStateChanged(PeldeTixDeviceState state)
+        {
+            State = state;
+            ThreadHelper.RunOnMainThread(() => StateChanged?.Invoke(this, new EventArgs.PeldeTixDeviceStateEventArgs(state)));
+        }
+
+        internal void OnBreathStateChanged(BreathState state)
+        {
+            _breathState = state;
+            ThreadHelper.RunOnMainThread(() => BreathStateChanged?.Invoke(this, new EventArgs.PeldeTixDeviceBreathStateEventArgs(state)));
+        }
+
+        internal void OnVenturiSizeChanged(VO2VenturiSize size)
+        {
+            VenturiSize = size;
+            ThreadHelper.RunOnMainThread(() => VenturiSizeChanged?.Invoke(this, new EventArgs.PeldeTixDeviceVenturiSizeEventArgs(size)));
+        }
+
+        internal void OnMaskSizeChanged(VO2MaskSize size)
+        {
+            MaskSize = size;
+            ThreadHelper.RunOnMainThread(() => MaskSizeChanged?.Invoke(this, new EventArgs.PeldeTixDeviceMaskSizeEventArgs(size)));
+        }
+
+        internal void OnIdleTimeoutModeChanged(VO2IdleTimeoutModes mode)
+        {
+            IdleTimeoutMode = mode;
+            ThreadHelper.RunOnMainThread(() => IdleTimeoutModeChanged?.Invoke(this, new EventArgs.PeldeTixDeviceIdleTimeoutModeEventArgs(mode)));
+        }
+
+        internal void OnReportingModeChanged(VO2ReportingMode mode)
+        {
+            ReportingMode = mode;
+            ThreadHelper.RunOnMainThread(() => ReportingModeChanged?.Invoke(this, new EventArgs.PeldeTixDeviceEventArgs()));
+        }
+
+        internal void OnSyringeBreathCountChanged(int breathCount)
+        {
+            _syringeBreathCount = breathCount;
+            RaiseSyringeEvent(() => SyringeBreathCountChanged);
+        }
+
+        internal void OnSyringeVolumeChanged(float volume)
+        {
+            _syringeGoalVolume = volume;
+            RaiseSyringeEvent(() => SyringeGoalVolumeChanged);
+        }
+
+        internal void OnSyringeFlagsChanged(VO2SyringeVenturiFlags flags)
+        {
+            _syringeFlags = flags;
+            RaiseSyringeEvent(() => SyringeFlagsChanged);
+        }
+
+        internal void OnSyringeProgressChanged(float progress)
+        {
+            _syringeProgress = progress;
+            RaiseSyringeEvent(() => SyringeProgressChanged);
+        }
+
+        private void RaiseSyringeEvent(Func<EventHandler<EventArgs.PeldeTixDeviceSyringeEventArgs>> handler)
+        {
+            var args = new EventArgs.PeldeTixDeviceSyringeEventArgs(_syringeBreathCount, _syringeGoalVolume, _syringeProgress, _syringeFlags);
+            ThreadHelper.RunOnMainThread(() => handler()?.Invoke(this, args));
+        }
+
+        internal void OnGasCalibrationChanged(GasCalibrationMetrics metrics)
+        {
+            GasCalibrationMetrics = metrics;
+        }
+
+        internal void OnSyringeCalibrationChanged(SyringeCalibrationMetrics metrics)
+        {
+            SyringeCalibrationMetrics = metrics;
+        }
+
+        internal void OnTankCalibrationChanged(TankCalibrationMetrics metrics)
+        {
+            TankCalibrationMetrics = metrics;
+            ThreadHelper.RunOnMainThread(() => MessageHelper.Send(new VO2TankCalibrationEvent(metrics.IsValid), this));
+            RaiseTankValuesChanged();
+        }
+
+        internal void OnTankPressureChanged(ushort psi)
+        {
+            TankPressure = psi;
+            RaiseTankValuesChanged();
+        }
+
+        internal void OnTankStateChanged(TankCalibrationState state)
+        {
+            _tankState = state;
+            RaiseTankValuesChanged();
+        }
+
+        private void RaiseTankValuesChanged()
+        {
+            ThreadHelper.RunOnMainThread(() => TankValuesChanged?.Invoke(this, new EventArgs.PeldeTixDeviceEventArgs()));
+        }
+
+        /// <summary>
+        /// An error reported by the device goes to the device's error list and to the pages that
+        /// watch the analyzer.
+        /// </summary>
+        internal void OnDeviceErrorReceived(int errorCode)
+        {
+            RaiseDeviceErrorReceived(errorCode);
+            var error = new DeviceError(errorCode);
+            ThreadHelper.RunOnMainThread(() => ReceivedVO2DeviceError?.Invoke(this, new EventArgs.PeldeTixDeviceErrorEventArgs(error)));
         }
 
         #endregion
@@ -797,6 +1205,14 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
             VolumeCorrectionModeChanged = null;
             AutorecalibrationModeChanged = null;
             IdleTimeoutModeChanged = null;
+            SubStateChanged = null;
+            SyringeBreathCountChanged = null;
+            SyringeGoalVolumeChanged = null;
+            SyringeProgressChanged = null;
+            SyringeFlagsChanged = null;
+            ReceivedVO2DeviceError = null;
+            ReportingModeChanged = null;
+            TankValuesChanged = null;
         }
     }
 }

@@ -1,9 +1,10 @@
 using System;
-using Data = CYMENIA.Common.Data;
-using Util = CYMENIA.Common.Util;
 
 namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
 {
+    using Data = CYMENIA.Common.Data;
+    using Util = CYMENIA.Common.Util;
+
     public static class SyringeCalibration
     {
         public enum ValidationResult

@@ -21,7 +21,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.PulseOximeter
                 return new MeasurementType[]
                 {
                     MeasurementType.SpO2,
-                    MeasurementType.Heart,
+                    MeasurementType.HeartRate,
                 };
             }
         }
@@ -41,7 +41,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.PulseOximeter
                     this.RaiseMeasurementReceived(MeasurementType.SpO2, measurement.SPO2);
 
                 if (measurement.HasPulseRate)
-                    this.RaiseMeasurementReceived(MeasurementType.Heart, measurement.PulseRate);
+                    this.RaiseMeasurementReceived(MeasurementType.HeartRate, measurement.PulseRate);
             }
         }
     }

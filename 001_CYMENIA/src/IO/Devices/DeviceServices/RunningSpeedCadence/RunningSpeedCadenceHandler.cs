@@ -1,6 +1,7 @@
 namespace CYMENIA.IO.Devices.DeviceServices.RunningSpeedCadence
 {
     using CYMENIA.Common;
+    using CYMENIA.Common.Data;
     using CYMENIA.IO.Bluetooth;
 
     public class RunningSpeedCadenceHandler : BaseBluetoothHandler<RunningSpeedCadenceSettings>

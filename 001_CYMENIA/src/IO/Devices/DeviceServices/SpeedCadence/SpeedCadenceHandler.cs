@@ -29,8 +29,8 @@ namespace CYMENIA.IO.Devices.DeviceServices.SpeedCadence
                 {
                     return new MeasurementType[]
                     {
-                        MeasurementType.MuscleO2,
-                        MeasurementType.StO2
+                        MeasurementType.SmO2,
+                        MeasurementType.THb
                     };
                 }
 
@@ -76,8 +76,8 @@ namespace CYMENIA.IO.Devices.DeviceServices.SpeedCadence
                         if (MoxyMeasurementHelper.IsValidMeasurement(cadence, speed))
                         {
                             MeasurementValueBatch timestampedMeasurements = base.CreateMeasurementBatch(new TimeSpan());
-                            timestampedMeasurements.Add(MeasurementType.MuscleO2, cadence);
-                            timestampedMeasurements.Add(MeasurementType.StO2, speed);
+                            timestampedMeasurements.Add(MeasurementType.SmO2, cadence);
+                            timestampedMeasurements.Add(MeasurementType.THb, speed);
                             this.RaiseMeasurementReceived(timestampedMeasurements);
                         }
                     }

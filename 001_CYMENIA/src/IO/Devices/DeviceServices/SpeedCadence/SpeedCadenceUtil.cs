@@ -47,8 +47,8 @@ namespace CYMENIA.IO.Devices.DeviceServices.SpeedCadence
             {
                 // An event time of 0 in the new packet gives a delta of 0, which skips that
                 // channel.
-                uint wheelEventTimeDelta = newMeasurement.LastWheelEventTime == (ushort)0 ? 0U : BLEUtil.UnsignedDifference((uint)newMeasurement.LastWheelEventTime, (uint)lastMeasurement.LastWheelEventTime);
-                uint crankEventTimeDelta = newMeasurement.LastCrankEventTime == (ushort)0 ? 0U : BLEUtil.UnsignedDifference((uint)newMeasurement.LastCrankEventTime, (uint)lastMeasurement.LastCrankEventTime);
+                uint wheelEventTimeDelta = newMeasurement.LastWheelEventTime == (ushort)0 ? 0U : BLEUtil.UnsignedDifference(newMeasurement.LastWheelEventTime, lastMeasurement.LastWheelEventTime);
+                uint crankEventTimeDelta = newMeasurement.LastCrankEventTime == (ushort)0 ? 0U : BLEUtil.UnsignedDifference(newMeasurement.LastCrankEventTime, lastMeasurement.LastCrankEventTime);
                 if (newMeasurement.HasWheelData || newMeasurement.HasCrankData)
                 {
                     // A cumulative count of 0 on either side is treated as no data.

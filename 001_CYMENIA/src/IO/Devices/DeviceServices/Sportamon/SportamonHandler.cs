@@ -12,17 +12,16 @@ namespace CYMENIA.IO.Devices.DeviceServices.Sportamon
     /// </summary>
     public class SportamonHandler : BaseBluetoothHandler<SportamonSettings>
     {
-        public SportamonHandler(IBluetoothDevice device, IBluetoothService serviceInstance, IDeviceServiceHandlerListener listener) : base(
+        public SportamonHandler(IBluetoothDevice device, IBluetoothService serviceInstance) : base(
                 "Sportamon",
                 device,
                 serviceInstance,
-                listener,
                 false,
                 BluetoothCharacteristicType.SportsmanNotification,
                 BluetoothCharacteristicType.SportsmanWrite
             ) { }
 
-        public override MeasurementType[] MeasurementTypes => new MeasurementType[] { MeasurementType.TissueSaturationIndex, MeasurementType.HemoglobinDifference };
+        public override MeasurementType[] MeasurementTypes => new MeasurementType[] { MeasurementType.TSI, MeasurementType.HbDiff };
 
         public override bool SupportsMultipleMeasurementChannels => true;
 
@@ -42,11 +41,11 @@ namespace CYMENIA.IO.Devices.DeviceServices.Sportamon
 
                         if (IsValid(lastPacket.Value.TSI))
                         {
-                            batch.Add(MeasurementType.TissueSaturationIndex, lastPacket.Value.TSI);
+                            batch.Add(MeasurementType.TSI, lastPacket.Value.TSI);
                         }
                         if (IsValid(lastPacket.Value.HbDiff))
                         {
-                            batch.Add(MeasurementType.HemoglobinDifference, lastPacket.Value.HbDiff);
+                            batch.Add(MeasurementType.HbDiff, lastPacket.Value.HbDiff);
                         }
 
                         // Raised even when both values failed the check, so an empty batch can be

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using CYMENIA.Common.Data.Device;
 
 namespace CYMENIA.IO.Devices.DeviceServices.Sportamon
 {

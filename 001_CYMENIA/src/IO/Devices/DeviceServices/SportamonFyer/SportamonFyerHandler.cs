@@ -9,17 +9,16 @@ namespace CYMENIA.IO.Devices.DeviceServices.SportamonFyer
     /// </summary>
     class SportamonFyerHandler : BaseBluetoothHandler<SportamonFyerSettings>
     {
-        public SportamonFyerHandler(IBluetoothDevice device, IBluetoothService serviceInstance, IDeviceServiceHandlerListener listener) :
+        public SportamonFyerHandler(IBluetoothDevice device, IBluetoothService serviceInstance) :
             base("Sportamon Frey",
                  device,
                  serviceInstance,
-                 listener,
                  false,
                  BluetoothCharacteristicType.SportsmanNotification,
                  BluetoothCharacteristicType.NIRS)
         { }
 
-        public override MeasurementType[] MeasurementTypes => new MeasurementType[] { MeasurementType.TissueSaturationIndex, MeasurementType.HemoglobinDifference, MeasurementType.MuscleState };
+        public override MeasurementType[] MeasurementTypes => new MeasurementType[] { MeasurementType.TSI, MeasurementType.HbDiff, MeasurementType.MuscleState };
 
         public override bool SupportsMultipleMeasurementChannels => true;
 
@@ -36,11 +35,11 @@ namespace CYMENIA.IO.Devices.DeviceServices.SportamonFyer
 
                 if (IsValid(packet.TSI))
                 {
-                    batch.Add(MeasurementType.TissueSaturationIndex, packet.TSI);
+                    batch.Add(MeasurementType.TSI, packet.TSI);
                 }
                 if (IsValid(packet.HbDiff))
                 {
-                    batch.Add(MeasurementType.HemoglobinDifference, packet.HbDiff);
+                    batch.Add(MeasurementType.HbDiff, packet.HbDiff);
                 }
 
                 // A packet with neither a valid TSI nor a valid HbDiff raises nothing, so muscle

@@ -1,3 +1,4 @@
+using System;
 using CYMENIA.Common.Data;
 using CYMENIA.Util;
 
@@ -24,7 +25,7 @@ namespace CYMENIA.IO.Devices.Devices.Simulated
         public void OnNext( SimulatedServiceHandler handler )
         {
             // The float cast may round the double slightly.
-            var measurement = (float)RandomUtil.NextDouble( _min, _max );
+            var measurement = (float)(_min + Random.Shared.NextDouble() * (_max - _min));
 
             handler.RaiseMeasurementReceived( _type, measurement);
         }

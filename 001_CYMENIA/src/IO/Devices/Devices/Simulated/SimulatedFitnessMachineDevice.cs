@@ -17,8 +17,8 @@ namespace CYMENIA.IO.Devices.Devices.Simulated
 
         protected override void OnAddServiceHandlers()
         {
-            // The device passes itself as both the owning device and the handler listener.
-            var handler = new SimulatedFitnessMachineHandler(this, this);
+            // The device passes itself as the owning device.
+            var handler = new SimulatedFitnessMachineHandler(this);
 
             AddServiceHandler(handler);
 

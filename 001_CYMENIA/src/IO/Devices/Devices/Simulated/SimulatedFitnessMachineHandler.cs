@@ -9,12 +9,12 @@ namespace CYMENIA.IO.Devices.Devices.Simulated
     /// </summary>
     public class SimulatedFitnessMachineHandler : SimulatedServiceHandler, IFitnessMachineHandler
     {
-        public SimulatedFitnessMachineHandler(IDevice device, IDeviceServiceHandlerListener listener) :
-            base("Fitness Machine", new[] {MeasurementType.Power, MeasurementType.Cadence, MeasurementType.Speed}, device, listener)
+        public SimulatedFitnessMachineHandler(IDevice device) :
+            base("Fitness Machine", new[] {MeasurementType.CyclingPower, MeasurementType.Cadence, MeasurementType.Speed}, device)
         {
             // Each source generates values between the given lower and upper bounds, e.g. power
             // between 20 and 40.
-            AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.Power, 20, 40));
+            AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.CyclingPower, 20, 40));
             AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.Cadence, 20, 50));
             AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.Speed, 25, 35));
         }

@@ -17,7 +17,7 @@ namespace CYMENIA.IO.Devices.Devices.Simulated
 
         protected override void OnAddServiceHandlers()
         {
-            var handler = new SimulatedFitnessMachineSpeedHandler(this, this);
+            var handler = new SimulatedFitnessMachineSpeedHandler(this);
 
             AddServiceHandler(handler);
 

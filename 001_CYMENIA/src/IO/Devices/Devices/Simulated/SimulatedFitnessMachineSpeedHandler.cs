@@ -10,10 +10,10 @@ namespace CYMENIA.IO.Devices.Devices.Simulated
     /// </summary>
     public class SimulatedFitnessMachineSpeedHandler : SimulatedServiceHandler, IFitnessMachineHandler
     {
-        public SimulatedFitnessMachineSpeedHandler(IDevice device, IDeviceServiceHandlerListener listener) :
-            base("Fitness Machine (Speed)", new[] { MeasurementType.Power, MeasurementType.Cadence, MeasurementType.Inclination }, device, listener)
+        public SimulatedFitnessMachineSpeedHandler(IDevice device) :
+            base("Fitness Machine (Speed)", new[] { MeasurementType.CyclingPower, MeasurementType.Cadence, MeasurementType.Inclination }, device)
         {
-            AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.Power, 20, 40));
+            AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.CyclingPower, 20, 40));
             AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.Cadence, 20, 50));
             // Inclination follows a sine wave rather than random values; the six arguments set its
             // shape.

@@ -17,10 +17,10 @@ namespace CYMENIA.IO.Devices.Devices.Simulated
         protected override void OnAddServiceHandlers()
         {
             // Reports SmO2 and tHb through one handler.
-            var handler = new SimulatedServiceHandler("Moxy", new[] { CYMENIA.Common.Data.MeasurementType.SmO2, CYMENIA.Common.Data.MeasurementType.tHb }, this, this);
+            var handler = new SimulatedServiceHandler("Moxy", new[] { CYMENIA.Common.Data.MeasurementType.SmO2, CYMENIA.Common.Data.MeasurementType.THb }, this);
             // SmO2 values are random between 80 and 96.
             handler.AddMeasurementSource(  new RandomSimulatedMeasurementSource(CYMENIA.Common.Data.MeasurementType.SmO2, 80, 96));
-            handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(CYMENIA.Common.Data.MeasurementType.tHb, 15, 20));
+            handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(CYMENIA.Common.Data.MeasurementType.THb, 15, 20));
             // Set because this handler delivers more than one measurement type.
             handler.MultipleMeasurementChannels = true;
             AddServiceHandler(handler);

@@ -15,7 +15,7 @@ namespace CYMENIA.IO.Devices.Devices.Simulated
 
         protected override void OnAddServiceHandlers()
         {
-            var handler = new SimulatedServiceHandler("Power", new[] { CYMENIA.Common.Data.MeasurementType.Speed }, this, this);
+            var handler = new SimulatedServiceHandler("Power", new[] { CYMENIA.Common.Data.MeasurementType.Speed }, this);
             handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(CYMENIA.Common.Data.MeasurementType.Speed, 25, 35));
             // Set even though this handler provides just one measurement type.
             handler.MultipleMeasurementChannels = true;

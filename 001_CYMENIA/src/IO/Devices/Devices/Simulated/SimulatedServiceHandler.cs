@@ -33,6 +33,13 @@ namespace CYMENIA.IO.Devices.Devices.Simulated
 
 		public override MeasurementType[] MeasurementTypes => _measurementTypes;
 
+		/// <summary>
+		/// Set by devices that deliver more than one measurement type on their own channel.
+		/// </summary>
+		public bool MultipleMeasurementChannels { get; set; }
+
+		public override bool SupportsMultipleMeasurementChannels => MultipleMeasurementChannels;
+
         public override async Task<bool> StartRecordingAsync()
 		{
             // Restarting drops the existing timer so two never run together.

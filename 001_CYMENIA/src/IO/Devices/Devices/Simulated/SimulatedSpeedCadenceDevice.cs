@@ -18,9 +18,9 @@ namespace CYMENIA.IO.Devices.Devices.Simulated
 
         protected override void OnAddServiceHandlers()
         {
-            var handler = new SimulatedServiceHandler("Speed Cadence", new MeasurementType[] { MeasurementType.SpeedKMHr, MeasurementType.Cadence }, this);
+            var handler = new SimulatedServiceHandler("Speed Cadence", new MeasurementType[] { MeasurementType.Speed, MeasurementType.Cadence }, this);
             // Speed between 5 and 25 km/h and cadence between 30 and 60, drawn independently.
-            handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.SpeedKMHr, 5, 25));
+            handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.Speed, 5, 25));
             handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.Cadence, 30, 60));
             AddServiceHandler(handler);
 

@@ -16,7 +16,7 @@ namespace CYMENIA.IO.Devices.Devices.Simulated
         protected override void OnAddServiceHandlers()
         {
             // Unlike the multi-type handlers, MultipleMeasurementChannels is left unset here.
-            var handler = new SimulatedServiceHandler("Temperature", new[] { CYMENIA.Common.Data.MeasurementType.Temperature }, this, this);
+            var handler = new SimulatedServiceHandler("Temperature", new[] { CYMENIA.Common.Data.MeasurementType.Temperature }, this);
             handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(CYMENIA.Common.Data.MeasurementType.Temperature, 28, 35));
             AddServiceHandler(handler);
 

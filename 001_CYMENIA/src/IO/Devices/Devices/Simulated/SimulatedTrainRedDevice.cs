@@ -19,12 +19,12 @@ namespace CYMENIA.IO.Devices.Devices.Simulated
         protected override void OnAddServiceHandlers()
         {
             var handler = new SimulatedServiceHandler("Train.Red", new[]
-                {CYMENIA.Common.Data.MeasurementType.TrainRedPower, CYMENIA.Common.Data.MeasurementType.Grade}, this, this);
+                {CYMENIA.Common.Data.MeasurementType.CyclingPower, CYMENIA.Common.Data.MeasurementType.Inclination}, this);
             handler.AddMeasurementSource(
-                new RandomSimulatedMeasurementSource(CYMENIA.Common.Data.MeasurementType.TrainRedPower, 50, 96));
+                new RandomSimulatedMeasurementSource(CYMENIA.Common.Data.MeasurementType.CyclingPower, 50, 96));
             // Grade ranges from -20 to 20, so negative values are expected.
             handler.AddMeasurementSource(
-                new RandomSimulatedMeasurementSource(CYMENIA.Common.Data.MeasurementType.Grade, -20, 20));
+                new RandomSimulatedMeasurementSource(CYMENIA.Common.Data.MeasurementType.Inclination, -20, 20));
             // Set because this handler delivers two measurement types.
             handler.MultipleMeasurementChannels = true;
             AddServiceHandler(handler);

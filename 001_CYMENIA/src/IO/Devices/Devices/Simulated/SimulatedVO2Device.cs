@@ -19,23 +19,21 @@ namespace CYMENIA.IO.Devices.Devices.Simulated
         {
             // The specialised handler is created first, and every source is added before the
             // handler is registered.
-            var handler = new SimulatedVO2ServiceHandler(this, this);
+            var handler = new SimulatedVO2ServiceHandler(this);
 
             // Each range is a lower and upper bound for random values, e.g. ventilation between 70
             // and 85.
-            handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.MinuteVentilation, 70, 85));
-            handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.O2Consumption, 60, 90));
-            handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.CO2Production, 60, 90));
-            handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.EndTidalO2, 15, 18));
-            handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.EndTidalCO2, 15, 18));
-            handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.O2Ventilatory, 60, 90));
-            handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.CO2Ventilatory, 60, 90));
-            handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.RespRate, 60, 90));
+            handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.Ventilation, 70, 85));
+            handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.OxygenConsumption, 60, 90));
+            handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.CarbonDioxideProduction, 60, 90));
+            handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.FractionOfExpiredOxygen, 15, 18));
+            handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.FractionOfExpiredCO2, 15, 18));
+            handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.EqO2, 60, 90));
+            handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.EqCO2, 60, 90));
+            handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.RespiratoryFrequency, 60, 90));
             handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.TidalVolume, 60, 90));
-            handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.BTPS, 60, 90));
-            handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.STPD, 60, 90));
-            // External temperature uses a much narrower range, from 1 to 5, than the gas readings.
-            handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.ExternalTemp, 1, 5));
+            // Device temperature uses a much narrower range, from 1 to 5, than the gas readings.
+            handler.AddMeasurementSource(new RandomSimulatedMeasurementSource(MeasurementType.FlowSensorTemp, 1, 5));
 
             AddServiceHandler(handler);
             base.OnAddServiceHandlers();

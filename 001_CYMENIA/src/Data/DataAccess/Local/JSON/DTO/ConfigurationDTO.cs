@@ -74,6 +74,18 @@ namespace CYMENIA.Data.DataAccess.Local.JSON.DTO
         [JsonProperty("jsonMigrationComplete")]
         public bool JsonMigrationComplete { get; set; }
 
+        [JsonProperty("localMigrationComplete")]
+        public bool LocalMigrationComplete { get; set; }
+
+        [JsonProperty("reportingMode")]
+        public VO2ReportingMode ReportingMode { get; set; } = VO2ReportingMode.OnPerson;
+
+        /// <summary>
+        /// Defaults to true, so a file without this key keeps forwarding diagnostics chunks.
+        /// </summary>
+        [JsonProperty("sendMemfaultData")]
+        public bool SendMemfaultData { get; set; } = true;
+
         [JsonProperty("preferredDevices")]
         public IList<string> PreferredDevices { get; set; } = new List<string>();
 

@@ -81,6 +81,9 @@ namespace CYMENIA.Data.DataAccess.Local.JSON.Transform
                 CurrentCloudUserIdentification = data.CurrentCloudUserIdentification,
                 CurrentCloudUserName = data.CurrentCloudUserName,
                 JsonMigrationComplete = data.JsonMigrationComplete,
+                LocalMigrationComplete = data.LocalMigrationComplete,
+                ReportingMode = data.ReportingMode,
+                SendMemfaultData = data.SendMemfaultData,
                 AccessToken = data.AccessToken,
                 RefreshToken = data.RefreshToken,
                 AccessTokenExpiration = data.AccessTokenExpiration,
@@ -153,7 +156,12 @@ namespace CYMENIA.Data.DataAccess.Local.JSON.Transform
                 dto.JsonMigrationComplete,
                 dto.SimulateBluetoothEnabled,
                 dto.SimulateDevicesEnabled,
-                item);
+                item)
+            {
+                LocalMigrationComplete = dto.LocalMigrationComplete,
+                ReportingMode = dto.ReportingMode,
+                SendMemfaultData = dto.SendMemfaultData,
+            };
         }
 
         #endregion
@@ -195,17 +203,19 @@ namespace CYMENIA.Data.DataAccess.Local.JSON.Transform
         {
             if (dto == null)
             {
-                // A null DTO yields an empty Unknown plan with Relative intensity, so callers
+                // A null DTO yields an empty None plan with Wattage intensity, so callers
                 // never receive null.
                 return new DefaultProtocolPlan(
-                    ProtocolPlanType.Unknown,
-                    ProtocolIntensityType.Relative,
+                    ProtocolPlanType.None,
+                    ProtocolPlanSubType.None,
+                    ProtocolIntensityType.Wattage,
                     new List<IProtocolPhase>(),
                     new List<IProtocolMetaField>());
             }
 
             return new DefaultProtocolPlan(
                 dto.Type,
+                dto.SubType,
                 dto.IntensityType,
                 TransformEnumerable(dto.Phases, x => Transform(x)),
                 TransformEnumerable(dto.MetaFields, x => Transform(x)));
@@ -260,17 +270,18 @@ namespace CYMENIA.Data.DataAccess.Local.JSON.Transform
         {
             if (data == null)
             {
-                // A null plan is stored with only Type set to Unknown. IntensityType keeps the
+                // A null plan is stored with only Type set to None. IntensityType keeps the
                 // DTO's default value, and Phases and MetaFields stay unset.
                 return new ProtocolPlanDTO()
                 {
-                    Type = ProtocolPlanType.Unknown,
+                    Type = ProtocolPlanType.None,
                 };
             }
 
             return new ProtocolPlanDTO()
             {
                 Type = data.Type,
+                SubType = data.SubType,
                 IntensityType = data.IntensityType,
                 Phases = TransformEnumerable(data.Phases, x => Transform(x)),
                 MetaFields = TransformEnumerable(data.MetaFields, x => Transform(x)),
@@ -373,7 +384,7 @@ namespace CYMENIA.Data.DataAccess.Local.JSON.Transform
                 TimeZoneInfo.Local.BaseUtcOffset,
                 OrEmpty(metaDTO.Name),
                 OrEmpty(metaDTO.Notes),
-                metaDTO.EndTime.HasValue ? SessionState.Completed : SessionState.New,
+                metaDTO.EndTime.HasValue ? SessionState.Complete : SessionState.Ready,
                 Transform(metaDTO.ProtocolPlan),
                 Transform(metaDTO.SystemMeta),
                 TransformEnumerable(metaDTO.Devices, x => Transform(x)),
@@ -407,7 +418,7 @@ namespace CYMENIA.Data.DataAccess.Local.JSON.Transform
 
         /// <summary>
         /// An athlete snapshot is built for the session. A null user gives an empty id, zero weight
-        /// and height, and Unknown units.
+        /// and height, and kilogram and centimetre units.
         /// </summary>
         public static SessionAthlete TransformUserAsSessionAthlete(UserDTO dto)
         {
@@ -416,9 +427,9 @@ namespace CYMENIA.Data.DataAccess.Local.JSON.Transform
                 return new SessionAthlete(
                     string.Empty,
                     0f,
-                    WeightUnit.Unknown,
-                    0f,
-                    HeightUnit.Unknown);
+                    WeightUnit.Kilogram,
+                    0,
+                    HeightUnit.Centimeter);
             }
 
             return new SessionAthlete(

@@ -22,7 +22,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.DTO
         /// </summary>
         public DateTime BirthDate { get; set; } = DateTime.Now.Date;
 
-        public string Sex { get; set; } = nameof(AthleteSex.Unspecified);
+        public string Sex { get; set; } = nameof(AthleteSex.Male);
 
         public int Height { get; set; } = 0;
 

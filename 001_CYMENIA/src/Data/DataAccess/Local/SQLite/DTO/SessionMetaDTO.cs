@@ -75,6 +75,20 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.DTO
         /// </summary>
         public string ProtocolPlanBlob { get; set; } = null;
 
+        public string ActivityType { get; set; }
+
+        public bool SummaryExcluded { get; set; }
+
+        /// <summary>
+        /// JSON of a ThresholdDataBlobDTO; null when the session has no stored thresholds.
+        /// </summary>
+        public string ThresholdsBlob { get; set; } = null;
+
+        /// <summary>
+        /// JSON of a MaximalDataBlobDTO; null when the maximal metrics are computed, not stored.
+        /// </summary>
+        public string MaximalBlob { get; set; } = null;
+
         public SessionMetaDTO() : base()
         {
         }
@@ -105,6 +119,10 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.DTO
             DevicesBlob = value.DevicesBlob;
             PlanType = value.PlanType;
             ProtocolPlanBlob = value.ProtocolPlanBlob;
+            ActivityType = value.ActivityType;
+            SummaryExcluded = value.SummaryExcluded;
+            ThresholdsBlob = value.ThresholdsBlob;
+            MaximalBlob = value.MaximalBlob;
         }
 
         public bool Equals(SessionMetaDTO other)
@@ -137,7 +155,11 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.DTO
                 string.Equals(SystemPlatformVersion, other.SystemPlatformVersion) &&
                 string.Equals(DevicesBlob, other.DevicesBlob) &&
                 PlanType == other.PlanType &&
-                string.Equals(ProtocolPlanBlob, other.ProtocolPlanBlob);
+                string.Equals(ProtocolPlanBlob, other.ProtocolPlanBlob) &&
+                string.Equals(ActivityType, other.ActivityType) &&
+                SummaryExcluded == other.SummaryExcluded &&
+                string.Equals(ThresholdsBlob, other.ThresholdsBlob) &&
+                string.Equals(MaximalBlob, other.MaximalBlob);
         }
 
         public override bool Equals(object obj)

@@ -54,7 +54,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.DTO {
         public override int GetHashCode() {
             // VCO2Value is left out of the hash while Equals compares it, so records that differ
             // only in VCO2Value share a hash code.
-            return CYMENIA.Common.Util.HashCode.Combine(TimeInSeconds, XIndex, HeartRateValue, VO2Value, IntensityValue, CalorieValue);
+            return System.HashCode.Combine(TimeInSeconds, XIndex, HeartRateValue, VO2Value, IntensityValue, CalorieValue);
         }
     }
 }

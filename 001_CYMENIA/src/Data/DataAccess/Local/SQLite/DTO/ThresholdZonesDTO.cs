@@ -56,7 +56,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.DTO
         /// </summary>
         public override int GetHashCode()
         {
-            return CYMENIA.Common.Util.HashCode.Combine<ThresholdDTO, ThresholdDTO>(VT1, VT2);
+            return System.HashCode.Combine<ThresholdDTO, ThresholdDTO>(VT1, VT2);
         }
     }
 }

@@ -10,7 +10,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.DTO {
     /// </summary>
     public class TrainingZoneDTO : IEquatable<TrainingZoneDTO> {
         /// <summary>
-        /// Specifies the zone type. acceptable values are "lower", "mid" and "upper"
+        /// Specifies the zone type: a TrainingZoneTypes name such as "VeryLight" or "Vigorous".
         /// </summary>
         [JsonProperty("type")]
         public string Type { get; set; }
@@ -55,7 +55,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.DTO {
         public override int GetHashCode() {
             // Type is left out of the hash while Equals compares it, so two zones that differ only
             // in Type share a hash code.
-            return CYMENIA.Common.Util.HashCode.Combine(BPM, VO2, VCO2, Intensity, Calories, IntensityUnit);
+            return System.HashCode.Combine(BPM, VO2, VCO2, Intensity, Calories, IntensityUnit);
         }
     }
 }

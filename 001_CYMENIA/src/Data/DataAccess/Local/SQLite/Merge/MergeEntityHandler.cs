@@ -10,7 +10,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.Merge
     /// <summary>
     /// Merges two versions of a DTO using each side's set of modified field names.
     /// </summary>
-    public class MergeEntityHandler<DTO> where DTO : EntityDTO, new()
+    class MergeEntityHandler<DTO> where DTO : EntityDTO, new()
     {
         public MergeResult MergeEntity(MergeSide prefer, DTO left, FieldNames leftModified, DTO right, FieldNames rightModified, out DTO result)
         {
@@ -41,7 +41,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.Merge
                 // with differing values are sent to MergeEntityValue.
                 result = left;
 
-                var merged = FieldNames.From(leftModified);
+                var merged = FieldNames.From(leftModified.Values);
                 MergeResult? mergeResult = null;
                 foreach (var fieldName in rightModified.Values)
                 {

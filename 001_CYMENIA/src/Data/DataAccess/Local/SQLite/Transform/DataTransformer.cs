@@ -2,14 +2,20 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CYMENIA.Common;
+using CYMENIA.Common.Analysis.Studies.MaximalMetrics;
 using CYMENIA.Common.Data;
+using CYMENIA.Common.Data.MaximalMetrics;
 using CYMENIA.Common.Data.Protocols;
 using CYMENIA.Common.Data.Protocols.Default;
+using CYMENIA.Common.Data.TrainingZones;
 using CYMENIA.Common.Data.TypeExtensions;
 using CYMENIA.Common.Data.Units;
+using CYMENIA.Common.Util;
 using CYMENIA.Data.DataAccess.Local.SQLite.DTO;
 using CYMENIA.Data.DataAccess.Local.SQLite.DTO.DataBlob;
+using CYMENIA.Data.DataAccess.Local.SQLite.DTO.MaximalBlob;
 using CYMENIA.Data.DataAccess.Local.SQLite.DTO.ProtocolsBlob;
+using CYMENIA.Data.DataAccess.Local.SQLite.DTO.ThresholdZonesBlob;
 using CYMENIA.Data.DataAccess.Sync;
 using CYMENIA.Data.Model;
 using CYMENIA.Data.Protocols;
@@ -32,9 +38,9 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.Transform
 
 			// The entity version is always ZERO here, whatever VTS the row holds, while the
 			// reverse transform writes Version.vts back into VTS.
-			var rslt = new Athlete(deleted: dto.Deleted,
-								   orgId: WarnIfEmpty(dto.OrganizationId, "athlete dto org id invalid"),
-								   sysId: WarnIfEmpty(dto.Id, "athlete dto id invalid"), // athlete id not in "vts:sysId" format yet so leave SyncEntityVersion.ZERO (vts = 0)
+			var rslt = new Athlete(isDeleted: dto.Deleted,
+								   organizationIdentifier: WarnIfEmpty(dto.OrganizationId, "athlete dto org id invalid"),
+								   identification: WarnIfEmpty(dto.Id, "athlete dto id invalid"), // athlete id not in "vts:sysId" format yet so leave SyncEntityVersion.ZERO (vts = 0)
 								   version: SyncEntityVersion.ZERO,
 								   name: OrEmpty(dto.Name),
 								   birthDate: dto.BirthDate.Date,
@@ -42,7 +48,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.Transform
 								   heightUnit: EnumParse(dto.HeightUnit, CYMENIA.Common.Data.Units.HeightUnit.Centimeter),
 								   weight: dto.Weight,
 								   weightUnit: EnumParse(dto.WeightUnit, CYMENIA.Common.Data.Units.WeightUnit.Kilogram),
-								   sex: EnumParse(dto.Sex, CYMENIA.Common.Data.AthleteSex.Unspecified),
+								   sex: EnumParse(dto.Sex, CYMENIA.Common.Data.AthleteSex.Male),
 								   notes: OrEmpty(dto.Notes));
 
 			AssignSyncHandles(rslt, dto);
@@ -136,14 +142,14 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.Transform
 		{
 			// A null DTO yields a placeholder organization with id "-1" and an empty name and
 			// image, not null. Callers can tell it apart only by that id.
-			if(null == dto) return new Organization(orgId: "-1",
-													deleted: false,
+			if(null == dto) return new Organization(identification: "-1",
+													isDeleted: false,
 													version: SyncEntityVersion.ZERO,
 													name: string.Empty,
 													primaryImage: string.Empty);
 
-			var rslt = new Organization(deleted: dto.Deleted,
-										orgId: dto.Id,
+			var rslt = new Organization(isDeleted: dto.Deleted,
+										identification: dto.Id,
 										version: new SyncEntityVersion(dto.VTS),
 										name: OrEmpty(dto.Name),
 										primaryImage: OrEmpty(dto.PrimaryImage));
@@ -191,17 +197,19 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.Transform
 		/// </summary>
 		public static IProtocolPlan Transform(ProtocolPlanDTO dto)
 		{
-			// A null DTO gives an empty plan of type Unknown with no phases or meta fields, so
+			// A null DTO gives an empty plan of type None with no phases or meta fields, so
 			// callers never receive null from this overload.
 			if(null == dto)
 			{
-				return new DefaultProtocolPlan(type: ProtocolPlanType.Unknown,
-											   intensityType: ProtocolIntensityType.Absolute,
+				return new DefaultProtocolPlan(type: ProtocolPlanType.None,
+											   subtype: ProtocolPlanSubType.None,
+											   intensityType: ProtocolIntensityType.Wattage,
 											   phases: new List<IProtocolPhase>(),
-											   metaFields: new List<IProtocolMetaField>());
+											   fields: new List<IProtocolMetaField>());
 			}
 
 			return new DefaultProtocolPlan(dto.Type,
+										   dto.SubType,
 										   dto.IntensityType,
 										   TransformEnumerable(dto.Phases,
 															   x => Transform(x)),
@@ -246,13 +254,14 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.Transform
 		/// </summary>
 		public static ProtocolPlanDTO Transform(IProtocolPlan data)
 		{
-			// A null plan is written as a DTO with only Type set to Unknown. Reading it back goes
+			// A null plan is written as a DTO with only Type set to None. Reading it back goes
 			// through the non-null branch of the plan overload, not the empty-plan branch.
-			if(null == data) return new ProtocolPlanDTO { Type = ProtocolPlanType.Unknown };
+			if(null == data) return new ProtocolPlanDTO { Type = ProtocolPlanType.None };
 
 			return new ProtocolPlanDTO
 				   {
 					   Type = data.Type,
+					   SubType = data.SubType,
 					   IntensityType = data.IntensityType,
 					   Phases = TransformEnumerable(data.Phases,
 													x => Transform(x)),
@@ -322,10 +331,10 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.Transform
 
 			var protoState = Transform(blob.ProtocolStateData);
 
-			var rslt = new SessionData(deleted: dto.Deleted,
-									   orgId: dto.OrganizationId,
-									   athleteId: dto.AthleteId,
-									   sysId: dto.Id,
+			var rslt = new SessionData(isDeleted: dto.Deleted,
+									   organizationIdentification: dto.OrganizationId,
+									   athleteIdentification: dto.AthleteId,
+									   sessionIdentification: dto.Id,
 									   version: new SyncEntityVersion(dto.VTS),
 									   measurements,
 									   logItems,
@@ -487,7 +496,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.Transform
 		{
 			// Every point loaded from storage is flagged as needing filtering, whatever flag the
 			// point had when it was saved.
-			return new MeasurementDataPoint(dto.Time, dto.Value, isFilterRequired: true);
+			return new MeasurementDataPoint(dto.Time, dto.Value, isReal: true);
 		}
 
 		public static ProtocolDataPoint Transform(ProtocolDataPointDTO dto)
@@ -503,8 +512,8 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.Transform
 
 		public static ProtocolStateData Transform(ProtocolStateDataDTO dto)
 		{
-			return new ProtocolStateData(currentPhaseId: dto.CurrentPhaseId,
-										 currentPhaseType: dto.CurrentPhaseType,
+			return new ProtocolStateData(protocolPhaseId: dto.CurrentPhaseId,
+										 protocolPhaseType: dto.CurrentPhaseType,
 										 currentStepType: dto.CurrentStepType,
 										 currentStepStartTime: dto.CurrentStepStartTime,
 										 currentStepElapsedTime: dto.CurrentStepElapsedTime,
@@ -516,7 +525,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.Transform
 		public static SessionLogItem Transform(SessionLogItemDTO dto)
 		{
 			return new SessionLogItem(time: dto.Time,
-									  type: EnumParse(dto.Type, MeasurementRecordType.Unknown),
+									  type: EnumParse(dto.Type, MeasurementRecordType.General),
 									  value: dto.Value,
 									  detail: dto.Detail);
 		}
@@ -530,7 +539,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.Transform
 			return new SessionRecord(WarnIfEmpty(dto.Id, "session record id invalid"), 
 									 OrEmpty(dto.Name), 
 									 dto.StartTime.UtcDateTime,
-									 EnumParse(dto.PlanType, ProtocolPlanType.Unknown),
+									 EnumParse(dto.PlanType, ProtocolPlanType.None),
 									 EnumParse(dto.State, SessionState.Ready));
 		}
 			
@@ -579,8 +588,12 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.Transform
 														? EnumString(value.VO2MaskSize) 
 														: null,												  
 						   DevicesBlob = OrEmpty(devicesBlob),
-						   PlanType = EnumString(value.HasProtocolPlan ? value.ProtocolPlan.Type : ProtocolPlanType.Unknown),
+						   PlanType = EnumString(value.HasProtocolPlan ? value.ProtocolPlan.Type : ProtocolPlanType.None),
 						   ProtocolPlanBlob = OrEmpty(protocolBlob),
+						   ActivityType = EnumString(value.ActivityType),
+						   SummaryExcluded = value.SummaryExcluded,
+						   ThresholdsBlob = SerializeThresholdsBlob(value.Thresholds),
+						   MaximalBlob = SerializeMaximalBlob(value.Maximal),
 					   };
 
 			AssignSyncIds(rslt, value);
@@ -604,9 +617,9 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.Transform
 			IProtocolPlan deserPlan = DeserializeProtocolBlob(dto.ProtocolPlanBlob);
 			var devices = DeserializeDevicesBlob(dto.DevicesBlob);
 
-			var rslt = new SessionMeta(deleted: dto.Deleted,
-									   orgId: WarnIfEmpty(dto.OrganizationId, "session meta dto org id invalid"),
-									   sysId: WarnIfEmpty(dto.Id, "session meta dto id invalid"),
+			var rslt = new SessionMeta(isDeleted: dto.Deleted,
+									   organizationIdentification: WarnIfEmpty(dto.OrganizationId, "session meta dto org id invalid"),
+									   identification: WarnIfEmpty(dto.Id, "session meta dto id invalid"),
 									   version: new SyncEntityVersion(dto.VTS),
 									   athlete: athlete,
 									   startTime: (dto.StartTime.HasValue 
@@ -620,22 +633,26 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.Transform
 									   name: OrEmpty(dto.Name),
 									   notes: OrEmpty(dto.Notes),
 									   state: EnumParse(dto.State, SessionState.Ready),
-									   protocolPlan: deserPlan,
+									   plan: deserPlan,
 									   systemMeta: new SystemMeta(dto.SystemAppVersion,
 																  dto.SystemName,
 																  dto.SystemModel,
 																  dto.SystemPlatform,
 																  dto.SystemPlatformVersion),
 									   devices: devices,
-									   vo2VenturiSize: string.IsNullOrEmpty(dto.VO2VenturiSize) 
+									   venturiSize: string.IsNullOrEmpty(dto.VO2VenturiSize) 
 														? (VO2VenturiSize?)null
-														: EnumParse(dto.VO2VenturiSize, VO2VenturiSize.Ten),
-									   vo2VCMode: string.IsNullOrEmpty(dto.VO2VolumeCorrectionMode) 
+														: EnumParse(dto.VO2VenturiSize, VO2VenturiSize.Medium),
+									   volumeCorrection: string.IsNullOrEmpty(dto.VO2VolumeCorrectionMode) 
 														? (VO2VolumeCorrectionMode?)null
-														: EnumParse(dto.VO2VolumeCorrectionMode, VO2VolumeCorrectionMode.Unknown),
-									   vo2MaskSize: string.IsNullOrEmpty(dto.VO2MaskSize) 
+														: EnumParse(dto.VO2VolumeCorrectionMode, VO2VolumeCorrectionMode.STPD),
+									   maskSize: string.IsNullOrEmpty(dto.VO2MaskSize) 
 														? (VO2MaskSize?)null
-														: EnumParse(dto.VO2MaskSize, VO2MaskSize.HansRudolf)
+														: EnumParse(dto.VO2MaskSize, VO2MaskSize.Medium),
+									   activityType: EnumParse(dto.ActivityType, ActivityType.Unknown),
+									   summaryExcluded: dto.SummaryExcluded,
+									   thresholds: DeserializeThresholdsBlob(dto.ThresholdsBlob),
+									   maximal: DeserializeMaximalBlob(dto.MaximalBlob)
 									  );
 
 			AssignSyncHandles(rslt, dto);
@@ -666,6 +683,14 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.Transform
 				case (nameof(dto.ProtocolPlanBlob)): // blob is containter for multiple entities
 				{
 					return nameof(SessionMeta.ProtocolPlan); // this represents all those entities
+				}
+				case (nameof(dto.ThresholdsBlob)):
+				{
+					return nameof(SessionMeta.Thresholds);
+				}
+				case (nameof(dto.MaximalBlob)):
+				{
+					return nameof(SessionMeta.Maximal);
 				}
 				case (nameof(dto.AthleteId)):
 				{
@@ -757,6 +782,126 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.Transform
 								  serialNumber: OrEmpty(value.SerialNumber),
 								  manufacturerName: OrEmpty(value.ManufacturerName),
 								  userDescription: OrEmpty(value.UserDescription));
+		}
+
+		// Thresholds / maximal metrics
+
+		public static ThresholdZonesDTO Transform(TrainingZoneContainer value)
+		{
+			return new ThresholdZonesDTO
+				   {
+					   CalculationType = value.CalculationType,
+					   IsEdited = value.IsEdited,
+					   VT1 = Transform(value.VT1),
+					   VT2 = Transform(value.VT2),
+					   Zones = TransformEnumerable(value.Zones, x => Transform(x)),
+				   };
+		}
+
+		public static ThresholdDTO Transform(Threshold value)
+		{
+			return new ThresholdDTO
+				   {
+					   TimeInSeconds = value.TimeInSeconds,
+					   HeartRateValue = value.HeartRateValue,
+					   VO2Value = value.VO2Value,
+					   VCO2Value = value.VCO2Value,
+					   IntensityValue = value.IntensityValue,
+					   CalorieValue = value.CalorieValue,
+				   };
+		}
+
+		public static TrainingZoneDTO Transform(TrainingZone value)
+		{
+			return new TrainingZoneDTO
+				   {
+					   Type = EnumString(value.ZoneType),
+					   BPM = value.HeartRate,
+					   VO2 = value.Vo2,
+					   VCO2 = value.VCo2,
+					   Intensity = value.Intensity,
+					   Calories = value.Calories,
+					   IntensityUnit = value.IntensityUnit,
+				   };
+		}
+
+		/// <summary>
+		/// A missing threshold loads as Threshold.Zero; calories are computed again from VO2 and
+		/// VCO2.
+		/// </summary>
+		public static TrainingZoneContainer Transform(ThresholdZonesDTO dto)
+		{
+			return new TrainingZoneContainer(dto.CalculationType,
+											 TransformEnumerable(dto.Zones, x => Transform(x)),
+											 dto.VT1 == null ? Threshold.Zero : Transform(dto.VT1),
+											 dto.VT2 == null ? Threshold.Zero : Transform(dto.VT2),
+											 dto.IsEdited);
+		}
+
+		public static Threshold Transform(ThresholdDTO dto)
+		{
+			return new Threshold(dto.TimeInSeconds, dto.HeartRateValue, dto.VO2Value, dto.IntensityValue, dto.VCO2Value);
+		}
+
+		public static TrainingZone Transform(TrainingZoneDTO dto)
+		{
+			return new TrainingZone(EnumParse(dto.Type, TrainingZoneTypes.VeryLight),
+									dto.BPM, dto.VO2, dto.Calories, dto.Intensity, dto.IntensityUnit, dto.VCO2);
+		}
+
+		/// <summary>
+		/// All values share the VO2 time, as the container keeps them.
+		/// </summary>
+		public static MaximalMetricsDTO Transform(MaximalMetricsContainer value)
+		{
+			return new MaximalMetricsDTO
+				   {
+					   IsEdited = value.IsEdited,
+					   TimeInSeconds = value.Vo2.TimeInSeconds,
+					   HeartRateValue = value.Hr.Value,
+					   VO2Value = value.Vo2.Value,
+					   IntensityValue = value.Intensity.Value,
+					   IntensityUnit = EnumString(value.Intensity.Units),
+					   VeValue = value.Ve.Value,
+					   TvValue = value.Tv.Value,
+					   RfValue = value.Rf.Value,
+				   };
+		}
+
+		public static MaximalMetricsContainer Transform(MaximalMetricsDTO dto)
+		{
+			return MaximalMetricsFactory.Create(dto.VO2Value, dto.HeartRateValue, dto.IntensityValue,
+												dto.VeValue, dto.TvValue, dto.RfValue,
+												TimeSpan.FromSeconds(dto.TimeInSeconds),
+												EnumParse(dto.IntensityUnit, MeasurementUnit.Watts),
+												dto.IsEdited);
+		}
+
+		/// <summary>
+		/// Null for no thresholds, so the column stays null.
+		/// </summary>
+		public static string SerializeThresholdsBlob(TrainingZoneContainer value)
+		{
+			return value == null ? null
+								 : JsonUtil.SerializeJsonIntoString(new ThresholdDataBlobDTO { Data = Transform(value) });
+		}
+
+		public static TrainingZoneContainer DeserializeThresholdsBlob(string value)
+		{
+			var blob = JsonUtil.DeserializeJsonFromString<ThresholdDataBlobDTO>(value, null);
+			return blob?.Data == null ? null : Transform(blob.Data);
+		}
+
+		public static string SerializeMaximalBlob(MaximalMetricsContainer value)
+		{
+			return value == null ? null
+								 : JsonUtil.SerializeJsonIntoString(new MaximalDataBlobDTO { Data = Transform(value) });
+		}
+
+		public static MaximalMetricsContainer DeserializeMaximalBlob(string value)
+		{
+			var blob = JsonUtil.DeserializeJsonFromString<MaximalDataBlobDTO>(value, null);
+			return blob?.Data == null ? null : Transform(blob.Data);
 		}
 
 		/// <summary>

@@ -60,9 +60,9 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V1_3
                     elapsedTimeDuringVentilatoryMeasurement = batch1.Time;
                     latestVentilatoryMeasurement = ventilatory;
 
-                    batch1.Add(MeasurementType.RR, latestVentilatoryMeasurement.Rf);
+                    batch1.Add(MeasurementType.RespiratoryFrequency, latestVentilatoryMeasurement.Rf);
                     batch1.Add(MeasurementType.TidalVolume, latestVentilatoryMeasurement.Tv);
-                    batch1.Add(MeasurementType.VentilationRate, latestVentilatoryMeasurement.Ve);
+                    batch1.Add(MeasurementType.Ventilation, latestVentilatoryMeasurement.Ve);
                     RaiseMeasurementReceived(batch1);
                     break;
 
@@ -75,9 +75,9 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V1_3
                     // Stamped with the last ventilatory time, not a new time.
                     var batch2 = CreateMeasurementBatch(elapsedTimeDuringVentilatoryMeasurement);
 
-                    batch2.Add(MeasurementType.FracExpO2, latestGasExchangeMeasurement.FeO2);
-                    batch2.Add(MeasurementType.O2Rate, latestGasExchangeMeasurement.VO2);
-                    batch2.Add(MeasurementType.O2RateByWeight, latestGasExchangeMeasurement.VO2ByWeight);
+                    batch2.Add(MeasurementType.FractionOfExpiredOxygen, latestGasExchangeMeasurement.FeO2);
+                    batch2.Add(MeasurementType.OxygenConsumption, latestGasExchangeMeasurement.VO2);
+                    batch2.Add(MeasurementType.OxygenConsumptionByWeight, latestGasExchangeMeasurement.VO2ByWeight);
 
                     RaiseMeasurementReceived(batch2);
                     break;
@@ -91,8 +91,8 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V1_3
                     var batch3 = CreateMeasurementBatch(elapsedTimeDuringVentilatoryMeasurement);
 
                     batch3.Add(MeasurementType.AmbientPressure, latestEnvironmentMeasurement.Pressure);
-                    batch3.Add(MeasurementType.AmbientTemperature, latestEnvironmentMeasurement.Temperature);
-                    batch3.Add(MeasurementType.AmbientHumidity, latestEnvironmentMeasurement.Humidity);
+                    batch3.Add(MeasurementType.FlowSensorTemp, latestEnvironmentMeasurement.Temperature);
+                    batch3.Add(MeasurementType.OxygenSensorHumidity, latestEnvironmentMeasurement.Humidity);
 
                     // EqO2 waits until a ventilatory and a gas-exchange reading exist; the arrival
                     // of environment data is what triggers it.
@@ -115,24 +115,24 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V1_3
 
                     var batch4 = CreateMeasurementBatch();
 
-                    batch4.Add(MeasurementType.RR, legacy.Rf);
+                    batch4.Add(MeasurementType.RespiratoryFrequency, legacy.Rf);
                     batch4.Add(MeasurementType.TidalVolume, legacy.Tv);
-                    batch4.Add(MeasurementType.VentilationRate, legacy.Ve);
+                    batch4.Add(MeasurementType.Ventilation, legacy.Ve);
 
                     // In flow-only mode the O2 fields hold the marker 22, so they and EqO2 are
                     // left out.
                     if (!legacy.IsFlowOnly)
                     {
-                        batch4.Add(MeasurementType.FracExpO2, legacy.FeO2);
-                        batch4.Add(MeasurementType.O2Rate, legacy.VO2);
-                        batch4.Add(MeasurementType.O2RateByWeight, legacy.VO2ByWeight);
+                        batch4.Add(MeasurementType.FractionOfExpiredOxygen, legacy.FeO2);
+                        batch4.Add(MeasurementType.OxygenConsumption, legacy.VO2);
+                        batch4.Add(MeasurementType.OxygenConsumptionByWeight, legacy.VO2ByWeight);
                         batch4.Add(MeasurementType.EqO2, legacy.EqO2);
                     }
 
                     // Legacy exhale temperature and sensor humidity are reported under the ambient
                     // types.
-                    batch4.Add(MeasurementType.AmbientTemperature, legacy.ExhaleTemp);
-                    batch4.Add(MeasurementType.AmbientHumidity, legacy.OxygenSensorHumidity);
+                    batch4.Add(MeasurementType.FlowSensorTemp, legacy.ExhaleTemp);
+                    batch4.Add(MeasurementType.OxygenSensorHumidity, legacy.OxygenSensorHumidity);
 
                     RaiseMeasurementReceived(batch4);
                     break;
@@ -158,7 +158,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V1_3
                     // percentage does not linger; the state event is raised before the calibration
                     // notice.
                     GasCalibInfo.IsCalibrated = isCalibrated;
-                    if (state != PeldeTixDeviceState.CalibratingGas)
+                    if (state != PeldeTixDeviceState.Calibrating)
                     {
                         GasCalibInfo.CalibrationProgress = 0;
                     }
@@ -177,7 +177,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V1_3
                     OnVenturiSizeChanged(venSize);
                     break;
                 case PeldeTixDeviceCommandType.VM_BLE_GET_IDLE_TIMEOUT_MODE:
-                    VO2IdleTimeoutModes idleTime = ((int)value).Convert(VO2IdleTimeoutModes.Normal5Mins);
+                    VO2IdleTimeoutModes idleTime = ((int)value).Convert(VO2IdleTimeoutModes.Enabled);
                     OnIdleTimeoutModeChanged(idleTime);
                     break;
                 case PeldeTixDeviceCommandType.VM_BLE_ERROR:

@@ -62,9 +62,9 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V1_4
                     // environment batches that follow.
                     var ventilatoryBatch = CreateMeasurementBatch();
                     elapsedTimeDuringVentilatoryMeasurement = ventilatoryBatch.Time;
-                    ventilatoryBatch.Add(MeasurementType.Rf, latestVentilatoryMeasurement.Rf);
-                    ventilatoryBatch.Add(MeasurementType.Tv, latestVentilatoryMeasurement.Tv);
-                    ventilatoryBatch.Add(MeasurementType.Ve, latestVentilatoryMeasurement.Ve);
+                    ventilatoryBatch.Add(MeasurementType.RespiratoryFrequency, latestVentilatoryMeasurement.Rf);
+                    ventilatoryBatch.Add(MeasurementType.TidalVolume, latestVentilatoryMeasurement.Tv);
+                    ventilatoryBatch.Add(MeasurementType.Ventilation, latestVentilatoryMeasurement.Ve);
                     RaiseMeasurementReceived(ventilatoryBatch);
                     break;
                 case BluetoothCharacteristicType.PeldeTixGasExchange:
@@ -76,9 +76,9 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V1_4
                     }
 
                     var gasExchangeBatch = CreateMeasurementBatch(elapsedTimeDuringVentilatoryMeasurement);
-                    gasExchangeBatch.Add(MeasurementType.FeO2, latestGasExchangeMeasurement.FeO2);
-                    gasExchangeBatch.Add(MeasurementType.VO2, latestGasExchangeMeasurement.VO2);
-                    gasExchangeBatch.Add(MeasurementType.VO2ByWeight, latestGasExchangeMeasurement.VO2ByWeight);
+                    gasExchangeBatch.Add(MeasurementType.FractionOfExpiredOxygen, latestGasExchangeMeasurement.FeO2);
+                    gasExchangeBatch.Add(MeasurementType.OxygenConsumption, latestGasExchangeMeasurement.VO2);
+                    gasExchangeBatch.Add(MeasurementType.OxygenConsumptionByWeight, latestGasExchangeMeasurement.VO2ByWeight);
                     RaiseMeasurementReceived(gasExchangeBatch);
                     break;
                 case BluetoothCharacteristicType.PeldeTixEnvironment:
@@ -90,9 +90,9 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V1_4
                     }
 
                     var environmentBatch = CreateMeasurementBatch(elapsedTimeDuringVentilatoryMeasurement);
-                    environmentBatch.Add(MeasurementType.Barometer, latestEnvironmentMeasurement.Pressure);
-                    environmentBatch.Add(MeasurementType.AmbientT, latestEnvironmentMeasurement.Temperature);
-                    environmentBatch.Add(MeasurementType.Humidity, latestEnvironmentMeasurement.Humidity);
+                    environmentBatch.Add(MeasurementType.AmbientPressure, latestEnvironmentMeasurement.Pressure);
+                    environmentBatch.Add(MeasurementType.FlowSensorTemp, latestEnvironmentMeasurement.Temperature);
+                    environmentBatch.Add(MeasurementType.OxygenSensorHumidity, latestEnvironmentMeasurement.Humidity);
                     // EqO2 needs all three latest readings, with gas exchange inside its range.
                     // Otherwise only the ambient values are raised.
                     if (latestVentilatoryMeasurement != null && latestGasExchangeMeasurement != null &&
@@ -122,7 +122,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V1_4
                     GasCalibInfo.IsCalibrated = listeningToValveOvershoot;
 
                     // Progress is zeroed whenever the device is not calibrating gas.
-                    if (state != PeldeTixDeviceState.CalibratingGas)
+                    if (state != PeldeTixDeviceState.Calibrating)
                     {
                         GasCalibInfo.CalibrationProgress = 0;
                     }
@@ -135,7 +135,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V1_4
                     NotifyUpdateGasCalibrationState();
                     break;
                 case PeldeTixDeviceCommandType.VM_BLE_GET_VENTURI_SIZE:
-                    var flowSize = EnumUtil.Convert(value, VO2VenturiSize.Adult);
+                    var flowSize = EnumUtil.Convert(value, VO2VenturiSize.Medium);
                     OnVenturiSizeChanged(flowSize);
                     break;
                 case PeldeTixDeviceCommandType.VM_BLE_GET_MASK_SIZE:
@@ -143,7 +143,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V1_4
                     OnMaskSizeChanged(maskSize);
                     break;
                 case PeldeTixDeviceCommandType.VM_BLE_GET_IDLE_TIMEOUT_MODE:
-                    var idleTimeoutMode = EnumUtil.Convert(value, VO2IdleTimeoutModes.Full);
+                    var idleTimeoutMode = EnumUtil.Convert(value, VO2IdleTimeoutModes.Enabled);
                     OnIdleTimeoutModeChanged(idleTimeoutMode);
                     break;
                 case PeldeTixDeviceCommandType.VM_BLE_ERROR:

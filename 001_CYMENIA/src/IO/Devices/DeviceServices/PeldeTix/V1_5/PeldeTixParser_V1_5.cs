@@ -75,9 +75,9 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V1_5
                     // environment batches that follow.
                     var ventilatoryBatch = CreateMeasurementBatch();
                     elapsedTimeDuringVentilatoryMeasurement = ventilatoryBatch.Time;
-                    ventilatoryBatch.Add(MeasurementType.Rf, latestVentilatoryMeasurement.Rf);
-                    ventilatoryBatch.Add(MeasurementType.Tv, latestVentilatoryMeasurement.Tv);
-                    ventilatoryBatch.Add(MeasurementType.Ve, latestVentilatoryMeasurement.Ve);
+                    ventilatoryBatch.Add(MeasurementType.RespiratoryFrequency, latestVentilatoryMeasurement.Rf);
+                    ventilatoryBatch.Add(MeasurementType.TidalVolume, latestVentilatoryMeasurement.Tv);
+                    ventilatoryBatch.Add(MeasurementType.Ventilation, latestVentilatoryMeasurement.Ve);
                     RaiseMeasurementReceived(ventilatoryBatch);
                     break;
                 case BluetoothCharacteristicType.PeldeTixGasExchange:
@@ -88,9 +88,9 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V1_5
                         return;
                     }
                     var gasExchangeBatch = CreateMeasurementBatch(elapsedTimeDuringVentilatoryMeasurement);
-                    gasExchangeBatch.Add(MeasurementType.FeO2, latestGasExchangeMeasurement.FeO2);
-                    gasExchangeBatch.Add(MeasurementType.VO2, latestGasExchangeMeasurement.VO2);
-                    gasExchangeBatch.Add(MeasurementType.VO2ByWeight, latestGasExchangeMeasurement.VO2ByWeight);
+                    gasExchangeBatch.Add(MeasurementType.FractionOfExpiredOxygen, latestGasExchangeMeasurement.FeO2);
+                    gasExchangeBatch.Add(MeasurementType.OxygenConsumption, latestGasExchangeMeasurement.VO2);
+                    gasExchangeBatch.Add(MeasurementType.OxygenConsumptionByWeight, latestGasExchangeMeasurement.VO2ByWeight);
                     RaiseMeasurementReceived(gasExchangeBatch);
                     break;
                 case BluetoothCharacteristicType.PeldeTixEnvironment:
@@ -100,9 +100,9 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V1_5
                         return;
                     }
                     var environmentBatch = CreateMeasurementBatch(elapsedTimeDuringVentilatoryMeasurement);
-                    environmentBatch.Add(MeasurementType.Barometer, latestEnvironmentMeasurement.Pressure);
-                    environmentBatch.Add(MeasurementType.AmbientT, latestEnvironmentMeasurement.Temperature);
-                    environmentBatch.Add(MeasurementType.Humidity, latestEnvironmentMeasurement.Humidity);
+                    environmentBatch.Add(MeasurementType.AmbientPressure, latestEnvironmentMeasurement.Pressure);
+                    environmentBatch.Add(MeasurementType.FlowSensorTemp, latestEnvironmentMeasurement.Temperature);
+                    environmentBatch.Add(MeasurementType.OxygenSensorHumidity, latestEnvironmentMeasurement.Humidity);
                     // Derived values need all three latest readings, with gas exchange inside its
                     // range. If any is missing, only the ambient values are raised.
                     if (latestVentilatoryMeasurement != null && latestGasExchangeMeasurement != null &&
@@ -180,7 +180,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V1_5
                     GasCalibInfo.IsCalibrated = listeningToValveOvershoot;
                     // Progress is zeroed whenever the device is not calibrating gas, so an old
                     // percentage is not shown.
-                    if (state != PeldeTixDeviceState.CalibratingGas)
+                    if (state != PeldeTixDeviceState.Calibrating)
                     {
                         GasCalibInfo.CalibrationProgress = 0;
                     }
@@ -194,7 +194,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V1_5
                     NotifyUpdateGasCalibrationState();
                     break;
                 case PeldeTixDeviceCommandType.VM_BLE_GET_VENTURI_SIZE:
-                    var flowSize = EnumUtil.Convert(value, VO2VenturiSize.Adult);
+                    var flowSize = EnumUtil.Convert(value, VO2VenturiSize.Medium);
                     OnVenturiSizeChanged(flowSize);
                     RecordDeviceDiagnostics($"ventureSize:{flowSize}");
                     break;
@@ -204,7 +204,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V1_5
                     RecordDeviceDiagnostics($"maskSize:{maskSize}");
                     break;
                 case PeldeTixDeviceCommandType.VM_BLE_GET_IDLE_TIMEOUT_MODE:
-                    var idleTimeoutMode = EnumUtil.Convert(value, VO2IdleTimeoutModes.Full);
+                    var idleTimeoutMode = EnumUtil.Convert(value, VO2IdleTimeoutModes.Enabled);
                     OnIdleTimeoutModeChanged(idleTimeoutMode);
                     break;
                 case PeldeTixDeviceCommandType.VM_BLE_ERROR:
@@ -318,7 +318,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V1_5
                 VmSyringeCalibrationMeasureV1_5.PrepareSyringeVolumeForTx(goalVolume)
             );
             SendCommand(PeldeTixDeviceCommandType.VM_BLE_SET_STATE,
-                (ushort)PeldeTixDeviceState.CalibratingSyringe);
+                (ushort)PeldeTixDeviceState.CalibrateFlowSensor);
         }
     }
 }

@@ -77,9 +77,9 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V2_0
                         // packet types from one cycle are stamped with the time of the latest
                         // ventilatory batch.
                         elapsedTimeDuringVentilatoryMeasurement = vm.Time;
-                        vm.Add(MeasurementType.Rf, ValueForRecording(latestVentilatoryMeasurement.Rf));
-                        vm.Add(MeasurementType.Tv, ValueForRecording(latestVentilatoryMeasurement.Tv));
-                        vm.Add(MeasurementType.Ve, ValueForRecording(latestVentilatoryMeasurement.Ve));
+                        vm.Add(MeasurementType.RespiratoryFrequency, ValueForRecording(latestVentilatoryMeasurement.Rf));
+                        vm.Add(MeasurementType.TidalVolume, ValueForRecording(latestVentilatoryMeasurement.Tv));
+                        vm.Add(MeasurementType.Ventilation, ValueForRecording(latestVentilatoryMeasurement.Ve));
                         RaiseMeasurementReceived(vm);
 
                         break;
@@ -99,12 +99,12 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V2_0
 
                         // fire datapoints for components those don't require calculations.
                         var vm = this.CreateMeasurementBatch(this.elapsedTimeDuringVentilatoryMeasurement);
-                        vm.Add(MeasurementType.FeO2, ValueForRecording(latestGasExchangeMeasurement.FeO2));
-                        vm.Add(MeasurementType.FeCO2, ValueForRecording(latestGasExchangeMeasurement.FeCO2));
-                        vm.Add(MeasurementType.VO2, ValueForRecording(latestGasExchangeMeasurement.VO2));
-                        vm.Add(MeasurementType.VCO2, ValueForRecording(latestGasExchangeMeasurement.VCO2));
-                        vm.Add(MeasurementType.VO2ByWeight, ValueForRecording(latestGasExchangeMeasurement.VO2ByWeight));
-                        vm.Add(MeasurementType.VCO2ByWeight, ValueForRecording(latestGasExchangeMeasurement.VCO2ByWeight));
+                        vm.Add(MeasurementType.FractionOfExpiredOxygen, ValueForRecording(latestGasExchangeMeasurement.FeO2));
+                        vm.Add(MeasurementType.FractionOfExpiredCO2, ValueForRecording(latestGasExchangeMeasurement.FeCO2));
+                        vm.Add(MeasurementType.OxygenConsumption, ValueForRecording(latestGasExchangeMeasurement.VO2));
+                        vm.Add(MeasurementType.CarbonDioxideProduction, ValueForRecording(latestGasExchangeMeasurement.VCO2));
+                        vm.Add(MeasurementType.OxygenConsumptionByWeight, ValueForRecording(latestGasExchangeMeasurement.VO2ByWeight));
+                        vm.Add(MeasurementType.CarbonDioxideProductionByWeight, ValueForRecording(latestGasExchangeMeasurement.VCO2ByWeight));
                         RaiseMeasurementReceived(vm);
 
                         break;
@@ -124,9 +124,9 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V2_0
 
                         // fire datapoints for components those don't require calculations.
                         var vm = this.CreateMeasurementBatch(elapsedTimeDuringVentilatoryMeasurement);
-                        vm.Add(MeasurementType.Pressure, ValueForRecording(latestEnvironmentMeasurement.Pressure));
-                        vm.Add(MeasurementType.Temperature, ValueForRecording(latestEnvironmentMeasurement.Temperature));
-                        vm.Add(MeasurementType.Humidity, ValueForRecording(latestEnvironmentMeasurement.Humidity));
+                        vm.Add(MeasurementType.AmbientPressure, ValueForRecording(latestEnvironmentMeasurement.Pressure));
+                        vm.Add(MeasurementType.FlowSensorTemp, ValueForRecording(latestEnvironmentMeasurement.Temperature));
+                        vm.Add(MeasurementType.OxygenSensorHumidity, ValueForRecording(latestEnvironmentMeasurement.Humidity));
 
                         // Derived values need all three caches and an in-range gas reading. A
                         // failed parse of any packet type nulls its cache, which suppresses these
@@ -156,14 +156,14 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V2_0
                             case VmGasCalibrationType.VM_CALIBRATION_TYPE_AMBIENT:
                                 {
                                     // Ambient calibration fills only the sensor's pressure,
-                                    // temperature and humidity. Barometric and WBV pressure are
-                                    // sent as 0.
+                                    // temperature and humidity. The ADC coefficient and the O2
+                                    // thermistor are sent as 0.
                                     GasCalibrationMetrics metrics = new GasCalibrationMetrics(
-                                        nitrogenReferenceValue: 1500.0,     // Just put a valid value for O2 and CO2 calibration
-                                        barometricPressure: 0.0,
+                                        adcValue: 1500.0,     // Just put a valid value for O2 and CO2 calibration
+                                        adcCoefficient: 0.0,
                                         pressure: measurement.Pressure,     // Pressure which is actually measured by sensor
-                                        tempCelsius: measurement.Temperature,
-                                        WBVPressure: 0.0,
+                                        temperature: measurement.Temperature,
+                                        o2Thermistor: 0.0,
                                         humidity: measurement.Humidity);
                                     this.OnGasCalibrationChanged(metrics);
 
@@ -193,11 +193,11 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V2_0
 
                         SyringeCalibrationMetrics metrics = new SyringeCalibrationMetrics(
                             goalVolume: measurement.GoalVolume,
-                            meanVolume: measurement.Mean,
-                            standardDeviation: measurement.StdDev,
-                            maxVolume: measurement.Max,
-                            minVolume: measurement.Min,
-                            calibrationProgress: measurement.BreathCount,
+                            mean: measurement.Mean,
+                            stdDev: measurement.StdDev,
+                            max: measurement.Max,
+                            min: measurement.Min,
+                            breathCount: measurement.BreathCount,
                             venturiSize: measurement.VenturiSize);
                         this.OnSyringeCalibrationChanged(metrics);
 
@@ -260,7 +260,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V2_0
                         // we always want to see progress, until we're calibrating again.
                         switch (state)
                         {
-                            case PeldeTixDeviceState.CalibratingGas:
+                            case PeldeTixDeviceState.Calibrating:
                             case PeldeTixDeviceState.CalibrateTank:
                                 break;
                             default:
@@ -286,8 +286,8 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V2_0
                 case PeldeTixDeviceCommandType.VM_BLE_GET_VENTURI_SIZE:
                     {
                         // update venturi
-                        var venturi = EnumUtil.Convert(value, VO2VenturiSize.None);
-                        // An unknown size maps to None.
+                        var venturi = EnumUtil.Convert(value, VO2VenturiSize.Medium);
+                        // An unknown size maps to Medium.
                         this.OnVenturiSizeChanged(venturi);
                         this.RecordDeviceDiagnostics(String.Format("ventureSize:{0}", venturi));
                         break;
@@ -326,8 +326,8 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V2_0
 
                 case PeldeTixDeviceCommandType.VM_BLE_GET_MASK_SIZE:
                     {
-                        // An unknown value falls back to Adult.
-                        VO2MaskSize maskSize = EnumUtil.Convert(value, VO2MaskSize.Adult);
+                        // An unknown value falls back to Medium.
+                        VO2MaskSize maskSize = EnumUtil.Convert(value, VO2MaskSize.Medium);
                         this.OnMaskSizeChanged(maskSize);
 
                         this.RecordDeviceDiagnostics($"maskSize:{maskSize}");
@@ -408,8 +408,8 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V2_0
                     {
                         this.RecordDeviceDiagnostics($"reportingMode: {value}");
                         // Logged before conversion, so an unknown value is still recorded raw even
-                        // though it maps to Deprecated.
-                        var mode = EnumUtil.Convert(value, VO2ReportingMode.Deprecated);
+                        // though it maps to OnPerson.
+                        var mode = EnumUtil.Convert(value, VO2ReportingMode.OnPerson);
                         OnReportingModeChanged(mode);
                     }
                     break;
@@ -468,7 +468,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V2_0
             if (config != null)
             {
                 config.VCO2MeasurementsEnabled = true;
-                var task = config.SaveAsync();
+                var task = ConfigurationManager.SaveAsync();
                 ThreadHelper.Forget(task);
             }
         }

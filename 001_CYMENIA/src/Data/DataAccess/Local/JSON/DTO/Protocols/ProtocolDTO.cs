@@ -44,6 +44,9 @@ namespace CYMENIA.Data.DataAccess.Local.JSON.DTO.Protocols
         [JsonProperty("type")]
         public ProtocolPlanType Type;
 
+        [JsonProperty("subType")]
+        public ProtocolPlanSubType SubType;
+
         [JsonProperty("intensityType")]
         public ProtocolIntensityType IntensityType;
         

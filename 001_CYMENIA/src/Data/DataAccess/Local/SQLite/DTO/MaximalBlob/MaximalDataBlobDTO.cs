@@ -32,8 +32,6 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.DTO.MaximalBlob {
         }
 
         public override int GetHashCode() {
-            // This uses System.HashCode from Microsoft.Bcl.HashCode, not the CYMENIA.Common.Util
-            // helper that the other records use.
             return System.HashCode.Combine(Format, Data);
         }
     }

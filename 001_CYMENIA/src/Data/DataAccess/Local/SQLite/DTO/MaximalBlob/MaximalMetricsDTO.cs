@@ -61,7 +61,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.DTO.MaximalBlob {
         public override int GetHashCode() {
             // IsEdited and IntensityUnit are left out of the hash, so records that differ only in
             // those share a hash code.
-            return CYMENIA.Common.Util.HashCode.Combine(TimeInSeconds, HeartRateValue, VO2Value, IntensityValue, VeValue, TvValue, RfValue);
+            return System.HashCode.Combine(TimeInSeconds, HeartRateValue, VO2Value, IntensityValue, VeValue, TvValue, RfValue);
         }
     }
 }

@@ -111,7 +111,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.DTO.ProtocolsBlob
                 PhaseType == other.PhaseType &&
                 CanSkip == other.CanSkip &&
                 CanSkipStep == other.CanSkipStep &&
-                EnumerableUtil.SafeSequenceEqual(Settings, other.Settings);
+                CYMENIA.Common.Util.CollectionExtensions.SafeSequenceEqual(Settings, other.Settings);
         }
 
         public override bool Equals(object obj)
@@ -131,7 +131,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.DTO.ProtocolsBlob
     }
 
     /// <summary>
-    /// A full protocol plan: its type, intensity type, ordered phases and metadata.
+    /// A full protocol plan: its type, sub type, intensity type, ordered phases and metadata.
     /// </summary>
     public class ProtocolPlanDTO : IEquatable<ProtocolPlanDTO>
     {
@@ -144,6 +144,9 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.DTO.ProtocolsBlob
 
         [JsonProperty(PropertyName = "type")]
         public ProtocolPlanType Type;
+
+        [JsonProperty(PropertyName = "subType")]
+        public ProtocolPlanSubType SubType;
 
         [JsonProperty(PropertyName = "phases")]
         public IEnumerable<ProtocolPhaseDTO> Phases = new List<ProtocolPhaseDTO>();
@@ -158,9 +161,10 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.DTO.ProtocolsBlob
         {
             return
                 Type == other.Type  &&
+                SubType == other.SubType &&
                 IntensityType == other.IntensityType &&
-                EnumerableUtil.SafeSequenceEqual(Phases, other.Phases) &&
-                EnumerableUtil.SafeSequenceEqual(MetaFields, other.MetaFields);
+                CYMENIA.Common.Util.CollectionExtensions.SafeSequenceEqual(Phases, other.Phases) &&
+                CYMENIA.Common.Util.CollectionExtensions.SafeSequenceEqual(MetaFields, other.MetaFields);
         }
 
         public override bool Equals(object obj)

@@ -33,7 +33,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.DTO.ThresholdZonesBlob {
         }
 
         public override int GetHashCode() {
-            return CYMENIA.Common.Util.HashCode.Combine(Format, Data);
+            return System.HashCode.Combine(Format, Data);
         }
     }
 }

@@ -9,6 +9,7 @@ using CYMENIA.Data.DataAccess.Sync.Providers.Remote.API.DTO;
 using CYMENIA.Data.Model;
 using CYMENIA.Data.Protocols;
 using CYMENIA.Util;
+using CYMENIA.Common.Util;
 
 namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote.API.Transform
 {
@@ -336,7 +337,7 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote.API.Transform
             {
                 Channel = value.MeasurementChannel.ToString(),
                 Type = value.MeasurementType.ToString(),
-                Points = TransformEnumerable(EnumerableUtil.ToIEnumerable(value.GetEnumerator()), x => Transform(x)),
+                Points = TransformEnumerable(value.GetEnumerator().ToIEnumerable(), x => Transform(x)),
                 DeviceIdentifiers = OrEmpty(value.DeviceIdentifiers).ToArray()
             };
         }
