@@ -79,6 +79,39 @@ namespace CYMENIA.IO
         }
 
         /// <summary>
+        /// The order device types are listed in on screen: the analyzer first, then the sensors
+        /// most often paired with it. Types not listed follow in their enum order.
+        /// </summary>
+        private static readonly DeviceType[] UiOrder =
+        {
+            DeviceType.PeldeTixUnit,
+            DeviceType.HeartRateMonitor,
+            DeviceType.CyclingPowerUnit,
+            DeviceType.SpeedCadenceUnit,
+            DeviceType.FitnessMachine,
+            DeviceType.MoxyUnit,
+            DeviceType.Sportamon,
+            DeviceType.PulseOximeter,
+            DeviceType.ThermometerUnit,
+            DeviceType.COREBody,
+            DeviceType.GeoLocation
+        };
+
+        /// <summary>
+        /// Sorts the list in place into UiOrder.
+        /// </summary>
+        public static void ReorderByUiIndex(List<DeviceType> deviceTypes)
+        {
+            int Index(DeviceType type)
+            {
+                var i = Array.IndexOf(UiOrder, type);
+                return i >= 0 ? i : UiOrder.Length + (int)type;
+            }
+
+            deviceTypes.Sort((a, b) => Index(a).CompareTo(Index(b)));
+        }
+
+        /// <summary>
         /// Unlisted device types fall back to the enum member name.
         /// </summary>
         public static string FriendlyName(this DeviceType type)

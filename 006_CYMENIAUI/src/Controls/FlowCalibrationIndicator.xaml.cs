@@ -1,13 +1,9 @@
 using System;
 using CYMENIA.Core.Message;
 using CYMENIA.IO.Devices;
-using CYMENIA.IO.Devices.Analysis;
-using CYMENIA.IO.Devices.Connections;
-using CYMENIA.Main;
 using CYMENIA.IO.Devices.DeviceServices.PeldeTix;
 using CYMENIA.Threading;
 using CYMENIA.Util;
-using CYMENIA.UI.Strings;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

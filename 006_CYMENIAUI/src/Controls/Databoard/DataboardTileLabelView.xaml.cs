@@ -1,9 +1,6 @@
 using System;
 using CYMENIA.Core.Message;
-using CYMENIA.UI.Extensions;
 using CYMENIA.UI.Orientation;
-using CYMENIA.UI.Style;
-using CYMENIA.UI.Views;
 using CYMENIA.Util;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

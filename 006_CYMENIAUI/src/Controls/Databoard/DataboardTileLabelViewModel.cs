@@ -9,7 +9,6 @@ using CYMENIA.Data.Model;
 using CYMENIA.Common.Data;
 using CYMENIA.Common.Data.Units;
 using CYMENIA.Data.DataBoards;
-using CYMENIA.Data.Common;
 using CYMENIA.IO;
 
 using CYMENIA.Util;
@@ -101,7 +100,7 @@ namespace CYMENIA.UI.Controls.Databoard {
       }
     }
 
-    protected override void OnSessionChanged(ActiveSession newSession, ActiveSession oldSesion) {
+    protected override void OnSessionChanged(Session newSession, Session oldSesion) {
       base.OnSessionChanged(newSession, oldSesion);
 
       // Detach from the previous session so it stops updating this tile.
@@ -176,7 +175,7 @@ namespace CYMENIA.UI.Controls.Databoard {
         return;
       }
       
-      var session = sender as ActiveSession;
+      var session = sender as Session;
       if(session != null && session.HasProtocolPlan) {
 
         measurementId = Model.MeasurementIdentifier;

@@ -274,7 +274,7 @@ namespace CYMENIA.UI.Controls.Databoard
         }
 
 
-        protected override void OnSessionChanged(ActiveSession newSession, ActiveSession oldSesion)
+        protected override void OnSessionChanged(Session newSession, Session oldSesion)
         {
             base.OnSessionChanged(newSession, oldSesion);
 

@@ -1,15 +1,11 @@
 using System;
 using System.Runtime.CompilerServices;
-using CYMENIA.Common.Enum;
-using CYMENIA.UI.Controls.Charts;
-using CYMENIA.UI.Controls.TestDisplayComponents;
-using CYMENIA.UI.Services;
 using CYMENIA.Util;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using BindablePropertyHelper = CYMENIA.Util.BindablePropertyHelper;
+using BindablePropertyHelper = CYMENIA.UI.BindablePropertyHelper;
 
 namespace CYMENIA.UI.Controls.Databoard
 {

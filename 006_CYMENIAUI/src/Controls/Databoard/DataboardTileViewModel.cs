@@ -166,13 +166,13 @@ namespace CYMENIA.UI.Controls.Databoard
         /// Hook for subclasses, called after the subscriptions for the new session are set up and
         /// before IsSessionActive is updated.
         /// </summary>
-        protected virtual void OnSessionChanged(ActiveSession newSession, ActiveSession oldSesion)
+        protected virtual void OnSessionChanged(Session newSession, Session oldSesion)
         { }
 
         public virtual void OnUpdateTheme()
         { }
 
-        void RegisterToSessionMeasurementDatas(ActiveSession session, MeasurementIdentifier identifier)
+        void RegisterToSessionMeasurementDatas(Session session, MeasurementIdentifier identifier)
         {
             // Any existing subscription for this identifier is disposed first, so registering the
             // same identifier twice never leaves two live subscriptions.

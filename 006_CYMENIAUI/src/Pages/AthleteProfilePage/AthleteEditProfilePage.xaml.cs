@@ -1,7 +1,5 @@
 using CYMENIA.Common;
-using CYMENIA.UI.Common;
 using CYMENIA.UI.Controls;
-using CYMENIA.UI.Dialogs;
 using Xamarin.Forms;
 
 namespace CYMENIA.UI.Pages.AthleteProfilePage

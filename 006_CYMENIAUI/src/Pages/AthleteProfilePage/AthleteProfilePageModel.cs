@@ -8,7 +8,6 @@ using CYMENIA.Common.Util;
 using CYMENIA.Data;
 using CYMENIA.Data.DataAccess.Exceptions;
 using CYMENIA.Threading;
-using CYMENIA.UI.Commands;
 using CYMENIA.UI.Controls;
 using CYMENIA.UI.Pages.MoveAthletePage;
 using CYMENIA.UI.Pages.RootPage;

@@ -16,7 +16,6 @@ using CYMENIA.Core.Message;
 using CYMENIA.Data;
 using CYMENIA.Data.DataAccess.Sync;
 using CYMENIA.Data.Model;
-using CYMENIA.Data.Reporting;
 using CYMENIA.OxyPlot;
 using CYMENIA.Threading;
 using CYMENIA.UI.Controls;

@@ -1,4 +1,3 @@
-using CYMENIA.UI.Common;
 using CYMENIA.UI.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

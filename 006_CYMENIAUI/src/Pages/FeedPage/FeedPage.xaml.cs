@@ -1,7 +1,6 @@
 using CYMENIA.Data;
 using CYMENIA.Threading;
 using CYMENIA.UI.Controls;
-using CYMENIA.UI.Controls.UIViewControllers;
 using CYMENIA.UI.Pages.TabPage;
 using CYMENIA.UI.ViewModels;
 using CYMENIA.Util;

@@ -7,7 +7,6 @@ using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using CYMENIA.BaseTypes;
-using CYMENIA.ClientSettings;
 using CYMENIA.Common.Diagnostics;
 using CYMENIA.Core;
 using CYMENIA.Data;

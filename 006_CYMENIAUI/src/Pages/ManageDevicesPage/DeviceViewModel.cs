@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using CYMENIA.Util;
 using CYMENIA.Threading;
 using CYMENIA.IO.Devices;
-using CYMENIA.UI.Converters;
 using CYMENIA.IO.Devices.DeviceServices.DeviceInformation;
 using CYMENIA.IO.Devices.DeviceServices.Geo;
 using CYMENIA.UI.ViewModels;

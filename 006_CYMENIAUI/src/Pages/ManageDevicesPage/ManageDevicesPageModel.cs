@@ -12,20 +12,16 @@ using System.Threading.Tasks;
 using Humanizer;
 using CYMENIA.Common;
 using CYMENIA.Common.Diagnostics;
-using CYMENIA.Common.Work.Presentation;
 using CYMENIA.Data;
 using CYMENIA.IO.Devices;
-using CYMENIA.IO.Files;
 using CYMENIA.Threading;
 using CYMENIA.UI.Controls;
 using CYMENIA.UI.ViewModels;
 using CYMENIA.Util;
-using CYMENIA.Work;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using CompletionStatus = CYMENIA.Work.CompletionStatus;
 
 namespace CYMENIA.UI.Pages.ManageDevicesPage
 {

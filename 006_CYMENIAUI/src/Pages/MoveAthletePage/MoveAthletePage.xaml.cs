@@ -6,9 +6,7 @@ using CYMENIA.Data;
 using CYMENIA.Util;
 using CYMENIA.UI.Controls;
 using CYMENIA.Analytics;
-using CYMENIA.Views;
 using CYMENIA.UI.ViewModels;
-using CYMENIA.Platform;
 
 namespace CYMENIA.UI.Pages.MoveAthletePage
 {

@@ -8,9 +8,7 @@ using CYMENIA.Data;
 using CYMENIA.Util;
 using CYMENIA.UI.Controls;
 using CYMENIA.Analytics;
-using CYMENIA.Views;
 using CYMENIA.UI.ViewModels;
-using CYMENIA.Platform;
 using CYMENIA.Services;
 using CYMENIA.Data.DataAccess.Sync;
 
@@ -44,7 +42,7 @@ namespace CYMENIA.UI.Pages.MoveSessionPage
     /// View model for copying or moving a session to another organization and athlete; Completed
     /// reports the outcome to the caller.
     /// </summary>
-    public class MoveSessionPageViewModel : PageViewModel<BaseSession>
+    public class MoveSessionPageViewModel : PageViewModel<Session>
     {
         readonly OrganizationManager _organizationManager;
         readonly AthleteProfileManager _athleteProfileManager;
@@ -60,7 +58,7 @@ namespace CYMENIA.UI.Pages.MoveSessionPage
         const int MOVE_MODE = 1;
         const int COPY_MODE = 2;
 
-        public MoveSessionPageViewModel(BaseSession model) : base(model)
+        public MoveSessionPageViewModel(Session model) : base(model)
         {
             _initialLoad = true;
             _organizationManager = DefaultServiceLocator.Get<OrganizationManager>();
@@ -327,7 +325,7 @@ namespace CYMENIA.UI.Pages.MoveSessionPage
     /// </summary>
     public class MoveSessionUseCase
     {
-        readonly BaseSession _source;
+        readonly Session _source;
         readonly Organization _targetOrganization;
         readonly Athlete _targetAthlete;
         readonly bool _moveOperation;
@@ -336,7 +334,7 @@ namespace CYMENIA.UI.Pages.MoveSessionPage
         string _errorTitle;
         string _errorDetails;
 
-        public MoveSessionUseCase(BaseSession source, Organization targetOrganization, Athlete targetAthlete, bool moveOperation)
+        public MoveSessionUseCase(Session source, Organization targetOrganization, Athlete targetAthlete, bool moveOperation)
         {
             _source = source;
             _targetOrganization = targetOrganization;

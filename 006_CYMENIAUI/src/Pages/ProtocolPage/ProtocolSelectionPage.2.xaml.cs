@@ -3,10 +3,6 @@ namespace CYMENIA.UI.Pages.ProtocolPage;
 using System;
 using Xamarin.Forms.Xaml;
 using System.Windows.Input;
-using CYMENIA.DB.Models;
-using CYMENIA.Pages.Resources.Controls;
-using CYMENIA.UI.Services;
-using CYMENIA.UI.Helpers;
 using CYMENIA.UI.Pages.RecordPage.StartRecording;
 
 using Xamarin.Essentials;

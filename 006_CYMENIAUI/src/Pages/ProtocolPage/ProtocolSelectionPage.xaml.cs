@@ -1,5 +1,4 @@
 using CYMENIA.Common;
-using CYMENIA.Database.Repositories.Interface;
 using CYMENIA.UI.Pages.RecordPage.StartRecording;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -127,7 +127,7 @@ namespace CYMENIA.UI.Pages.RecordPage
                         if (!sessionMgr.HasCurrentSession)
                         {
                             //check for session left in progress from last app. ie. app suddenly killed.
-                            ActiveSession session = await sessionMgr.RestoreInProgressSessionAsync(athlete);
+                            Session session = await sessionMgr.RestoreInProgressSessionAsync(athlete);
                             if (session != null && session.State != SessionState.Finished)
                             {
                                 await sessionMgr.UpdateCurrent(session);
@@ -141,8 +141,8 @@ namespace CYMENIA.UI.Pages.RecordPage
         }
         private void SessionChanged(object sender, SessionChangedEventArgs e)
         {
-            ActiveSession newSession = e.NewSession;
-            ActiveSession oldSession = e.OldSession;
+            Session newSession = e.NewSession;
+            Session oldSession = e.OldSession;
             if (oldSession != null)
                 oldSession.StateChanged -= this.SessionStateChanged;
             if(newSession != null)
@@ -166,7 +166,7 @@ namespace CYMENIA.UI.Pages.RecordPage
                 // view has no databoard view model, the factory receives null.
                 if(e.NewState == SessionState.Started)
                 {
-                    ActiveSession session = this.CurrentSession;
+                    Session session = this.CurrentSession;
                     if (session != null && session.HasProtocolPlan)
                     {
                         DataboardModel databoard = GetProtocolDataboard();
@@ -301,7 +301,7 @@ namespace CYMENIA.UI.Pages.RecordPage
             return null;
         }
 
-        private ActiveSession CurrentSession => DefaultServiceLocator.Get<SessionManager>().CurrentSession;
+        private Session CurrentSession => DefaultServiceLocator.Get<SessionManager>().CurrentSession;
 
         /// <summary>
         /// Rebuilds the carousel to match the session and configured databoards. It runs on the
@@ -315,7 +315,7 @@ namespace CYMENIA.UI.Pages.RecordPage
             {
                 IList<View> children = carouselLayout.Children;
 
-                ActiveSession currentSession = this.CurrentSession;
+                Session currentSession = this.CurrentSession;
 
                 // remove protocol/trainer views from carousel layout
                 if (protocolCarouselView != null)

@@ -34,7 +34,7 @@ namespace CYMENIA.UI.Pages.RecordPage
     /// <summary>
     ///   Represents the model for the Record page.
     /// </summary>
-    public class RecordPageModel : PageViewModel<ActiveSession>
+    public class RecordPageModel : PageViewModel<Session>
     {
         private readonly DeviceCentral _deviceCentral;
         private readonly SessionManager _sessionManager;

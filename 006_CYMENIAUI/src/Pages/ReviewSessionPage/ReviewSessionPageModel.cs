@@ -12,11 +12,9 @@ using CYMENIA.Data;
 using CYMENIA.Data.Email;
 using CYMENIA.Data.Model;
 using CYMENIA.Data.Protocols;
-using CYMENIA.Data.Reporting;
 using CYMENIA.IO;
 using CYMENIA.Threading;
 using CYMENIA.UI.Controls;
-using CYMENIA.UI.Converters;
 using CYMENIA.UI.Pages.MoveSessionPage;
 using CYMENIA.UI.Pages.ProtocolPage;
 using CYMENIA.UI.Pages.ReviewSessionPage.ReviewAthlete;
@@ -46,7 +44,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage
         private const int DETAIL_TAB_INDEX = 0;
 
         private IList _items;
-        private List<ViewModel<BaseSession>> _detailsItems;
+        private List<ViewModel<Session>> _detailsItems;
         private List<ViewModel> _protocolItems;
         private int _selectedTabIndex;
         private bool _isDataTabVisible;
@@ -56,7 +54,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage
         {
             ActionsCommand = new BaseCommand(ShowActionsMenu);
             ItemTemplateSelector = new ReviewSessionDataTemplateSelector();
-            _detailsItems = new List<ViewModel<BaseSession>>();
+            _detailsItems = new List<ViewModel<Session>>();
             _protocolItems = new List<ViewModel>();
             ListViewItems = null;
             MessageHelper.Subscribe<ThemeChangedEvent>(
@@ -217,7 +215,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage
                 // Fresh lists are created rather than cleared, because ListViewItems may still
                 // hold the old ones. After a modal edit, rebuilding with new lists forces the list
                 // view to rebind.
-                _detailsItems = new List<ViewModel<BaseSession>>();
+                _detailsItems = new List<ViewModel<Session>>();
                 _protocolItems = new List<ViewModel>();
 
                 // Unsubscribing before subscribing keeps exactly one handler attached when the

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CYMENIA.UI.Controls;
 using CYMENIA.UI.Pages.AthleteProfilePage;
-using CYMENIA.Util.Fonts;
 
 namespace CYMENIA.UI.Pages.StartPage
 {

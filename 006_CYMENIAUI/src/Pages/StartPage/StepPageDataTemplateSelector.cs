@@ -1,7 +1,6 @@
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using CYMENIA.UI.Pages.CloudSetupPage;
-using CYMENIA.UI.Pages.LogPage;
 using CYMENIA.UI.Pages.ManageDevicesPage;
 using CYMENIA.UI.Pages.AthleteProfilePage;
 using CYMENIA.UI.Pages.StartPage.Steps;

@@ -1,4 +1,3 @@
-using CYMENIA.Common.DB.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -11,7 +11,6 @@ using CYMENIA.IO.Bluetooth;
 using CYMENIA.IO.Devices;
 using CYMENIA.UI.Controls.Carousel;
 using CYMENIA.UI.ViewModels;
-using CYMENIA.Data.Entities;
 using CYMENIA.Common.Data;
 using CYMENIA.Data;
 using CYMENIA.UI.Pages.RecordPage.Notifications;

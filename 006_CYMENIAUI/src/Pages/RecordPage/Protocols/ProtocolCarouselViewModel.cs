@@ -3,7 +3,6 @@ using CYMENIA.Common.Data;
 using CYMENIA.Common.Data.Protocols;
 using CYMENIA.Data;
 using CYMENIA.Data.DataBoards;
-using CYMENIA.Data.Measurements.Connectivity;
 using CYMENIA.Threading;
 using CYMENIA.UI.Controls;
 using CYMENIA.UI.Controls.Carousel;
@@ -100,7 +99,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Protocols
         /// must handle a null view model. Resting-metabolic-rate plans get the resting layout.
         /// Every other plan type gets the intensity layout.
         /// </summary>
-        public static ProtocolCarouselViewModel Create(ActiveSession session)
+        public static ProtocolCarouselViewModel Create(Session session)
         {
             if ((session != null) && session.HasProtocolPlan)
             {

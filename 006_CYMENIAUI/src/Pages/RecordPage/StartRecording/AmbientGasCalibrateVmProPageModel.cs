@@ -3,19 +3,13 @@ using System.Threading.Tasks;
 using SkiaSharp;
 using Xamarin.Forms;
 using CYMENIA.Common.Data;
-using CYMENIA.Common.Data.Internationalization.Resources;
-using CYMENIA.Integration.BluetoothLE;
 using CYMENIA.IO.Devices.DeviceServices.PeldeTix;
 using CYMENIA.UI.Util;
 using CYMENIA.UI.Controls.Wizard.ViewModels;
-using CYMENIA.UI.Pages.RecordPage.Wizard;
 using CYMENIA.Data;
 using CYMENIA.Core.Message;
-using CYMENIA.BaseTypes.Browser;
 using CYMENIA.IO;
 using CYMENIA.IO.Devices;
-using CYMENIA.Common.Allocation;
-using CYMENIA.UI.Resx;
 
 namespace CYMENIA.UI.Pages.RecordPage.StartRecording
 {

@@ -2,13 +2,9 @@ using CYMENIA.Common.Data.Protocols;
 using CYMENIA.Core.Message;
 using CYMENIA.Data;
 using CYMENIA.IO.Devices;
-using CYMENIA.Localization;
 using CYMENIA.Services.Firmware;
-using CYMENIA.Services.Setup;
 using CYMENIA.UI.Controls.Wizard;
-using CYMENIA.UI.Controls.Wizard.ViewModels.Properties;
 using Xamarin.Forms;
-using LogSource = CYMENIA.Core.BaseTypes.INamedComponent;
 
 namespace CYMENIA.UI.Pages.RecordPage.StartRecording
 {

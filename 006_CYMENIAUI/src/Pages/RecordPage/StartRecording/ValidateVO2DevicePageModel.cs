@@ -6,7 +6,6 @@ using CYMENIA.IO.Devices.DeviceServices.PeldeTix;
 using CYMENIA.Services.Firmware;
 using CYMENIA.UI.Controls.Wizard;
 using CYMENIA.UI.Controls.Wizard.ViewModels;
-using CYMENIA.UI.Pages.DevicesPage.DeviceInfo;
 using CYMENIA.UI.Util;
 using CYMENIA.Util;
 using Xamarin.Forms;

@@ -65,7 +65,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Summary
 
         void Setup()
         {
-            ActiveSession? session = null;
+            Session? session = null;
             FinishSessionViewModel? model = this.BindingContext as FinishSessionViewModel;
             if (model != null)
             {
@@ -123,7 +123,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Summary
 
             NotesViewCell.BindingContext = new ReviewActiveSessionMetaMultilineTextCellViewModel(
                                            session, nameof(session.Notes),
-                                           new Binding(nameof(FinishSessionViewModel.Model) + @"."+ nameof(ActiveSession.Notes), BindingMode.TwoWay),
+                                           new Binding(nameof(FinishSessionViewModel.Model) + @"."+ nameof(Session.Notes), BindingMode.TwoWay),
                                            isMetaProperty: true, Keyboard.Default,
                                            session.Meta.NotesMaxLength);
 

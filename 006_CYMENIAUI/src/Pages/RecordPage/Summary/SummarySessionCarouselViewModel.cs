@@ -12,24 +12,17 @@ using CYMENIA.Common.Data;
 using CYMENIA.Common.Data.TypeExtensions;
 using CYMENIA.Common.Data.Units;
 using CYMENIA.Common.Plot;
-using CYMENIA.Common.Data.Formula;
-using CYMENIA.Common.Data.Internationalization.Resources;
-using CYMENIA.Common.Log;
 using CYMENIA.Common.Util;
-using CYMENIA.Integration.BluetoothLE;
 using CYMENIA.IO;
 using CYMENIA.IO.Devices;
 using CYMENIA.IO.Devices.DeviceServices.PeldeTix;
 using CYMENIA.UI.Pages.RecordPage;
 using CYMENIA.UI.ViewModels;
 using CYMENIA.IO.Devices.DeviceServices;
-using CYMENIA.BaseTypes.Browser;
 using CYMENIA.Data;
 using CYMENIA.Data.Model;
-using CYMENIA.UI.Resx;
 using CYMENIA.UI.Util;
 using CYMENIA.Util;
-using StringResources = CYMENIA.Common.Data.Internationalization.Resources.StringResources;
 using CYMENIA.UI.Controls.Carousel;
 using CYMENIA.UI.Pages.RecordPage.Summary;
 using CYMENIA.UI.Controls;
@@ -188,9 +181,9 @@ namespace CYMENIA.UI.Pages.RecordPage.Summary
 
         private void OnSessionUpdated(object sender, EventArgs args)
         {
-            // Only ActiveSession senders are processed; a null sender, as on a cleared session,
+            // Only Session senders are processed; a null sender, as on a cleared session,
             // returns early.
-            var session = sender as ActiveSession;
+            var session = sender as Session;
             if (sender == null)
             {
                 return;

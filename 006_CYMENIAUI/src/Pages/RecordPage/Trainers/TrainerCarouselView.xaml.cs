@@ -7,8 +7,6 @@ namespace CYMENIA.UI.Pages.RecordPage.Trainers
     using OxyPlot.Axes;
     using OxyPlot.Series;
     using CYMENIA.Common.Databoard;
-    using CYMENIA.Common.Model;
-    using CYMENIA.UI.Model;
     using CYMENIA.UI.Utility;
 
     using CYMENIA.UI.Pages.RecordPage.Configuration_and_Connection__Page;

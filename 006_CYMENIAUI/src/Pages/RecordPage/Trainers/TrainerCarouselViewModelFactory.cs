@@ -21,7 +21,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Trainers
         /// Returns null when no fitness machine is connected or it exposes no fitness machine
         /// handler; callers must handle null.
         /// </summary>
-        public static TrainerCarouselViewModel Create(ActiveSession session)
+        public static TrainerCarouselViewModel Create(Session session)
         {
             var trainer = DefaultServiceLocator.Get<DeviceCentral>().FindConnectedFitnessMachine();
             if (trainer == null)

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using CYMENIA.Common.Data.Units;
-using CYMENIA.Core.View;
 using CYMENIA.Data;
 using CYMENIA.UI.Controls;
 using CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems;

@@ -14,7 +14,6 @@ using CYMENIA.Common.Reporting.ReportItems.Plot;
 using System.Collections.Generic;
 using CYMENIA.OxyPlot;
 using CYMENIA.Common.Util;
-using CYMENIA.Common.Validation;
 using OxyPlot;
 using CYMENIA.UI.Controls;
 using CYMENIA.Common.Data;

@@ -15,7 +15,6 @@ using CYMENIA.OxyPlot;
 using CYMENIA.Common.Util;
 using CYMENIA.Common.Analysis.Studies.Rmr;
 using CYMENIA.Common.Reporting.Reports.RmrReport;
-using CYMENIA.Common.Validation;
 
 namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
 {

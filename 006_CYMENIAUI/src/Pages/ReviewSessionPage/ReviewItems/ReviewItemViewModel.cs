@@ -15,9 +15,9 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
     /// <summary>
     /// Common base for the review rows, with the session as their model.
     /// </summary>
-    public class ReviewItemViewModel : ViewModel<BaseSession>
+    public class ReviewItemViewModel : ViewModel<Session>
     {
-        public ReviewItemViewModel(BaseSession session)
+        public ReviewItemViewModel(Session session)
             : base(session)
         {
         }

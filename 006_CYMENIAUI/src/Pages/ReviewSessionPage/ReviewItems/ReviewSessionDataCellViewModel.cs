@@ -15,7 +15,6 @@ using CYMENIA.Common.Reporting.ReportItems.Plot;
 using System.Collections.Generic;
 using CYMENIA.OxyPlot;
 using CYMENIA.Common.Util;
-using CYMENIA.Common.Validation;
 using OxyPlot;
 using CYMENIA.UI.Controls;
 using CYMENIA.Common.Data;
@@ -29,11 +28,11 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
     /// </summary>
     public class ReviewSessionDataCellViewModel : ViewModel<PlotModel>
     {
-        private readonly BaseSession _session;
+        private readonly Session _session;
 
         private IPlot _plot;
 
-        public ReviewSessionDataCellViewModel(BaseSession session, IPlot plot) : base((plot as IOxyPlot)?.Plot)
+        public ReviewSessionDataCellViewModel(Session session, IPlot plot) : base((plot as IOxyPlot)?.Plot)
         {
             _session = session;
             _plot = plot;

@@ -14,7 +14,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
     /// <summary>
     /// Map row: the GPS route, its centre, and a view radius in kilometres.
     /// </summary>
-    public class ReviewSessionMapCellViewModel : ViewModel<BaseSession>
+    public class ReviewSessionMapCellViewModel : ViewModel<Session>
     {
 
         class DistanceCalculation
@@ -62,7 +62,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
             }
         }
 
-        public ReviewSessionMapCellViewModel(BaseSession session)
+        public ReviewSessionMapCellViewModel(Session session)
             : base(session)
         {
 

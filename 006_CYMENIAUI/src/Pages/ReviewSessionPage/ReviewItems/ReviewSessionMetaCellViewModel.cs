@@ -7,7 +7,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
     /// <summary>
     /// Session detail row, either editable through a binding or fixed read-only text.
     /// </summary>
-    public class ReviewSessionMetaCellViewModel : ViewModel<BaseSession>
+    public class ReviewSessionMetaCellViewModel : ViewModel<Session>
     {
         public string Label { get; }
         public Binding TextBinding { get; }
@@ -15,7 +15,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
         public Keyboard Keyboard { get; }
         public string TextValue { get; }
 
-        public ReviewSessionMetaCellViewModel(BaseSession session, string label, Binding textBinding, bool canEdit, Keyboard keyboard) : base(session)
+        public ReviewSessionMetaCellViewModel(Session session, string label, Binding textBinding, bool canEdit, Keyboard keyboard) : base(session)
         {
             Label = label;
             CanEdit = canEdit;
@@ -26,7 +26,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
         /// <summary>
         /// The read-only form: no binding, and the text is shown as given.
         /// </summary>
-        public ReviewSessionMetaCellViewModel(BaseSession session, string label, string textValue) : base(session)
+        public ReviewSessionMetaCellViewModel(Session session, string label, string textValue) : base(session)
         {
             Label = label;
             CanEdit = false;

@@ -7,7 +7,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
     /// <summary>
     /// Multi-line editable detail; null MaxLength means no limit.
     /// </summary>
-    public class ReviewSessionMetaMultilineTextCellViewModel : ViewModel<BaseSession>
+    public class ReviewSessionMetaMultilineTextCellViewModel : ViewModel<Session>
     {
         public string Label { get; }
         public Binding TextBinding { get; }
@@ -15,7 +15,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
         public Keyboard Keyboard { get; }
         public int? MaxLength { get; }
 
-        public ReviewSessionMetaMultilineTextCellViewModel(BaseSession session, string label, Binding textBinding, bool canEdit, Keyboard keyboard, int? maxlength) : base(session)
+        public ReviewSessionMetaMultilineTextCellViewModel(Session session, string label, Binding textBinding, bool canEdit, Keyboard keyboard, int? maxlength) : base(session)
         {
             Label = label;
             CanEdit = canEdit;
@@ -28,7 +28,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
     /// <summary>
     /// The same multi-line cell for a session that is still active.
     /// </summary>
-    public class ReviewActiveSessionMetaMultilineTextCellViewModel : ViewModel<ActiveSession>
+    public class ReviewActiveSessionMetaMultilineTextCellViewModel : ViewModel<Session>
     {
         public string Label { get; }
         public Binding TextBinding { get; }
@@ -36,7 +36,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
         public Keyboard Keyboard { get; }
         public int? MaxLength { get; }
 
-        public ReviewActiveSessionMetaMultilineTextCellViewModel(ActiveSession session, string label, Binding textBinding, bool canEdit, Keyboard keyboard, int? maxlength) : base(session)
+        public ReviewActiveSessionMetaMultilineTextCellViewModel(Session session, string label, Binding textBinding, bool canEdit, Keyboard keyboard, int? maxlength) : base(session)
         {
             Label = label;
             CanEdit = canEdit;

@@ -8,7 +8,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
     /// Single-line editable detail with placeholder and optional length limit; null MaxLength means
     /// no limit.
     /// </summary>
-    public class ReviewSessionMetaTextCellViewModel : ViewModel<BaseSession>
+    public class ReviewSessionMetaTextCellViewModel : ViewModel<Session>
     {
         public string Label { get; }
         public Binding TextBinding { get; }
@@ -17,7 +17,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
         public string Placeholder { get; }
         public int? MaxLength { get; }
 
-        public ReviewSessionMetaTextCellViewModel(BaseSession session, string label, string placeholder, Binding textBinding, bool canEdit, Keyboard keyboard, int? maxlength) : base(session)
+        public ReviewSessionMetaTextCellViewModel(Session session, string label, string placeholder, Binding textBinding, bool canEdit, Keyboard keyboard, int? maxlength) : base(session)
         {
             Label = label;
             CanEdit = canEdit;

@@ -6,13 +6,13 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
     /// <summary>
     /// Adds no behaviour of its own to the base view model; OnModelChanged only calls the base.
     /// </summary>
-    public class ReviewSessionTimeViewModel : ViewModel<BaseSession>
+    public class ReviewSessionTimeViewModel : ViewModel<Session>
     {
-        public ReviewSessionTimeViewModel( BaseSession session ) : base( session )
+        public ReviewSessionTimeViewModel( Session session ) : base( session )
         {
         }
 
-        protected override void OnModelChanged( BaseSession newModel, BaseSession oldModel )
+        protected override void OnModelChanged( Session newModel, Session oldModel )
         {
             base.OnModelChanged( newModel, oldModel );
         }

@@ -6,11 +6,11 @@ using CYMENIA.UI.ViewModels;
 
 namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
 {
-    class SessionActivityTypeReviewItemViewModel : ViewModel<BaseSession>
+    class SessionActivityTypeReviewItemViewModel : ViewModel<Session>
     {
         public PickerViewModel ActivityTypeViewModel { get; } = new PickerViewModel();
 
-        public SessionActivityTypeReviewItemViewModel( BaseSession session ) : base( session )
+        public SessionActivityTypeReviewItemViewModel( Session session ) : base( session )
         {
             // Items are listed in ActivityTypeOrder; None is never offered, so the user cannot
             // choose it.
@@ -28,7 +28,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
             }
         }
 
-        protected override void OnModelChanged( BaseSession newModel, BaseSession oldModel )
+        protected override void OnModelChanged( Session newModel, Session oldModel )
         {
             base.OnModelChanged( newModel, oldModel );
             if( ActivityTypeViewModel != null )

@@ -4,9 +4,9 @@ using CYMENIA.Util;
 
 namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
 {
-    public class SessionInProgressReviewItemViewModel : ViewModel<BaseSession>
+    public class SessionInProgressReviewItemViewModel : ViewModel<Session>
     {
-        public SessionInProgressReviewItemViewModel( BaseSession session ) : base( session )
+        public SessionInProgressReviewItemViewModel( Session session ) : base( session )
         {
         }
 

@@ -12,7 +12,6 @@ using CYMENIA.Common.Reporting.Model;
 using CYMENIA.Common.Reporting.Reports.StepTestReport;
 using CYMENIA.Data;
 using CYMENIA.Data.Model;
-using CYMENIA.Data.Reporting;
 using CYMENIA.UI.Pages.ReviewSessionPage.ReviewMaximalMetrics;
 using CYMENIA.UI.Pages.ReviewSessionPage.ReviewTrainingZones;
 using CYMENIA.Util;
@@ -21,7 +20,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
 {
     public class StepTestMetricsReviewItemViewModel : ReviewItemViewModel
     {
-        public StepTestMetricsReviewItemViewModel( BaseSession session ) : base( session )
+        public StepTestMetricsReviewItemViewModel( Session session ) : base( session )
         {
             // Placeholder metrics and child view models exist before loading, so bindings never
             // see null; training zones start empty over the whole session from 0 to its elapsed

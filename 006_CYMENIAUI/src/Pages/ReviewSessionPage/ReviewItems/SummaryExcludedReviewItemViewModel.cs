@@ -4,11 +4,11 @@ using CYMENIA.UI.ViewModels;
 
 namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
 {
-    public class SummaryExcludedReviewItemViewModel : ViewModel<BaseSession>
+    public class SummaryExcludedReviewItemViewModel : ViewModel<Session>
     {
         public PickerViewModel ItemsViewModel { get; } = new PickerViewModel();
 
-        public SummaryExcludedReviewItemViewModel( BaseSession session) : base(session)
+        public SummaryExcludedReviewItemViewModel( Session session) : base(session)
         {
             // Picker values are the SummaryExcluded flag itself: "Include" maps to false,
             // "Exclude" to true.
@@ -17,7 +17,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
             ItemsViewModel.SetSelectedItemByValue( Model.Meta.SummaryExcluded );
         }
 
-        protected override void OnModelChanged( BaseSession newModel, BaseSession oldModel )
+        protected override void OnModelChanged( Session newModel, Session oldModel )
         {
             base.OnModelChanged( newModel, oldModel );
             if( ItemsViewModel != null )

@@ -12,8 +12,8 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewPlotGraph
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ReviewPlotGraphPage : BasePage
     {
-        private BaseSession _session;
-        public ReviewPlotGraphPage(BaseSession session, ReviewPlotGraphPageModel reviewModel) : base("Review")
+        private Session _session;
+        public ReviewPlotGraphPage(Session session, ReviewPlotGraphPageModel reviewModel) : base("Review")
         {
             _session = session;
             InitializeComponent();

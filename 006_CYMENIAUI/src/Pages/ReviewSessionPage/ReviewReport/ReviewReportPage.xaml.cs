@@ -3,7 +3,6 @@ using CYMENIA.Common.Diagnostics;
 using CYMENIA.Common.Util;
 using CYMENIA.Data;
 using CYMENIA.Data.Email;
-using CYMENIA.Data.Reporting;
 using CYMENIA.Services;
 using CYMENIA.Threading;
 using CYMENIA.UI.Controls;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using CYMENIA.Data.Email;
-using CYMENIA.Data.Reporting;
 using CYMENIA.Services;
 using CYMENIA.Threading;
 using CYMENIA.UI.ViewModels;

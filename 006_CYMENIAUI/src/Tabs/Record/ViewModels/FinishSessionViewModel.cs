@@ -10,7 +10,6 @@ using CYMENIA.Data;
 using CYMENIA.Data.DataAccess.Exceptions;
 using CYMENIA.Threading;
 using CYMENIA.UI.Controls;
-using CYMENIA.UI.Tabs.Sessions.Models;
 using CYMENIA.UI.ViewModels;
 using CYMENIA.Util;
 

@@ -185,8 +185,8 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
         }
 
         /// <summary>
-        /// Removes sessions deleted on this device whose deletion has been synced (VTS 1) and whose
-        /// start lies more than maxAge ago: meta and data rows and their cached copies.
+        /// Removes deleted sessions whose deletion has been synced (VTS 1) and whose start lies more
+        /// than maxAge ago: meta and data rows and their cached copies.
         /// </summary>
         public async Task CleanDatabase(TimeSpan maxAge)
         {

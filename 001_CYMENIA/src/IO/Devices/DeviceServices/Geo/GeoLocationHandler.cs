@@ -48,7 +48,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.Geo
 
         public GeoLocationHandler ( IDevice device ) : base ( "GeoLocation", device ) 
         {
-            _geoLocation = DefaultServiceLocator.Get<IGeolocator> ();
+            _geoLocation = CrossGeolocator.Current;
         }
 
         public override MeasurementType [] MeasurementTypes 

@@ -9,7 +9,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Databoard.EditSessionMarks
 	[XamlCompilation(XamlCompilationOptions.Compile)] 
 	public partial class EditSessionMarkPage : BasePage 
 	{ 
-		public EditSessionMarkPage(ActiveSession model) : base("Session Marks") 
+		public EditSessionMarkPage(Session model) : base("Session Marks") 
 		{
 			BindingContext = new EditSessionMarkPageModel(model); 
 			InitializeComponent(); 

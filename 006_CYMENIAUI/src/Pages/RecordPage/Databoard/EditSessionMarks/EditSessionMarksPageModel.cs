@@ -5,18 +5,10 @@ using System.Threading.Tasks;
 using System.Collections.ObjectModel;
 
 using CYMENIA.BaseTypes;
-using CYMENIA.BaseTypes.Attributes;
 using CYMENIA.Core.Message;
 using CYMENIA.UI.ViewModels;
-using CYMENIA.UI.Style;
-using CYMENIA.UI.Sensors;
 using CYMENIA.Util;
 using CYMENIA.Data;
-using CYMENIA.Models;
-using CYMENIA.Models.Sensor;
-using CYMENIA.Models.Sensor.Measurement;
-using CYMENIA.Models.HumanKinetics;
-using CYMENIA.IO.Device;
 using CYMENIA.Data.SessionMarks;
 using CYMENIA.Data.DataBoards;
 using CYMENIA.Threading;
@@ -25,7 +17,6 @@ using CYMENIA.Common.Data;
 using CYMENIA.Common.Data.TypeExtensions;
 using CYMENIA.Common.Diagnostics;
 using Humanizer;
-using CYMENIA.Data.Login.API.Model;
 
 namespace CYMENIA.UI.Pages.RecordPage.Databoard.EditSessionMarks
 {
@@ -33,7 +24,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Databoard.EditSessionMarks
     /// Page model for adding timed marks to the running session; the list of mark fields it shows
     /// is loaded from and saved back to the marks configuration as a template.
     /// </summary>
-    public class EditSessionMarkPageModel : PageViewModel<ActiveSession>
+    public class EditSessionMarkPageModel : PageViewModel<Session>
     {
 
         private bool _itemsModified;
@@ -46,7 +37,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Databoard.EditSessionMarks
         /// Subscriptions made here are undone in OnDispose; a session change or finished workout
         /// cancels the page.
         /// </summary>
-        public EditSessionMarkPageModel(ActiveSession model) 
+        public EditSessionMarkPageModel(Session model) 
             : base(model)
         {
             ResetTimeCommand = new BaseCommand(OnResetTime, () => IsDisposed == false);
@@ -142,7 +133,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Databoard.EditSessionMarks
             int count = 0;
             bool showConfirmation = false;
             SessionManager sessionManager = CYMENIA.Util.DefaultServiceLocator.Get<SessionManager>();
-            ActiveSession session = sessionManager.CurrentSession;
+            Session session = sessionManager.CurrentSession;
             try
             {
 
@@ -402,7 +393,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Databoard.EditSessionMarks
             }
         }
 
-        protected override void OnModelChanged(ActiveSession newModel, ActiveSession oldModel)
+        protected override void OnModelChanged(Session newModel, Session oldModel)
         {
             base.OnModelChanged(newModel, oldModel);
 

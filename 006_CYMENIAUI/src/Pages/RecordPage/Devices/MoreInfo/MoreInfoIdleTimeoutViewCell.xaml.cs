@@ -67,7 +67,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Devices.MoreInfo
             Picker.SelectedItem = Enum.GetName(typeof(VO2IdleTimeoutModes), model.IdleTimeoutMode);
         }
 
-        public ActiveSession CurrentSession => DefaultServiceLocator.Get<SessionManager>().CurrentSession;
+        public Session CurrentSession => DefaultServiceLocator.Get<SessionManager>().CurrentSession;
     }
 
     /// <summary>

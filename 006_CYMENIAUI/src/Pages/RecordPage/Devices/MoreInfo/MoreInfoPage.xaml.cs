@@ -27,7 +27,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Devices.MoreInfo
         }
 
 
-        private ActiveSession GetCurrentSession()
+        private Session GetCurrentSession()
         {
             return DefaultServiceLocator.Get<SessionManager>().CurrentSession;
         }

@@ -51,6 +51,6 @@ namespace CYMENIA.UI.Pages.RecordPage.Devices.MoreInfo
             }, true));
         }
 
-        public Data.ActiveSession CurrentSession { get => DefaultServiceLocator.Get<Data.SessionManager>().CurrentSession; }
+        public Data.Session CurrentSession { get => DefaultServiceLocator.Get<Data.SessionManager>().CurrentSession; }
     }
 }

@@ -1,7 +1,6 @@
 using CYMENIA.IO.Devices;
 using CYMENIA.UI.ViewModels;
 using CYMENIA.UI.Util;
-using CYMENIA.UI.Controls.Popup;
 
 namespace CYMENIA.UI.Pages.RecordPage.Devices.MoreInfo
 {
