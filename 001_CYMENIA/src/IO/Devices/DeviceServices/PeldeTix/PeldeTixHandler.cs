@@ -953,7 +953,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
 
         public bool IsCalibratingAmbientGas => State == PeldeTixDeviceState.Calibrating;
 
-        public bool IsAmbientGasCalibrated => _parser != null ? GasCalibInfo.IsCalibrated : CalibrationInformation.IsCalibrated;
+        public bool IsAmbientGasCalibrated => GetParser() != null ? GasCalibInfo.IsCalibrated : CalibrationInformation.IsCalibrated;
 
         public bool IsCalibratingSyringe => State == PeldeTixDeviceState.CalibrateFlowSensor;
 
@@ -1022,7 +1022,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
 
         public string GetAmbientGasCalibrationProgressString()
         {
-            return _parser != null
+            return GetParser() != null
                 ? GasCalibInfo.GetGasCalibrationProgressString()
                 : CalibrationInformation.GetSafeCalibrationProgressString();
         }
@@ -1127,9 +1127,16 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
             ThreadHelper.RunOnMainThread(() => handler()?.Invoke(this, args));
         }
 
+        /// <summary>
+        /// A calibration result means the ambient gas is calibrated, also on versions whose state
+        /// reply carries no calibrated flag.
+        /// </summary>
         internal void OnGasCalibrationChanged(GasCalibrationMetrics metrics)
         {
             GasCalibrationMetrics = metrics;
+            GasCalibInfo.IsCalibrated = true;
+            var info = GasCalibInfo;
+            ThreadHelper.RunOnMainThread(() => MessageHelper.Send(new VO2GasCalibrationEvent(info), this));
         }
 
         internal void OnSyringeCalibrationChanged(SyringeCalibrationMetrics metrics)
