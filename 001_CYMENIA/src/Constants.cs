@@ -2,6 +2,25 @@ namespace CYMENIA
 {
     public static class Constants
     {
+        /// <summary>
+        /// The Android application id; also the scheme of the sign-in return link.
+        /// </summary>
+        public const string PackageName = "com.peldetix.peldetix";
+
+        /// <summary>
+        /// Opacity of a shown (full) and a hidden (zero) control, e.g. the calibration indicators.
+        /// </summary>
+        public const double OPACTY_FULL = 1.0;
+        public const double OPACTY_ZERO = 0.0;
+
+        public static class Auth0
+        {
+            /// <summary>
+            /// The sign-in domain the Android client uses; the host of the sign-in return link.
+            /// </summary>
+            public const string Domain = "identity.example";
+        }
+
         public static class Build
         {
             /// <summary>

@@ -25,7 +25,7 @@ namespace CYMENIA.UI
         /// is not a TValue.
         /// </summary>
         public static BindableProperty Create<TDeclarer, TValue>(string propertyName,
-                                                          TValue defaultValue,
+                                                          TValue defaultValue = default,
                                                           BindingMode defaultBindingMode = BindingMode.OneWay,
                                                           BindingPropertyChangedDelegate<TDeclarer, TValue> propertyChanged = null,
                                                           BindingPropertyChangingDelegate<TDeclarer, TValue> propertyChanging = null,

@@ -32,7 +32,6 @@ namespace CYMENIA.UI
 	/// <summary>
 	/// The VO2 application
 	/// </summary>
-	[XamlFilePath("Application.xaml")]			
 	public partial class VO2Application : Xamarin.Forms.Application
     {
         public static VO2Application Current
@@ -275,7 +274,7 @@ namespace CYMENIA.UI
 
 				// The root page is swapped on the main thread. A required data migration takes
 				// priority over the start pages.
-				ThreadHelper.RunOnMainThread(async () => {
+				await ThreadHelper.RunOnMainThreadAsync(async () => {
 					MigrateDataViewModel migrateData = new MigrateDataViewModel(MigrateDataMode.None, MigrateDataCompletionAction.UpdateRootPage, true);
 					await migrateData.InitializeAsync();
 
@@ -313,7 +312,7 @@ namespace CYMENIA.UI
 					Configuration config = ConfigurationManager.Current;
 					if (config != null)
 					{
-						await config.SaveAsync();
+						await ConfigurationManager.SaveAsync();
 					}
 				}
 				catch (Exception e)
@@ -460,7 +459,7 @@ namespace CYMENIA.UI
 				// accepted, so each account change shows at most one page.
 				if (!manager.CurrentUser.TermsPolicyAccepted)
 				{
-					viewModel = new AgreementPageViewModel(AgreementType.Terms);
+					viewModel = new AgreementPageViewModel(AgreementType.TermsOfUse);
 				}
 				else if (!manager.CurrentUser.PrivacyPolicyAccepted)
 				{

@@ -237,6 +237,11 @@ namespace CYMENIA.Data
         public bool SendMemfaultData { get; set; } = true;
 
         /// <summary>
+        /// Language of the session reports (share options page); English unless chosen.
+        /// </summary>
+        public CYMENIA.Common.Translation.TranslationLangID ReportLanguage { get; set; } = CYMENIA.Common.Translation.TranslationLangID.EN;
+
+        /// <summary>
         /// Set once an analyzer that measures VCO2 has been connected.
         /// </summary>
         public bool VCO2MeasurementsEnabled { get; set; }
@@ -334,6 +339,44 @@ namespace CYMENIA.Data
             return user != null ? planType + "-" + user.Identification : planType.ToString();
         }
 
+        /// <summary>
+        /// Gas percentages of the calibration tank the user last entered (gas tank calibration step);
+        /// a common calibration gas (16% O2, 4% CO2) until then.
+        /// </summary>
+        public double TankO2Percentage { get; set; } = 16.0;
+        public double TankCO2Percentage { get; set; } = 4.0;
+
+        /// <summary>
+        /// True when the user switched analytics off in the settings.
+        /// </summary>
+        public bool DisableAnalytics { get; set; }
+
+        /// <summary>
+        /// Smoothing of live data (settings page).
+        /// </summary>
+        public DataProcessingConfiguration DataProcessingConfiguration { get; } = new DataProcessingConfiguration();
+
+        /// <summary>
+        /// Protocols the user made, by id; kept with the configuration.
+        /// </summary>
+        public Dictionary<string, IProtocolPlan> CustomProtocolPlans { get; } = new Dictionary<string, IProtocolPlan>();
+
+        /// <summary>
+        /// Null when no custom protocol has this id.
+        /// </summary>
+        public IProtocolPlan FindCustomProtocolPlan(string id)
+        {
+            return id != null && CustomProtocolPlans.TryGetValue(id, out var plan) ? plan : null;
+        }
+
+        /// <summary>
+        /// Adds the custom protocol or replaces the one with this id.
+        /// </summary>
+        public void UpdateCustomProtocolPlan(string id, IProtocolPlan plan)
+        {
+            CustomProtocolPlans[id] = plan;
+        }
+
         public IProtocolPlan GetLastUsedProtocolPlan(ProtocolPlanType planType, Athlete user)
         {
             var planKey = planType.ToString();
@@ -419,5 +462,13 @@ namespace CYMENIA.Data
 
 
         private readonly ConcurrentDictionary<string, string> _concurrentPreferredDevices;
+    }
+
+    /// <summary>
+    /// Live data smoothing switch kept with the configuration.
+    /// </summary>
+    public class DataProcessingConfiguration
+    {
+        public bool Enabled { get; set; } = true;
     }
 }

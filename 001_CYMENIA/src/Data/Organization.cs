@@ -16,11 +16,12 @@ namespace CYMENIA.Data
         public const string INVALID_IDENTIFICATION = "-1";
         public const string DEFAULT_OFFLINE_NAME = "Default (Offline)";
 
-        public Organization(bool isDeleted, string identification, SyncEntityVersion version, string name, string primaryImage)
+        public Organization(bool isDeleted, string identification, SyncEntityVersion version, string name, string primaryImage, bool replaceReportImage = false)
             : base(identification, version)
         {
             _name = name;
             _primaryImage = primaryImage;
+            _replaceReportImage = replaceReportImage;
 
             // Deleted and modified flags are set here so a freshly loaded entity does not count as
             // changed.
@@ -55,6 +56,27 @@ namespace CYMENIA.Data
                 }
             }
         }
+
+        /// <summary>
+        /// True when reports show the organization's own image instead of the app logo.
+        /// </summary>
+        public bool ReplaceReportImage
+        {
+            get => _replaceReportImage;
+            set
+            {
+                if (_replaceReportImage != value)
+                {
+                    _replaceReportImage = value;
+                    MarkModified(nameof(ReplaceReportImage));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The report image is replaced only when asked for and an image is present.
+        /// </summary>
+        public bool ShouldReplaceReportImage => ReplaceReportImage && !string.IsNullOrEmpty(PrimaryImage);
 
         public string Description
         {
@@ -91,5 +113,6 @@ namespace CYMENIA.Data
 
         private string _name;
         private string _primaryImage;
+        private bool _replaceReportImage;
     }
 }

@@ -32,5 +32,9 @@ namespace CYMENIA.Data
         /// </summary>
         public static readonly TimeSpan ELAPSED_UPDATE_FREQUENCY_BACKGROUND = TimeSpan.FromMilliseconds(200);
         public static readonly TimeSpan DATA_UPDATE_FREQUENCY_BACKGROUND = TimeSpan.FromMilliseconds(1000);
+        /// <summary>
+        /// Shortest interval between two checks of the analyzer's user piece while recording.
+        /// </summary>
+        public static readonly TimeSpan USER_PIECE_VALIDATION_TIMEOUT = TimeSpan.FromMinutes(1);
     }
 }

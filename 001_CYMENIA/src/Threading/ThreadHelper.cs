@@ -255,5 +255,13 @@ namespace CYMENIA.Threading
         {
             //suppress warning of fire and forget tasks
         }
+
+        /// <summary>
+        /// True once cancellation was requested on the token; no token means not cancelled.
+        /// </summary>
+        public static bool IsCancelled(this CancellationToken? token)
+        {
+            return token?.IsCancellationRequested == true;
+        }
     }
 }

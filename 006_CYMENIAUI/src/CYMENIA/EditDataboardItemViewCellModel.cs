@@ -23,7 +23,7 @@ namespace CYMENIA
             Title = _measurementId.Type.GetUserFriendlyMeasurementTypeName(_measurementId.Channel);
             // A null tile means that kind of tile is not on the board yet; its toggle then starts
             // off.
-            LabelTileItem = new TileItemViewModel(parentModel, measurementId, DataboardTileType.DataLabel, labelTile);
+            LabelTileItem = new TileItemViewModel(parentModel, measurementId, DataboardTileType.Label, labelTile);
             PlotTileItem = new TileItemViewModel(parentModel, measurementId, DataboardTileType.Plot, plotTile);
             IsLabelEnabled = true;
             IsPlotEnabled = true;

@@ -16,7 +16,7 @@ namespace CYMENIA
         private EditDataboardPageModel _parentModel;
         private DataboardTile _realTile;
         private MeasurementIdentifier _measurementId;
-        private DataboardTileType _tileType = DataboardTileType.DataLabel;
+        private DataboardTileType _tileType = DataboardTileType.Label;
         private Point? _tileLocation;
         private Size? _tileSize;
         private bool _enabledSwitchToggle;
@@ -59,12 +59,12 @@ namespace CYMENIA
                         // it back on puts it where it was.
                         if (_tileLocation.HasValue)
                         {
-                            _realTile.Location = new TileLocation(_tileLocation.Value.X, _tileLocation.Value.Y);
+                            _realTile.Location = new Point(_tileLocation.Value.X, _tileLocation.Value.Y);
                         }
 
                         if (_tileSize.HasValue)
                         {
-                            _realTile.Size = new TileSize(_tileSize.Value.Width, _tileSize.Value.Height);
+                            _realTile.Size = new Size(_tileSize.Value.Width, _tileSize.Value.Height);
                         }
                     }
                 }

@@ -57,7 +57,7 @@ namespace CYMENIA.UI.Controls
                     progressCtrl.Progress = doCalibrate
                         ? Math.Max(MinProgress, progress)
                         : MaxProgress;
-                }, true);
+                });
             });
 
             // this also fires when the device is initially seen.. so we don't really need the bluetooth_connect messages but use of this we get more details when available

@@ -32,8 +32,8 @@ namespace CYMENIA.UI.Controls
         public const string XaxisKey = "Time";
 
         /// <summary>
-        /// A single series is always drawn as an area; with several series only REEm, EE and EEm
-        /// stay filled, so overlapping areas do not hide each other.
+        /// A single series is always drawn as an area; with several series only the energy
+        /// expenditure (calorie) series stays filled, so overlapping areas do not hide each other.
         /// </summary>
         public static PlotSeriesStyle GetPlotSeriesStyle(MeasurementType type, int seriesCount)
         {
@@ -44,9 +44,7 @@ namespace CYMENIA.UI.Controls
 
             switch (type)
             {
-                case MeasurementType.REEm:
-                case MeasurementType.EE:
-                case MeasurementType.EEm:
+                case MeasurementType.OxygenConsumptionCalorie:
                     return PlotSeriesStyle.Area;
                 default:
                     return PlotSeriesStyle.Line;
@@ -54,24 +52,11 @@ namespace CYMENIA.UI.Controls
         }
 
         /// <summary>
-        /// The check is order sensitive: MarkerCO2 then HR gets separate axes, but HR then
-        /// MarkerCO2 falls through and shares one. Every other pair shares an axis.
+        /// Every pair shares an axis (the marker and end-tidal types that got separate axes are not
+        /// measured by this app's devices).
         /// </summary>
         public static bool ShouldPlotWithSameYAxis(MeasurementIdentifier first, MeasurementIdentifier second)
         {
-            if (first.Type == MeasurementType.MarkerCO2 && second.Type == MeasurementType.HR)
-            {
-                return false;
-            }
-
-            if (first.Type == MeasurementType.PETO2)
-            {
-                if (second.Type == MeasurementType.PETCO2 || second.Type == MeasurementType.VO2rel)
-                {
-                    return false;
-                }
-            }
-
             return true;
         }
 
@@ -255,7 +240,7 @@ namespace CYMENIA.UI.Controls
             {
                 Position = AxisPosition.Bottom,
                 Minimum = TimeSpanAxis.ToDouble(TimeSpan.Zero),
-                LabelFormatter = GetLabelFormatter(MeasurementType.SPO2),
+                LabelFormatter = GetLabelFormatter(MeasurementType.SpO2),
                 TickStyle = TickStyle.Inside,
                 Key = XaxisKey,
                 IsPanEnabled = false,

@@ -107,82 +107,40 @@ namespace CYMENIA.UI.Controls
         {
             switch (type)
             {
-                case MeasurementType.PETO2:
-                    return 0;
                 case MeasurementType.EqO2:
                     return 1;
-                case MeasurementType.PETCO2:
-                    return 2;
                 case MeasurementType.EqCO2:
                     return 3;
-                case MeasurementType.FetO2:
+                case MeasurementType.FractionOfExpiredOxygen:
                     return 4;
-                case MeasurementType.MarkerCO2:
-                    return 5;
-                case MeasurementType.MarkerO2:
-                    return 6;
-                case MeasurementType.HR:
+                case MeasurementType.HeartRate:
                     return 7;
-                case MeasurementType.VE:
+                case MeasurementType.Ventilation:
                     return 8;
-                case MeasurementType.RF:
+                case MeasurementType.RespiratoryFrequency:
                     return 9;
-                case MeasurementType.BF:
-                    return 10;
-                case MeasurementType.TV:
+                case MeasurementType.TidalVolume:
                     return 11;
                 case MeasurementType.SpO2:
                     return 12;
-                case MeasurementType.ETCO:
-                    return 13;
-                case MeasurementType.VO2:
+                case MeasurementType.OxygenConsumption:
                     return 14;
-                case MeasurementType.Load:
-                    return 15;
-                case MeasurementType.CVOL:
-                    return 16;
-                case MeasurementType.VCO2:
-                case MeasurementType.Power:
-                case MeasurementType.RER:
+                case MeasurementType.CarbonDioxideProduction:
+                case MeasurementType.CyclingPower:
+                case MeasurementType.RespiratoryExchangeRatio:
                     return 17;
-                case MeasurementType.VO2rel:
+                case MeasurementType.OxygenConsumptionByWeight:
                     return 18;
                 case MeasurementType.Speed:
                     return 19;
-                case MeasurementType.Incline:
+                case MeasurementType.Inclination:
                     return 20;
-                case MeasurementType.SC:
-                    return 21;
-                case MeasurementType.Gyromill:
-                    return 22;
-                case MeasurementType.Rotary:
-                    return 23;
-                case MeasurementType.Wings:
-                    return 24;
-                case MeasurementType.Borg:
+                case MeasurementType.RPE:
                     return 25;
-                case MeasurementType.REE:
-                    return 26;
-                case MeasurementType.REEm:
-                case MeasurementType.EE:
-                case MeasurementType.EEm:
+                case MeasurementType.OxygenConsumptionCalorie:
                     return 27;
-                case MeasurementType.Kcal:
-                    return 28;
-                case MeasurementType.FECO2:
+                case MeasurementType.FractionOfExpiredCO2:
                     return 29;
-                case MeasurementType.TVn:
-                    return 30;
-                case MeasurementType.VEn:
-                    return 31;
-                case MeasurementType.HF:
-                    return 32;
-                    case MeasurementType.VD:
-                    return 33;
-                    case MeasurementType.VT:
-                    return 34;
-                    case MeasurementType.VE_TV:
-                    return 35;
                 default:
                     return 100;
             }

@@ -210,7 +210,7 @@ namespace CYMENIA.UI.Controls
 
                     ThreadHelper.Forget(UIHelper.ShowAlertAsync("Error", $"Failed to show requested root page: {e.Message}", "OK"));
                 }
-            }, true);
+            });
         }
 
         public static void ShowAsRootPage(Xamarin.Forms.Page page)
@@ -230,7 +230,7 @@ namespace CYMENIA.UI.Controls
                     // The alert is not awaited so the main thread delegate returns immediately.
                     ThreadHelper.Forget(UIHelper.ShowAlertAsync("Error", $"Failed to show requested page: {page.GetType()} {e.Message}", "OK"));
                 }
-            }, true);
+            });
         }
     }
 }

@@ -95,7 +95,7 @@ namespace CYMENIA.UI.Controls
                     // Only the Disabled mode shows the warning icon, and that icon sits inside the
                     // cloud grid, so it is visible only while IsCloud is also true.
                     IsDataSyncDisabled = DefaultServiceLocator.Get<IDataSyncManager>().Mode == DataSyncMode.Disabled;
-                }, true);
+                });
         }
     }
 }

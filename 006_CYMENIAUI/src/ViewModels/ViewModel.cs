@@ -3,11 +3,19 @@ using Xamarin.Forms;
 using CYMENIA.BaseTypes;
 using System;
 using CYMENIA.Threading;
+using CYMENIA.Util;
 using CYMENIA.Common.Diagnostics;
 using System.Linq;
 
 namespace CYMENIA.UI.ViewModels
 {
+    /// <summary>
+    /// Any view model (IViewModel&lt;TModel&gt; adds the model it presents).
+    /// </summary>
+    public interface IViewModel
+    {
+    }
+
     /// <summary>
     /// Thread-safe counter, so nested or concurrent busy scopes keep IsBusy true until the last one
     /// ends.

@@ -7,6 +7,9 @@ namespace CYMENIA.Data.DataBoards
     {
         Empty,
         Label,
-        Plot
+        Plot,
+        TrainerTarget,
+        TrainerControl,
+        TrainerSync
     }
 }

@@ -44,7 +44,7 @@ namespace CYMENIA.UI.ViewModels
         {
             // Items is filled on the main thread, so it may not yet be filled when the constructor
             // returns.
-            Threading.ThreadHelper.RunOnMainThread(() =>
+            CYMENIA.Threading.ThreadHelper.RunOnMainThread(() =>
             {
                 foreach (TModel x in modelsSourceCollection)
                 {

@@ -10,10 +10,10 @@ namespace CYMENIA.UI.Controls.Carousel
 	public class CarouselIndicator : Label
 	{
 		public static BindableProperty CountProperty = BindablePropertyHelper.Create<CarouselIndicator, int>(nameof(Count),
-				bindingMode: BindingMode.OneWay);
+				defaultBindingMode: BindingMode.OneWay);
 
 		public static BindableProperty SelectedIndexProperty = BindablePropertyHelper.Create<CarouselIndicator, int>(nameof(SelectedIndex),
-				bindingMode: BindingMode.OneWay);
+				defaultBindingMode: BindingMode.OneWay);
 
 		private const string BlackCircle = " ● ";
 		private const string WhiteCircle = " ⚬ ";

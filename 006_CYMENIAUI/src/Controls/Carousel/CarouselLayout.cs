@@ -20,7 +20,7 @@ namespace CYMENIA.UI.Controls.Carousel
 		private static DateTime s_ignoreSwipeGestureUntil = DateTime.MinValue;
 
 		public static BindableProperty IndicatorProperty = BindablePropertyHelper.Create<CarouselLayout, CarouselIndicator>(nameof(Indicator),
-				bindingMode: BindingMode.Default,
+				defaultBindingMode: BindingMode.Default,
 				propertyChanged: (bindable, oldValue, newValue) =>
 				{
 					newValue.Count = bindable.Children.Count;
@@ -28,7 +28,7 @@ namespace CYMENIA.UI.Controls.Carousel
 				});
 
 		public static BindableProperty SelectedIndexProperty = BindablePropertyHelper.Create<CarouselLayout, int>(nameof(SelectedIndex), 0,
-				bindingMode: BindingMode.TwoWay,
+				defaultBindingMode: BindingMode.TwoWay,
 				propertyChanged: (bindable, oldValue, newValue) =>
 				{
 					// An out-of-range index changes no visibility, indicator or SelectedView.
@@ -78,7 +78,7 @@ namespace CYMENIA.UI.Controls.Carousel
 				});
 
 		public static readonly BindableProperty SelectedViewProperty = BindablePropertyHelper.Create<CarouselLayout, CarouselLayoutView>(nameof(SelectedView),
-				bindingMode: BindingMode.OneWayToSource,
+				defaultBindingMode: BindingMode.OneWayToSource,
 				propertyChanged: (bindable, oldValue, newValue) =>
 				{
 					bindable.UpdateToolbarItems();
@@ -89,7 +89,7 @@ namespace CYMENIA.UI.Controls.Carousel
 
 
 		public static BindableProperty SelectedViewChangedCommandProperty = BindablePropertyHelper.Create<CarouselLayout, IBaseCommand>("SelectedViewChangedCommand",
-				bindingMode: BindingMode.OneWay);
+				defaultBindingMode: BindingMode.OneWay);
 
 		public event SelectedViewChangedEventHandler SelectedViewChanged;
 

@@ -18,8 +18,8 @@ namespace CYMENIA.UI.Controls.Databoard
         public static readonly BindableProperty ValueFontSizeProperty = BindablePropertyHelper.Create<DataboardTileLabelView, double>(nameof(ValueFontSize), 32);
         public static readonly BindableProperty UnitsFontSizeProperty = BindablePropertyHelper.Create<DataboardTileLabelView, double>(nameof(UnitsFontSize), 24);
         public static readonly BindableProperty HeaderTextProperty = BindablePropertyHelper.Create<DataboardTileLabelView, string>(nameof(HeaderText), "");
-        public static readonly BindableProperty ValueTextProperty = BindablePropertyHelper.Create<DataboardTileLabelView, string>(nameof(ValueText), "--", changed: OnValueTextChanged);
-        public static readonly BindableProperty UnitsTextProperty = BindablePropertyHelper.Create<DataboardTileLabelView, string>(nameof(UnitsText), "", changed: OnUnitsTextChanged);
+        public static readonly BindableProperty ValueTextProperty = BindablePropertyHelper.Create<DataboardTileLabelView, string>(nameof(ValueText), "--", propertyChanged: OnValueTextChanged);
+        public static readonly BindableProperty UnitsTextProperty = BindablePropertyHelper.Create<DataboardTileLabelView, string>(nameof(UnitsText), "", propertyChanged: OnUnitsTextChanged);
         public static readonly BindableProperty ValueTextColorProperty = BindablePropertyHelper.Create<DataboardTileLabelView, Color>(nameof(ValueTextColor), Color.Black);
         public static readonly BindableProperty LabelTextColorProperty = BindablePropertyHelper.Create<DataboardTileLabelView, Color>(nameof(LabelTextColor), Color.Black);
         public static readonly BindableProperty UnitsVisibleProperty = BindablePropertyHelper.Create<DataboardTileLabelView, bool>(nameof(UnitsVisible), true);

@@ -8,6 +8,7 @@ using CYMENIA.Data;
 using CYMENIA.Data.Model;
 using CYMENIA.Common.Data;
 using CYMENIA.Common.Data.Units;
+using CYMENIA.Common.Data.TypeExtensions;
 using CYMENIA.Data.DataBoards;
 using CYMENIA.IO;
 
@@ -19,9 +20,9 @@ namespace CYMENIA.UI.Controls.Databoard {
 
     private static readonly TimeSpan InactivityCheckInterval = TimeSpan.FromSeconds(30);
 
-    private static readonly MeasurementIdentifier ElapsedMeasurementId = MeasurementIdentifier.Create(MeasurementType.Time);
-    private static readonly MeasurementIdentifier RemainingMeasurementId = MeasurementIdentifier.Create(MeasurementType.TimeRef);
-    private static readonly MeasurementIdentifier PhaseMeasurementId = MeasurementIdentifier.Create(MeasurementType.ProtocolPhase);
+    private static readonly MeasurementIdentifier ElapsedMeasurementId = MeasurementIdentifier.Create(MeasurementType.Elapsed);
+    private static readonly MeasurementIdentifier RemainingMeasurementId = MeasurementIdentifier.Create(MeasurementType.RemainingStepTime);
+    private static readonly MeasurementIdentifier PhaseMeasurementId = MeasurementIdentifier.Create(MeasurementType.PhaseType);
 
     public const string DefaultTileLabelValue = "--";
 
@@ -149,7 +150,7 @@ namespace CYMENIA.UI.Controls.Databoard {
     }
 
     private void UpdateModel(MeasurementIdentifier measurementId) {
-      if(measurementId.Type == MeasurementType.Unspecified) {
+      if(measurementId.Type == MeasurementType.None) {
         return;
       }
 
@@ -170,7 +171,7 @@ namespace CYMENIA.UI.Controls.Databoard {
       }
 
       var measurementId = Model.MeasurementIdentifier;
-      if(measurementId.Type == MeasurementType.Time) {
+      if(measurementId.Type == MeasurementType.Elapsed) {
         UpdateValue(ElapsedMeasurementId);
         return;
       }
@@ -179,13 +180,13 @@ namespace CYMENIA.UI.Controls.Databoard {
       if(session != null && session.HasProtocolPlan) {
 
         measurementId = Model.MeasurementIdentifier;
-        if(measurementId.Type == MeasurementType.TimeRef) {
+        if(measurementId.Type == MeasurementType.RemainingStepTime) {
           UpdateValue(RemainingMeasurementId);
           return;
         }
 
         measurementId = Model.MeasurementIdentifier;
-        if(measurementId.Type == MeasurementType.ProtocolPhase) {
+        if(measurementId.Type == MeasurementType.PhaseType) {
           var phaseType = session.ProtocolData.CurrentPhaseType;
           // _lastValue holds the phase as a float after the last phase update, so the tile is
           // redrawn only when the integer phase changes, not on every elapsed-time tick.
@@ -228,16 +229,16 @@ namespace CYMENIA.UI.Controls.Databoard {
       string valueText;
 
       switch(measurementId.Type) {
-        case MeasurementType.Time:            
+        case MeasurementType.Elapsed:            
             // Whole seconds only, so 12.7 s elapsed shows as 12.
             value = (float)Math.Floor(SessionManager.CurrentSession?.ElapsedTime.TotalSeconds ?? 0);
             break;
 
-        case MeasurementType.TimeRef:         
+        case MeasurementType.RemainingStepTime:         
           value = (float)Math.Floor(SessionManager.CurrentSession?.RemainingProtocolTime.TotalSeconds ?? 0);
           break;
 
-        case MeasurementType.ProtocolPhase: {
+        case MeasurementType.PhaseType: {
             var session = SessionManager.CurrentSession;
             if(session != null && session.HasProtocolPlan && session.StartTime != null) {
               value = (float)session.ProtocolData.CurrentPhaseType;
@@ -297,7 +298,7 @@ namespace CYMENIA.UI.Controls.Databoard {
       bool startInactivityTimer = false;    
       // Synthetic and unspecified types never start the timer, because their values do not come
       // from incoming data.
-      if(measurementType == MeasurementType.Unspecified || measurementType.IsSyntheticMeasurement()) {
+      if(measurementType == MeasurementType.None || measurementType.IsSyntheticMeasurement()) {
         startInactivityTimer = false;
       }else {
         startInactivityTimer = true;
@@ -326,13 +327,13 @@ namespace CYMENIA.UI.Controls.Databoard {
 
       if(Model != null) {
         // An idle session's elapsed time is blanked.
-        if(SessionManager.CurrentSession?.State == SessionState.Idle && Model.MeasurementIdentifier.Type == MeasurementType.Time) {
+        if(SessionManager.CurrentSession?.State == SessionState.Ready && Model.MeasurementIdentifier.Type == MeasurementType.Elapsed) {
           ValueText = DefaultTileLabelValue;
           return false;
         }
       }
 
-      if(Model.MeasurementIdentifier.Type == MeasurementType.TimeRef) {
+      if(Model.MeasurementIdentifier.Type == MeasurementType.RemainingStepTime) {
         ValueText = DefaultTileLabelValue;
         return false;
       }

@@ -161,7 +161,7 @@ namespace CYMENIA.UI.Controls.Databoard
             set => SetProperty(ref _xAxisTimeSpanLabelVisible, value);
         }
 
-        public bool IsFutureMeasurement => Model != null && (Model.MeasurementType == MeasurementType.FutureTremor || Model.MeasurementType == MeasurementType.FutureEJ || Model.MeasurementType == MeasurementType.HRSlopeFuture);
+        public bool IsFutureMeasurement => Model != null && (Model.MeasurementType == MeasurementType.FutureStepSpeedIntensity || Model.MeasurementType == MeasurementType.FutureStepPowerIntensity || Model.MeasurementType == MeasurementType.FutureStepInclination);
 
 
         /// <summary>
@@ -314,10 +314,10 @@ namespace CYMENIA.UI.Controls.Databoard
             base.OnModelPropertyChanged(propertyName);
 
             if (propertyName == nameof(DataboardTile.MeasurementIdentifier)
-                || propertyName == nameof(DataboardTile.MeasementChannel)
+                || propertyName == nameof(DataboardTile.MeasurementChannel)
                 || propertyName == nameof(DataboardTile.MeasurementType)
                 || propertyName == nameof(DataboardTile.SecondMeasurementIdentifier)
-                || propertyName == nameof(DataboardTile.SecondMeasementChannel)
+                || propertyName == nameof(DataboardTile.SecondMeasurementChannel)
                 || propertyName == nameof(DataboardTile.SecondMeasurementType)
                 )
             {
@@ -381,14 +381,12 @@ namespace CYMENIA.UI.Controls.Databoard
             UpdateTitle(measurementIdentifier, Model.Size);
         }
 
-        private void UpdateTitle(MeasurementIdentifier measurementId, TileSize tileSize)
+        private void UpdateTitle(MeasurementIdentifier measurementId, Xamarin.Forms.Size tileSize)
         {
             var s = new StringBuilder();
 
-            // Combined tiles and slope types get an empty title. The unit is appended only for
-            // tiles wider than one.
-            if (Model.SecondMeasurementType == MeasurementType.None
-                && measurementId.Type != MeasurementType.HRSlope2 && measurementId.Type != MeasurementType.SpO2Slope2 && measurementId.Type != MeasurementType.HRSlopeFuture)
+            // Combined tiles get an empty title. The unit is appended only for tiles wider than one.
+            if (Model.SecondMeasurementType == MeasurementType.None)
             {
                 s.Append(measurementId.ShortDisplayName());
 
@@ -415,7 +413,7 @@ namespace CYMENIA.UI.Controls.Databoard
             Title = s.ToString();
         }
 
-        private void UpdateTimespan(TileSize tileSize)
+        private void UpdateTimespan(Xamarin.Forms.Size tileSize)
         {
             TimeSpan newSpan;
             if (VisibleTimespanPerTile.HasValue)
@@ -1127,7 +1125,7 @@ namespace CYMENIA.UI.Controls.Databoard
         /// </summary>
         /// <param name="newSize">The new size of the tile</param>
         /// <param name="oldSize">The old size of the tile</param>
-        protected override void OnDataboardTileSizeChanged(TileSize newSize, TileSize oldSize)
+        protected override void OnDataboardTileSizeChanged(Xamarin.Forms.Size newSize, Xamarin.Forms.Size oldSize)
         {
             base.OnDataboardTileSizeChanged(newSize, oldSize);
             var measurementId = Model.MeasurementIdentifier;

@@ -44,7 +44,7 @@ namespace CYMENIA.UI.Controls.Databoard
         protected static double GetOptimalFontSize(string text, 
             double width, double height, 
             Size margin, 
-            string fontName)
+            string fontName = null)
         {
             var textHelper = DefaultServiceLocator.Get<ITextHelper>();
             // Starting at MaxValue forces at least one pass.

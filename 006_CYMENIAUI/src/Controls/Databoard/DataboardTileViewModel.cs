@@ -138,7 +138,7 @@ namespace CYMENIA.UI.Controls.Databoard
                 RegisterToSessionMeasurementDatas(newSession, databoardTile.MeasurementIdentifier);
 
                 // The second measurement is followed only when a second type is chosen.
-                if (databoardTile.SecondMeasurementType != DataboardTileMeasurementType.None)
+                if (databoardTile.SecondMeasurementType != MeasurementType.None)
                     RegisterToSessionMeasurementDatas(newSession, databoardTile.SecondMeasurementIdentifier);
             }
 
@@ -154,12 +154,12 @@ namespace CYMENIA.UI.Controls.Databoard
 
             // IsSessionActive is false when there is no session; later state changes update it
             // through OnSessionStateChanged.
-            IsSessionActive = newSession != null && newSession.State == SessionState.Active;
+            IsSessionActive = newSession != null && newSession.State == SessionState.Recording;
         }
 
         void OnSessionStateChanged(object sender, SessionStateChangedEventArgs e)
         {
-            IsSessionActive = e.Session != null && e.Session.State == SessionState.Active;
+            IsSessionActive = e.Session != null && e.Session.State == SessionState.Recording;
         }
 
         /// <summary>
@@ -256,13 +256,13 @@ namespace CYMENIA.UI.Controls.Databoard
                 // The current session is read from the session manager because a model change
                 // carries no session.
                 RegisterToSessionMeasurementDatas(session, newModel.MeasurementIdentifier);
-                if (newModel.SecondMeasurementType != DataboardTileMeasurementType.None)
+                if (newModel.SecondMeasurementType != MeasurementType.None)
                     RegisterToSessionMeasurementDatas(GetSessionManager().CurrentSession, newModel.SecondMeasurementIdentifier);
 
                 newModel.SizeChanged += TileSizeChanged;
-                // Reports the initial size as a change from TileSize.Zero so subclasses lay out
+                // Reports the initial size as a change from Size.Zero so subclasses lay out
                 // the tile once without a separate path.
-                OnDataboardTileSizeChanged(newModel.Size, TileSize.Zero);
+                OnDataboardTileSizeChanged(newModel.Size, Xamarin.Forms.Size.Zero);
             }
         }
 
@@ -273,16 +273,16 @@ namespace CYMENIA.UI.Controls.Databoard
             // Any change to either measurement's identifier, channel or type rebuilds all
             // subscriptions from the current model values.
             if (propertyName == nameof(DataboardTile.MeasurementIdentifier) ||
-                propertyName == nameof(DataboardTile.MeasementChannel) ||
+                propertyName == nameof(DataboardTile.MeasurementChannel) ||
                 propertyName == nameof(DataboardTile.MeasurementType) ||
                 propertyName == nameof(DataboardTile.SecondMeasurementIdentifier) ||
-                propertyName == nameof(DataboardTile.SecondMeasementChannel) ||
+                propertyName == nameof(DataboardTile.SecondMeasurementChannel) ||
                 propertyName == nameof(DataboardTile.SecondMeasurementType))
             {
                 UnregisterFromSessionMeasurementDatas();
 
                 RegisterToSessionMeasurementDatas(GetSessionManager().CurrentSession, Model.MeasurementIdentifier);
-                if (Model.SecondMeasurementType != DataboardTileMeasurementType.None)
+                if (Model.SecondMeasurementType != MeasurementType.None)
                     RegisterToSessionMeasurementDatas(GetSessionManager().CurrentSession, Model.SecondMeasurementIdentifier);
             }
         }
@@ -301,7 +301,7 @@ namespace CYMENIA.UI.Controls.Databoard
             OnDataboardTileSizeChanged(e.NewSize, e.OldSize);
         }
 
-        protected virtual void OnDataboardTileSizeChanged(TileSize newSize, TileSize oldSize)
+        protected virtual void OnDataboardTileSizeChanged(Xamarin.Forms.Size newSize, Xamarin.Forms.Size oldSize)
         { }
     }
 }

@@ -13,7 +13,7 @@ namespace CYMENIA.UI.Controls.Databoard
 		/// built; a null tile leaves the cell empty.
 		/// </summary>
 		public static readonly BindableProperty DataboardTileProperty = BindablePropertyHelper.Create<DataboardViewCell, DataboardTile>(nameof(DataboardTile),
-				bindingMode: BindingMode.OneWay,
+				defaultBindingMode: BindingMode.OneWay,
 				propertyChanged: (bindable, oldValue, newValue) =>
 				{
 					if (oldValue != null)
@@ -112,9 +112,9 @@ namespace CYMENIA.UI.Controls.Databoard
 							// The drop point is the old center plus the drag offset, read before
 							// the translation is reset below. For example, center (100, 50)
 							// dragged by (40, -20) gives (140, 30).
-							TileLocation currentTileCenter = currentTile.ViewBounds.Center;
+							Point currentTileCenter = currentTile.ViewBounds.Center;
 
-							TileLocation newTileCenter = new TileLocation(
+							Point newTileCenter = new Point(
 								currentTileCenter.X + this.Content.TranslationX,
 								currentTileCenter.Y + this.Content.TranslationY);
 

@@ -20,7 +20,7 @@ namespace CYMENIA.UI.Controls.Databoard
 				propertyChanged: ItemTemplateChanged);
 
 		public static readonly BindableProperty DataboardViewModelProperty = BindablePropertyHelper.Create<DataboardViewLayout, DataboardViewModel>(nameof(DataboardViewModel),
-				bindingMode: BindingMode.TwoWay);
+				defaultBindingMode: BindingMode.TwoWay);
 
 		public DataboardViewLayout()
 		{
@@ -53,7 +53,7 @@ namespace CYMENIA.UI.Controls.Databoard
 			if (DataboardViewModel != null && DataboardViewModel.Model != null
 				&& width > 0 && !double.IsInfinity(width)
 				&& height > 0 && !double.IsInfinity(height)
-				&& DataboardViewModel.Model.CalculateTileAreas(new TileRectangle(0, 0, width, height)))
+				&& DataboardViewModel.Model.CalculateTileAreas(new Rectangle(0, 0, width, height)))
 			{
 				UpdateChildrenLayout();
 			}
@@ -65,7 +65,7 @@ namespace CYMENIA.UI.Controls.Databoard
 			{
 				if (child.BindingContext is DataboardTileViewModel tileViewModel && tileViewModel.Model != null)
 				{
-					TileRectangle bounds = tileViewModel.Model.ViewBounds;
+					Rectangle bounds = tileViewModel.Model.ViewBounds;
 
 					LayoutChildIntoBoundingRegion(child, new Rectangle(bounds.X, bounds.Y, bounds.Width, bounds.Height));
 				}

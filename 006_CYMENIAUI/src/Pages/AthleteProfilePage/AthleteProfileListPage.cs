@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using CYMENIA.Cloud;
 using CYMENIA.Common.Diagnostics;
 using CYMENIA.Data;
+using CYMENIA.Data.Model;
 using CYMENIA.Data.DataAccess.Sync;
 using CYMENIA.Threading;
 using CYMENIA.UI.Controls;
@@ -36,7 +37,7 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
         /// </summary>
         public string Name => !string.IsNullOrEmpty(Model.Name) ? Model.Name : "<No Name>";
 
-        public string DateOfBirth => Model.FormattedBirthDate;
+        public string DateOfBirth => Model.BirthDate.ToShortDateString();
 
         public bool IsSelected
         {
@@ -403,7 +404,7 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
                 var sessionMgr = DefaultServiceLocator.Get<SessionManager>();
                 // Any session past the New state counts as a recording, which blocks athlete and
                 // organization changes.
-                return sessionMgr != null && sessionMgr.CurrentSession != null && sessionMgr.CurrentSession.State != SessionState.New;
+                return sessionMgr != null && sessionMgr.CurrentSession != null && sessionMgr.CurrentSession.State != SessionState.Ready;
             }
         }
 

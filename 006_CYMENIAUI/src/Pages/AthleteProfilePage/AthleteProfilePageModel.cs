@@ -6,6 +6,7 @@ using CYMENIA.Common.Data.Units;
 using CYMENIA.Common.Diagnostics;
 using CYMENIA.Common.Util;
 using CYMENIA.Data;
+using CYMENIA.Data.Model;
 using CYMENIA.Data.DataAccess.Exceptions;
 using CYMENIA.Threading;
 using CYMENIA.UI.Controls;
@@ -162,7 +163,7 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
 			get
 			{
 				return _sessionManager.CurrentSession != null
-					   && _sessionManager.CurrentSession.State != SessionState.Stopped;
+					   && _sessionManager.CurrentSession.State != SessionState.Complete;
 			}
 		}
 
@@ -186,8 +187,8 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
 
 		private void SetupWeightPicker()
 		{
-			WeightUnits.Add("kg", WeightUnit.Kilograms);
-			WeightUnits.Add("lbs", WeightUnit.Pounds);
+			WeightUnits.Add("kg", WeightUnit.Kilogram);
+			WeightUnits.Add("lbs", WeightUnit.Pound);
 
 			// Every picker change, including SetSelectedItemByValue during PopulateFields, reaches
 			// this handler; the loading flag in SaveProfile suppresses those.
@@ -199,8 +200,8 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
 
 		private void SetupHeightPicker()
 		{
-			HeightUnits.Add("cm", HeightUnit.Centimeters);
-			HeightUnits.Add("inches", HeightUnit.Inches);
+			HeightUnits.Add("cm", HeightUnit.Centimeter);
+			HeightUnits.Add("inches", HeightUnit.Inch);
 
 			HeightUnits.SelectedItemChanged += (s, e) =>
 			{
@@ -491,7 +492,7 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
 				{
 					HeightInput = heightInput > 500 ? 500 : 1;
 				}
-				athlete.HeightUnit = HeightUnits.GetSelectedItemValueOrDefault(HeightUnit.Centimeters);
+				athlete.HeightUnit = HeightUnits.GetSelectedItemValueOrDefault(HeightUnit.Centimeter);
 
 				float? weightInput = WeightInput;
 				if (weightInput >= 1 && weightInput <= 500)
@@ -504,7 +505,7 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
 					// stores it, e.g. 650 becomes 500 and 0.5 becomes 1.
 					WeightInput = weightInput > 500 ? 500 : 1;
 				}
-				athlete.WeightUnit = WeightUnits.GetSelectedItemValueOrDefault(WeightUnit.Kilograms);
+				athlete.WeightUnit = WeightUnits.GetSelectedItemValueOrDefault(WeightUnit.Kilogram);
 
 				string s = Notes;
 				if (!string.IsNullOrEmpty(s))

@@ -16,6 +16,7 @@ using CYMENIA.Core.Message;
 using CYMENIA.Data;
 using CYMENIA.Data.DataAccess.Sync;
 using CYMENIA.Data.Model;
+using CYMENIA.Data.Reporting;
 using CYMENIA.OxyPlot;
 using CYMENIA.Threading;
 using CYMENIA.UI.Controls;
@@ -150,24 +151,24 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
             //get recent session records
             var sessionRecords = await this._sessionManager.LoadAllMetaAsync(athlete);
             {
-               sessionRecords = sessionRecords.Where(x => x.State == SessionState.Saved);
+               sessionRecords = sessionRecords.Where(x => x.State == SessionState.Complete);
                this.RecordSessionsDetails = $"{sessionRecords.Count()} Sessions Recorded";
 
                var stepTestSessions = sessionRecords
-                  .Where(x => x.CheckProtcolPlanType(ProtocolPlanType.StepTest) || x.CheckProtcolPlanType(ProtocolPlanType.RmrAndStepTest))
+                  .Where(x => x.PlanType == ProtocolPlanType.StepTest || x.PlanType == ProtocolPlanType.RestingTest)
                   .OrderByDescending(x => x.StartTime);
 
                // The descending order lets Take keep the newest 8 step tests; the following
                // ascending sort puts them back in time order for the charts.
                var recentStepTestRecords = stepTestSessions
-                  .Where(x => x.CheckProtcolPlanType(ProtocolPlanType.StepTest))
+                  .Where(x => x.PlanType == ProtocolPlanType.StepTest)
                   .Take(SESSION_SUMMARY_LIMIT)
                   .OrderBy(x => x.StartTime);
 
-               // Combined RMR and step-test sessions get their own limit of 8, so one plan type
+               // RMR sessions get their own limit of 8, so one plan type
                // cannot crowd the other out of the summary.
                var recentRmsSessionRecords = stepTestSessions
-                  .Where(x => x.CheckProtcolPlanType(ProtocolPlanType.RmrAndStepTest))
+                  .Where(x => x.PlanType == ProtocolPlanType.RestingTest)
                   .Take(SESSION_SUMMARY_LIMIT)
                   .OrderBy(x => x.StartTime);
 
@@ -232,9 +233,9 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
    {
       public SummaryPlotsViewModel() : base(default)
       {
-         VO2Max = new ReportMetricViewModel("VO2 max", "mL/kg/min", Common.Data.TypeExtensions.MeasurementTypeStringFormat.ValueFormat(MeasurementType.Vo2));
+         VO2Max = new ReportMetricViewModel("VO2 max", "mL/kg/min", Common.Data.TypeExtensions.MeasurementTypeStringFormat.ValueFormat(MeasurementType.OxygenConsumptionByWeight));
          HRMax = new ReportMetricViewModel("HR max", "bpm", Common.Data.TypeExtensions.MeasurementTypeStringFormat.ValueFormat(MeasurementType.HeartRate));
-         IntensityMax = new ReportMetricViewModel("Power max", Common.Data.TypeExtensions.MeasurementTypeStringFormat.ValueFormat(MeasurementType.Intensity), "#.##");
+         IntensityMax = new ReportMetricViewModel("Power max", Common.Data.TypeExtensions.MeasurementTypeStringFormat.ValueFormat(MeasurementType.CyclingPower), "#.##");
          RestingEnergyExpenditure = new ReportMetricViewModel("RMR", "kcal/day", "#.##");
          BodyMassIndex = new ReportMetricViewModel("Body Mass Index", "", "#.##");
          RestingHeartRate = new ReportMetricViewModel("Resting Heart Rate", "bpm", "#.##");
@@ -404,7 +405,7 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
                      // A NaN margin lets OxyPlot size each margin automatically.
                      model.PlotMargins = new global::OxyPlot.OxyThickness(double.NaN);
 
-                     GraphHelper.SetAxisColorForUI(model, darkMode: true);
+                     GraphHelper.SetAxisColorForUI(model);
 
                      plotModel.Add(new PlotViewModel(plot, model));
                   }
@@ -591,7 +592,7 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
 
                   // Only saved sessions are loaded and deleted; records in other states are
                   // skipped and do not block the deletion.
-                  if(record.State == SessionState.Saved)
+                  if(record.State == SessionState.Complete)
                   {
                      var session = await sessionManager.LoadAsync(_sourceAthlete, record);
                      if (session != null)

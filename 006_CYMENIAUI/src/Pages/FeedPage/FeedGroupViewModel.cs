@@ -19,7 +19,7 @@ namespace CYMENIA.UI.Pages.FeedPage
 
             // Groups are equal only when both the date title and the rows, in order, match.
             return string.Equals(Title, other.Title) && 
-                   Extensions.SafeSequenceEqual(Model, other.Model);
+                   CYMENIA.Common.Util.CollectionExtensions.SafeSequenceEqual(Model, other.Model);
         }
 
         public override bool Equals(object obj)

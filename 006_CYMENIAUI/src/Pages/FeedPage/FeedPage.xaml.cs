@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace CYMENIA.UI.Pages.FeedPage
 {
-    [XamlFilePath("Pages/FeedPage/FeedPage.xaml")]
     public partial class FeedPage : TabPage.TabPage
     {
         public FeedPage() : base("Feed Page")
@@ -73,5 +72,16 @@ namespace CYMENIA.UI.Pages.FeedPage
                 Title = athlete.Name + "'s Sessions";
             }
         }
+    }
+}
+
+namespace CYMENIA.UI.Pages.FeedPage
+{
+    /// <summary>
+    /// Segments of the feed page's list; Feed is the finished sessions (FeedPageViewModel index 0).
+    /// </summary>
+    public enum MainTab
+    {
+        Feed = 0
     }
 }

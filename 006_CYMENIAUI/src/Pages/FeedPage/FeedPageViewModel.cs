@@ -244,7 +244,7 @@ namespace CYMENIA.UI.Pages.FeedPage
                             // in-progress ones. The name match ignores case by lowering both
                             // sides.
                             dateSources = _itemsCache
-                                .Where(x => x.State == SessionState.InProgress || x.State == SessionState.NotStarted)
+                                .Where(x => x.State != SessionState.Complete)
                                 .Where(x => string.IsNullOrEmpty(filter) || x.Name.ToLower().Contains(filter.ToLower()))
                                 .GroupBy(x => x.StartTime.ToLocalTime().Date)
                                 .OrderByDescending(x => x.Key);
@@ -284,7 +284,7 @@ namespace CYMENIA.UI.Pages.FeedPage
                     }
                     finally
                     {
-                        RaisePropertyChanged(nameof(IsSyncUnavailableNotificationVisible), false);
+                        RaisePropertyChanged(nameof(IsSyncUnavailableNotificationVisible));
                     }
                 }
 

@@ -458,7 +458,7 @@ namespace CYMENIA.UI.Pages.FirmwareUpdatePage
 
 				using (var scanner = deviceCentral.CreateScanner("DFU Devices Scanner"))
 				{
-					scanner.Start(new[] { DeviceType.DeviceFirmwareUpdate });
+					scanner.Start(new[] { DeviceType.PeldeTixDeviceFirmwareUpdate });
 
 					//wait one cycle
 					await Task.Delay(YEILD_INTERVAL_MS);

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace CYMENIA.UI.Pages.FirstPage
 {
-    [XamlFilePath("Pages/FirstPage/FirstPage.xaml")]
     public partial class FirstPage : ContentPage
     {
         public FirstPage()

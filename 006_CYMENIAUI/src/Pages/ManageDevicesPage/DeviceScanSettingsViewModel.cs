@@ -31,8 +31,8 @@ namespace CYMENIA.UI.Pages.ManageDevicesPage
             {
                 // These types are never listed, so the user cannot turn their scanning on or off
                 // here.
-                if (type == DeviceType.GPS || type == DeviceType.Superlap
-                    || type == DeviceType.BluetoothLE)
+                if (type == DeviceType.GeoLocation
+                    || type == DeviceType.Generic)
                 {
                     //Skip.
                     continue;

@@ -109,7 +109,7 @@ namespace CYMENIA.UI.Pages.ManageDevicesPage
                         return;
                     }
                 }
-            }, false);
+            });
         }
 
         void UpdateConnectedState()
@@ -120,7 +120,7 @@ namespace CYMENIA.UI.Pages.ManageDevicesPage
                 {
                     // Counts as connected only after interrogation has finished, not just at link
                     // level.
-                    this.IsConnected = this.Model.IsConnected && this.Model.InterrogationState == DeviceInterrogationState.Initialized;
+                    this.IsConnected = this.Model.IsConnected && this.Model.InterrogationState == DeviceInterrogationState.Completed;
 
                     // The busy value is worked out in stages. The last SetBusy call in the if/else
                     // chain decides it.
@@ -128,10 +128,10 @@ namespace CYMENIA.UI.Pages.ManageDevicesPage
                     if (this.Model.IsConnected)
                     {
                         this.SetBusy(this.Model.IsConnecting ||
-                            this.Model.InterrogationState == DeviceInterrogationState.Initializing);
+                            this.Model.InterrogationState == DeviceInterrogationState.InProgress);
                     }
                     else if (!this.Model.IsConnecting && this.Model.IsDisconnected
-                        && this.Model.InterrogationState == DeviceInterrogationState.Initialized)
+                        && this.Model.InterrogationState == DeviceInterrogationState.Completed)
                     {
                         this.SetBusy(false);
                     }
@@ -144,26 +144,26 @@ namespace CYMENIA.UI.Pages.ManageDevicesPage
 
                     // The order matters here: connecting or still setting up comes before error or
                     // retry, and those come before the connected and disconnected text.
-                    if (this.Model.IsConnecting || this.Model.InterrogationState == DeviceInterrogationState.Initializing
-                        || this.Model.InterrogationState == DeviceInterrogationState.None)
+                    if (this.Model.IsConnecting || this.Model.InterrogationState == DeviceInterrogationState.InProgress
+                        || this.Model.InterrogationState == DeviceInterrogationState.Waiting)
                     {
                         this.ConnectStatusText = "Initializing...";
                     }
-                    else if (this.Model.InterrogationState == DeviceInterrogationState.Error
-                        || this.Model.InterrogationState == DeviceInterrogationState.Retry)
+                    else if (this.Model.InterrogationState == DeviceInterrogationState.Faulted
+                        || this.Model.InterrogationState == DeviceInterrogationState.Canceled)
                     {
                         this.ConnectStatusText = "Waiting to retry...";
                     }
                     else if (this.Model.IsConnected)
                     {
-                        if (this.Model.InterrogationState == DeviceInterrogationState.Initialized)
+                        if (this.Model.InterrogationState == DeviceInterrogationState.Completed)
                             this.ConnectStatusText = "Connected";
                         else
                             this.ConnectStatusText = "Initializing...";
                     }
                     else if (this.Model.IsDisconnected)
                     {
-                        this.ConnectStatusText = this.Model.InterrogationState == DeviceInterrogationState.Initialized ?
+                        this.ConnectStatusText = this.Model.InterrogationState == DeviceInterrogationState.Completed ?
                             "Tap to connect" : "Disconnected";
                     }
                     else
@@ -177,7 +177,7 @@ namespace CYMENIA.UI.Pages.ManageDevicesPage
                     this.SetBusy(false);
                     this.ConnectStatusText = string.Empty;
                 }
-            }, true);
+            });
         }
 
         async Task OnHandleToggleConnectAsync()

@@ -269,7 +269,7 @@ namespace CYMENIA.UI.Pages.ManageDevicesPage
 						CleanupDeviceList();
 					}
 				}
-			}, true);
+			});
 		}
 
 		protected override void OnDispose(bool disposing)

@@ -12,8 +12,6 @@ using CYMENIA.Services.Memfault;
 
 namespace CYMENIA.UI.Pages.MigrateDataPage
 {
-    public enum MigrateDataCompletionAction { UpdateRootPage, ShowComfirmationAndUpdateRootPage }
-
     /// <summary>
     /// Runs a list of data jobs one after another, reports each job's progress as busy text, and
     /// then leaves for the next root page.

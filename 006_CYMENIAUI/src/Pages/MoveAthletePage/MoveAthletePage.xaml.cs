@@ -4,6 +4,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CYMENIA.Data;
 using CYMENIA.Util;
+using CYMENIA.Threading;
 using CYMENIA.UI.Controls;
 using CYMENIA.Analytics;
 using CYMENIA.UI.ViewModels;

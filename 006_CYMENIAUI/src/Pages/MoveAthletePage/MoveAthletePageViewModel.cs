@@ -196,7 +196,7 @@ namespace CYMENIA.UI.Pages.MoveAthletePage
 
                     if(success)
                     {
-                        DefaultServiceLocator.Get< Analytics.IAnalytics> ().TrackMoveAthlete();
+                        DefaultServiceLocator.Get<CYMENIA.Analytics.IAnalytics>().TrackMoveAthlete();
                         await UIHelper.ShowAlertAsync($"{operationName} Complete", "Change your current organization and select the new athlete.");
                     }
                     else

@@ -11,6 +11,7 @@ using CYMENIA.Analytics;
 using CYMENIA.UI.ViewModels;
 using CYMENIA.Services;
 using CYMENIA.Data.DataAccess.Sync;
+using CYMENIA.Threading;
 
 namespace CYMENIA.UI.Pages.MoveSessionPage
 {
@@ -281,7 +282,7 @@ namespace CYMENIA.UI.Pages.MoveSessionPage
                         await UIHelper.ShowAlertAsync(operation.ErrorTitle, operation.ErrorDetail);
                     else
                     {
-                        DefaultServiceLocator.Get<IAnalytics>().TrackMoveSession();
+                        DefaultServiceLocator.Get<CYMENIA.Analytics.IAnalytics>().TrackMoveSession();
                         await UIHelper.ShowAlertAsync($"{operationName} Complete", $"Change your current organization and or athlete to view the session.");
                     }
                     // The session list is refreshed and the original organization and athlete

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using CYMENIA.Cloud;
 using CYMENIA.Common.Diagnostics;
 using CYMENIA.Data;
+using CYMENIA.Data.Model;
 using CYMENIA.Data.DataAccess.Sync;
 using CYMENIA.Threading;
 using CYMENIA.UI.Controls;
@@ -239,7 +240,7 @@ namespace CYMENIA.UI.Pages.OrganizationProfilePage
                     _currentUser = DefaultServiceLocator.Get<ICloudManager>().CurrentUser;
                     // A missing or different user forces a full reload, so another account's
                     // organizations are never reused from cache.
-                    if (user == null || _currentUser == null || !user.IdentificationEquals(_currentUser))
+                    if (user == null || _currentUser == null || user.UserAccountId != _currentUser.UserAccountId)
                     {
                         reload = true;
                     }
@@ -336,7 +337,7 @@ namespace CYMENIA.UI.Pages.OrganizationProfilePage
                 var sessionManager = DefaultServiceLocator.Get<SessionManager>();
                 return sessionManager != null &&
                     sessionManager.CurrentSession != null &&
-                    sessionManager.CurrentSession.State != SessionState.Initial; // session must be at least initialized to be considered active
+                    sessionManager.CurrentSession.State != SessionState.Ready; // session must be at least initialized to be considered active
             }
         }
 
@@ -355,12 +356,12 @@ namespace CYMENIA.UI.Pages.OrganizationProfilePage
                 e.NewSession.StateChanged += OnSessionStateChanged;
             }
 
-            RaisePropertyChanged(nameof(IsSessionActive), false);
+            RaisePropertyChanged(nameof(IsSessionActive));
         }
 
         void OnSessionStateChanged(object sender, SessionStateChangedEventArgs e)
         {
-            RaisePropertyChanged(nameof(IsSessionActive), false);
+            RaisePropertyChanged(nameof(IsSessionActive));
         }
     }
 }

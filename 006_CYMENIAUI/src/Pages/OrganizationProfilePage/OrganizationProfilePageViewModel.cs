@@ -14,6 +14,7 @@ using CYMENIA.Services;
 using SkiaSharp;
 using System.IO;
 using CYMENIA.Common.Util;
+using Log = CYMENIA.Common.Diagnostics.Log;
 
 
 namespace CYMENIA.UI.Pages.OrganizationProfilePage
@@ -57,7 +58,7 @@ namespace CYMENIA.UI.Pages.OrganizationProfilePage
                     return false;
                 // Any state other than Idle counts as active, so paused or finishing sessions also
                 // lock editing.
-                return (sessionManager.CurrentSession.State != Data.SessionState.Idle);
+                return (sessionManager.CurrentSession.State != Data.Model.SessionState.Ready);
             }
         }
 
@@ -328,7 +329,7 @@ namespace CYMENIA.UI.Pages.OrganizationProfilePage
                         }
                         // Encoded only after the PNG streams are disposed and fully copied into
                         // newStream.
-                        reuslt = newStream.Base64Encode();
+                        reuslt = Convert.ToBase64String(newStream.ToArray());
                     }
                 }
             }
@@ -353,7 +354,7 @@ namespace CYMENIA.UI.Pages.OrganizationProfilePage
                     // repeatedly.
                     imageSource.Stream = async (token) =>
                     {
-                        return await Task.FromResult( encodedImage.Base64DecodeToStream());
+                        return await Task.FromResult<Stream>(new MemoryStream(Convert.FromBase64String(encodedImage)));
                     };
                 }
             }

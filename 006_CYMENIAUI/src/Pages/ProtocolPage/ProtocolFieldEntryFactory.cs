@@ -116,7 +116,7 @@ namespace CYMENIA.UI.Pages.ProtocolPage
                             field.SetValue(x);
                             // Null-conditional because the session may be absent when the setter
                             // runs; the value is still written to the field either way.
-                            sessionMeta?.MarkModified(nameof(CYMENIA.Data.Model.SessionMeta.ProtocolField));
+                            sessionMeta?.MarkModified(nameof(CYMENIA.Data.Model.SessionMeta.ProtocolPlan));
 
                         });
                 }
@@ -169,7 +169,7 @@ namespace CYMENIA.UI.Pages.ProtocolPage
                             // The picker hands back the chosen item's value as an object, and the
                             // closed generic setter stores it under the field's own enum type.
                             setMethod.Invoke(field, new object[] { x });
-                            sessionMeta?.MarkModified(nameof(CYMENIA.Data.Model.SessionMeta.ProtocolField));
+                            sessionMeta?.MarkModified(nameof(CYMENIA.Data.Model.SessionMeta.ProtocolPlan));
                         });
                 }
             }
@@ -180,7 +180,7 @@ namespace CYMENIA.UI.Pages.ProtocolPage
                 () => field.GetValueOrDefault<string>(string.Empty),
                 (x) => {
                     field.SetValue(x);
-                    sessionMeta?.MarkModified(nameof(CYMENIA.Data.Model.SessionMeta.ProtocolField));
+                    sessionMeta?.MarkModified(nameof(CYMENIA.Data.Model.SessionMeta.ProtocolPlan));
 
                 });
         }

@@ -32,11 +32,11 @@ namespace CYMENIA.UI.Pages.ProtocolPage
             HelpInfo = "include an incline target value. Useful for protocols that combine intensity and incline e.g Bruce Protocol.";
 
             var list = new List<ProtocolSettingValueViewModel>();
-            list.Add(new ProtocolSettingValueViewModel(this, "Yes", ProtocolPlanSubType.Regular));
-            list.Add(new ProtocolSettingValueViewModel(this, "No", ProtocolPlanSubType.Maximal));
+            list.Add(new ProtocolSettingValueViewModel(this, "Yes", ProtocolPlanSubType.Incline));
+            list.Add(new ProtocolSettingValueViewModel(this, "No", ProtocolPlanSubType.None));
 
             // Submaximal and Exhaustive also show Yes. They are treated as including incline.
-            if (_plan.SubType == ProtocolPlanSubType.Regular || _plan.SubType == ProtocolPlanSubType.Submaximal || _plan.SubType == ProtocolPlanSubType.Exhaustive)
+            if (_plan.SubType == ProtocolPlanSubType.Incline || _plan.SubType == ProtocolPlanSubType.BruceMod || _plan.SubType == ProtocolPlanSubType.Bruce)
                 Value = list[0];
             else
                 Value = list[1];
@@ -64,7 +64,7 @@ namespace CYMENIA.UI.Pages.ProtocolPage
                 if (_value != value)
                 {
                     // Can only have incline value for non-submaximal
-                    if (_plan.SubType != ProtocolPlanSubType.Submaximal && _plan.SubType != ProtocolPlanSubType.Exhaustive)
+                    if (_plan.SubType != ProtocolPlanSubType.BruceMod && _plan.SubType != ProtocolPlanSubType.Bruce)
                     {
                         _value = value;
                         if (_value != null)

@@ -33,11 +33,11 @@ namespace CYMENIA.UI.Pages.ProtocolPage
 
             var list = new List<ProtocolSettingValueViewModel>();
             list.Add(new ProtocolSettingValueViewModel(this, "Wattage", ProtocolIntensityType.Wattage));
-            list.Add(new ProtocolSettingValueViewModel(this, "Speed", ProtocolIntensityType.TargetSpeed));
+            list.Add(new ProtocolSettingValueViewModel(this, "Speed", ProtocolIntensityType.Speed));
             // Any other intensity type leaves no item selected.
             if (_plan.IntensityType == ProtocolIntensityType.Wattage)
                 Value = list[0];
-            if (_plan.IntensityType == ProtocolIntensityType.TargetSpeed)
+            if (_plan.IntensityType == ProtocolIntensityType.Speed)
                 Value = list[1];
             Items = list;
         }

@@ -11,6 +11,20 @@ using Xamarin.Forms;
 
 public partial class ProtocolSelectionPage : BaseStartRecordingView
 {
+    /// <summary>
+    /// Builds one custom protocol row each time the list's item template is loaded.
+    /// </summary>
+    private sealed class CustomProtocolTemplate
+    {
+        internal object[] parentValues;
+        internal ProtocolSelectionPage root;
+
+        internal object LoadDataTemplate()
+        {
+            return root.CreateProtocolItemTemplate().CreateContent();
+        }
+    }
+
     private DataTemplate CreateProtocolItemTemplate()
     {
         // The factory runs once for each row it builds, so every row gets its own controls and

@@ -12,11 +12,11 @@ namespace CYMENIA.UI.Pages.ProtocolPage
         {
             var frameStyle = new Style(typeof(Frame));
             frameStyle.Setters.Add(new Setter { Property = View.MarginProperty, Value = new Thickness(4, 1) });
-            frameStyle.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(10) });
+            frameStyle.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(10) });
             frameStyle.Setters.Add(new Setter { Property = Frame.CornerRadiusProperty, Value = 4f });
             frameStyle.Setters.Add(new Setter { Property = VisualElement.HeightRequestProperty, Value = 51d });
             frameStyle.Setters.Add(new Setter { Property = Frame.HasShadowProperty, Value = false });
-            frameStyle.Setters.Add(new Setter { Property = Layout.IsClippedToBoundsProperty, Value = true });
+            frameStyle.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.IsClippedToBoundsProperty, Value = true });
             frameStyle.Setters.Add(new Setter { Property = VisualElement.BackgroundColorProperty, Value = ProtocolFrameColor });
             frameStyle.Setters.Add(new Setter { Property = Frame.BorderColorProperty, Value = ProtocolFrameColor });
             Resources.Add("protocolFrameStyle", frameStyle);

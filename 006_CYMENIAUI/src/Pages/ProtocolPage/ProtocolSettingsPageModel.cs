@@ -181,7 +181,7 @@ namespace CYMENIA.UI.Pages.ProtocolPage
             // shown; a custom protocol is shown even when it has no settings.
             if (!IsCustomProtocol)
             {
-                if (Settings.IsNullOrEmpty())
+                if (Settings == null || Settings.Count == 0)
                     return false;
             }
             return true;
@@ -195,7 +195,7 @@ namespace CYMENIA.UI.Pages.ProtocolPage
             {
                 // We need to update the custom protocol in the configuration settings
                 ConfigurationManager.Current.UpdateCustomProtocolPlan(_selectionPageModel.SelectedCustomProtocolId, ProtocolPlan);
-                await ConfigurationManager.Current.SaveAsync();
+                await ConfigurationManager.SaveAsync();
             }
 
             // Going back drops the plan so the next show builds it again from the new selection.
@@ -283,22 +283,22 @@ namespace CYMENIA.UI.Pages.ProtocolPage
         private IProtocolPlan CreateProtocolPlan(ProtocolPlanType type, ProtocolPlanSubType? subType, ProtocolIntensityType? intensityType)
         {
             bool hasIntensitiyTypeSubType = false;
-            if (type == ProtocolPlanType.Test)
+            if (type == ProtocolPlanType.StepTest)
             {
                 // Exhaustive and submaximal tests default to target speed when no intensity type
                 // is given.
-                if (subType.HasValue && (subType.Value == ProtocolPlanSubType.Exhaustive || subType.Value == ProtocolPlanSubType.Submaximal))
+                if (subType.HasValue && (subType.Value == ProtocolPlanSubType.Bruce || subType.Value == ProtocolPlanSubType.BruceMod))
                 {
                     if (!intensityType.HasValue)
                     {
-                        intensityType = ProtocolIntensityType.TargetSpeed;
+                        intensityType = ProtocolIntensityType.Speed;
                     }
                 }
                 // The requested sub type only survives plan creation for speed-based tests; every
                 // other case falls back to Maximal.
-                hasIntensitiyTypeSubType = intensityType.HasValue && intensityType.Value == ProtocolIntensityType.TargetSpeed;
+                hasIntensitiyTypeSubType = intensityType.HasValue && intensityType.Value == ProtocolIntensityType.Speed;
             }
-            if (type == ProtocolPlanType.None || type == ProtocolPlanType.Test || type == ProtocolPlanType.Training || type == ProtocolPlanType.VO2 || type == ProtocolPlanType.Zone)
+            if (type == ProtocolPlanType.None || type == ProtocolPlanType.StepTest || type == ProtocolPlanType.IntervalTest || type == ProtocolPlanType.RestingTest || type == ProtocolPlanType.FiveOneFiveTest)
             {
                 var profileManager = DefaultServiceLocator.Get<AthleteProfileManager>();
                 var planFactory = DefaultServiceLocator.Get<IProtocolPlanFactory>();
@@ -311,7 +311,7 @@ namespace CYMENIA.UI.Pages.ProtocolPage
                     plan = ConfigurationManager.Current?.FindCustomProtocolPlan(_selectionPageModel.SelectedCustomProtocolId);
                     if (plan != null)
                     {
-                        if (plan.Type == ProtocolPlanType.Test)
+                        if (plan.Type == ProtocolPlanType.StepTest)
                         {
                             // Check if we need to change the plan sub type
                             if (subType.HasValue && plan.SubType != subType.Value)
@@ -362,9 +362,9 @@ namespace CYMENIA.UI.Pages.ProtocolPage
                     {
                         // Example: a Training plan with Wattage is created as Maximal, even if a
                         // different sub type was requested.
-                        plan = planFactory.Create(type, hasIntensitiyTypeSubType ? subType ?? ProtocolPlanSubType.Maximal : ProtocolPlanSubType.Maximal);
+                        plan = planFactory.Create(type, hasIntensitiyTypeSubType ? subType ?? ProtocolPlanSubType.None : ProtocolPlanSubType.None);
                         planFactory.SetIntensityType(plan, intensityType.Value);
-                        var lastUsedPlan = ConfigurationManager.Current?.GetLastUsedProtocolPlan(type, subType ?? ProtocolPlanSubType.Maximal, intensityType.Value, ai);
+                        var lastUsedPlan = ConfigurationManager.Current?.GetLastUsedProtocolPlan(type, ai);
                         // The last used plan is only reused when both its intensity type and sub
                         // type match. Otherwise athlete defaults apply, and with no athlete the
                         // factory values stay unchanged.
@@ -382,10 +382,10 @@ namespace CYMENIA.UI.Pages.ProtocolPage
                     }
                     else
                     {
-                        var planSubType = subType ?? ProtocolPlanSubType.Maximal;
+                        var planSubType = subType ?? ProtocolPlanSubType.None;
                         // With no intensity type, the intensity type of the last used plan is
                         // adopted.
-                        var lastUsedPlan = ConfigurationManager.Current?.GetLastUsedProtocolPlan(type, planSubType, ai);
+                        var lastUsedPlan = ConfigurationManager.Current?.GetLastUsedProtocolPlan(type, ai);
                         if (lastUsedPlan != null && lastUsedPlan.SubType == planSubType)
                         {
                             // We have found a plan of the same sub type, use this one
@@ -396,14 +396,14 @@ namespace CYMENIA.UI.Pages.ProtocolPage
                         else if (ai != null)
                         {
                             // Use defaults based on athlete profile
-                            plan = planFactory.Create(type, hasIntensitiyTypeSubType ? subType ?? ProtocolPlanSubType.Maximal : ProtocolPlanSubType.Maximal);
+                            plan = planFactory.Create(type, hasIntensitiyTypeSubType ? subType ?? ProtocolPlanSubType.None : ProtocolPlanSubType.None);
                             // Use default for intesity type
                             planFactory.AssignDefaultValues(plan, ai.Weight);
                         }
                         else
                         {
                             // Create a protocol plan as we have nothing else
-                            plan = planFactory.Create(type, hasIntensitiyTypeSubType ? subType ?? ProtocolPlanSubType.Maximal : ProtocolPlanSubType.Maximal);
+                            plan = planFactory.Create(type, hasIntensitiyTypeSubType ? subType ?? ProtocolPlanSubType.None : ProtocolPlanSubType.None);
                         }
                     }
 
@@ -427,24 +427,24 @@ namespace CYMENIA.UI.Pages.ProtocolPage
             {
                 switch(_plan.Type)
                 {
-                    case ProtocolPlanType.Test:
-                    case ProtocolPlanType.Zone:
-                    case ProtocolPlanType.Training: // On VO2 protocols, intensity type and incline is set automatically.
+                    case ProtocolPlanType.StepTest:
+                    case ProtocolPlanType.FiveOneFiveTest:
+                    case ProtocolPlanType.IntervalTest: // On VO2 protocols, intensity type and incline is set automatically.
                         {
                             var settings = new List<IProtocolSettingViewModel>();
                             IProtocolSettingViewModel vm = null;
-                            if (_plan.Type == ProtocolPlanType.Test)
+                            if (_plan.Type == ProtocolPlanType.StepTest)
                             {
                                 // Exhaustive and submaximal tests show neither the measure
                                 // selector nor the incline option.
-                                if (_plan.SubType != ProtocolPlanSubType.Submaximal && _plan.SubType != ProtocolPlanSubType.Exhaustive)
+                                if (_plan.SubType != ProtocolPlanSubType.BruceMod && _plan.SubType != ProtocolPlanSubType.Bruce)
                                 {
                                     vm = (new ProtocolIntesityTypeViewModel(this, _plan));
                                     _settingsVM.Add(vm);
                                     settings.Add(vm);
                                     // The incline option is offered for speed-based tests, or when
                                     // the plan already has an incline value.
-                                    if (_plan.IntensityType == ProtocolIntensityType.TargetSpeed || _plan.HasInclineValue == true)
+                                    if (_plan.IntensityType == ProtocolIntensityType.Speed || _plan.HasInclineValue == true)
                                     {
                                         vm = (new ProtocolHasInclineViewModel(this, _plan));
                                         _settingsVM.Add(vm);
@@ -464,7 +464,7 @@ namespace CYMENIA.UI.Pages.ProtocolPage
                         }
 
                     case ProtocolPlanType.None:
-                    case ProtocolPlanType.VO2:
+                    case ProtocolPlanType.RestingTest:
                         break;
                 }
 
@@ -495,7 +495,7 @@ namespace CYMENIA.UI.Pages.ProtocolPage
                             string groupName = ProtocolSettingValues.GetSettingGroupName(group);
                             // The separator is added only when the group has a name, e.g. "2.
                             // Warmup - Speed" or "2. Warmup".
-                            var title = $"{i}. {phaseName}{(groupName.IsNullOrEmpty() ? "" : " - ")}{groupName}";
+                            var title = $"{i}. {phaseName}{(string.IsNullOrEmpty(groupName) ? "" : " - ")}{groupName}";
                             groups.Add(new Grouping<string, IProtocolSettingViewModel>(title, tempSettings));
                         }
                     }

@@ -34,7 +34,7 @@ namespace CYMENIA.UI.Pages.RecordPage
 	    /// </summary>
 	    private void ChangeLayoutOrientation()
 	    {
-	        LayoutOrientationManager orientService = Util.DefaultServiceLocator.Get<LayoutOrientationManager>();
+	        LayoutOrientationManager orientService = DefaultServiceLocator.Get<LayoutOrientationManager>();
 	        // With no orientation service registered, the XAML layout is kept unchanged.
 	        if (orientService == null)
 	            return;

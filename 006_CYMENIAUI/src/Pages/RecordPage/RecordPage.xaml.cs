@@ -26,7 +26,6 @@ using DataboardModel = CYMENIA.Data.DataBoards.Databoard;
 
 namespace CYMENIA.UI.Pages.RecordPage
 {
-    [XamlFilePath("Pages/RecordPage/RecordPage.xaml")]
     public partial class RecordPage : TabPage.TabPage
     {
         public const int DEVICES_PAGE_INDEX = 0;
@@ -137,7 +136,7 @@ namespace CYMENIA.UI.Pages.RecordPage
                                     "OK");
                             }
                         }
-                    }, awaitInvokeFinished: false));
+                    }, runInline: false));
         }
         private void SessionChanged(object sender, SessionChangedEventArgs e)
         {
@@ -164,7 +163,7 @@ namespace CYMENIA.UI.Pages.RecordPage
             {
                 // Only the transition to Started updates the protocol databoard. If the protocol
                 // view has no databoard view model, the factory receives null.
-                if(e.NewState == SessionState.Started)
+                if(e.NewState == SessionState.Recording)
                 {
                     Session session = this.CurrentSession;
                     if (session != null && session.HasProtocolPlan)
@@ -195,7 +194,7 @@ namespace CYMENIA.UI.Pages.RecordPage
                             UpdateCarouselLayouts();
                         }
                     },
-                    awaitInvokeFinished: false));
+                    runInline: false));
         }
 
         private void InitDataboard()
@@ -321,14 +320,14 @@ namespace CYMENIA.UI.Pages.RecordPage
                 if (protocolCarouselView != null)
                 {
                     children.Remove(protocolCarouselView);
-                    DisposeUtil.SafeDispose(protocolCarouselView.BindingContext);
+                    DisposeUtil.SafeDispose(protocolCarouselView.BindingContext as IDisposable);
                     protocolCarouselView = null;
                 }
 
                 if (trainerCarouselView != null)
                 {
                     children.Remove(trainerCarouselView);
-                    DisposeUtil.SafeDispose(trainerCarouselView.BindingContext);
+                    DisposeUtil.SafeDispose(trainerCarouselView.BindingContext as IDisposable);
                     trainerCarouselView = null;
                 }
 

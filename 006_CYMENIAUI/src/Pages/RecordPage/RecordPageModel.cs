@@ -78,20 +78,20 @@ namespace CYMENIA.UI.Pages.RecordPage
             NextCommand = new SessionCommandViewModel(
                 label: "Next",
                 command: CommandFactory.Create(OnNextCommand, (_) => Model is null || 
-                                                                      Model.State == SessionState.STOPPED || 
-                                                                      Model.State == SessionState.INITIAL || 
-                                                                      Model.State == SessionState.PAUSED ||
+                                                                      Model.State == SessionState.Complete || 
+                                                                      Model.State == SessionState.Ready || 
+                                                                      Model.State == SessionState.Paused ||
                                                                       Model.CanProtocolSkipToNext)
             );
 
             PauseCommand = new SessionCommandViewModel(
                 label: "Pause",
-                command: CommandFactory.Create(OnPauseCommand, (_) => Model?.State == SessionState.RECORDING)
+                command: CommandFactory.Create(OnPauseCommand, (_) => Model?.State == SessionState.Recording)
             );            
 
             FinishCommand = new SessionCommandViewModel(
                 label: "Finish",
-                command: CommandFactory.Create(OnFinishCommand, (_) => Model is not null && !IsActionBusy && Model.State == SessionState.PAUSED)
+                command: CommandFactory.Create(OnFinishCommand, (_) => Model is not null && !IsActionBusy && Model.State == SessionState.Paused)
             );
 
             SelectedCarouselIndex = 0;
@@ -134,7 +134,7 @@ namespace CYMENIA.UI.Pages.RecordPage
                 // The timers are disposed here and created again so the new frequency takes
                 // effect; this only happens while recording, because StartTimers would otherwise
                 // start loops for a session that is not running.
-                if (Model?.State == SessionState.RECORDING)
+                if (Model?.State == SessionState.Recording)
                 {
                     DisposeUtil.SafeDispose(_elapsedTimer);
                     DisposeUtil.SafeDispose(_dataTimer);
@@ -188,7 +188,7 @@ namespace CYMENIA.UI.Pages.RecordPage
         /// <summary>
         ///   <para>
         ///     Gets the currently selected carousel layout. By default this value is the 
-        ///     index of <see cref="RecordPageCarouselLayouts.SessionInfo"/> the welcome tab.
+        ///     index of <see cref="RecordPage.DEVICES_PAGE_INDEX"/> the welcome tab.
         ///   </para>
         /// </summary>
         public int SelectedCarouselIndex
@@ -226,7 +226,7 @@ namespace CYMENIA.UI.Pages.RecordPage
         {
             get
             {
-                return Model?.State == SessionState.INITIAL;
+                return Model?.State == SessionState.Ready;
             }
         }
 
@@ -365,7 +365,7 @@ namespace CYMENIA.UI.Pages.RecordPage
             // alert more often than once per timeout window. _lastUserPieceCheck starts at
             // construction time, so the first check can only happen after one full window has
             // passed.
-            if (now - _lastUserPieceCheck < Constants.SessionConstants.USER_PIECE_VALIDATION_TIMEOUT)
+            if (now - _lastUserPieceCheck < SessionConstants.USER_PIECE_VALIDATION_TIMEOUT)
             {
                 return;
             }
@@ -373,9 +373,9 @@ namespace CYMENIA.UI.Pages.RecordPage
             _lastUserPieceCheck = now;
 
             // An RMR protocol needs the resting venturi. The alert is not awaited, and the device
-            // setting is switched to RestingPiece right away, so later checks in this session do
+            // setting is switched to Resting right away, so later checks in this session do
             // not raise the alert again.
-            if (session.ProtocolPlan.Type == ProtocolPlanType.RMR && handler.VenturiSize != VO2VenturiSize.RestingPiece)
+            if (session.ProtocolPlan.Type == ProtocolPlanType.RestingTest && handler.VenturiSize != VO2VenturiSize.Resting)
             {
                 ThreadHelper.Forget(UIHelper.ShowAlertAsync(
                         "Incorrect User Piece?",
@@ -387,7 +387,7 @@ namespace CYMENIA.UI.Pages.RecordPage
 
                 var settings = device.GetSettings<PeldeTixSettings>();
 
-                settings.VenturiSize = VO2VenturiSize.RestingPiece;
+                settings.VenturiSize = VO2VenturiSize.Resting;
                 device.SetSettings(settings);
 
             }
@@ -422,7 +422,7 @@ namespace CYMENIA.UI.Pages.RecordPage
                 return;
             }
 
-            if (handler.ReportingMode == VO2ReportingMode.MetabolicSimulator)
+            if (handler.ReportingMode == VO2ReportingMode.Calibrator)
             {
                 await UIHelper.ShowAlertAsync("VO2 Reporting Mode", "The device setting for the reporting mode is set to metabolic simulator." + 
                     $"\n\nIf you are using the device on a person, please change the reporting mode in the settings tab." , "OK");
@@ -571,7 +571,7 @@ namespace CYMENIA.UI.Pages.RecordPage
                     ThreadHelper.Forget(UIHelper.ShowAlertAsync("Connected Devices Not Found",
                         "Please connect a device prior to starting a workout", "OK"));
 
-                    SelectedCarouselIndex = (int)RecordPageCarouselLayouts.SessionInfo;
+                    SelectedCarouselIndex = RecordPage.DEVICES_PAGE_INDEX;
 
                     return;
                 }
@@ -618,9 +618,9 @@ namespace CYMENIA.UI.Pages.RecordPage
                     }
 
                     // Move to measuring tab
-                    if (SelectedCarouselIndex == (int)RecordPageCarouselLayouts.SessionInfo)
+                    if (SelectedCarouselIndex == RecordPage.DEVICES_PAGE_INDEX)
                     {
-                        SelectedCarouselIndex = (int)RecordPageCarouselLayouts.Measurements;
+                        SelectedCarouselIndex = RecordPage.FIRST_DATABOARD_PAGE_INDEX;
                     }
 
                     return;
@@ -628,13 +628,13 @@ namespace CYMENIA.UI.Pages.RecordPage
 
                 switch (Model.State)
                 {
-                    case SessionState.INITIAL:
+                    case SessionState.Ready:
                         await StartRecordingAsync();
                         break;
 
                     // Next while recording means skip step: pause, move the protocol forward, then
                     // continue. Without a protocol plan the session stays paused.
-                    case SessionState.RECORDING:
+                    case SessionState.Recording:
                         await PauseRecordingAsync();
 
                         UpdateCommandButtons();
@@ -647,7 +647,7 @@ namespace CYMENIA.UI.Pages.RecordPage
                         }
                         break;
 
-                    case SessionState.PAUSED:
+                    case SessionState.Paused:
                         await ContinueRecordingAsync();
                         break;
                 }
@@ -908,7 +908,7 @@ namespace CYMENIA.UI.Pages.RecordPage
         {
             ThreadHelper.RunOnMainThread(() =>
             {
-                if (e.NewState == SessionState.RECORDING)
+                if (e.NewState == SessionState.Recording)
                 {
                     StartTimers();
                 }
@@ -926,14 +926,14 @@ namespace CYMENIA.UI.Pages.RecordPage
         private void PerformStepChangeAlert()
         {
             // When there is no configuration, both audio and vibration are used.
-            ProtocolStepChangedNotificationMode? mode = ConfigurationManager.Current?.ProtocolStepChangedNotificationMode ?? ProtocolStepChangedNotificationMode.AudioAndVibrate;
+            ProtocolStepChangedNotificationMode? mode = ConfigurationManager.Current?.ProtocolStepChangedNotificationMode ?? ProtocolStepChangedNotificationMode.Both;
 
-            if (mode == ProtocolStepChangedNotificationMode.Vibrate || mode == ProtocolStepChangedNotificationMode.AudioAndVibrate)
+            if (mode == ProtocolStepChangedNotificationMode.Vibrate || mode == ProtocolStepChangedNotificationMode.Both)
             {
                 Vibration.Vibrate(TimeSpan.FromSeconds(0.5));
             }
 
-            if (mode == ProtocolStepChangedNotificationMode.Audio || mode == ProtocolStepChangedNotificationMode.AudioAndVibrate)
+            if (mode == ProtocolStepChangedNotificationMode.Sound || mode == ProtocolStepChangedNotificationMode.Both)
             {
                 SetupStepChangeAudio();
 
@@ -960,7 +960,7 @@ namespace CYMENIA.UI.Pages.RecordPage
 
             try
             {
-                var stream = ResourceHelper.LoadResourceStream(ResourceHelper.ResourceType.Audio, "step_change.mp3");
+                var stream = ResourceHelper.LoadResourceStream(ResourceHelper.ResourceType.Sound, "step_change.mp3");
 
                 _stepChangedAudio = Plugin.SimpleAudioPlayer.CrossSimpleAudioPlayer.CreateSimpleAudioPlayer();
 
@@ -1000,11 +1000,11 @@ namespace CYMENIA.UI.Pages.RecordPage
             {
                 NextCommand.Label = "Setup";
             }
-            else if (Model.State == SessionState.STOPPED || Model.State == SessionState.INITIAL)
+            else if (Model.State == SessionState.Complete || Model.State == SessionState.Ready)
             {
                 NextCommand.Label = "Start";
             }
-            else if (Model.State == SessionState.PAUSED)
+            else if (Model.State == SessionState.Paused)
             {
                 NextCommand.Label = "Continue";
             }
@@ -1026,7 +1026,7 @@ namespace CYMENIA.UI.Pages.RecordPage
             {
                 // Previous is shown only while RECORDING or PAUSED. In other states with a plan,
                 // its visibility is left as it was.
-                if (Model.State == SessionState.RECORDING || Model.State == SessionState.PAUSED)
+                if (Model.State == SessionState.Recording || Model.State == SessionState.Paused)
                 {
                     PreviousCommand.IsVisible = true;
                 }
@@ -1038,7 +1038,7 @@ namespace CYMENIA.UI.Pages.RecordPage
         private void UpdatePauseCommandButton()
         {
             PauseCommand.ChangeCanExecute();
-            PauseCommand.IsVisible = Model is not null && Model.State != SessionState.STOPPED;
+            PauseCommand.IsVisible = Model is not null && Model.State != SessionState.Complete;
         }
 
         private void UpdateFinishCommandButton()
@@ -1062,14 +1062,14 @@ namespace CYMENIA.UI.Pages.RecordPage
                 if (_elapsedTimer is null || _elapsedTimer.IsDisposed)
                 {
                     DisposeUtil.SafeDispose(_elapsedTimer);
-                    TimeSpan elapsedFrequency = UIHelper.BackgroundMode ? Constants.SessionConstants.ELAPSED_UPDATE_FREQUENCY_BACKGROUND : Constants.SessionConstants.ELAPSED_UPDATE_FREQUENCY;
+                    TimeSpan elapsedFrequency = UIHelper.BackgroundMode ? SessionConstants.ELAPSED_UPDATE_FREQUENCY_BACKGROUND : SessionConstants.ELAPSED_UPDATE_FREQUENCY;
                     _elapsedTimer = new DeviceTimer("elapsed timer", elapsedFrequency, ElapsedTimerLoop);
                 }
 
                 if (_dataTimer is null || _dataTimer.IsDisposed)
                 {
                     DisposeUtil.SafeDispose(_dataTimer);
-                    TimeSpan dataFrequency = UIHelper.BackgroundMode ? Constants.SessionConstants.DATA_UPDATE_FREQUENCY_BACKGROUND : Constants.SessionConstants.DATA_UPDATE_FREQUENCY;
+                    TimeSpan dataFrequency = UIHelper.BackgroundMode ? SessionConstants.DATA_UPDATE_FREQUENCY_BACKGROUND : SessionConstants.DATA_UPDATE_FREQUENCY;
                     _dataTimer = new DeviceTimer("data timer", dataFrequency, DataTimerLoop);
                 }
             });
@@ -1123,17 +1123,17 @@ namespace CYMENIA.UI.Pages.RecordPage
                     step++;
 
                     // End after maximum recording time has elapsed.
-                    if (model.ElapsedTime >= Constants.SessionConstants.MAXIMUM_SESSION_TIME && modelNewState == SessionState.PAUSED && modelLastState == SessionState.RECORDING)
+                    if (model.ElapsedTime >= SessionConstants.MAXIMUM_SESSION_TIME && modelNewState == SessionState.Paused && modelLastState == SessionState.Recording)
                     {
                         step++;
 
                         ThreadHelper.Forget(UIHelper.ShowAlertAsync("Workout Paused",
-                            $"Maximum recording time of {Constants.SessionConstants.MAXIMUM_SESSION_TIME} reached, Please start a new session to continue.", "OK"));
+                            $"Maximum recording time of {SessionConstants.MAXIMUM_SESSION_TIME} reached, Please start a new session to continue.", "OK"));
                     }
 
                     step++;
 
-                    if (modelNewState == SessionState.RECORDING || modelNewState == SessionState.PAUSED)
+                    if (modelNewState == SessionState.Recording || modelNewState == SessionState.Paused)
                     {
                         return true;
                     }
@@ -1184,7 +1184,7 @@ namespace CYMENIA.UI.Pages.RecordPage
                 {
                     model.UpdateSession();
 
-                    if (model.State != SessionState.RECORDING && model.State != SessionState.PAUSED)
+                    if (model.State != SessionState.Recording && model.State != SessionState.Paused)
                     {
                         return false;
                     }

@@ -62,7 +62,6 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage
         }        
     }
 
-    [XamlFilePath("Pages/ReviewSessionPage/ReviewSessionPage.xaml")]
     public partial class ReviewSessionPage : BasePage
     {
         public Session Session { get; }
@@ -74,7 +73,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage
             Session = session;
             ((ReviewSessionPageModel)BindingContext).Model = Session;
 
-            var analytics = DefaultServiceLocator.Get<IAnalytics>();
+            var analytics = DefaultServiceLocator.Get<CYMENIA.Analytics.IAnalytics>();
             analytics.TrackSessionReview( session );
         }
 

@@ -6,15 +6,18 @@ using System.Threading.Tasks;
 using CYMENIA.BaseTypes;
 using CYMENIA.Common.Data;
 using CYMENIA.Common.Data.Protocols;
+using CYMENIA.Common.Data.TypeExtensions;
 using CYMENIA.Common.Diagnostics;
 using CYMENIA.Core.Message;
 using CYMENIA.Data;
 using CYMENIA.Data.Email;
 using CYMENIA.Data.Model;
 using CYMENIA.Data.Protocols;
+using CYMENIA.Data.Reporting;
 using CYMENIA.IO;
 using CYMENIA.Threading;
 using CYMENIA.UI.Controls;
+using CYMENIA.UI.Converters;
 using CYMENIA.UI.Pages.MoveSessionPage;
 using CYMENIA.UI.Pages.ProtocolPage;
 using CYMENIA.UI.Pages.ReviewSessionPage.ReviewAthlete;
@@ -208,7 +211,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage
                     // Re-enters itself on the main thread, because the item lists are rebuilt and
                     // shown through bindings. Returning straight away stops the background caller
                     // from building the lists a second time.
-                    ThreadHelper.RunOnMainThread(() => UpdateModel(model), true);
+                    ThreadHelper.RunOnMainThread(() => UpdateModel(model));
                     return;
                 }
 
@@ -242,7 +245,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage
                 var planType = model.Meta.ProtocolPlan.Type;
                 switch (planType)
                 {
-                    case ProtocolPlanType.Step:
+                    case ProtocolPlanType.StepTest:
                         var stepMetrics = new StepTestMetricsReviewItemViewModel(model);
                         // The edit commands capture this same stepMetrics instance, so each modal
                         // edits the card that is shown.
@@ -251,7 +254,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage
                         stepMetrics.EditTrainingZonesCommand = new AsyncCommand(() => ShowTrainingZonesModal(stepMetrics));
                         _detailsItems.Add(stepMetrics);
                         break;
-                    case ProtocolPlanType.Resting:
+                    case ProtocolPlanType.RestingTest:
                         _detailsItems.Add(new RestingTestMetricsReviewItemViewModel(model));
                         break;
                 }
@@ -293,7 +296,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage
             {
                 CreateAnalysisItems(model);
 
-                if (model.HasSessionMarks)
+                if (model.Data.LogData.Any(x => x.Type.IsSessionMark()))
                 {
                     _detailsItems.Add(new CommandReviewItemViewModel(model, "Session Marks", "\uF024", () => ShowSessionMarks()));
                 }
@@ -318,7 +321,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage
                 // Length is capped by NotesMaxLength.
                 _detailsItems.Add(new ReviewSessionMetaMultilineTextCellViewModel(model, "Notes", new Binding("Model.Notes", mode: BindingMode.TwoWay), true, Keyboard.Default, model.Meta.NotesMaxLength));
                 // The map row is added only on iOS, and only when GPS coordinates were recorded.
-                if (Device.RuntimePlatform == Device.iOS && model.Data.ContainsMeasurementData(MeasurementType.GPSCoords))
+                if (Device.RuntimePlatform == Device.iOS && model.Data.ContainsMeasurementData(MeasurementType.Latitude))
                 {
                     _detailsItems.Add(new ReviewSessionMapCellViewModel(model));
                 }
@@ -440,7 +443,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage
 
             var moveSessionVM = new MoveSessionPageViewModel(Model);
 
-            await NavigationUtil.PushModalAsync(Navigation, new MoveSessionPage(moveSessionVM));
+            await NavigationUtil.PushModalAsync(Navigation, new MoveSessionPage.MoveSessionPage(moveSessionVM));
             // The modal is popped in finally, so it closes even if the move fails.
             try
             {
@@ -510,7 +513,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage
         private async Task ShowMaximalMetricsModal(StepTestMetricsReviewItemViewModel metrics)
         {
             var viewModel = new ReviewMaximalMetricsViewModel(Model, metrics);
-            await NavigationUtil.PushModalAsync(Navigation, new ReviewMaximalMetricsPage(viewModel));
+            await NavigationUtil.PushModalAsync(Navigation, new ReviewMaximalMetrics.ReviewMaximalMetricsPage(viewModel));
             await viewModel.Completed;
 
             UpdateModel(Model);
@@ -537,7 +540,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage
 
         private void CreateReport(ShareMode mode)
         {
-            ThreadHelper.RunOnMainThread(async () =>
+            ThreadHelper.RunOnMainThreadAsync(async () =>
             {
                 try
                 {
@@ -569,7 +572,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage
                     if (ConfigurationManager.Current.ShowShareOptionsPrompt)
                     {
                         var vm = new ShareOptionsPageModel(shareAction);
-                        await NavigationUtil.PushAsync(Navigation, new ShareOptionsPage(vm), false);
+                        await NavigationUtil.PushAsync(Navigation, new ShareOptionsPage.ShareOptionsPage(vm), false);
                     }
                     else
                     {

@@ -2,6 +2,7 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CYMENIA.Threading;
+using CYMENIA.Util;
 using CYMENIA.UI.Pages.FeedPage;
 using CYMENIA.UI.Pages.SettingsPage;
 using CYMENIA.UI.Pages.TabBarPage;
@@ -41,7 +42,7 @@ namespace CYMENIA.UI.Pages.RootPage
 				FeedPageViewModel _feedPageViewModel = ((CurrentPage as NavigationPage)?.CurrentPage.BindingContext as FeedPageViewModel);
 				// Refreshes only when the top page of the sessions stack is bound to a
 				// FeedPageViewModel.
-				if (_feedPageViewModel != null) _feedPageViewModel.Refresh(forceForeground: false);
+				if (_feedPageViewModel != null) _feedPageViewModel.Refresh(forceReload: false);
 				
 				await NoOp.Task();
 			});

@@ -7,6 +7,8 @@ using CYMENIA.Cloud;
 using CYMENIA.Common.Data.Units;
 using CYMENIA.Data;
 using CYMENIA.Data.DataAccess;
+using CYMENIA.Data.Model;
+using CYMENIA.Common.Data;
 using CYMENIA.IO;
 using CYMENIA.IO.Devices;
 using CYMENIA.IO.Devices.DeviceServices.PeldeTix;
@@ -102,7 +104,7 @@ namespace CYMENIA.UI.Pages.SettingsPage
                 var sessionManager = DefaultServiceLocator.Get<SessionManager>();
                 // True only when a session exists and has not reached Started, so with no current
                 // session this is false.
-                return sessionManager?.CurrentSession != null && sessionManager.CurrentSession.State != SessionState.Started;
+                return sessionManager?.CurrentSession != null && sessionManager.CurrentSession.State != SessionState.Recording;
             }
         }
 
@@ -168,15 +170,11 @@ namespace CYMENIA.UI.Pages.SettingsPage
                 // Falls back to Auto when nothing is selected, which gives the generic
                 // description. DataSyncSetting is never assigned in this class, so it stays null
                 // unless set elsewhere.
-                var value = DataSyncSetting.GetSelectedItemValueOrDefault(DataSyncMode.Auto);
+                var value = DataSyncSetting.GetSelectedItemValueOrDefault(DataSyncMode.Enabled);
                 switch (value)
                 {
                     case DataSyncMode.Disabled:
                         return "Data synchronization disabled. No data will be synchronized with PeldeTix Cloud.";
-                    case DataSyncMode.Fast:
-                        return "Requires internet connection. Increased frequency and data usage. Best for use when in WIFI range.";
-                    case DataSyncMode.Slow:
-                        return "Requires internet connection. Reduced frequency and data usage.";
                     default:
                         return "Requires internet connection.";
                 }
@@ -207,8 +205,8 @@ namespace CYMENIA.UI.Pages.SettingsPage
                     AutoPauseSetting.SetSelectedItemByValue(configuration.AutoPauseSessionMode);
                     SpeedMeasurementSetting.SetSelectedItemByValue(
                         configuration.GetDisplayMeasurementUnitOrDefault(
-                            CYMENIA.Common.Data.MeasurementType.PowerOutput,
-                            TypeExtensions.MeasurementTypeUnits.DefaultUnits(CYMENIA.Common.Data.MeasurementType.PowerOutput)));
+                            CYMENIA.Common.Data.MeasurementType.Speed,
+                            TypeExtensions.MeasurementTypeUnits.DefaultUnits(CYMENIA.Common.Data.MeasurementType.Speed)));
                     ProtocolNotificationSetting.SetSelectedItemByValue(configuration.ProtocolStepChangedNotificationMode);
                     SmoothLiveDataSetting.SetSelectedItemByValue(configuration.DataProcessingConfiguration.Enabled);
                     ReportingModeSetting.SetSelectedItemByValue(configuration.ReportingMode);
@@ -256,8 +254,8 @@ namespace CYMENIA.UI.Pages.SettingsPage
 
         void SetupReportingModePicker()
         {
-            ReportingModeSetting.Add("Default, On Person", VO2ReportingMode.Normal);
-            ReportingModeSetting.Add("Metabolic Simulator", VO2ReportingMode.SimulationOnly);
+            ReportingModeSetting.Add("Default, On Person", VO2ReportingMode.OnPerson);
+            ReportingModeSetting.Add("Metabolic Simulator", VO2ReportingMode.Calibrator);
 
             ReportingModeSetting.SelectedItemChanged += (s, e) => ThreadHelper.Forget(Save());
         }
@@ -265,7 +263,7 @@ namespace CYMENIA.UI.Pages.SettingsPage
         void SetupShowErrorPicker()
         {
             DeviceErrorLevelSetting.Add("None", DeviceErrorLevel.None);
-            DeviceErrorLevelSetting.Add("Fatal Errors Only", DeviceErrorLevel.FatalError);
+            DeviceErrorLevelSetting.Add("Fatal Errors Only", DeviceErrorLevel.Fatal);
             DeviceErrorLevelSetting.Add("Warnings and Fatal Errors", DeviceErrorLevel.Warning);
 
             DeviceErrorLevelSetting.SelectedItemChanged += (s, e) => ThreadHelper.Forget(Save());
@@ -289,9 +287,9 @@ namespace CYMENIA.UI.Pages.SettingsPage
 
         void SetupProtocolNotificationPicker()
         {
-            ProtocolNotificationSetting.Add("Vibrate And Sound", Data.Protocols.ProtocolStepChangedNotificationMode.VibrateAndAudio);
+            ProtocolNotificationSetting.Add("Vibrate And Sound", Data.Protocols.ProtocolStepChangedNotificationMode.Both);
             ProtocolNotificationSetting.Add("Vibrate", Data.Protocols.ProtocolStepChangedNotificationMode.Vibrate);
-            ProtocolNotificationSetting.Add("Sound", Data.Protocols.ProtocolStepChangedNotificationMode.Audio);
+            ProtocolNotificationSetting.Add("Sound", Data.Protocols.ProtocolStepChangedNotificationMode.Sound);
             ProtocolNotificationSetting.Add("Disabled", Data.Protocols.ProtocolStepChangedNotificationMode.Disabled);
 
             ProtocolNotificationSetting.SelectedItemChanged += (s, e) => ThreadHelper.Forget(Save());
@@ -299,8 +297,8 @@ namespace CYMENIA.UI.Pages.SettingsPage
 
         void SetupSpeedMeasurementPicker()
         {
-            SpeedMeasurementSetting.Add(TypeExtensions.MeasurementUnitNames.GetLongLabel(MeasurementUnit.WattsPerKg), MeasurementUnit.WattsPerKg);
-            SpeedMeasurementSetting.Add(TypeExtensions.MeasurementUnitNames.GetLongLabel(MeasurementUnit.WattsPerLbm), MeasurementUnit.WattsPerLbm);
+            SpeedMeasurementSetting.Add(TypeExtensions.MeasurementUnitNames.GetLongLabel(MeasurementUnit.KilometersPerHour), MeasurementUnit.KilometersPerHour);
+            SpeedMeasurementSetting.Add(TypeExtensions.MeasurementUnitNames.GetLongLabel(MeasurementUnit.MilesPerHour), MeasurementUnit.MilesPerHour);
 
             SpeedMeasurementSetting.SelectedItemChanged += (s, e) => ThreadHelper.Forget(Save());
         }
@@ -332,28 +330,27 @@ namespace CYMENIA.UI.Pages.SettingsPage
                 // Refresh found a stored value that is not among the picker's items.
                 configuration.DisableAnalytics = AnalyticsSetting.GetSelectedItemValueOrDefault(false);
                 configuration.ShowDeviceErrorLevel = DeviceErrorLevelSetting.GetSelectedItemValueOrDefault(DeviceErrorLevel.None);
-                configuration.VenturiSize = VenturiSizeSetting.GetSelectedItemValueOrDefault(VO2VenturiSize.Seven);
+                configuration.VenturiSize = VenturiSizeSetting.GetSelectedItemValueOrDefault(VO2VenturiSize.Medium);
                 configuration.MaskSize = MaskSizeSetting.GetSelectedItemValueOrDefault(VO2MaskSize.Large);
                 configuration.IdleTimeoutMode = IdleTimeoutSetting.GetSelectedItemValueOrDefault(VO2IdleTimeoutModes.Enabled);
                 configuration.AutoPauseSessionMode = AutoPauseSetting.GetSelectedItemValueOrDefault(AutoPauseSessionModes.Enabled);
-                configuration.ProtocolStepChangedNotificationMode = ProtocolNotificationSetting.GetSelectedItemValueOrDefault(Data.Protocols.ProtocolStepChangedNotificationMode.VibrateAndAudio);
+                configuration.ProtocolStepChangedNotificationMode = ProtocolNotificationSetting.GetSelectedItemValueOrDefault(Data.Protocols.ProtocolStepChangedNotificationMode.Both);
                 configuration.DataProcessingConfiguration.Enabled = SmoothLiveDataSetting.GetSelectedItemValueOrDefault(true);
-                configuration.ReportingMode = ReportingModeSetting.GetSelectedItemValueOrDefault(VO2ReportingMode.Normal);
-                // The one unit chosen in the speed picker is applied to PowerOutput and both
-                // heart-rate-to-work-rate measurement types, so all three always show the same
-                // unit.
-                var speedMeasurement = SpeedMeasurementSetting.GetSelectedItemValueOrDefault(MeasurementUnit.WattsPerKg);
-                // Refresh reads back only PowerOutput, so the picker shows the other two types as
+                configuration.ReportingMode = ReportingModeSetting.GetSelectedItemValueOrDefault(VO2ReportingMode.OnPerson);
+                // The one unit chosen in the speed picker is applied to Speed and both protocol
+                // step speed types, so all three always show the same unit.
+                var speedMeasurement = SpeedMeasurementSetting.GetSelectedItemValueOrDefault(MeasurementUnit.KilometersPerHour);
+                // Refresh reads back only Speed, so the picker shows the other two types as
                 // matching only while this method keeps all three in step.
-                configuration.SetDisplayMeasurementUnit(CYMENIA.Common.Data.MeasurementType.PowerOutput, speedMeasurement);
-                configuration.SetDisplayMeasurementUnit(CYMENIA.Common.Data.MeasurementType.HeartRateToWorkRate, speedMeasurement);
-                configuration.SetDisplayMeasurementUnit(CYMENIA.Common.Data.MeasurementType.HeartRateToWorkRateRatio, speedMeasurement);
+                configuration.SetDisplayMeasurementUnit(CYMENIA.Common.Data.MeasurementType.Speed, speedMeasurement);
+                configuration.SetDisplayMeasurementUnit(CYMENIA.Common.Data.MeasurementType.StepSpeedIntensity, speedMeasurement);
+                configuration.SetDisplayMeasurementUnit(CYMENIA.Common.Data.MeasurementType.FutureStepSpeedIntensity, speedMeasurement);
 
                 // propagate the configuration to all device listener. This enables
                 // the device listeners to update the settings of the device
                 // as soon as the changes are saved.
 
-                await configuration.SaveAsync();
+                await ConfigurationManager.SaveAsync();
 
                 // Only connected devices with a PeldeTix handler get new settings. Other devices
                 // and devices connected later are not updated here.

@@ -5,7 +5,6 @@ using CYMENIA.UI.ViewModels;
 
 namespace CYMENIA.UI.Pages.ShareOptionsPage
 {
-    [XamlFilePath("Pages/ShareOptionsPage/ShareOptionsPage.xaml")]
     public partial class ShareOptionsPage : ContentPage
     {
         public ShareOptionsPage(ShareOptionsPageModel model)

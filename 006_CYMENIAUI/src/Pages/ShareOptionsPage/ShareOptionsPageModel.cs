@@ -55,8 +55,8 @@ namespace CYMENIA.UI.Pages.ShareOptionsPage
             SelectCustomLogoCommand = new AsyncCommand(OnSelectCustomLogoCommand);
             ClearCustomLogoCommand = new AsyncCommand(OnClearCustomLogoCommand);
 
-            _tableFormats.Add("CSV", TableFormat.Csv, true);
-            _tableFormats.Add("Excel XLSX", TableFormat.Excel, false);
+            _tableFormats.Add("CSV", TableFormat.CSV, true);
+            _tableFormats.Add("Excel XLSX", TableFormat.XLSX, false);
 
             // Values are seconds, and the first entry is the initial selection. Save falls back to
             // 30 if nothing is selected, and 30 is not the initial selection.
@@ -69,7 +69,7 @@ namespace CYMENIA.UI.Pages.ShareOptionsPage
             _averageIntervals.Add("120s", 120, false);
             _averageIntervals.Add("180s", 180, false);
 
-            _reportStyles.Add("Simple", EmailReportStyle.Basic, true);
+            _reportStyles.Add("Simple", EmailReportStyle.Simple, true);
             _reportStyles.Add("Detailed", EmailReportStyle.Detailed, false);
 
             // No language is preselected; with no selection, Save falls back to English.
@@ -169,12 +169,12 @@ namespace CYMENIA.UI.Pages.ShareOptionsPage
 
                 // Each picker falls back to a fixed default when nothing is selected, so a saved
                 // field is never left unset.
-                config.EmailReportStyle = ReportStyles.GetSelectedItemValueOrDefault(EmailReportStyle.Basic);
+                config.EmailReportStyle = ReportStyles.GetSelectedItemValueOrDefault(EmailReportStyle.Simple);
                 config.AverageDataIntervalSeconds = AverageDataIntervals.GetSelectedItemValueOrDefault(30);
-                config.TableFormat = TableFormats.GetSelectedItemValueOrDefault(TableFormat.Csv);
+                config.TableFormat = TableFormats.GetSelectedItemValueOrDefault(TableFormat.CSV);
                 config.ReportLanguage = LanguageCodes.GetSelectedItemValueOrDefault(TranslationLangID.EN);
 
-                await config.SaveAsync();
+                await ConfigurationManager.SaveAsync();
 
                 OrganizationManager orgMgr = DefaultServiceLocator.Get<OrganizationManager>();
                 var org = orgMgr.Current;

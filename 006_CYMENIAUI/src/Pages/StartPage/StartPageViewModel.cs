@@ -118,7 +118,7 @@ namespace CYMENIA.UI.Pages.StartPage
 						// Startup pages are switched off before the migration check, so a failed
 						// check still ends the guide.
 						config.ShowStartupPages = false;
-						await config.SaveAsync();
+						await ConfigurationManager.SaveAsync();
 
 						migrateRequired = await migrateData.IsRequiredAsync();
 					}

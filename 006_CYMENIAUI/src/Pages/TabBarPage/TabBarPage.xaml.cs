@@ -51,8 +51,8 @@ namespace CYMENIA.UI.Pages.TabBarPage
 			// Color.Default.
 			SelectedTabColor = Color.White;
 			UnselectedTabColor = Color.LightGray;
-			On<Android>().SetIsSwipePagingEnabled(false);
-			On<Android>().SetToolbarPlacement(ToolbarPlacement.Bottom);
+			On<Xamarin.Forms.PlatformConfiguration.Android>().SetIsSwipePagingEnabled(false);
+			On<Xamarin.Forms.PlatformConfiguration.Android>().SetToolbarPlacement(ToolbarPlacement.Bottom);
 #pragma warning restore 0618
 			#endregion
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using CYMENIA.Threading;
+using CYMENIA.Util;
 using CYMENIA.UI.ViewModels;
 
 namespace CYMENIA.UI.Controls.Wizard.ViewModels

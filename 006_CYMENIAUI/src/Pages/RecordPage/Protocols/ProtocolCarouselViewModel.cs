@@ -15,6 +15,8 @@ using Xamarin.Forms;
 
 namespace CYMENIA.UI.Pages.RecordPage.Protocols
 {
+    using Databoard = CYMENIA.Data.DataBoards.Databoard;
+
     /// <summary>
     /// Carousel page wrapping one protocol databoard, with a "Mark" toolbar button that opens the
     /// session-mark editor for the running session.
@@ -103,7 +105,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Protocols
         {
             if ((session != null) && session.HasProtocolPlan)
             {
-                if (session.ProtocolPlan.Type == ProtocolPlanType.RestingMetabolicRate)
+                if (session.ProtocolPlan.Type == ProtocolPlanType.RestingTest)
                 {
                     return CreateRestingProtocolView();
                 }
@@ -129,28 +131,28 @@ namespace CYMENIA.UI.Pages.RecordPage.Protocols
 
             // Timer
             var tileSetting = new DataboardTileSettings(
-                new TileSize(2, 1), DataboardTileType.Meter, MeasurementType.Timer);
+                new Size(2, 1), DataboardTileType.Label, MeasurementType.RemainingStepTime);
             databoard.AddTile(tileSetting, out tile);
             // The resting board is four cells wide: a 2-wide tile at x=0 and another at x=2 fill
             // row 0.
-            tile.Location = new TileLocation(0.0, 0.0);
+            tile.Location = new Point(0.0, 0.0);
 
             tileSetting = new DataboardTileSettings(
-                new TileSize(2, 1), DataboardTileType.Meter, MeasurementType.Leagle);
+                new Size(2, 1), DataboardTileType.Label, MeasurementType.PhaseType);
             databoard.AddTile(tileSetting, out tile);
-            tile.Location = new TileLocation(2.0, 0.0);
+            tile.Location = new Point(2.0, 0.0);
 
             // Minutes
             {
                 tileSetting = new DataboardTileSettings(
-                    new TileSize(1, 1), DataboardTileType.Meter, MeasurementType.Minutes);
+                    new Size(1, 1), DataboardTileType.Label, MeasurementType.Ventilation);
                 databoard.AddTile(tileSetting, out tile);
-                tile.Location = new TileLocation(0.0, 1.0);
+                tile.Location = new Point(0.0, 1.0);
 
                 tileSetting = new DataboardTileSettings(
-                    new TileSize(2, 1), DataboardTileType.Meter, MeasurementType.Vo2);
+                    new Size(2, 1), DataboardTileType.Label, MeasurementType.OxygenConsumptionByWeight);
                 databoard.AddTile(tileSetting, out tile);
-                tile.Location = new TileLocation(1.0, 1.0);
+                tile.Location = new Point(1.0, 1.0);
 
                 // Fills cell (3,1), the slot left after Minutes at x=0 (width 1) and Vo2 at x=1..2
                 // (width 2), with the gas label that matches the sensor.
@@ -158,19 +160,19 @@ namespace CYMENIA.UI.Pages.RecordPage.Protocols
             }
 
             tileSetting = new DataboardTileSettings(
-                new TileSize(1, 1), DataboardTileType.Meter, MeasurementType.Coke);
+                new Size(1, 1), DataboardTileType.Label, MeasurementType.CarbonDioxideProduction);
             databoard.AddTile(tileSetting, out tile);
-            tile.Location = new TileLocation(0.0, 2.0);
+            tile.Location = new Point(0.0, 2.0);
 
             tileSetting = new DataboardTileSettings(
-                new TileSize(2, 1), DataboardTileType.Meter, MeasurementType.FeCo2);
+                new Size(2, 1), DataboardTileType.Label, MeasurementType.FractionOfExpiredCO2);
             databoard.AddTile(tileSetting, out tile);
-            tile.Location = new TileLocation(1.0, 2.0);
+            tile.Location = new Point(1.0, 2.0);
 
             tileSetting = new DataboardTileSettings(
-                new TileSize(1, 1), DataboardTileType.Meter, MeasurementType.Zone);
+                new Size(1, 1), DataboardTileType.Label, MeasurementType.RespiratoryExchangeRatio);
             databoard.AddTile(tileSetting, out tile);
-            tile.Location = new TileLocation(3.0, 2.0);
+            tile.Location = new Point(3.0, 2.0);
 
             // The resting layout uses a plain DataboardViewModel, while the intensity layout uses
             // ProtocolDataboardViewModel.
@@ -188,35 +190,35 @@ namespace CYMENIA.UI.Pages.RecordPage.Protocols
 
             DataboardTile tile = null;
 
-            MeasurementType left = MeasurementType.Fat;
-            MeasurementType right = MeasurementType.Kj;
-            MeasurementType plot = MeasurementType.Bf;
+            MeasurementType left = MeasurementType.FatOxidation;
+            MeasurementType right = MeasurementType.CyclingPower;
+            MeasurementType plot = MeasurementType.HeartRate;
 
             // Kcal intensity swaps all three measurements. Any other intensity keeps Fat, Kj and
             // Bf.
-            if (intensityType == ProtocolIntensityType.Kcal)
+            if (intensityType == ProtocolIntensityType.Speed)
             {
-                left = MeasurementType.Crho;
-                plot = MeasurementType.Vo2Kg;
-                right = MeasurementType.Kcal;
+                left = MeasurementType.CarbohydrateOxidation;
+                plot = MeasurementType.OxygenConsumptionByWeight;
+                right = MeasurementType.OxygenConsumptionCalorie;
             }
 
             int row = 0;
 
             // Timer
             if (databoard.AddTile(new DataboardTileSettings(
-                new TileSize(6, 1), DataboardTileType.Meter, MeasurementType.Timer), out tile))
+                new Size(6, 1), DataboardTileType.Label, MeasurementType.RemainingStepTime), out tile))
             {
                 // AddTile reports whether the tile was added. A tile is only placed when it was
                 // added.
-                tile.Location = new TileLocation(0, row);
+                tile.Location = new Point(0, row);
             }
 
             // Total Time
             if (databoard.AddTile(new DataboardTileSettings(
-                new TileSize(6, 1), DataboardTileType.Meter, MeasurementType.TotalElapsedTime), out tile))
+                new Size(6, 1), DataboardTileType.Label, MeasurementType.Elapsed), out tile))
             {
-                tile.Location = new TileLocation(6, row);
+                tile.Location = new Point(6, row);
             }
 
             row = 1;
@@ -227,46 +229,46 @@ namespace CYMENIA.UI.Pages.RecordPage.Protocols
             {
                 // Left Tile
                 if (databoard.AddTile(new DataboardTileSettings(
-                        new TileSize(6, 2), DataboardTileType.Meter, left), out tile))
+                        new Size(6, 2), DataboardTileType.Label, left), out tile))
                 {
-                    tile.Location = new TileLocation(0, row);
+                    tile.Location = new Point(0, row);
                 }
 
                 // Right Tile
                 if (databoard.AddTile(new DataboardTileSettings(
-                        new TileSize(6, 2), DataboardTileType.Meter, right), out tile))
+                        new Size(6, 2), DataboardTileType.Label, right), out tile))
                 {
-                    tile.Location = new TileLocation(6, row);
+                    tile.Location = new Point(6, row);
                 }
             }
             else
             {
                 // Incline
                 if (databoard.AddTile(new DataboardTileSettings(
-                        new TileSize(3, 2), DataboardTileType.Meter, MeasurementType.Incline), out tile))
+                        new Size(3, 2), DataboardTileType.Label, MeasurementType.Inclination), out tile))
                 {
-                    tile.Location = new TileLocation(0, row);
+                    tile.Location = new Point(0, row);
                 }
 
                 // Speed
                 if (databoard.AddTile(new DataboardTileSettings(
-                        new TileSize(3, 2), DataboardTileType.Meter, MeasurementType.Speed), out tile))
+                        new Size(3, 2), DataboardTileType.Label, MeasurementType.Speed), out tile))
                 {
-                    tile.Location = new TileLocation(3, row);
+                    tile.Location = new Point(3, row);
                 }
 
                 // Left Tile
                 if (databoard.AddTile(new DataboardTileSettings(
-                        new TileSize(3, 2), DataboardTileType.Meter, left), out tile))
+                        new Size(3, 2), DataboardTileType.Label, left), out tile))
                 {
-                    tile.Location = new TileLocation(6, row);
+                    tile.Location = new Point(6, row);
                 }
 
                 // Right Tile
                 if (databoard.AddTile(new DataboardTileSettings(
-                        new TileSize(3, 2), DataboardTileType.Meter, right), out tile))
+                        new Size(3, 2), DataboardTileType.Label, right), out tile))
                 {
-                    tile.Location = new TileLocation(9, row);
+                    tile.Location = new Point(9, row);
                 }
             }
 
@@ -275,16 +277,16 @@ namespace CYMENIA.UI.Pages.RecordPage.Protocols
             // The plot takes the same left and right measurements as the meters above it, in 8 of
             // the 12 columns. The remaining 4 columns hold the single plot beside it.
             if (databoard.AddTile(new DataboardTileSettings(
-                new TileSize(8, 4), DataboardTileType.Plot, left, right), out tile))
+                new Size(8, 4), DataboardTileType.Plot, left, right), out tile))
             {
-                tile.Location = new TileLocation(0, row);
+                tile.Location = new Point(0, row);
             }
 
             // CHO
             if (databoard.AddTile(new DataboardTileSettings(
-                new TileSize(4, 4), DataboardTileType.Plot, plot), out tile))
+                new Size(4, 4), DataboardTileType.Plot, plot), out tile))
             {
-                tile.Location = new TileLocation(8, row);
+                tile.Location = new Point(8, row);
             }
 
             row = 7;
@@ -296,28 +298,28 @@ namespace CYMENIA.UI.Pages.RecordPage.Protocols
             row = 11;
 
             var tileSetting = new DataboardTileSettings(
-                new TileSize(8, 4), DataboardTileType.Plot, MeasurementType.Coke, MeasurementType.Minutes);
+                new Size(8, 4), DataboardTileType.Plot, MeasurementType.CarbonDioxideProduction, MeasurementType.Ventilation);
             tileSetting.StrokeThickness = 2;
             if (databoard.AddTile(tileSetting, out tile))
             {
-                tile.Location = new TileLocation(0, row);
+                tile.Location = new Point(0, row);
             }
 
             // Coke Image
             tileSetting = new DataboardTileSettings(
-                new TileSize(4, 2), DataboardTileType.Meter, MeasurementType.Coke);
+                new Size(4, 2), DataboardTileType.Label, MeasurementType.CarbonDioxideProduction);
             if (databoard.AddTile(tileSetting, out tile))
             {
-                tile.Location = new TileLocation(8, row);
+                tile.Location = new Point(8, row);
             }
 
             tileSetting = new DataboardTileSettings(
-                new TileSize(4, 2), DataboardTileType.Meter, MeasurementType.Minutes);
+                new Size(4, 2), DataboardTileType.Label, MeasurementType.Ventilation);
             if (databoard.AddTile(tileSetting, out tile))
             {
                 // Two 2-high meters stacked at rows 11 and 12 sit beside the 4-high plot that
                 // starts at row 11.
-                tile.Location = new TileLocation(8, row + 1);
+                tile.Location = new Point(8, row + 1);
             }
 
             var viewModel = new ProtocolCarouselViewModel(new ProtocolDataboardViewModel(databoard));
@@ -331,13 +333,13 @@ namespace CYMENIA.UI.Pages.RecordPage.Protocols
         {
             switch (type)
             {
-                case ProtocolPlanType.Submaximal:
-                case ProtocolPlanType.GO2MAX:
-                case ProtocolPlanType.GO2MAXCustom:
+                case ProtocolPlanType.StepTest:
+                case ProtocolPlanType.IntervalTest:
+                case ProtocolPlanType.FiveOneFiveTest:
                     UpdateProtocolDataboard(databoard);
                     break;
 
-                case ProtocolPlanType.RestingMetabolicRate:
+                case ProtocolPlanType.RestingTest:
                     UpdateRMRProtocolDataboard(databoard);
                     break;
 
@@ -366,10 +368,10 @@ namespace CYMENIA.UI.Pages.RecordPage.Protocols
                     databoard.RemoveTile(databoard.FindTile("RMR_FEO2_Label"));
                     {
                         var tileSetting = new DataboardTileSettings(
-                            new TileSize(1, 1), DataboardTileType.Meter, MeasurementType.CO2Text);
+                            new Size(1, 1), DataboardTileType.Label, MeasurementType.FractionOfExpiredCO2);
                         if (databoard.AddTile(tileSetting, out tile))
                         {
-                            tile.Location = new TileLocation(3, 1);
+                            tile.Location = new Point(3, 1);
                             tile.Identifier = "RMR_CO2_Label";
                         }
                     }
@@ -382,10 +384,10 @@ namespace CYMENIA.UI.Pages.RecordPage.Protocols
                     databoard.RemoveTile(databoard.FindTile("RMR_CO2_Label"));
                     {
                         var tileSetting = new DataboardTileSettings(
-                            new TileSize(1, 1), DataboardTileType.Meter, MeasurementType.FO2Text);
+                            new Size(1, 1), DataboardTileType.Label, MeasurementType.FractionOfExpiredOxygen);
                         if (databoard.AddTile(tileSetting, out tile))
                         {
-                            tile.Location = new TileLocation(3, 1);
+                            tile.Location = new Point(3, 1);
                             tile.Identifier = "RMR_FEO2_Label";
                         }
                     }
@@ -420,11 +422,11 @@ namespace CYMENIA.UI.Pages.RecordPage.Protocols
                     {
                         // Left Tile
                         var tileSetting = new DataboardTileSettings(
-                            new TileSize(8, 4), DataboardTileType.Plot, MeasurementType.Vo2, MeasurementType.CO2Text);
+                            new Size(8, 4), DataboardTileType.Plot, MeasurementType.OxygenConsumptionByWeight, MeasurementType.FractionOfExpiredCO2);
                         tileSetting.StrokeThickness = 2;
                         if (databoard.AddTile(tileSetting, out tile))
                         {
-                            tile.Location = new TileLocation(0, row);
+                            tile.Location = new Point(0, row);
                             tile.Identifier = "VO2_CO2_Plot";
                         }
                     }
@@ -435,10 +437,10 @@ namespace CYMENIA.UI.Pages.RecordPage.Protocols
                     databoard.RemoveTile(databoard.FindTile( "FEO2_Label"));
                     {
                         var tileSetting = new DataboardTileSettings(
-                            new TileSize(4, 2), DataboardTileType.Meter, MeasurementType.CO2Text);
+                            new Size(4, 2), DataboardTileType.Label, MeasurementType.FractionOfExpiredCO2);
                         if(databoard.AddTile(tileSetting, out tile))
                         {
-                            tile.Location = new TileLocation(8, row + 2);
+                            tile.Location = new Point(8, row + 2);
                             tile.Identifier = "CO2_Label";
                         }
                     }
@@ -452,11 +454,11 @@ namespace CYMENIA.UI.Pages.RecordPage.Protocols
                     {
                         // Left Tile
                         var tileSetting = new DataboardTileSettings(
-                            new TileSize(8, 4), DataboardTileType.Plot, MeasurementType.Vo2, MeasurementType.FO2Text);
+                            new Size(8, 4), DataboardTileType.Plot, MeasurementType.OxygenConsumptionByWeight, MeasurementType.FractionOfExpiredOxygen);
                         tileSetting.StrokeThickness = 2;
                         if (databoard.AddTile(tileSetting, out tile))
                         {
-                            tile.Location = new TileLocation(0, row);
+                            tile.Location = new Point(0, row);
                             tile.Identifier = "VO2_FEO2_Plot";
                         }
                     }
@@ -467,10 +469,10 @@ namespace CYMENIA.UI.Pages.RecordPage.Protocols
                     databoard.RemoveTile(databoard.FindTile("CO2_Label"));
                     {
                         var tileSetting = new DataboardTileSettings(
-                            new TileSize(4, 2), DataboardTileType.Meter, MeasurementType.FO2Text);
+                            new Size(4, 2), DataboardTileType.Label, MeasurementType.FractionOfExpiredOxygen);
                         if (databoard.AddTile(tileSetting, out tile))
                         {
-                            tile.Location = new TileLocation(8, row + 2);
+                            tile.Location = new Point(8, row + 2);
                             tile.Identifier = "FEO2_Label";
                         }
                     }
@@ -481,10 +483,10 @@ namespace CYMENIA.UI.Pages.RecordPage.Protocols
             // once and never removed.
             if (databoard.FindTile("VO2_Label") == null)
             {
-                var tileSetting = new DataboardTileSettings(new TileSize(4, 2), DataboardTileType.Meter, MeasurementType.Vo2);
+                var tileSetting = new DataboardTileSettings(new Size(4, 2), DataboardTileType.Label, MeasurementType.OxygenConsumptionByWeight);
                 if (databoard.AddTile(tileSetting, out tile))
                 {
-                    tile.Location = new TileLocation(8, row);
+                    tile.Location = new Point(8, row);
                     tile.Identifier = "VO2_Label";
                 }
             }

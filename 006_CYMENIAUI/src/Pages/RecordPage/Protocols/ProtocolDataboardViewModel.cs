@@ -9,9 +9,12 @@ using CYMENIA.UI.Controls.Carousel;
 using CYMENIA.Util;
 using CYMENIA.UI.Controls.Databoard;
 using CYMENIA.Common.Data;
+using CYMENIA.Common.Data.TypeExtensions;
 
 namespace CYMENIA.UI.Pages.RecordPage.Protocols
 {
+    using Databoard = CYMENIA.Data.DataBoards.Databoard;
+
     /// <summary>
     /// Databoard view model for a test protocol: builds label and plot tiles and pairs the
     /// heart-rate and PeldeTix plots so they share one axis scale.
@@ -30,15 +33,15 @@ namespace CYMENIA.UI.Pages.RecordPage.Protocols
 
             if (newModel != null)
             {
-                var tilePlotHrViewModel = FindTile(DataboardTileType.Master, MeasurementType.InstantHr) as DataboardTilePlotViewModel;
-                var tilePlotVo2ViewModel = FindTile(DataboardTileType.Master, MeasurementType.Vo2Mlkgmin) as DataboardTilePlotViewModel;
+                var tilePlotHrViewModel = FindTile(DataboardTileType.Plot, MeasurementType.HeartRate) as DataboardTilePlotViewModel;
+                var tilePlotVo2ViewModel = FindTile(DataboardTileType.Plot, MeasurementType.OxygenConsumptionByWeight) as DataboardTilePlotViewModel;
 
                 // If either tile of the InstantHr/Vo2Mlkgmin pair is missing, the Vo2/Vo2Mlmin
                 // pair is tried instead; both lookups are replaced, never mixed.
                 if (tilePlotHrViewModel == null || tilePlotVo2ViewModel == null)
                 {
-                    tilePlotHrViewModel = FindTile(DataboardTileType.Master, MeasurementType.Vo2) as DataboardTilePlotViewModel;
-                    tilePlotVo2ViewModel = FindTile(DataboardTileType.Master, MeasurementType.Vo2Mlmin) as DataboardTilePlotViewModel;
+                    tilePlotHrViewModel = FindTile(DataboardTileType.Plot, MeasurementType.OxygenConsumptionByWeight) as DataboardTilePlotViewModel;
+                    tilePlotVo2ViewModel = FindTile(DataboardTileType.Plot, MeasurementType.OxygenConsumption) as DataboardTilePlotViewModel;
                 }
 
                 // Linking is only done when both plots of a pair exist; with one or none, each
@@ -69,9 +72,9 @@ namespace CYMENIA.UI.Pages.RecordPage.Protocols
                     // other measurement is tinted with its own measurement colour.
                     switch(databoardTile.MeasurementType)
                     {
-                        case MeasurementType.Vo2:
-                        case MeasurementType.InstantHr:
-                        case MeasurementType.DateTime:
+                        case MeasurementType.OxygenConsumptionByWeight:
+                        case MeasurementType.HeartRate:
+                        case MeasurementType.Elapsed:
                             break;
 
                         default:
@@ -82,7 +85,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Protocols
                     viewModel.UnitsVisible = false;
                     return viewModel;
 
-                case DataboardTileType.Master:
+                case DataboardTileType.Plot:
                     var tileViewModel = new DataboardTilePlotViewModel(databoardTile);
 
                     // Master plots show a 60 span window and hide the Y axis; only the time-like
@@ -92,12 +95,11 @@ namespace CYMENIA.UI.Pages.RecordPage.Protocols
 
                     switch (databoardTile.MeasurementType)
                     {
-                        case MeasurementType.InstantHr:
-                        case MeasurementType.Vo2:
-                        case MeasurementType.Vo2Mlkgmin:
-                        case MeasurementType.Vo2Mlmin:
-                        case MeasurementType.DateTime:
-                        case MeasurementType.Duration:
+                        case MeasurementType.HeartRate:
+                        case MeasurementType.OxygenConsumptionByWeight:
+                        case MeasurementType.OxygenConsumption:
+                        case MeasurementType.Elapsed:
+                        case MeasurementType.RemainingStepTime:
                             tileViewModel.XAxisTimeSpanLabelVisible = true;
                             break;
 

@@ -236,17 +236,17 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
                     // replacement notice.
                     GasCalibrationMetrics metrics = (GasCalibrationMetrics)device.GasCalibrationMetrics;
                     var validationResult = GasCalibration.Validate(metrics);
-                    if (validationResult == GasCalibration.ValidationResult.OK)
+                    if (validationResult == GasCalibration.ValidationResult.Good)
                     {
                         ShowCalibrationWarning = false;
                         ShowCalibrationReplacement = false;
                     }
-                    if (validationResult == GasCalibration.ValidationResult.CALIBRATION_WARNING)
+                    if (validationResult == GasCalibration.ValidationResult.Warning)
                     {
                         ShowCalibrationWarning = true;
                         ShowCalibrationReplacement = false;
                     }
-                    if (validationResult == GasCalibration.ValidationResult.REPLACE_O2_SENSOR)
+                    if (validationResult == GasCalibration.ValidationResult.Replace)
                     {
                         ShowCalibrationWarning = false;
                         ShowCalibrationReplacement = true;
@@ -279,6 +279,6 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
             }
         }
 
-        protected override string TranslateVO2DeviceErrorCode(int errorCode) => errorCode.GetErrorDescriptionWithoutNewline();
+        protected override string TranslateVO2DeviceErrorCode(int errorCode) => DeviceErrorToString.GetErrorDescriptionWithoutNewline(errorCode);
     }
 }

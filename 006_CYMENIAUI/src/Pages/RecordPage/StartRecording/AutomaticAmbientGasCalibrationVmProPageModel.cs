@@ -147,7 +147,7 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
                     var result = GasCalibration.Validate(metrics.Value);
                     // Any validation result other than Ok raises the warning. The metrics below
                     // are still shown.
-                    if (result != GasCalibration.ValidationResult.Ok)
+                    if (result != GasCalibration.ValidationResult.Good)
                     {
                         ShowCalibrationWarning = true;
                     }

@@ -124,7 +124,7 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
                 // The size is written to the configuration and saved before any analyser is
                 // touched, so the settings sent below are built after the new size is already
                 // stored.
-                await currentConfig.SaveAsync();
+                await ConfigurationManager.SaveAsync();
                 //update the analyzer on the mask size
                 foreach (var device in central.GetConnectedDevices())
                 {

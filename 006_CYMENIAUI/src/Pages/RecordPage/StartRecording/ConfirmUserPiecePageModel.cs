@@ -168,7 +168,7 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
                 }
 
                 config.VenturiSize = VenturiSizeLocal.Value;
-                await config.SaveAsync();
+                await ConfigurationManager.SaveAsync();
 
                 // Every connected device with a PeldeTix handler gets fresh settings so it picks
                 // up the newly saved venturi size.

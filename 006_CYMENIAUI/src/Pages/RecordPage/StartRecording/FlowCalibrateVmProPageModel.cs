@@ -49,8 +49,8 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
             RestartCalibrationCommand = new BaseCommand(OnRestartCalibrationCommand);
             SkipCalibrationCommand    = new BaseCommand(OnSkipCalibrationCommand);
             SyringeModes = new PickerViewModel();
-            SyringeModes.Add("1L - One Litre", PeldeTixDeviceSyringeMode.OneLitre, false, "");
-            SyringeModes.Add("3L - Three Litres", PeldeTixDeviceSyringeMode.ThreeLitre, true, "");
+            SyringeModes.Add("1L - One Litre", PeldeTixDeviceSyringeMode.OneLitreTenBreath, false, "");
+            SyringeModes.Add("3L - Three Litres", PeldeTixDeviceSyringeMode.ThreeLitreTenBreath, true, "");
             Progress =  0.0;
             ProgressColor = Themes.Theme.VmColor;
             InaleIndicatorColor = Themes.Theme.VmColor;
@@ -179,13 +179,13 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
 
                 // The resting piece defaults to the 1 L syringe and every other piece to the 3 L
                 // syringe.
-                if(handler.VenturiSize == VO2VenturiSize.Rmr)
+                if(handler.VenturiSize == VO2VenturiSize.Resting)
                 {
-                    SyringeModes.SetSelectedItemByValue(PeldeTixDeviceSyringeMode.OneLitre);
+                    SyringeModes.SetSelectedItemByValue(PeldeTixDeviceSyringeMode.OneLitreTenBreath);
                 }
                 else
                 {
-                    SyringeModes.SetSelectedItemByValue(PeldeTixDeviceSyringeMode.ThreeLitre);
+                    SyringeModes.SetSelectedItemByValue(PeldeTixDeviceSyringeMode.ThreeLitreTenBreath);
                 }
             }
 
@@ -224,7 +224,7 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
             {
                 // Property changes drive bindings, so the work is moved to the main thread and
                 // this call returns.
-                ThreadHelper.RunOnMainThread(UpdateVO2DeviceStatus, true);
+                ThreadHelper.RunOnMainThread(UpdateVO2DeviceStatus);
                 return;
             }
 
@@ -238,7 +238,7 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
             CalibrationStatusString = handler.GetFlowCalibrationProgressString();
             InaleIndicatorColor = BreathStateHelper.GetColor(handler.BreathState);
             BreathStateText = BreathStateHelper.ToUiString(handler.BreathState);
-            if (State == FlowCalibrationStates.Nothing)
+            if (State == FlowCalibrationStates.Settings)
             {
                 SetCalibrationState(FlowCalibrationStates.Settings);
             }
@@ -248,7 +248,7 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
                 // until then recalibration is requested again on every status update.
                 switch (handler.State)
                 {
-                    case PeldeTixDeviceState.Executing:
+                    case PeldeTixDeviceState.CalibrateFlowSensor:
                         SetupMetronomeBeepAudio();
                         BeginMetronome();
                         SetCalibrationState(FlowCalibrationStates.Calibrating);
@@ -287,8 +287,6 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
             State = state;
             switch (state)
             {
-                case FlowCalibrationStates.Nothing:
-                    break;
                 case FlowCalibrationStates.Settings:
                     IsFirstStepVisible         = true;
                     IsSecondStepVisible        = false;
@@ -328,7 +326,7 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
             IsNextVisible = IsThirdStepVisible;
             if (CalibrationMetrics != null)
             {
-                ShowCalibrationMetricsWarning = SyringeCalibration.Validate(CalibrationMetrics.Value) != SyringeCalibrationError.None;
+                ShowCalibrationMetricsWarning = SyringeCalibration.Validate(CalibrationMetrics.Value) != SyringeCalibration.ValidationResult.Good;
             }
             else
             {
@@ -369,7 +367,7 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
             {
                 SetCalibrationState(FlowCalibrationStates.BeginCalibration);
                 // With no selection the 1 L syringe is assumed.
-                if (SyringeModes.GetSelectedItemValueOrDefault(PeldeTixDeviceSyringeMode.OneLitre) == PeldeTixDeviceSyringeMode.OneLitre)
+                if (SyringeModes.GetSelectedItemValueOrDefault(PeldeTixDeviceSyringeMode.OneLitreTenBreath) == PeldeTixDeviceSyringeMode.OneLitreTenBreath)
                 {
                     handler.BeginOneLitreSyringeCalibration();
                 }
@@ -441,12 +439,12 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
 
             try
             {
-                var stream = ResourceHelper.LoadResourceStream(ResourceHelper.ResourceType.Audio, "metronome_beep.mp3");
+                var stream = ResourceHelper.LoadResourceStream(ResourceHelper.ResourceType.Sound, "metronome_beep.mp3");
                 _metronomeBeepAudio         = CrossSimpleAudioPlayer.CreateSimpleAudioPlayer();
                 _metronomeBeepAudio.Load(stream);
                 _metronomeBeepAudio.Loop    = false;
                 _metronomeBeepAudio.Volume  = 1.0f;
-                stream                      = ResourceHelper.LoadResourceStream(ResourceHelper.ResourceType.Audio, "metronome_beep2.mp3");
+                stream                      = ResourceHelper.LoadResourceStream(ResourceHelper.ResourceType.Sound, "metronome_beep2.mp3");
                 _metronomeBeepAudio2        = CrossSimpleAudioPlayer.CreateSimpleAudioPlayer();
                 _metronomeBeepAudio2.Load(stream);
                 _metronomeBeepAudio2.Loop   = false;
@@ -473,7 +471,7 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
             // breaths per minute, and any other size 30.
             switch(handler.VenturiSize)
             {
-                case VO2VenturiSize.Rmr:
+                case VO2VenturiSize.Resting:
                     AnimationTime = BPMToProgressAnimationTime(15) - timerResetPadding;
                     break;
 
@@ -483,7 +481,7 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
                     break;
 
                 case VO2VenturiSize.Large:
-                case VO2VenturiSize.Oem:
+                case VO2VenturiSize.ExtraLarge:
                     AnimationTime =  BPMToProgressAnimationTime(40) - timerResetPadding;
                     break;
                 default:

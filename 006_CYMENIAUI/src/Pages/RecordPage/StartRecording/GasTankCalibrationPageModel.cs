@@ -225,14 +225,14 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
             // never lingers.
             CalibrationPercentString = "";
 
-            if (State == TankCalibrationStates.None)
+            if (State == TankCalibrationStates.Settings)
             {
                 SetCalibrationState(TankCalibrationStates.Settings);
             }
             else if (State == TankCalibrationStates.BeginCalibration)
             {
                 PeldeTixDeviceState deviceState = deviceHandler.State;
-                if (deviceState == PeldeTixDeviceState.GasTank)
+                if (deviceState == PeldeTixDeviceState.CalibrateTank)
                 {
                     // ok, we are now in tank calibrate mode, the VO2 should be transitioning to calibrating...
                     SetCalibrationState(TankCalibrationStates.Calibrating);
@@ -262,19 +262,19 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
                     // None and Waiting both show as "Waiting"; unknown values show an empty
                     // string.
                     case TankCalibrationState.None:
-                    case TankCalibrationState.Waiting:
+                    case TankCalibrationState.AwaitingGas:
                         TankState = "Waiting";
                         break;
-                    case TankCalibrationState.Increase:
+                    case TankCalibrationState.UnderPressure:
                         TankState = "Increase";
                         break;
-                    case TankCalibrationState.Hold:
+                    case TankCalibrationState.WithinRange:
                         TankState = "Hold";
                         break;
-                    case TankCalibrationState.Decrease:
+                    case TankCalibrationState.OverPressure:
                         TankState = "Decrease";
                         break;
-                    case TankCalibrationState.Complete:
+                    case TankCalibrationState.FlowFinished:
                         TankState = "Complete";
                         break;
                     default:
@@ -345,7 +345,7 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
                 config.TankCO2Percentage = MathUtil.Clamp(1f, CO2Percentage, 100f);
                 // Saving is fire-and-forget; calibration begins without waiting for the
                 // configuration write.
-                ThreadHelper.Forget(config.SaveAsync());
+                ThreadHelper.Forget(ConfigurationManager.SaveAsync());
                 deviceHandler.BeginTankCalibration(config.TankO2Percentage, config.TankCO2Percentage);
             }
 
@@ -390,7 +390,7 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
 
             if (_updateTimer == null || _updateTimer.IsDisposed)
             {
-                _updateTimer?.SafeDispose();
+                DisposeUtil.SafeDispose(_updateTimer);
                 _updateTimer = new DeviceTimer("tank update",
                     TimeSpan.FromSeconds(2),
                     () =>
@@ -412,7 +412,7 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
         protected override void OnDispose(bool disposing)
         {
             base.OnDispose(disposing);
-            _updateTimer?.SafeDispose();
+            DisposeUtil.SafeDispose(_updateTimer);
         }
     }
 }

@@ -3,7 +3,7 @@ using CYMENIA.Core.Message;
 using CYMENIA.Data;
 using CYMENIA.IO.Devices;
 using CYMENIA.Services.Firmware;
-using CYMENIA.UI.Controls.Wizard;
+using CYMENIA.UI.Controls.Wizard.ViewModels;
 using Xamarin.Forms;
 
 namespace CYMENIA.UI.Pages.RecordPage.StartRecording

@@ -4,13 +4,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Trainers
 {
     using Humanizer;
     using OxyPlot;
-    using OxyPlot.Axes;
-    using OxyPlot.Series;
-    using CYMENIA.Common.Databoard;
-    using CYMENIA.UI.Utility;
 
-    using CYMENIA.UI.Pages.RecordPage.Configuration_and_Connection__Page;
-    using CYMENIA.UI.Pages.Trainers;
 
     using Xamarin.CommunityToolkit.ObjectModel;
     using Xamarin.Essentials;
@@ -18,11 +12,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Trainers
     using Xamarin.Forms.Xaml;
 
     using CYMENIA.Common;
-    using CYMENIA.MVVM.ViewModels;
     using CYMENIA.UI.Controls.Databoard;
-    using CYMENIA.UI.Controls.PagerControl;
-    using CYMENIA.UI.Controls.PopupDialog;
-    using CYMENIA.UI.Controls.ThemeControls;
 
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TrainerCarouselView : CarouselLayoutView

@@ -8,6 +8,7 @@ using CYMENIA.IO.Devices;
 using CYMENIA.IO.Devices.DeviceServices.FitnessMachine;
 using CYMENIA.UI.Controls.Databoard;
 using CYMENIA.Util;
+using Xamarin.Forms;
 
 namespace CYMENIA.UI.Pages.RecordPage.Trainers
 {
@@ -44,59 +45,59 @@ namespace CYMENIA.UI.Pages.RecordPage.Trainers
             if (session.HasProtocolPlan)
             {
                 // Power is the default for any plan intensity type other than Speed.
-                var primary = MeasurementType.Power;
-                var secondary = MeasurementType.AveragePower;
+                var primary = MeasurementType.CyclingPower;
+                var secondary = MeasurementType.CyclingPower;
 
-                if (session.ProtocolPlan.IntensityType == ProtocolIntensityType.Power)
+                if (session.ProtocolPlan.IntensityType == ProtocolIntensityType.Wattage)
                 {
-                    secondary = MeasurementType.AveragePower;
-                    primary = MeasurementType.Power;
+                    secondary = MeasurementType.CyclingPower;
+                    primary = MeasurementType.CyclingPower;
                 }
                 else if (session.ProtocolPlan.IntensityType == ProtocolIntensityType.Speed)
                 {
-                    secondary = MeasurementType.AverageSpeed;
+                    secondary = MeasurementType.Speed;
                     primary = MeasurementType.Speed;
                 }
 
                 // Only power targets get the control and sync tiles; speed targets take the full
                 // 9-wide rows instead.
-                if (primary == MeasurementType.Power)
+                if (primary == MeasurementType.CyclingPower)
                 {
-                    settings = new DataboardTileSettings(new TileSize(6, 3), DataboardTileType.ProtocolTarget, primary);
+                    settings = new DataboardTileSettings(new Size(6, 3), DataboardTileType.TrainerTarget, primary);
                     databoard.AddTile(settings, out tile);
-                    tile.Location = new TileLocation(0, 0);
+                    tile.Location = new Point(0, 0);
 
-                    settings = new DataboardTileSettings(new TileSize(3, 3), DataboardTileType.TrainerControl);
+                    settings = new DataboardTileSettings(new Size(3, 3), DataboardTileType.TrainerControl);
                     databoard.AddTile(settings, out tile);
-                    tile.Location = new TileLocation(6, 0);
+                    tile.Location = new Point(6, 0);
                 }
                 else
                 {
-                    settings = new DataboardTileSettings(new TileSize(9, 3), DataboardTileType.ProtocolTarget, primary);
+                    settings = new DataboardTileSettings(new Size(9, 3), DataboardTileType.TrainerTarget, primary);
                     databoard.AddTile(settings, out tile);
-                    tile.Location = new TileLocation(0, 0);
+                    tile.Location = new Point(0, 0);
                 }
 
-                if (primary == MeasurementType.Power)
+                if (primary == MeasurementType.CyclingPower)
                 {
-                    settings = new DataboardTileSettings(new TileSize(6, 2), DataboardTileType.LiveValue, secondary);
+                    settings = new DataboardTileSettings(new Size(6, 2), DataboardTileType.Label, secondary);
                     databoard.AddTile(settings, out tile);
-                    tile.Location = new TileLocation(0, 3);
+                    tile.Location = new Point(0, 3);
 
-                    settings = new DataboardTileSettings(new TileSize(3, 2), DataboardTileType.TrainerSync);
+                    settings = new DataboardTileSettings(new Size(3, 2), DataboardTileType.TrainerSync);
                     databoard.AddTile(settings, out tile);
-                    tile.Location = new TileLocation(6, 3);
+                    tile.Location = new Point(6, 3);
                 }
                 else
                 {
-                    settings = new DataboardTileSettings(new TileSize(9, 2), DataboardTileType.LiveValue, secondary);
+                    settings = new DataboardTileSettings(new Size(9, 2), DataboardTileType.Label, secondary);
                     databoard.AddTile(settings, out tile);
-                    tile.Location = new TileLocation(0, 3);
+                    tile.Location = new Point(0, 3);
                 }
             }
             else
             {
-                var primary = MeasurementType.Power;
+                var primary = MeasurementType.CyclingPower;
 
                 // Speed is chosen only when the trainer measures speed but not power.
                 if (handler.HasSpeedMeasurement && !handler.HasPowerMeasurement)
@@ -106,16 +107,16 @@ namespace CYMENIA.UI.Pages.RecordPage.Trainers
 
                 // Without a plan the target tile is 6 wide even when no control tile fills columns
                 // 6-8.
-                settings = new DataboardTileSettings(new TileSize(6, 3), DataboardTileType.ProtocolTarget, primary);
+                settings = new DataboardTileSettings(new Size(6, 3), DataboardTileType.TrainerTarget, primary);
                 databoard.AddTile(settings, out tile);
-                tile.Location = new TileLocation(0, 0);
+                tile.Location = new Point(0, 0);
 
                 // The control tile needs a power target and a trainer that accepts target power.
-                if (primary == MeasurementType.Power && handler.CanSetTargetPower)
+                if (primary == MeasurementType.CyclingPower && handler.CanSetTargetPower)
                 {
-                    settings = new DataboardTileSettings(new TileSize(3, 3), DataboardTileType.TrainerControl);
+                    settings = new DataboardTileSettings(new Size(3, 3), DataboardTileType.TrainerControl);
                     databoard.AddTile(settings, out tile);
-                    tile.Location = new TileLocation(6, 0);
+                    tile.Location = new Point(6, 0);
                 }
             }
 
@@ -134,35 +135,35 @@ namespace CYMENIA.UI.Pages.RecordPage.Trainers
 
             if (handler.HasCadenceMeasurement)
             {
-                descriptors.Add(MeasurementType.Cadense);
+                descriptors.Add(MeasurementType.Cadence);
             }
 
             if (handler.HasPowerMeasurement)
             {
-                descriptors.Add(MeasurementType.Power);
+                descriptors.Add(MeasurementType.CyclingPower);
             }
 
             // At most three readings fit in the bottom row at columns 0, 3 and 6; any fourth is
             // dropped. For example, with all four measured, power is not shown.
             if (descriptors.Count > 0)
             {
-                settings = new DataboardTileSettings(new TileSize(3, 2), DataboardTileType.LiveValue, descriptors[0]);
+                settings = new DataboardTileSettings(new Size(3, 2), DataboardTileType.Label, descriptors[0]);
                 databoard.AddTile(settings, out tile);
-                tile.Location = new TileLocation(0, 5);
+                tile.Location = new Point(0, 5);
             }
 
             if (descriptors.Count > 1)
             {
-                settings = new DataboardTileSettings(new TileSize(3, 2), DataboardTileType.LiveValue, descriptors[1]);
+                settings = new DataboardTileSettings(new Size(3, 2), DataboardTileType.Label, descriptors[1]);
                 databoard.AddTile(settings, out tile);
-                tile.Location = new TileLocation(3, 5);
+                tile.Location = new Point(3, 5);
             }
 
             if (descriptors.Count > 2)
             {
-                settings = new DataboardTileSettings(new TileSize(3, 2), DataboardTileType.LiveValue, descriptors[2]);
+                settings = new DataboardTileSettings(new Size(3, 2), DataboardTileType.Label, descriptors[2]);
                 databoard.AddTile(settings, out tile);
-                tile.Location = new TileLocation(6, 5);
+                tile.Location = new Point(6, 5);
             }
 
             return new TrainerCarouselViewModel(new TrainerDataboardViewModel(databoard));

@@ -18,7 +18,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Trainers
         {
             switch (databoardTile.Type)
             {
-                case DataboardTileType.ProtocolTarget:
+                case DataboardTileType.TrainerTarget:
                     return new TrainerTargetDataboardTileViewModel(databoardTile);
 
                 case DataboardTileType.TrainerControl:
@@ -28,7 +28,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Trainers
                     return new TrainerSyncDataboardTileViewModel(databoardTile);
 
                 // Live values use the base tile view model unchanged.
-                case DataboardTileType.LiveValue:
+                case DataboardTileType.Label:
                     var baseTile = base.CreateTileViewModel(databoardTile);
                     return baseTile;
 

@@ -69,7 +69,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Trainers
             using (BeginBusy(""))
             {
                 // Speed tiles show a target but cannot set one; only power is sent.
-                if (Model.MeasurementType == MeasurementType.Power)
+                if (Model.MeasurementType == MeasurementType.CyclingPower)
                     await GetService().SetTargetPowerAsync(value, raiseExceptionIfInvalid: false).ConfigureAwait(false);
             }
         }
@@ -112,7 +112,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Trainers
             var handler = FindConnectedTrainerHandler();
             if (handler != null)
             {
-                if (Model.MeasurementType == MeasurementType.Power)
+                if (Model.MeasurementType == MeasurementType.CyclingPower)
                 {
                     float target = handler.TargetPower;
                     if (!float.IsNaN(target))

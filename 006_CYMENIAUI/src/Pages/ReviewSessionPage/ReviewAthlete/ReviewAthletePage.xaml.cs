@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewAthlete
 {
-    [XamlFilePath("Pages/ReviewSessionPage/ReviewAthlete/ReviewAthletePage.xaml")]
     public partial class ReviewAthletePage : BasePage
     {
         public ReviewAthletePage(ReviewAthleteViewModel viewModel) : base("Review Athlete Page")

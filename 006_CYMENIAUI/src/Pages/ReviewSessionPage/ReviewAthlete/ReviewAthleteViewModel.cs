@@ -94,7 +94,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewAthlete
             CreateAthleteItems(model);
 
             // Already on the main thread here, so no second dispatch is requested.
-            RaisePropertyChanged("ListViewItems", raiseOnMainThread: false);
+            RaisePropertyChanged("ListViewItems");
         }
 
         protected override void OnModelChanged(Session newModel, Session oldModel)
@@ -131,13 +131,13 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewAthlete
                         {
                             // The catch only sees exceptions thrown while SaveAsync starts;
                             // failures after it returns a task go to Forget, not to this handler.
-                            Threading.ThreadHelper.Forget(sessionManager.SaveAsync(Model));
+                            CYMENIA.Threading.ThreadHelper.Forget(sessionManager.SaveAsync(Model));
                         }
                         catch (Exception e)
                         {
                             Common.Diagnostics.Log.Error($"faield to save session after weight change: {e.Message}", e);
-                            Threading.ThreadHelper.Forget(UIHelper.ShowAlertAsync("Save Error", "The changes to the session could not be save. Please try again.", "OK"));
-                            Threading.ThreadHelper.Forget(sessionManager.ReloadCurrentAsync());
+                            CYMENIA.Threading.ThreadHelper.Forget(UIHelper.ShowAlertAsync("Save Error", "The changes to the session could not be save. Please try again.", "OK"));
+                            CYMENIA.Threading.ThreadHelper.Forget(sessionManager.ReloadCurrentAsync());
                         }
                     }
                 });

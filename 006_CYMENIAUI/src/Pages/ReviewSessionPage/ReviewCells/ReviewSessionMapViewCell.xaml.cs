@@ -7,6 +7,7 @@ using Xamarin.Forms.Maps;
 using Xamarin.Forms.Xaml;
 using CYMENIA.Common;
 using CYMENIA.Threading;
+using CYMENIA.Util;
 using CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems;
 
 namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewCells
@@ -96,7 +97,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewCells
                                 MapSpan.FromCenterAndRadius(viewModel.Center,
                                     Distance.FromKilometers(viewModel.Radius))); 
                         }
-                    }, true);
+                    });
 
                     await NoOp.Task();
                 });

@@ -6,11 +6,8 @@ using CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems;
 
 namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewCells
 {
-    [XamlFilePath("Pages/ReviewSessionPage/ReviewCells/ReviewSessionMetaViewCell.xaml")]
-    public class ReviewSessionMetaViewCell : ViewCell
+    public partial class ReviewSessionMetaViewCell : ViewCell
     {
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private Label valueLabel;
         public ReviewSessionMetaViewCell() => InitializeComponent();
 
         protected override void OnBindingContextChanged()
@@ -25,13 +22,6 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewCells
                 else
                     valueLabel.Text = vm.TextValue;
             }
-        }
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private void InitializeComponent()
-        {
-            Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(ReviewSessionMetaViewCell));
-
-            valueLabel = this.FindByName<Label>("valueLabel");
         }
     }
 }

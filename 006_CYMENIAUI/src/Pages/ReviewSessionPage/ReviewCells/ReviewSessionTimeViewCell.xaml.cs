@@ -8,7 +8,6 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewCells
     {
         public ReviewSessionTimeViewCell()
         {
-            // Fails unless HumanTimeFormatConverter is reachable as a static resource.
             InitializeComponent();
         }
     }

@@ -13,6 +13,8 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewCells
         {
             // Must run first; named elements from the markup are null until it does.
             InitializeComponent();
+            // One row per training zone, built by CreateStepTestMetricsTemplate.
+            BindableLayout.SetItemTemplate(TrainingZoneItems, CreateStepTestMetricsTemplate());
         }
     }
 }

@@ -4,6 +4,7 @@ using Humanizer;
 using CYMENIA.Common.Data;
 using CYMENIA.Data;
 using CYMENIA.Threading;
+using CYMENIA.Util;
 using Xamarin.Forms;
 
 namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems

@@ -63,7 +63,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
 
             var items = new List<IPlot>();
 
-            var report = builder.Create();
+            var report = builder.Create(null);
             // Report items that are not plot items are skipped.
             foreach (var item in report.Items)
             {

@@ -69,7 +69,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
                 builder.IncludeSessionDiagnosticsTables(false);
                 builder.IncludeSessionMarksTables(false);
 
-                var metrics = builder.CreateMetrics();
+                var metrics = builder.CreateMetrics(null);
                 // When no metrics can be produced, the fields keep their previous values.
                 if (metrics != null)
                 {

@@ -90,8 +90,8 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
                 // centred at (0, 0).
                 MapRoute = new List<Position>();
 
-                var lat = Model.Data.GetMeasurementsData(MeasurementType.GpsLatitude);
-                var log = Model.Data.GetMeasurementsData(MeasurementType.GpsLongitude);
+                var lat = Model.Data.GetMeasurementsData(MeasurementType.Latitude);
+                var log = Model.Data.GetMeasurementsData(MeasurementType.Longitude);
                 if (lat != null && lat.Count > 0 && log != null && log.Count > 0)
                 {
                     MapRoute = GetCoordinates(lat, log);
@@ -117,7 +117,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
 
         private void CalculateViewRadius()
         {
-            if (MapRoute.IsNullOrEmpty())
+            if (MapRoute == null || MapRoute.Count == 0)
             {
                 Center = new Position(0, 0);
                 Radius = 0.0;

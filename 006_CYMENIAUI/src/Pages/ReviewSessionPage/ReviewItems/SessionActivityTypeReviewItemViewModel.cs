@@ -14,15 +14,15 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
         {
             // Items are listed in ActivityTypeOrder; None is never offered, so the user cannot
             // choose it.
-            foreach( ActivityType activityType in TypeExtensions.ActivityTypeOrder.All() )
+            foreach( ActivityType activityType in Common.Data.TypeExtensions.ActivityTypeOrder.All() )
             {
-                if( activityType != ActivityType.None )
+                if( activityType != ActivityType.Unknown )
                 {
-                    ActivityTypeViewModel.Add( activityType.ToUserFriendlyValueName(), activityType );
+                    ActivityTypeViewModel.Add( DescriptionHelper.GetEnumDescription(activityType), activityType );
                 }
             }
             // A session with no activity type leaves the picker with nothing selected.
-            if( Model.Meta.ActivityType != ActivityType.None )
+            if( Model.Meta.ActivityType != ActivityType.Unknown )
             {
                 ActivityTypeViewModel.SetSelectedItemByValue( Model.Meta.ActivityType );
             }
@@ -40,7 +40,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
                 {
                     // This reads Model rather than newModel, so it relies on Model already
                     // pointing to the new session after the base call.
-                    if( Model.Meta.ActivityType != ActivityType.None )
+                    if( Model.Meta.ActivityType != ActivityType.Unknown )
                     {
                         ActivityTypeViewModel.SetSelectedItemByValue( newModel.Meta.ActivityType );
                     }

@@ -6,12 +6,14 @@ using CYMENIA.Common.Analysis.Studies.StepTest;
 using CYMENIA.Common.Analysis.Studies.TrainingZones;
 using CYMENIA.Common.Data;
 using CYMENIA.Common.Data.TrainingZones;
+using CYMENIA.Common.Data.TypeExtensions;
 using CYMENIA.Common.Plot;
 using CYMENIA.Common.Reporting;
 using CYMENIA.Common.Reporting.Model;
 using CYMENIA.Common.Reporting.Reports.StepTestReport;
 using CYMENIA.Data;
 using CYMENIA.Data.Model;
+using CYMENIA.Data.Reporting;
 using CYMENIA.UI.Pages.ReviewSessionPage.ReviewMaximalMetrics;
 using CYMENIA.UI.Pages.ReviewSessionPage.ReviewTrainingZones;
 using CYMENIA.Util;
@@ -25,11 +27,11 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
             // Placeholder metrics and child view models exist before loading, so bindings never
             // see null; training zones start empty over the whole session from 0 to its elapsed
             // seconds.
-            VO2Max = new ReportMetricViewModel( "VO2 max", "mL/kg/min", MeasurementType.VO2RelativeBody.ValueFormat() );
-            HRMax = new ReportMetricViewModel( "HR max", "bpm", MeasurementType.HeartRateAverage.ValueFormat() );
+            VO2Max = new ReportMetricViewModel( "VO2 max", "mL/kg/min", MeasurementType.OxygenConsumptionByWeight.ValueFormat() );
+            HRMax = new ReportMetricViewModel( "HR max", "bpm", MeasurementType.HeartRate.ValueFormat() );
             // The intensity label, units and format set here are overwritten once step test
             // metrics are found.
-            IntensityMax = new ReportMetricViewModel( "Power max", MeasurementType.Workload.ValueFormat(), "#.##" );
+            IntensityMax = new ReportMetricViewModel( "Power max", MeasurementType.CyclingPower.ValueFormat(), "#.##" );
             TrainingZones = new TrainingZonesViewModel( this, TrainingZoneContainer.CreateEmpty(), 0,
                 session.ElapsedTime.TotalSeconds );
             Thresholds = new VentilatoryThresholdViewModel( null );
@@ -128,8 +130,8 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
                 TrainingZones.Model = trainingZoneDataSelector.TrainingZones;
             }
 
-            IsHeartRateDataPresent = reportingSessionModel.Data.ContainsMeasurementData( MeasurementType.HeartRateAverage );
-            IsVO2DataPresent = reportingSessionModel.Data.ContainsMeasurementData( MeasurementType.VO2 );
+            IsHeartRateDataPresent = reportingSessionModel.Data.ContainsMeasurementData( MeasurementType.HeartRate );
+            IsVO2DataPresent = reportingSessionModel.Data.ContainsMeasurementData( MeasurementType.OxygenConsumptionByWeight );
             StepTestMetrics = stepTestMetrics;
             AnalysisPackage = analysisPackage;
 

@@ -1,5 +1,6 @@
 using CYMENIA.Common.Analysis.Studies.TrainingZones;
 using CYMENIA.Common.Data;
+using CYMENIA.Common.Data.TypeExtensions;
 using CYMENIA.UI.ViewModels;
 
 namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
@@ -24,7 +25,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems
             {
                 return "N/A";
             }
-            return MeasurementType.HeartRateAverage.FormattedValue( vt.Value.HeartRateValue );
+            return MeasurementType.HeartRate.FormattedValue( vt.Value.HeartRateValue );
         }
 
         protected override void OnModelChanged( TrainingZoneDataSelector newModel, TrainingZoneDataSelector oldModel )

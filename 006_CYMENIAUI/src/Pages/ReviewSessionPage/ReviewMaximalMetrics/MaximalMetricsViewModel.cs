@@ -112,9 +112,9 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewMaximalMetrics
                     var srcIntensityUnits = container.Intensity.Units;
                     // Only speed units are converted; other intensity units are shown as stored.
                     // Example: 10 mph with metres per second configured becomes about 4.47.
-                    if (srcIntensityUnits == MeasurementUnit.MilesPerHour || srcIntensityUnits == MeasurementUnit.MetersPerSecond)
+                    if (srcIntensityUnits == MeasurementUnit.MilesPerHour || srcIntensityUnits == MeasurementUnit.KilometersPerHour)
                     {
-                        var destIntensityUnits = CYMENIA.Data.ConfigurationManager.Current.GetDisplayMeasurementUnitOrDefault(MeasurementType.Intensity, MeasurementUnit.MilesPerHour);
+                        var destIntensityUnits = CYMENIA.Data.ConfigurationManager.Current.GetDisplayMeasurementUnitOrDefault(MeasurementType.Speed, MeasurementUnit.MilesPerHour);
                         var convertedValue = MeasurementUnitConverter.Convert(srcIntensityUnits, destIntensityUnits, (float)container.Intensity.Value);
                         container.UpdateIntensity(convertedValue, destIntensityUnits, false);
                     }
@@ -142,7 +142,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewMaximalMetrics
                 IMeasurementSession _session = this._metricsViewModel.StepTestMetrics.Session;
                 ProtocolActualData actualData = this._metricsViewModel.StepTestMetrics.ProtocolData;
                 
-                var data = _session.Measurements.FindMeasurementsData(MeasurementType.Vo2);
+                var data = _session.Measurements.FindMeasurementsData(MeasurementType.OxygenConsumptionByWeight);
                 if (data != null)
                 {
                     // A testing phase shorter than one second is treated as missing and the search

@@ -32,7 +32,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewMaximalMetrics
             ResetCommand = new AsyncCommand(OnResetAsync);
             BackCommand = new AsyncCommand(OnBackAsync);
 
-            var values = new MaximalMetricsDataSelector(model.AsMeasurementSession(), metricsViewModel.StepTestMetrics);
+            var values = new MaximalMetricsDataSelector(new CYMENIA.Data.Model.ReportingSessionModel(model.OrganizationForSession, model.AthleteForSession, model.Meta, model.Data), metricsViewModel.StepTestMetrics);
             // Edits work on a clone, and the original calculated values are cloned separately so
             // Reset can restore them.
             var data = values.Values.Clone();

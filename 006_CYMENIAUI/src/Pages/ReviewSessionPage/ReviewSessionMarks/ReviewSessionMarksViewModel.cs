@@ -77,13 +77,12 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewSessionMarks
                 var val = Model.Type.FormattedValue(Model.Value);
                 switch (Model.Type)
                 {
-                    case MeasurementRecordType.EVENT:
-                    case MeasurementRecordType.EVENT_MANUAL:
-                    case MeasurementRecordType.EVENT_SYSTEM:
+                    case MeasurementRecordType.SessionMarkNumber:
+                    case MeasurementRecordType.SessionMarkLactate:
+                    case MeasurementRecordType.SessionMarkRPE:
+                    case MeasurementRecordType.SessionMarkSPO2:
                         return $"{type}: {val}";
-                    case MeasurementRecordType.TRAINING_ZONE_CUSTOM:
-                        return $"{Model.Detail}: {val}";
-                    case MeasurementRecordType.CAPTURE_PAUSE:
+                    case MeasurementRecordType.SessionPause:
                         // A pause with value zero shows only its detail text, or an empty string
                         // when there is none.
                         if (MathUtil.IsDoubleZero(Model.Value))

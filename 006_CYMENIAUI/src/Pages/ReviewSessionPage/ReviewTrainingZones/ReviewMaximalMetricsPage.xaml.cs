@@ -4,7 +4,6 @@ using CYMENIA.UI.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-[XamlFilePath("Pages/ReviewSessionPage/ReviewTrainingZones/ReviewMaximalMetricsPage.xaml")]
 public partial class ReviewMaximalMetricsPage : BasePage
 {
 	public ReviewMaximalMetricsPage(ReviewTrainingZonesViewModel viewModel)

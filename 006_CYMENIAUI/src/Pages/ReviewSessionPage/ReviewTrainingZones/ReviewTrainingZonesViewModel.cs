@@ -10,22 +10,18 @@
 	using CYMENIA.Common.Analysis.Studies;
 	using CYMENIA.Common.Analysis.Studies.MeasurementStatistics;
 	using CYMENIA.Common.Analysis.Studies.Smooth;
-	using CYMENIA.Common.Analysis.Studies.Steps;
 	using CYMENIA.Common.Analysis.Studies.TrainingZones;
 	using CYMENIA.Common.Data;
 	using CYMENIA.Common.Data.Protocols;
 	using CYMENIA.Common.Data.TrainingZones;
 	using CYMENIA.Common.Data.Units;
 	using CYMENIA.Common.Diagnostics;
-	using CYMENIA.Common.Measurement.Measurements;
 	using CYMENIA.Common.Plot;
 	using CYMENIA.Common.Util;
 	using CYMENIA.Data;
 	using CYMENIA.OxyPlot;
 	using CYMENIA.UI.Controls;
-	using CYMENIA.UI.Pages.PlotViewerPage;
 	using CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems;
-	using CYMENIA.UI.SessionMetricGauges.SummaryTable;
 	using CYMENIA.UI.Util;
 	using CYMENIA.UI.ViewModels;
 	using CYMENIA.Util;
@@ -45,7 +41,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewTrainingZones
 		private StepTestMetricsReviewItemViewModel _metricsViewModel;
 
 		private global::OxyPlot.OxyColor VTColor =
-			VO2Application.Current.Theme.LabelTextColor.ToOxyColor();
+			CYMENIA.UI.Util.ColorUtil.ToOxyColor(VO2Application.Current.Theme.LabelTextColor);
 
 #endregion
 
@@ -62,7 +58,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewTrainingZones
 			BackCommand = new AsyncCommand(OnBackAsync);
 			ViewVTFAQCommand = new AsyncCommand(OnViewVTFAQAsync);
 
-			var selector = new TrainingZoneDataSelector(model.AsMeasurementSession(), 
+			var selector = new TrainingZoneDataSelector(new CYMENIA.Data.Model.ReportingSessionModel(model.OrganizationForSession, model.AthleteForSession, model.Meta, model.Data), 
 				metricsViewModel.StepTestMetrics, 
 				metricsViewModel.StepTestMetrics.ThresholdMetrics,
 				metricsViewModel.MaximalMetrics.Model);
@@ -314,8 +310,8 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewTrainingZones
 			
 			// Without a protocol plan the type is Invalid, and maximal plans get no intensity
 			// overlay, so intensity stays null in both cases.
-			ProtocolPlanType type = s.HasProtocolPlan == true ? s.ProtocolPlan.Type : ProtocolPlanType.Invalid;
-			if (s.ProtocolPlan != null && type != ProtocolPlanType.Maximal)
+			ProtocolPlanType type = s.HasProtocolPlan == true ? s.ProtocolPlan.Type : ProtocolPlanType.None;
+			if (s.ProtocolPlan != null && type != ProtocolPlanType.RestingTest)
 			{
 				intensity = s.ProtocolPlan.IntensityType;
 			}
@@ -332,8 +328,8 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewTrainingZones
 				statMetrics.Data,
 				intensity, annotations);
 
-			var mtabPlot = plots.FirstOrDefault(x => x.Identifier == MeasurementPlotIdentifier.MetabolismTimePlot);
-			var ventPlot = plots.FirstOrDefault(x => x.Identifier == MeasurementPlotIdentifier.VentilationTimePlot);
+			var mtabPlot = plots.FirstOrDefault(x => x.Identifier == MeasurementPlotIdentifier.Metabolic);
+			var ventPlot = plots.FirstOrDefault(x => x.Identifier == MeasurementPlotIdentifier.Ventilation);
 
 			// A plot the factory did not produce leaves its cell model null; the update code skips
 			// null models.
@@ -363,14 +359,14 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewTrainingZones
 					vt1Anno.X = c.VT1.TimeInSeconds;
 					// A threshold at time zero counts as unset, so its marker and label are hidden
 					// rather than drawn at the left edge.
-					vt1Anno.TextColor = vt1Anno.X.IsDoubleZero() ? global::OxyPlot.OxyColors.Transparent : VTColor;
+					vt1Anno.TextColor = vt1Anno.X.IsZero() ? global::OxyPlot.OxyColors.Transparent : VTColor;
 					vt1Anno.Color = vt1Anno.TextColor;
 				}
 
 				if(vt2Anno != null)
 				{
 					vt2Anno.X = c.VT2.TimeInSeconds;
-					vt2Anno.TextColor = vt2Anno.X.IsDoubleZero() ? global::OxyPlot.OxyColors.Transparent : VTColor;
+					vt2Anno.TextColor = vt2Anno.X.IsZero() ? global::OxyPlot.OxyColors.Transparent : VTColor;
 					vt2Anno.Color = vt2Anno.TextColor;
 				}
 				

@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewTrainingZones
 {
-    [XamlFilePath("Pages/ReviewSessionPage/ReviewTrainingZones/ReviewVentilatoryThresholdsPage.xaml")]
     [SuppressMessage("Major Code Smell", "S110:Inheritance tree of classes should not be too deep", Justification = "This is how the framework is built")]
     public partial class ReviewVentilatoryThresholdsPage : BasePage
     {

@@ -10,6 +10,8 @@ using CYMENIA.Common.Analysis.Studies.TrainingZones;
 using CYMENIA.Common.Analysis.Studies.VentilatoryThreshold;
 using CYMENIA.Common.Analysis.Studies.StepTest;
 using CYMENIA.Common.Util;
+using TrainingZone = CYMENIA.Common.Data.TrainingZones.TrainingZone;
+using TrainingZoneTypes = CYMENIA.Common.Data.TrainingZones.TrainingZoneTypes;
 
 using CYMENIA.UI.ViewModels;
 using CYMENIA.UI.Pages.ReviewSessionPage.ReviewItems;
@@ -360,7 +362,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewTrainingZones
                 var converter = _metricAnalysis?.Converter;
                 // Default is heart rate only with time 0; it is used when there is no converter or
                 // the matching time falls outside the allowed VT window.
-                var threshold = new Threshold(0, bpmClamped);
+                var threshold = new Threshold(0, bpmClamped, 0, 0, 0);
                 if(converter != null)
                 {
                     var time = converter.HrToTimeInSeconds(bpmClamped);
@@ -402,7 +404,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewTrainingZones
                 // window of 120..600 becomes 120 s.
                 var timeSpan = TimeSpan.FromSeconds(MathUtil.Clamp(VTTimeMinimum, Math.Round(timeSeconds), VTTimeMaximum));
                 var converter = _metricAnalysis?.Converter;
-                var threshold = new Threshold(timeSpan, 0);
+                var threshold = new Threshold(timeSpan, 0, 0, 0, 0);
                 if(converter != null)
                 {
                     var hr = converter.TimeToHR(timeSpan);
@@ -547,7 +549,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewTrainingZones
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // Values that are neither a zone type nor a zone view model fall back to GREEN.
-            TrainingZoneTypes zone = TrainingZoneTypes.GREEN;
+            TrainingZoneTypes zone = TrainingZoneTypes.VeryLight;
             if (value is TrainingZoneTypes type)
             {
                 zone = type;
@@ -560,19 +562,19 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewTrainingZones
 
             switch (zone)
             {
-                case TrainingZoneTypes.GREEN:
+                case TrainingZoneTypes.VeryLight:
                     {
                         return Color.FromRgb(209, 227, 243);
                     }
-                case TrainingZoneTypes.GREY:
+                case TrainingZoneTypes.Light:
                     {
                         return Color.PaleGreen;
                     }
-                case TrainingZoneTypes.YELLOW:
+                case TrainingZoneTypes.Moderate:
                     {
                         return Color.FromRgb(255, 233, 119);
                     }
-                case TrainingZoneTypes.RED:
+                case TrainingZoneTypes.Vigorous:
                     {
                         return Color.FromRgb(255, 208, 123);
                     }

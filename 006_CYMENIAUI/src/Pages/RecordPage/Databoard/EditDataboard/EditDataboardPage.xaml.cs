@@ -35,7 +35,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Databoard.EditDataboard
             // page does not wait for it to finish.
             ThreadHelper.RunOnBackgroundThread(async () =>
             {
-                await ConfigurationManager.SaveAsync(null);
+                await ConfigurationManager.SaveAsync();
             });
             base.OnDisappearing();
         }

@@ -274,7 +274,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Databoard.EditSessionMarks
                     configuration.MarksConfiguration.Items.Add(itemConfig);
                 }
             }
-            await configuration.SaveAsync();
+            await ConfigurationManager.SaveAsync();
         }
 
         /// <summary>

@@ -8,7 +8,6 @@ using CYMENIA.Common.Data.TypeExtensions;
 
 namespace CYMENIA.UI.Pages.RecordPage.Devices.Connected
 {
-    [XamlFilePath("Pages/RecordPage/Devices/Connected/ConnectedDeviceViewCell.xaml")]
     public partial class ConnectedDeviceViewCell : ViewCell
     {
         public ConnectedDeviceViewCell()

@@ -41,7 +41,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Devices.MoreInfo
             // a description are skipped.
             foreach (var error in device.DeviceErrors.Reverse().Take(50))
             {
-                if (error.GetErrorLevel() != DeviceErrorLevel.None)
+                if (error.ErrorLevel != DeviceErrorLevel.None)
                 {
                     if (error.HasDescription())
                     {

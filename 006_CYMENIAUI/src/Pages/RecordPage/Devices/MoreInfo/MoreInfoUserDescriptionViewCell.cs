@@ -9,7 +9,6 @@ using CYMENIA.IO.Devices;
 namespace CYMENIA.UI.Pages.RecordPage.Devices.MoreInfo
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Pages/RecordPage/Devices/MoreInfo/MoreInfoUserDescriptionViewCell.xaml")]
     public partial class MoreInfoUserDescriptionViewCell : ViewCell
     {
         public MoreInfoUserDescriptionViewCell(MoreInfoUserDescriptionViewCellModel model)

@@ -10,7 +10,6 @@ using CYMENIA.IO.Devices.DeviceServices.PeldeTix;
 
 namespace CYMENIA.UI.Pages.RecordPage.Devices.MoreInfo
 {
-    [XamlFilePath("Pages/RecordPage/Devices/MoreInfo/MoreInfoVentureViewCell.xaml")]
     public partial class MoreInfoVentureViewCell : ViewCell
     {
         public MoreInfoVentureViewCell(MoreInfoVentureViewCellModel model)

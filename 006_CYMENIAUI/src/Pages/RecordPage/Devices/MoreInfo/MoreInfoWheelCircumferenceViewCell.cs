@@ -10,7 +10,6 @@ using CYMENIA.IO.Devices;
 
 namespace CYMENIA.UI.Pages.RecordPage.Devices.MoreInfo
 {
-    [XamlFilePath("Pages/RecordPage/Devices/MoreInfo/MoreInfoWheelCircumferenceViewCell.xaml")]
     public partial class MoreInfoWheelCircumferenceViewCell : ViewCell
     {
         public MoreInfoWheelCircumferenceViewCell(MoreInfoWheelCircumferenceViewCellModel model)

@@ -86,6 +86,9 @@ namespace CYMENIA.Data.DataAccess.Local.JSON.DTO
         [JsonProperty("sendMemfaultData")]
         public bool SendMemfaultData { get; set; } = true;
 
+        [JsonProperty("reportLanguage")]
+        public CYMENIA.Common.Translation.TranslationLangID ReportLanguage { get; set; } = CYMENIA.Common.Translation.TranslationLangID.EN;
+
         [JsonProperty("preferredDevices")]
         public IList<string> PreferredDevices { get; set; } = new List<string>();
 
@@ -135,6 +138,18 @@ namespace CYMENIA.Data.DataAccess.Local.JSON.DTO
         /// </summary>
         [JsonProperty("lastUsedProtocolPlans")]
         public Dictionary<string, ProtocolPlanDTO> LastUsedProtocolPlans { get; set; } = new Dictionary<string, ProtocolPlanDTO>();
+
+        /// <summary>
+        /// The user's own protocols, keyed by their id.
+        /// </summary>
+        [JsonProperty("disableAnalytics")]
+        public bool DisableAnalytics { get; set; }
+
+        [JsonProperty("smoothLiveData")]
+        public bool SmoothLiveData { get; set; } = true;
+
+        [JsonProperty("customProtocolPlans")]
+        public Dictionary<string, ProtocolPlanDTO> CustomProtocolPlans { get; set; } = new Dictionary<string, ProtocolPlanDTO>();
 
         /// <summary>
         /// A type with no entry here has no stored display unit. Choosing a fallback is left to

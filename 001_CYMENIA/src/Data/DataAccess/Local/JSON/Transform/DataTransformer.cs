@@ -75,6 +75,9 @@ namespace CYMENIA.Data.DataAccess.Local.JSON.Transform
                 ProtocolStepChangedNotificationMode = data.ProtocolStepChangedNotificationMode,
                 DisplayMeasurementUnits = OrEmpty(data.DisplayMeasurementUnits),
                 LastUsedProtocolPlans = protocolPlanDTOs,
+                DisableAnalytics = data.DisableAnalytics,
+                SmoothLiveData = data.DataProcessingConfiguration.Enabled,
+                CustomProtocolPlans = data.CustomProtocolPlans.ToDictionary(x => x.Key, x => Transform(x.Value)),
                 InProgressSessionIdentifiers = OrEmpty(data.InProgressSessionIdentifiers),
                 DataSyncMode = data.DataSyncMode,
                 LastSyncTime = data.LastSyncTime,
@@ -84,6 +87,7 @@ namespace CYMENIA.Data.DataAccess.Local.JSON.Transform
                 LocalMigrationComplete = data.LocalMigrationComplete,
                 ReportingMode = data.ReportingMode,
                 SendMemfaultData = data.SendMemfaultData,
+                ReportLanguage = data.ReportLanguage,
                 AccessToken = data.AccessToken,
                 RefreshToken = data.RefreshToken,
                 AccessTokenExpiration = data.AccessTokenExpiration,
@@ -123,7 +127,7 @@ namespace CYMENIA.Data.DataAccess.Local.JSON.Transform
             // forward transform, with protocol plans, disabled device types and the migration flag
             // all in other places, so any change to Configuration's constructor must be matched
             // here.
-            return new Configuration(
+            var configuration = new Configuration(
                 OrEmpty(dto.DataboardCollection),
                 OrEmpty(dto.PreferredDevices),
                 dto.ShowStartupPages,
@@ -161,7 +165,18 @@ namespace CYMENIA.Data.DataAccess.Local.JSON.Transform
                 LocalMigrationComplete = dto.LocalMigrationComplete,
                 ReportingMode = dto.ReportingMode,
                 SendMemfaultData = dto.SendMemfaultData,
+                ReportLanguage = dto.ReportLanguage,
+                DisableAnalytics = dto.DisableAnalytics,
             };
+            configuration.DataProcessingConfiguration.Enabled = dto.SmoothLiveData;
+            if (dto.CustomProtocolPlans != null)
+            {
+                foreach (var kvp in dto.CustomProtocolPlans)
+                {
+                    configuration.CustomProtocolPlans.Add(kvp.Key, Transform(kvp.Value));
+                }
+            }
+            return configuration;
         }
 
         #endregion

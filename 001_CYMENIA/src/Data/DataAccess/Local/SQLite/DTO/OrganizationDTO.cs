@@ -13,6 +13,8 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.DTO
 
         public string PrimaryImage { get; set; }
 
+        public bool ReplaceReportImage { get; set; }
+
         public OrganizationDTO() : base()
         {
         }
@@ -21,13 +23,14 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.DTO
         {
             Name = value.Name;
             PrimaryImage = value.PrimaryImage;
+            ReplaceReportImage = value.ReplaceReportImage;
         }
 
         public bool Equals(OrganizationDTO other)
         {
             if (!base.Equals(other)) return false;
 
-            return string.Equals(Name, other.Name) && string.Equals(PrimaryImage, other.PrimaryImage);
+            return string.Equals(Name, other.Name) && string.Equals(PrimaryImage, other.PrimaryImage) && ReplaceReportImage == other.ReplaceReportImage;
         }
 
         public override bool Equals(object obj)

@@ -152,7 +152,8 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.Transform
 										identification: dto.Id,
 										version: new SyncEntityVersion(dto.VTS),
 										name: OrEmpty(dto.Name),
-										primaryImage: OrEmpty(dto.PrimaryImage));
+										primaryImage: OrEmpty(dto.PrimaryImage),
+										replaceReportImage: dto.ReplaceReportImage);
 
 			AssignSyncHandles(rslt, dto);
 
@@ -183,6 +184,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.Transform
 							VTS = value.Version.vts,
 							Name = OrEmpty(value.Name),
 							PrimaryImage = OrEmpty(value.PrimaryImage),
+							ReplaceReportImage = value.ReplaceReportImage,
 							Deleted = value.Deleted,
 						};
 

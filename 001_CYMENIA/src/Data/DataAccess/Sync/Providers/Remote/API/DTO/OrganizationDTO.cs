@@ -10,6 +10,8 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote.API.DTO
         public string Name { get; set; }
 
         public string PrimaryImage { get; set; }
+
+        public bool ReplaceReportImage { get; set; }
     }
 
     /// <summary>

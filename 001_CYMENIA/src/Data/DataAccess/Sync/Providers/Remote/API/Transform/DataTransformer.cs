@@ -28,6 +28,7 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote.API.Transform
             {
                 Deleted = value.Deleted,
                 Name = value.Name,
+                ReplaceReportImage = value.ReplaceReportImage,
             };
 
             long parsedId = 0L;
@@ -54,7 +55,8 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote.API.Transform
                 (existing != null) ? existing.Identification : Guid.NewGuid().ToString("n"),
                 (existing != null) ? existing.Version : SyncEntityVersion.ZERO,
                 value.Name,
-                value.PrimaryImage);
+                value.PrimaryImage,
+                value.ReplaceReportImage);
             if (existing != null)
             {
                 // Keeps the link to the server record so the next sync updates it instead of
