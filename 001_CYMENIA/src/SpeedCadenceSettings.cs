@@ -11,6 +11,10 @@ namespace CYMENIA {
             this.WheelCircumference = 2.096f; //2.096 meters
 
             this.InterpretAsMoxy = false;
+
+            // Both channels are recorded unless the user turns one off on the more-info page.
+            this.RecordCadence = true;
+            this.RecordSpeed = true;
         }
 
         /// <summary>
@@ -25,6 +29,18 @@ namespace CYMENIA {
 
         [JsonProperty("interpretAsMoxy")]
         public bool InterpretAsMoxy {
+            get;
+            set;
+        }
+
+        [JsonProperty("recordCadence")]
+        public bool RecordCadence {
+            get;
+            set;
+        }
+
+        [JsonProperty("recordSpeed")]
+        public bool RecordSpeed {
             get;
             set;
         }

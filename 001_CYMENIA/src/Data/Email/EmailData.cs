@@ -17,6 +17,10 @@ namespace CYMENIA.Data.Email
             Attachments = new List<AttachmentData>();
         }
 
+        /// <summary>
+        /// Addresses the message is meant for; null leaves the addressee to the user.
+        /// </summary>
+        public string[] Recipients { get; set; }
         public string Subject { get; set; }
         public string Body { get; set; }
         public List<AttachmentData> Attachments { get; set; }

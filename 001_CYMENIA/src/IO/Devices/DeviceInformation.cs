@@ -19,6 +19,9 @@ namespace CYMENIA.IO.Devices
         public string ModelNumber { get { return this._info.ModelNumber; } }
         public string SerialNumber { get { return this._info.SerialNumber; } }
         public string ManufacturerName { get { return this._info.ManufacturerName; } }
+        public string FirmwareRevision { get { return this._info.FirmwareRevision; } }
+        public string HardwareRevision { get { return this._info.HardwareRevision; } }
+        public string SoftwareRevision { get { return this._info.SoftwareRevision; } }
 
         public string ValueHash { get { return this._info.ValueHash; } }
 
@@ -46,6 +49,9 @@ namespace CYMENIA.IO.Devices
             NotifyPropertyChanged("ModelNumber");
             NotifyPropertyChanged("SerialNumber");
             NotifyPropertyChanged("ManufacturerName");
+            NotifyPropertyChanged("FirmwareRevision");
+            NotifyPropertyChanged("HardwareRevision");
+            NotifyPropertyChanged("SoftwareRevision");
             NotifyPropertyChanged("ValueHash");
         }
     }

@@ -9,13 +9,17 @@ namespace CYMENIA.IO.Devices
     /// </summary>
     public class DeviceInformationRecord
     {
-        public DeviceInformationRecord(string systemId, string modelNumber, string serialNumber, string manufactureName, bool valid)
+        public DeviceInformationRecord(string systemId, string modelNumber, string serialNumber, string manufactureName, bool valid,
+            string firmwareRevision = "", string hardwareRevision = "", string softwareRevision = "")
         {
             this.SystemID = systemId ?? "";
             this.ModelNumber = modelNumber ?? "";
             this.SerialNumber = serialNumber ?? "";
             this.ManufacturerName = manufactureName ?? "";
             this.IsValid = valid;
+            this.FirmwareRevision = firmwareRevision ?? "";
+            this.HardwareRevision = hardwareRevision ?? "";
+            this.SoftwareRevision = softwareRevision ?? "";
 
             // The four fields are joined with '-' and Base64-encoded. For example, "A","B","C","D"
             // gives "A-B-C-D", which encodes to "QS1CLUMtRA==".
@@ -26,6 +30,13 @@ namespace CYMENIA.IO.Devices
         public string ModelNumber { get; }
         public string SerialNumber { get; }
         public string ManufacturerName { get; }
+
+        /// <summary>
+        /// Revision strings; not part of ValueHash, so they do not change the device's identity.
+        /// </summary>
+        public string FirmwareRevision { get; }
+        public string HardwareRevision { get; }
+        public string SoftwareRevision { get; }
         
         public string ValueHash { get; }
 

@@ -148,6 +148,16 @@ namespace CYMENIA.Services.Firmware
         [JsonProperty("maximumTargetVersion")]
         public BasicVersion MaximumTargetVersion { get; set; }
 
+        /// <summary>
+        /// Software and firmware versions the package brings; zero (also when the key is absent)
+        /// means the package holds no such part.
+        /// </summary>
+        [JsonProperty("softwareVersion", NullValueHandling = NullValueHandling.Ignore)]
+        public BasicVersion SoftwareVersion { get; set; } = new BasicVersion(null);
+
+        [JsonProperty("firmwareVersion", NullValueHandling = NullValueHandling.Ignore)]
+        public BasicVersion FirmwareVersion { get; set; } = new BasicVersion(null);
+
         [JsonProperty("details")]
         public string Details { get; set; }
 

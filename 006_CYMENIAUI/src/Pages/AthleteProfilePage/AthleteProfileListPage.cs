@@ -56,7 +56,6 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
         }
     }
 
-    [XamlFilePath("Pages/AthleteProfilePage/AthleteProfileListPage.xaml")]
     public partial class AthleteProfileListPage : BasePage
     {
         public AthleteProfileListPage()

@@ -5,8 +5,7 @@ using Xamarin.Forms.Xaml;
 
 namespace CYMENIA.UI.Pages.AthleteProfilePage
 {
-	[XamlFilePath("Pages/AthleteProfilePage/AthleteProfilePage.xaml")]
-	public class AthleteProfilePage : TabPage.TabPage
+	public partial class AthleteProfilePage : TabPage.TabPage
 	{
 		public AthleteProfilePage()
 			: base("Athlete Profile Page")
@@ -46,12 +45,6 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
 			{
 				NavigationUtil.PopToRootAsync(this.Navigation).Forget();
 			}
-		}
-
-		[System.CodeDom.Compiler.GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private void InitializeComponent()
-		{
-			global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(AthleteProfilePage));
 		}
 	}
 }

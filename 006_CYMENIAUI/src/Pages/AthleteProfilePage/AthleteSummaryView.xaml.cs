@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace CYMENIA.UI.Pages.AthleteProfilePage {
-    [XamlFilePath("Pages/AthleteProfilePage/AthleteSummaryView.xaml")]
     public partial class AthleteSummaryView : ContentView {
 
         public AthleteSummaryView() {

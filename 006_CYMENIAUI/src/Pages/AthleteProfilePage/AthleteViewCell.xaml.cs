@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace CYMENIA.UI.Pages.AthleteProfilePage {
 
-    [XamlFilePath("Pages/AthleteProfilePage/AthleteViewCell.xaml")]
     public partial class AthleteViewCell : ViewCell {
 
         public AthleteViewCell() {

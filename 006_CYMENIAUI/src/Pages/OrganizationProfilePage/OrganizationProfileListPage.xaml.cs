@@ -15,7 +15,6 @@ using Xamarin.Forms.Xaml;
 
 namespace CYMENIA.UI.Pages.OrganizationProfilePage
 {
-    [XamlFilePath("Pages/OrganizationProfilePage/OrganizationProfileListPage.xaml")]
     public partial class OrganizationProfileListPage : BasePage
     {
         public OrganizationProfileListPage() : base("Organization Profile List")

@@ -121,13 +121,13 @@ namespace CYMENIA.UI.Pages.RecordPage
                         Athlete athlete = DefaultServiceLocator.Get<AthleteProfileManager>().Current;
 
                         // A restore is only attempted when no session is active, so an existing
-                        // session is never replaced; a restored session that is already Finished
+                        // session is never replaced; a restored session that is already Complete
                         // is ignored.
                         if (!sessionMgr.HasCurrentSession)
                         {
                             //check for session left in progress from last app. ie. app suddenly killed.
                             Session session = await sessionMgr.RestoreInProgressSessionAsync(athlete);
-                            if (session != null && session.State != SessionState.Finished)
+                            if (session != null && session.State != SessionState.Complete)
                             {
                                 await sessionMgr.UpdateCurrent(session);
 

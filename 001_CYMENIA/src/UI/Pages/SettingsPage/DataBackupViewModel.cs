@@ -404,13 +404,14 @@ namespace CYMENIA.UI.Pages.SettingsPage
                                     continue;
                                 }
 
-                                var reportModeSession = new ReportingSessionModel(athlete, session.Meta, session.Data);
+                                var reportModeSession = new ReportingSessionModel(session.OrganizationForSession, athlete, session.Meta, session.Data);
 
                                 var reportFactory = new DefaultReportFactory(DefaultServiceLocator.Get<IPdfFactory>(),
                                                                              DefaultServiceLocator.Get<IMeasurementPlotFactory>(),
-                                                                             DefaultServiceLocator.Get<IReportImageFactory>());
+                                                                             DefaultServiceLocator.Get<IReportImageFactory>(),
+                                                                             DefaultServiceLocator.Get<IReportTranslationsProviderFactory>());
 
-                                var report = reportFactory.Create(reportModeSession, appDetails, null, tableFormat, averagingIntervalSeconds,
+                                var report = reportFactory.Create(reportModeSession, appDetails, null, tableFormat, ConfigurationManager.Current.ReportLanguage, averagingIntervalSeconds,
                                                                  includeAnalysisReport, true, true);
 
                                 string reportName = FileUtil.MakeValidFileName(report.Name, "session-" + session.Identification);

@@ -55,7 +55,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Databoard
             // Sorts the device types into their UI order before they are handed to the editor.
             IOHelper.ReorderByUiIndex(dataSources);
 
-            var pageModel = new EditDataboardPageModel(DataboardViewModel, dataSources);
+            var pageModel = new EditDataboardPageModel(DataboardViewModel, dataSources, false);
             ThreadHelper.Forget(NavigationUtil.PushAsync(GetNavigation(), new EditDataboardPage(pageModel)));
         }
 

@@ -217,7 +217,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Devices
 
                     CheckDoShowConnectedDevices();
                 }
-            }, false);
+            });
         }
 
         private void OnDeviceCentralConnectedDevicesChanged(object sender, EventArgs e)

@@ -59,11 +59,6 @@ namespace CYMENIA.UI.Pages.RecordPage.Notifications
                     MessageText = $"Please Allow Bluetooth permissions for this App to find a nearby Zephyr Analyzer or other devices.\n\nYou can change the permissions in the App settings section of your device. You may need to restart the app once you have modified the permissions.";
                     break;
 
-                case BluetoothCentralState.LocationDisabled:
-                    HeaderText = "Bluetooth permission is disabled for this App";
-                    MessageText = $"Please Allow Bluetooth permissions for this App and check location services are enabled.\n\nYou can change the permissions in the App settings section of your device. You may need to restart the app once you have modified the permissions.";
-                    break;
-
                 case BluetoothCentralState.Unsupported:
                     HeaderText = "Bluetooth is Not Supported";
                     MessageText = $"Bluetooth is not supported on this device.";

@@ -72,24 +72,24 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
                 return;
             }
 
-            // A missing protocol plan is treated as Mock, which leaves every size enabled.
-            var protocolType  = protocolModel.ProtocolPlan?.Type ?? ProtocolPlanType.Mock;
-            // Resting (Rmr) protocols allow only the resting piece, so Large and Medium are
+            // A missing protocol plan is treated as None, which leaves every size enabled.
+            var protocolType  = protocolModel.ProtocolPlan?.Type ?? ProtocolPlanType.None;
+            // Resting test protocols allow only the resting piece, so Large and Medium are
             // disabled for them.
-            IsLargeEnabled = protocolType != ProtocolPlanType.Rmr;
-            IsMediumEnabled = protocolType != ProtocolPlanType.Rmr;
-            // Resting is offered only for Mock, Rmr and CustomStepTest protocols; other protocols
+            IsLargeEnabled = protocolType != ProtocolPlanType.RestingTest;
+            IsMediumEnabled = protocolType != ProtocolPlanType.RestingTest;
+            // Resting is offered only for no plan, resting and step test protocols; other protocols
             // must use Large or Medium.
-            IsRmrEnabled = protocolType == ProtocolPlanType.Mock || protocolType == ProtocolPlanType.Rmr || protocolType == ProtocolPlanType.CustomStepTest;
+            IsRmrEnabled = protocolType == ProtocolPlanType.None || protocolType == ProtocolPlanType.RestingTest || protocolType == ProtocolPlanType.StepTest;
 
             // With no connected device, IsLargeVisible and MediumLabel keep whatever values they
             // had before.
             var connectedDevice = GetConnectedVO2Device();
             if (connectedDevice != null)
             {
-                // Version Four and later devices have no Large piece, and their medium piece is
+                // Version 2.0 and later devices have no Large piece, and their medium piece is
                 // shown as CPET.
-                if (connectedDevice.DeviceVersion >= PeldeTixDeviceVersion.Four)
+                if (connectedDevice.DeviceVersion >= PeldeTixDeviceVersion.V2_0)
                 {
                     IsLargeVisible = false;
                     MediumLabel = "CPET";
@@ -142,7 +142,7 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
 
         private void OnSelectRestingSize()
         {
-            VenturiSizeLocal = VO2VenturiSize.Rmr;
+            VenturiSizeLocal = VO2VenturiSize.Resting;
             SelectionMade    = true;
             InvalidateCommands();
         }

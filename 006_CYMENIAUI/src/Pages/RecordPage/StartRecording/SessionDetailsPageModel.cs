@@ -34,13 +34,13 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
 
             // Unknown is left out of the picker list; ActivityType still returns Unknown when
             // nothing is selected.
-            foreach (var activityType in TypeExtensions.ActivityTypeOrder.All())
+            foreach (var activityType in Common.Data.TypeExtensions.ActivityTypeOrder.All())
             {
                 if (activityType == ActivityType.Unknown)
                 {
                     continue;
                 }
-                ActivityTypeViewModel.Add(activityType.ToUserFriendlyValueName(), activityType);
+                ActivityTypeViewModel.Add(DescriptionHelper.GetEnumDescription(activityType), activityType);
             }
         }
 
@@ -70,12 +70,12 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
                 var person = DefaultServiceLocator.Get<AthleteProfileManager>().Current;
 
                 var protocol = _protocolSettingsPageModel?.ProtocolPlan;
-                // Maximal test protocols always preselect treadmill running; other protocols reuse
+                // Graded exercise (step test) protocols always preselect (treadmill) running; other protocols reuse
                 // the last activity for this protocol and athlete, unless it is absent or Unknown.
                 if (protocol != null
-                    && protocol.Type == ProtocolPlanType.MaximalTest)
+                    && protocol.Type == ProtocolPlanType.StepTest)
                 {
-                    ActivityTypeViewModel.SetSelectedItemByValue(ActivityType.TreadmillRun);
+                    ActivityTypeViewModel.SetSelectedItemByValue(ActivityType.Running);
                 }
                 else
                 {

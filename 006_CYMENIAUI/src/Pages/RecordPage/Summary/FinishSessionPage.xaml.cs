@@ -124,7 +124,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Summary
             NotesViewCell.BindingContext = new ReviewActiveSessionMetaMultilineTextCellViewModel(
                                            session, nameof(session.Notes),
                                            new Binding(nameof(FinishSessionViewModel.Model) + @"."+ nameof(Session.Notes), BindingMode.TwoWay),
-                                           isMetaProperty: true, Keyboard.Default,
+                                           canEdit: true, Keyboard.Default,
                                            session.Meta.NotesMaxLength);
 
             if (session.Meta.VO2VenturiSize != null)
@@ -150,8 +150,8 @@ namespace CYMENIA.UI.Pages.RecordPage.Summary
                 this.tableRoot.Add(tableSection);
 
                 ProtocolIntensityType protocolIntensityType = protocolPlan.IntensityType;
-                // Subtype Unset gives the plan type's general title, not a subtype-specific one.
-                var planPlaceHolderText = ProtocolHelper.GetPlanTitle(protocolPlan.Type, ProtocolPlanSubType.Unset);
+                // Subtype None gives the plan type's general title, not a subtype-specific one.
+                var planPlaceHolderText = ProtocolHelper.GetPlanTitle(protocolPlan.Type, ProtocolPlanSubType.None);
 
                 var protocolPlanName = protocolPlan.Name;
 

@@ -490,7 +490,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Summary
                 // A new list instance is needed for the setter to raise change notifications.
                 PlotViewModels = new ViewModelList<SummaryDataCellViewModel, PlotModel>(subPlotModels, p => new SummaryDataCellViewModel(p));
 
-            }, true);
+            });
         }
 
         private void OnUpdateTheme()

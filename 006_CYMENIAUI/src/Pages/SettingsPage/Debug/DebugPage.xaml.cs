@@ -4,7 +4,6 @@ using CYMENIA.UI.Controls;
 
 namespace CYMENIA.UI.Pages.SettingsPage.Debug
 {
-    [XamlFilePath(@"Pages/SettingsPage/Testing/DebugPage.xaml")]
     public partial class DebugPage : BasePage
     {
         public DebugPage() : base("Debug Settings")

@@ -109,7 +109,7 @@ namespace CYMENIA.UI.Pages.SettingsPage.Debug
                 // block ends, and the copy reads from the current position.
                 stream.Position = 0;
 
-                await UIHelper.ShowShareFile(emailSender.CreateTemporaryFile(filename + ".zip", stream));
+                await UIHelper.ShowShareFile(emailSender.CreateTemporaryFile(filename + ".zip", stream, false));
             }
             catch (Exception ex)
             {
@@ -134,7 +134,7 @@ namespace CYMENIA.UI.Pages.SettingsPage.Debug
                 // changed while they are zipped.
                 await database.Connection.CloseAsync();
 
-                // Passing null for both arguments here differs from the Work environment and
+                // Passing null for both arguments here differs from the current environment and
                 // current user used by import and clear, so this may name a different file.
                 var filename = database.GetDatabaseFileName(null, null);
                 var path = await database.GetDatabaseFolderPathAsync();
@@ -150,7 +150,7 @@ namespace CYMENIA.UI.Pages.SettingsPage.Debug
 
                 stream.Position = 0;
 
-                await UIHelper.ShowShareFile(emailSender.CreateTemporaryFile(filename + ".zip", stream));
+                await UIHelper.ShowShareFile(emailSender.CreateTemporaryFile(filename + ".zip", stream, false));
             }
             catch (Exception ex)
             {
@@ -185,12 +185,12 @@ namespace CYMENIA.UI.Pages.SettingsPage.Debug
 
                 await database.Connection.CloseAsync();
 
-                // The file is named for the Work environment and the current user; the placeholder
+                // The file is named for the current environment and the current user; the placeholder
                 // overwrites exactly that file.
-                var filename = database.GetDatabaseFileName(DeploymentEnvironment.Work, cloudManager.CurrentUser);
+                var filename = database.GetDatabaseFileName(DeploymentEnvironmentProvider.Current, cloudManager.CurrentUser);
                 var path = await database.GetDatabaseFolderPathAsync();
 
-                using (var placeholder = ResourceHelper.LoadResourceStream(ResourceHelper.ResourceType.XamarinFormsXaml, PLACEHOLDER_DB_NAME))
+                using (var placeholder = ResourceHelper.LoadResourceStream(ResourceHelper.ResourceType.Database, PLACEHOLDER_DB_NAME))
                 using (var fileStream = File.Open(Path.Combine(path, filename), FileMode.Create, FileAccess.ReadWrite))
                 {
                     await placeholder.CopyToAsync(fileStream);
@@ -241,7 +241,7 @@ namespace CYMENIA.UI.Pages.SettingsPage.Debug
 
                 await database.Connection.CloseAsync();
 
-                var filename = database.GetDatabaseFileName(DeploymentEnvironment.Work, cloudManager.CurrentUser);
+                var filename = database.GetDatabaseFileName(DeploymentEnvironmentProvider.Current, cloudManager.CurrentUser);
                 var path = await database.GetDatabaseFolderPathAsync();
                 
                 // File.Delete does not throw when the file is absent, so clearing an already empty
@@ -286,7 +286,7 @@ namespace CYMENIA.UI.Pages.SettingsPage.Debug
             {
                 // ForceLegacyJsonMigration reruns the JSON migration even if it has already run,
                 // and the page replaces the root when it finishes.
-                var model = new MigrateDataViewModel(MigrateDataMode.ForceLegacyJsonMigration, MigrateDataCompletionAction.UpdateRootPage, showReturnNavigation: true);
+                var model = new MigrateDataViewModel(MigrateDataMode.ForceLegacyJsonMigration, MigrateDataCompletionAction.UpdateRootPage, checkRequired: false);
                 var page = new MigrateDataPage.MigrateDataPage(model);
 
                 NavigationUtil.ShowAsRootPage(page);
@@ -329,9 +329,9 @@ namespace CYMENIA.UI.Pages.SettingsPage.Debug
             // without changes here.
             foreach (var measurement in Enum.GetValues(typeof(Common.Data.MeasurementType)))
             {
-                // Every colour is looked up for the VO2_Only channel, so the list shows only that
+                // Every colour is looked up for the Default channel, so the list shows only that
                 // channel's colours.
-                var rgbaColor = Common.Data.TypeExtensions.MeasurementTypeColors.Color(Common.Data.MeasurementIdentifier.Create(Common.Data.MeasurementChannel.VO2_Only, (Common.Data.MeasurementType)measurement));
+                var rgbaColor = Common.Data.TypeExtensions.MeasurementTypeColors.Color(Common.Data.MeasurementIdentifier.Create(Common.Data.MeasurementChannel.Default, (Common.Data.MeasurementType)measurement));
                 
                 var itemViewModel = new ItemViewModel
                 {

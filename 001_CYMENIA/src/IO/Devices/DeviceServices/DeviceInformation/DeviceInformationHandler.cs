@@ -4,8 +4,9 @@ using System.Text;
 namespace CYMENIA.IO.Devices.DeviceServices.DeviceInformation
 {
     /// <summary>
-    /// Reads the system ID, model, serial and manufacturer strings, plus battery level, and
-    /// publishes a record once every present field is filled.
+    /// Reads the system ID, model, serial and manufacturer strings, the firmware, hardware and
+    /// software revision strings, plus battery level, and publishes a record once every present
+    /// identity field is filled.
     /// </summary>
     public class DeviceInformationHandler : BaseBluetoothHandler<BaseDeviceServiceSettings>
     {
@@ -15,7 +16,10 @@ namespace CYMENIA.IO.Devices.DeviceServices.DeviceInformation
                 Bluetooth.BluetoothCharacteristicType.SystemID,
                 Bluetooth.BluetoothCharacteristicType.ModelNumberString,
                 Bluetooth.BluetoothCharacteristicType.SerialNumberString,
-                Bluetooth.BluetoothCharacteristicType.ManufacturerNameString)
+                Bluetooth.BluetoothCharacteristicType.ManufacturerNameString,
+                Bluetooth.BluetoothCharacteristicType.FirmwareRevisionString,
+                Bluetooth.BluetoothCharacteristicType.HardwareRevisionString,
+                Bluetooth.BluetoothCharacteristicType.SoftwareRevisionString)
         {
             // Starts every field as an empty string, so the validity check and the record never
             // see null.
@@ -23,6 +27,9 @@ namespace CYMENIA.IO.Devices.DeviceServices.DeviceInformation
             ModelNumber = string.Empty;
             SerialNumber = string.Empty;
             ManufacturerName = string.Empty;
+            FirmwareRevision = string.Empty;
+            HardwareRevision = string.Empty;
+            SoftwareRevision = string.Empty;
         }
 
         /// <summary>
@@ -45,6 +52,9 @@ namespace CYMENIA.IO.Devices.DeviceServices.DeviceInformation
         public string ModelNumber { get; private set; }
         public string SerialNumber { get; private set; }
         public string ManufacturerName { get; private set; }
+        public string FirmwareRevision { get; private set; }
+        public string HardwareRevision { get; private set; }
+        public string SoftwareRevision { get; private set; }
 
         public DeviceInformationRecord DeviceInformation { get; private set; }
 
@@ -84,12 +94,17 @@ namespace CYMENIA.IO.Devices.DeviceServices.DeviceInformation
                     }
                     break;
 
-                // These types are accepted but ignored because no property stores them.
                 case Bluetooth.BluetoothCharacteristicType.FirmwareRevisionString:
+                    FirmwareRevision = data == null ? "" : Encoding.UTF8.GetString(data, 0, data.Length);
+                    UpdateDeviceInformation();
                     break;
                 case Bluetooth.BluetoothCharacteristicType.HardwareRevisionString:
+                    HardwareRevision = data == null ? "" : Encoding.UTF8.GetString(data, 0, data.Length);
+                    UpdateDeviceInformation();
                     break;
                 case Bluetooth.BluetoothCharacteristicType.SoftwareRevisionString:
+                    SoftwareRevision = data == null ? "" : Encoding.UTF8.GetString(data, 0, data.Length);
+                    UpdateDeviceInformation();
                     break;
             }
         }
@@ -119,7 +134,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.DeviceInformation
                 isValid = isValid && !string.IsNullOrWhiteSpace( ManufacturerName );
             }
 
-            DeviceInformation = new DeviceInformationRecord( SystemID, ModelNumber, SerialNumber, ManufacturerName, isValid );
+            DeviceInformation = new DeviceInformationRecord( SystemID, ModelNumber, SerialNumber, ManufacturerName, isValid, FirmwareRevision, HardwareRevision, SoftwareRevision );
 
             // Notifies only once all present fields are non-blank; earlier partial records are
             // stored without notifying.

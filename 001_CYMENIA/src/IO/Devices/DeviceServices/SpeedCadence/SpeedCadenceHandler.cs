@@ -84,11 +84,12 @@ namespace CYMENIA.IO.Devices.DeviceServices.SpeedCadence
                     else
                     {
                         MeasurementValueBatch timestampedMeasurements = base.CreateMeasurementBatch(new TimeSpan());
-                        // Only channels present in this packet are added, so a crank-only sensor
-                        // never reports speed.
-                        if (measurement.HasWheelData)
+                        // Only channels present in this packet and switched on in the settings are
+                        // added, so a crank-only sensor never reports speed.
+                        var settings = this.Device.GetSettings<SpeedCadenceSettings>();
+                        if (measurement.HasWheelData && settings.RecordSpeed)
                             timestampedMeasurements.Add(MeasurementType.Speed, measurement.Speed);
-                        if (measurement.HasCrankData)
+                        if (measurement.HasCrankData && settings.RecordCadence)
                             timestampedMeasurements.Add(MeasurementType.Cadence, measurement.Cadence);
                         this.RaiseMeasurementReceived(timestampedMeasurements);
                     }

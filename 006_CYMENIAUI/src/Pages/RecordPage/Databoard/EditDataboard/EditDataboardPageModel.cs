@@ -79,7 +79,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Databoard.EditDataboard
                 // Add an edit tile for the option
                 if (showTiles == true)
                 {
-                    var editItem = new EditDataboardItemViewCellModel(this, item, GetDataboardTile(item, DataboardTileType.Device), GetDataboardTile(item, DataboardTileType.Sensor));
+                    var editItem = new EditDataboardItemViewCellModel(this, item, GetDataboardTile(item, DataboardTileType.Label), GetDataboardTile(item, DataboardTileType.Plot));
                     deviceViewModels[deviceType].Add(editItem);
                 }
             }
@@ -141,44 +141,20 @@ namespace CYMENIA.UI.Pages.RecordPage.Databoard.EditDataboard
         }
 
         /// <summary>
-        /// The listed gas, VCO2 and FES values are never offered; body temperature and heat flux
-        /// appear only when the VCO2 measurements setting is on, and false when no configuration is
-        /// loaded.
+        /// The listed gas values are never offered; body temperatures appear only when the VCO2
+        /// measurements setting is on, and false when no configuration is loaded.
         /// </summary>
         public bool CanUserAddToDataboard( MeasurementType type)
         {
             switch (type)
             {
-                case MeasurementType.ExpiredO2:
-                case MeasurementType.ExpiredCO2:
-                case MeasurementType.ExpiredN2:
-                case MeasurementType.ExpiredO2AtRiskIndividual:
-                case MeasurementType.ExpiredCO2AtRiskIndividual:
-                case MeasurementType.ExpiredN2AtRiskIndividual:
+                case MeasurementType.FractionOfExpiredOxygen:
+                case MeasurementType.FractionOfExpiredCO2:
                 case MeasurementType.TidalVolume:
-                case MeasurementType.VCO2Difference:
-                case MeasurementType.VCO2Exercise:
-                case MeasurementType.VCO2Response:
-                case MeasurementType.VCO2RestToExercise:
-                case MeasurementType.VCO2Recovery:
-                case MeasurementType.VCO2Deviation:
-                case MeasurementType.VCO2OverVE2:
-                case MeasurementType.VCO2TotalExhales:
-                case MeasurementType.VO2OverVE2:
-                case MeasurementType.FesOnTimePercentageTC1:
-                case MeasurementType.FesOnTimePercentageTC2:
-                case MeasurementType.FesPulseWidthTC1:
-                case MeasurementType.FesPulseWidthTC2:
-                case MeasurementType.FesFrequencyTC1:
-                case MeasurementType.FesFrequencyTC2:
-                case MeasurementType.FesMaxMuscleForceTC1:
-                case MeasurementType.FesMaxMuscleForceTC2:
                     return false;
-                 case MeasurementType.BodyTemperatureCore:
-                case MeasurementType.BodyTemperatureSkin:
-                case MeasurementType.BodyTemperatureCoreDynamic:
-                case MeasurementType.BodyTemperatureChangeAvg:
-                case MeasurementType.BodyHeatFlux:
+                case MeasurementType.BodyTemperature:
+                case MeasurementType.SkinTemperature:
+                case MeasurementType.CoreData:
                     return ConfigurationManager.Current?.VCO2MeasurementsEnabled ?? false;
             }
             return true;
@@ -223,13 +199,13 @@ namespace CYMENIA.UI.Pages.RecordPage.Databoard.EditDataboard
             this.Items.Add(model);
         }
         /// <summary>
-        /// Any expands to every device type; other types open a page holding only their own tiles.
+        /// Unknown (no own device type) expands to every device type; other types open a page holding only their own tiles.
         /// </summary>
         private async Task OnSelectAsync()
         {
             if (IsSelectEnabled == false)
                 return;
-            var list = DeviceType == DeviceType.Any ? IOHelper.DeviceTypes : new DeviceType[] { DeviceType };
+            var list = DeviceType == DeviceType.Unknown ? IOHelper.DeviceTypes : new DeviceType[] { DeviceType };
             EditDataboardPageModel model = new EditDataboardPageModel(this.Databoard , list, true );
             await NavigationUtil.PushAsync(ViewModel.GetNavigation(), new EditDataboardPage(model), false);
         }

@@ -153,24 +153,24 @@ namespace CYMENIA.UI.Pages.RecordPage.Databoard.EditSessionMarks
                     if (mark.IsModified == true)
                     {
                         string label = string.Empty;
-                        MeasurementRecordType type = MeasurementRecordType.Mark;
+                        MeasurementRecordType type = MeasurementRecordType.SessionMark;
 
                         if (mark is SessionMarkNumberViewModel numberMark)
                         {
-                            type = MeasurementRecordType.MarkNumeric;
+                            type = MeasurementRecordType.SessionMarkNumber;
                             // Lactate, RPE and SPO2 have their own record types and carry no
                             // label; any other number is logged under its trimmed label, or
                             // "Default" when that is blank.
                             switch (numberMark.MarkType)
                             {
                                 case SessionMarkType.Lactate:
-                                    type = MeasurementRecordType.MarkLactate;
+                                    type = MeasurementRecordType.SessionMarkLactate;
                                     break;
                                 case SessionMarkType.RPE:
-                                    type = MeasurementRecordType.MarkRPE;
+                                    type = MeasurementRecordType.SessionMarkRPE;
                                     break;
                                 case SessionMarkType.SPO2:
-                                    type = MeasurementRecordType.MarkSPO2;
+                                    type = MeasurementRecordType.SessionMarkSPO2;
                                     break;
                                 default:
                                     label = (numberMark.Label ?? "").Trim();
@@ -188,7 +188,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Databoard.EditSessionMarks
                         }
                         else if (mark is SessionMarkTextViewModel textMark)
                         {
-                            type = MeasurementRecordType.Mark;
+                            type = MeasurementRecordType.SessionMark;
                             label = textMark.Value;
 
                             if (string.IsNullOrWhiteSpace(label))
@@ -211,7 +211,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Databoard.EditSessionMarks
                 // nothing extra.
                 if ((count == 0) && (addEmptyMark == true))
                 {
-                    await sessionManager.SampleLogAsync(session, time, MeasurementRecordType.Mark, 0.0, "");
+                    await sessionManager.SampleLogAsync(session, time, MeasurementRecordType.SessionMark, 0.0, "");
                     count++;
                 }
 

@@ -260,7 +260,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Devices.Connected
             // thread.
             ThreadHelper.RunOnMainThread(() =>
             {
-                IsDeviceIntegrated = Model.InterrogationState == DeviceInterrogationState.Interrogated;
+                IsDeviceIntegrated = Model.InterrogationState == DeviceInterrogationState.Completed;
             });
         }
 
@@ -441,9 +441,9 @@ namespace CYMENIA.UI.Pages.RecordPage.Devices.Connected
                 }
 
 
-                // Any mode other than Live is labelled as simulated, appended after the state
+                // Any mode other than OnPerson is labelled as simulated, appended after the state
                 // text, e.g. "State: X (Sim)".
-                if (service.ReportingMode != VO2ReportingMode.Live)
+                if (service.ReportingMode != VO2ReportingMode.OnPerson)
                 {
                     VO2ServiceStatus += $" (Sim)";
                 }

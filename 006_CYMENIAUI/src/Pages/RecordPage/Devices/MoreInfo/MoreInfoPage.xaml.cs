@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using CYMENIA.Common.Data;
 using CYMENIA.Data;
 using CYMENIA.IO.Devices;
 using CYMENIA.IO.Devices.DeviceServices.DFU;
@@ -43,9 +44,9 @@ namespace CYMENIA.UI.Pages.RecordPage.Devices.MoreInfo
             {
                 if (error.ErrorLevel != DeviceErrorLevel.None)
                 {
-                    if (error.HasDescription())
+                    if (!string.IsNullOrEmpty(DeviceErrorToString.GetErrorDescription(error.ErrorCode)))
                     {
-                        AddReadonlyProperty(ErrorsTableSection, error.TimeStamp.ToLocalTime().ToString("MM/dd/yyyy HH:mm:ss"), error.GetErrorDescription());
+                        AddReadonlyProperty(ErrorsTableSection, error.TimeStamp.ToLocalTime().ToString("MM/dd/yyyy HH:mm:ss"), DeviceErrorToString.GetErrorDescription(error.ErrorCode));
                     }
                 }
             }
