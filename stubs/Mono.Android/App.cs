@@ -76,17 +76,50 @@ namespace Android.App
 			_content.AddView(view);
 		}
 
-		/// <summary>Answers from PermissionPolicy on the main thread, then calls OnRequestPermissionsResult.</summary>
+		/// <summary>
+		/// Opens an Allow/Deny dialog in DialogQueue for each permission not yet granted, one after
+		/// the other (back counts as Deny), then calls OnRequestPermissionsResult on the main thread.
+		/// </summary>
 		public void RequestPermissions(string[] permissions, int requestCode)
 		{
-			Looper.MainLooper.Post(() => {
-				var results = new Permission[permissions.Length];
-				for (var i = 0; i < permissions.Length; i++) results[i] = PermissionPolicy.Request(permissions[i]);
-				OnRequestPermissionsResult(requestCode, permissions, results);
-			});
+			var results = new Permission[permissions.Length];
+			void Ask(int index)
+			{
+				while (index < permissions.Length && PermissionGrants.IsGranted(permissions[index])) results[index++] = Permission.Granted;
+				if (index == permissions.Length)
+				{
+					OnRequestPermissionsResult(requestCode, permissions, results);
+					return;
+				}
+				var answered = false;
+				void Answer(Permission result)
+				{
+					if (answered) return;
+					answered = true;
+					results[index] = result;
+					PermissionGrants.Record(permissions[index], result);
+					Looper.MainLooper.Post(() => Ask(index + 1));
+				}
+				var label = (Attribute.GetCustomAttribute(GetType(), typeof(ActivityAttribute)) as ActivityAttribute)?.Label ?? PackageName;
+				new AlertDialog.Builder(this)
+					.SetTitle("Permission request")
+					.SetMessage("Allow " + label + " to use " + permissions[index] + "?")
+					.SetPositiveButton("Allow", (s, e) => Answer(Permission.Granted))
+					.SetNegativeButton("Deny", (s, e) => Answer(Permission.Denied))
+					.SetOnCancelListener(new CancelListener(() => Answer(Permission.Denied)))
+					.Show();
+			}
+			Looper.MainLooper.Post(() => Ask(0));
 		}
 
-		public bool ShouldShowRequestPermissionRationale(string permission) => PermissionPolicy.WasDenied(permission);
+		sealed class CancelListener : Java.Lang.Object, IDialogInterfaceOnCancelListener
+		{
+			readonly Action _onCancel;
+			public CancelListener(Action onCancel) { _onCancel = onCancel; }
+			public void OnCancel(IDialogInterface dialog) => _onCancel();
+		}
+
+		public bool ShouldShowRequestPermissionRationale(string permission) => PermissionGrants.WasDenied(permission);
 
 		public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults) { }
 

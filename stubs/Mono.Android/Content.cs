@@ -39,7 +39,7 @@ namespace Android.Content
 		}
 
 		public virtual Android.Content.PM.Permission CheckSelfPermission(string permission) =>
-			Android.Content.PM.PermissionPolicy.IsGranted(permission) ? Android.Content.PM.Permission.Granted : Android.Content.PM.Permission.Denied;
+			Android.Content.PM.PermissionGrants.IsGranted(permission) ? Android.Content.PM.Permission.Granted : Android.Content.PM.Permission.Denied;
 
 		/// <summary>
 		/// Send/SendMultiple/SendTo write the message and its files to $CYMENIA_APP_DIR/outbox/NEW/;
@@ -220,16 +220,14 @@ namespace Android.Content.PM
 	public enum ConfigChanges { Orientation = 0x80, ScreenSize = 0x400, UiMode = 0x200, Keyboard = 0x10, KeyboardHidden = 0x20 }
 
 	/// <summary>
-	/// Seam for the host program: answers runtime permission requests (default: grant), and keeps
-	/// what was granted in $CYMENIA_APP_DIR/permissions.txt as Android keeps grants.
+	/// The runtime permissions the person allowed, kept in $CYMENIA_APP_DIR/permissions.txt as
+	/// Android keeps grants, and those refused in this run (for the rationale check).
 	/// </summary>
-	public static class PermissionPolicy
+	internal static class PermissionGrants
 	{
 		static readonly object s_lock = new object();
 		static HashSet<string> s_granted;
 		static readonly HashSet<string> s_denied = new HashSet<string>();
-
-		public static Func<string, Permission> Decide { get; set; } = permission => Permission.Granted;
 
 		static string FilePath => Path.Combine(Android.App.HostEnvironment.AppDir, "permissions.txt");
 
@@ -247,22 +245,15 @@ namespace Android.Content.PM
 
 		public static bool WasDenied(string permission) { lock (s_lock) return s_denied.Contains(permission); }
 
-		/// <summary>Asks the policy and records the answer.</summary>
-		public static Permission Request(string permission)
+		/// <summary>Records the person's answer to a permission dialog.</summary>
+		public static void Record(string permission, Permission result)
 		{
-			var result = Decide(permission);
 			lock (s_lock)
 			{
 				if (result == Permission.Granted) { Granted.Add(permission); s_denied.Remove(permission); }
 				else { Granted.Remove(permission); s_denied.Add(permission); }
 				File.WriteAllLines(FilePath, Granted);
 			}
-			return result;
-		}
-
-		public static void Reset()
-		{
-			lock (s_lock) { s_granted = new HashSet<string>(); s_denied.Clear(); if (File.Exists(FilePath)) File.Delete(FilePath); }
 		}
 	}
 }

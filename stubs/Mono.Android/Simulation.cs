@@ -10,7 +10,7 @@ namespace Android.Bluetooth
 	/// Seam: the peripherals the adapter's LE scanner reports and ConnectGatt reaches. Register a
 	/// SimulatedPeripheral to make it advertise; unregister it to take it out of range.
 	/// </summary>
-	public static class Simulation
+	public static partial class Simulation
 	{
 		static readonly object s_lock = new object();
 		static readonly List<SimulatedPeripheral> s_peripherals = new List<SimulatedPeripheral>();
