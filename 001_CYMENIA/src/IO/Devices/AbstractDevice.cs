@@ -252,6 +252,7 @@ namespace CYMENIA.IO.Devices
         public event EventHandler<DeviceInterrogationStateChangedEventArgs> InterrogationStateChanged;
         public event EventHandler<EventArgs> ServicesChanged;
         public event EventHandler<EventArgs> ConnectedStateChanged;
+        public event EventHandler<DeviceValueChangedEventArgs> DeviceValueChanged;
 
         #endregion
 
@@ -437,6 +438,16 @@ namespace CYMENIA.IO.Devices
             {
                 return;
             }
+        }
+
+        public void NotifyDeviceValueChanged(string name, object newValue)
+        {
+            if (IsDisposed)
+            {
+                return;
+            }
+
+            DeviceValueChanged?.Invoke(this, new DeviceValueChangedEventArgs(this, name, newValue));
         }
 
         #region sampling

@@ -6,7 +6,7 @@ namespace CYMENIA.IO.Devices
     /// <summary>
     /// Named values kept with a device rather than with a handler, so a trainer's targets and
     /// ranges survive the handler being rebuilt after a reconnect. They live as long as the device
-    /// object and are not saved.
+    /// object and are not saved. A change is announced through IDevice.DeviceValueChanged.
     /// </summary>
     public static class DeviceValueExtensions
     {
@@ -33,7 +33,15 @@ namespace CYMENIA.IO.Devices
             {
                 return;
             }
-            Values.GetOrCreateValue(device)[key] = value;
+            var values = Values.GetOrCreateValue(device);
+            var changed = !values.TryGetValue(key, out var previous) || !Equals(previous, value);
+            values[key] = value;
+
+            // Listeners hear only real changes, e.g. a trainer repeating the same target is quiet.
+            if (changed)
+            {
+                device.NotifyDeviceValueChanged(key, value);
+            }
         }
     }
 }

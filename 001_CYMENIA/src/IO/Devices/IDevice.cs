@@ -15,6 +15,11 @@ namespace CYMENIA.IO.Devices
         event EventHandler<DeviceInterrogationStateChangedEventArgs> InterrogationStateChanged;
 
         /// <summary>
+        /// A named device value (see DeviceValueExtensions) changed.
+        /// </summary>
+        event EventHandler<DeviceValueChangedEventArgs> DeviceValueChanged;
+
+        /// <summary>
         /// Device UUID used when communicating to user on screen or in audible prompts
         /// </summary>
         Guid UUID { get; }
@@ -103,6 +108,8 @@ namespace CYMENIA.IO.Devices
         void NotifyServiceUpdated(IDeviceServiceHandler sender);
 
         void NotifyDeviceInformationUpdated();
+
+        void NotifyDeviceValueChanged(string name, object newValue);
 
         bool IsDisposed { get; }
 

@@ -57,6 +57,7 @@ namespace CYMENIA.UI.Pages.SettingsPage
             SpeedMeasurementSetting = new PickerViewModel();
             SmoothLiveDataSetting = new PickerViewModel();
             ReportingModeSetting = new PickerViewModel();
+            DataSyncSetting = new PickerViewModel();
 
             // picker setup
             SetupAnalyticsPicker();
@@ -69,6 +70,7 @@ namespace CYMENIA.UI.Pages.SettingsPage
             SetupSpeedMeasurementPicker();
             SetupSmoothDataPicker();
             SetupReportingModePicker();
+            SetupDataSyncPicker();
 
             // The page model stays subscribed to SessionChanged until OnDispose, so
             // IsSessionActive updates while the page exists.
@@ -167,9 +169,8 @@ namespace CYMENIA.UI.Pages.SettingsPage
         {
             get
             {
-                // Falls back to Auto when nothing is selected, which gives the generic
-                // description. DataSyncSetting is never assigned in this class, so it stays null
-                // unless set elsewhere.
+                // Falls back to Enabled when nothing is selected, which gives the generic
+                // description.
                 var value = DataSyncSetting.GetSelectedItemValueOrDefault(DataSyncMode.Enabled);
                 switch (value)
                 {
@@ -210,6 +211,7 @@ namespace CYMENIA.UI.Pages.SettingsPage
                     ProtocolNotificationSetting.SetSelectedItemByValue(configuration.ProtocolStepChangedNotificationMode);
                     SmoothLiveDataSetting.SetSelectedItemByValue(configuration.DataProcessingConfiguration.Enabled);
                     ReportingModeSetting.SetSelectedItemByValue(configuration.ReportingMode);
+                    DataSyncSetting.SetSelectedItemByValue(configuration.DataSyncMode);
                 }
             }
             finally
@@ -258,6 +260,18 @@ namespace CYMENIA.UI.Pages.SettingsPage
             ReportingModeSetting.Add("Metabolic Simulator", VO2ReportingMode.Calibrator);
 
             ReportingModeSetting.SelectedItemChanged += (s, e) => ThreadHelper.Forget(Save());
+        }
+
+        void SetupDataSyncPicker()
+        {
+            DataSyncSetting.Add("Enabled", DataSyncMode.Enabled);
+            DataSyncSetting.Add("Disabled", DataSyncMode.Disabled);
+
+            DataSyncSetting.SelectedItemChanged += (s, e) =>
+            {
+                RaisePropertyChanged(nameof(DataSyncModeDescription));
+                ThreadHelper.Forget(Save());
+            };
         }
 
         void SetupShowErrorPicker()
@@ -337,6 +351,9 @@ namespace CYMENIA.UI.Pages.SettingsPage
                 configuration.ProtocolStepChangedNotificationMode = ProtocolNotificationSetting.GetSelectedItemValueOrDefault(Data.Protocols.ProtocolStepChangedNotificationMode.Both);
                 configuration.DataProcessingConfiguration.Enabled = SmoothLiveDataSetting.GetSelectedItemValueOrDefault(true);
                 configuration.ReportingMode = ReportingModeSetting.GetSelectedItemValueOrDefault(VO2ReportingMode.OnPerson);
+                // Set through the sync manager, which stores it in the configuration and tells its
+                // workers that the mode changed.
+                DefaultServiceLocator.Get<IDataSyncManager>().Mode = DataSyncSetting.GetSelectedItemValueOrDefault(DataSyncMode.Enabled);
                 // The one unit chosen in the speed picker is applied to Speed and both protocol
                 // step speed types, so all three always show the same unit.
                 var speedMeasurement = SpeedMeasurementSetting.GetSelectedItemValueOrDefault(MeasurementUnit.KilometersPerHour);

@@ -49,8 +49,8 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
             RestartCalibrationCommand = new BaseCommand(OnRestartCalibrationCommand);
             SkipCalibrationCommand    = new BaseCommand(OnSkipCalibrationCommand);
             SyringeModes = new PickerViewModel();
-            SyringeModes.Add("1L - One Litre", PeldeTixDeviceSyringeMode.OneLitreTenBreath, false, "");
-            SyringeModes.Add("3L - Three Litres", PeldeTixDeviceSyringeMode.ThreeLitreTenBreath, true, "");
+            SyringeModes.Add("1L - One Litre", PeldeTixDeviceSyringeMode.OneLitreTenBreath, false);
+            SyringeModes.Add("3L - Three Litres", PeldeTixDeviceSyringeMode.ThreeLitreTenBreath, true);
             Progress =  0.0;
             ProgressColor = Themes.Theme.VmColor;
             InaleIndicatorColor = Themes.Theme.VmColor;

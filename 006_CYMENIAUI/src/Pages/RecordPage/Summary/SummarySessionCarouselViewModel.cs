@@ -44,9 +44,9 @@ namespace CYMENIA.UI.Pages.RecordPage.Summary
         /// visible in reports.
         /// </summary>
         private readonly MeasurementType[] IGNORED_MEASUREMENTS = {
-            MeasurementType.AmbientHumidity,
+            MeasurementType.OxygenSensorHumidity,
             MeasurementType.AmbientPressure,
-            MeasurementType.AmbientTemperature
+            MeasurementType.FlowSensorTemp
         };
 
         /// <summary>
@@ -215,13 +215,8 @@ namespace CYMENIA.UI.Pages.RecordPage.Summary
                         {
                             continue;
                         }
-                        // Work is not charted when Power data exists, and RER is not charted when
-                        // HREER data exists.
-                        if (deviceMeasurementType == MeasurementType.Work && sessionData.ContainsMeasurementData(MeasurementType.Power))
-                        {
-                            continue;
-                        }
-                        if (deviceMeasurementType == MeasurementType.RER && sessionData.ContainsMeasurementData(MeasurementType.HREER))
+                        // The step's planned power is not charted when measured power exists.
+                        if (deviceMeasurementType == MeasurementType.StepPowerIntensity && sessionData.ContainsMeasurementData(MeasurementType.CyclingPower))
                         {
                             continue;
                         }
@@ -330,7 +325,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Summary
             assumedMeasurementIndex = MathUtil.Clamp(0, assumedMeasurementIndex, measurements.Count);
 
             // This reading is too old for the end of the graph, show a straight line to max range
-            var lastMeasurementTime = lastMeasurementReadingTime?.Time;
+            var lastMeasurementTime = lastMeasurementReadingTime.Time;
             // If the newest reading is older than the window start by more than 1.25 periods, e.g.
             // 12.5 s at the 10 s period, no new values are drawn; an empty chart gets a single
             // zero point at that reading's time.

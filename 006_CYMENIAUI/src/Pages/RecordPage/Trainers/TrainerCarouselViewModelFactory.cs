@@ -67,7 +67,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Trainers
                     databoard.AddTile(settings, out tile);
                     tile.Location = new Point(0, 0);
 
-                    settings = new DataboardTileSettings(new Size(3, 3), DataboardTileType.TrainerControl);
+                    settings = new DataboardTileSettings { TileSize = new Size(3, 3), TileType = DataboardTileType.TrainerControl };
                     databoard.AddTile(settings, out tile);
                     tile.Location = new Point(6, 0);
                 }
@@ -84,7 +84,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Trainers
                     databoard.AddTile(settings, out tile);
                     tile.Location = new Point(0, 3);
 
-                    settings = new DataboardTileSettings(new Size(3, 2), DataboardTileType.TrainerSync);
+                    settings = new DataboardTileSettings { TileSize = new Size(3, 2), TileType = DataboardTileType.TrainerSync };
                     databoard.AddTile(settings, out tile);
                     tile.Location = new Point(6, 3);
                 }
@@ -114,7 +114,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Trainers
                 // The control tile needs a power target and a trainer that accepts target power.
                 if (primary == MeasurementType.CyclingPower && handler.CanSetTargetPower)
                 {
-                    settings = new DataboardTileSettings(new Size(3, 3), DataboardTileType.TrainerControl);
+                    settings = new DataboardTileSettings { TileSize = new Size(3, 3), TileType = DataboardTileType.TrainerControl };
                     databoard.AddTile(settings, out tile);
                     tile.Location = new Point(6, 0);
                 }

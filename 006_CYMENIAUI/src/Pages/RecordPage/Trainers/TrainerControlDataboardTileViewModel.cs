@@ -122,9 +122,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Trainers
             if (handler != null)
             {
                 var state = handler.HasControl;
-                // A pending request counts as control, so the buttons stay enabled while the grant
-                // is awaited.
-                HasControl = state == FTMSControlState.Requested || state == FTMSControlState.Granted;
+                HasControl = state == FTMSControlState.Success;
             }
             else
             {

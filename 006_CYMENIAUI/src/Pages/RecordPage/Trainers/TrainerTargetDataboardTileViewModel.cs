@@ -78,7 +78,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Trainers
 
         void OnAutoSyncEnabledChanged(object? sender, EventArgs e)
         {
-            RaisePropertyChanged(nameof(IsManualControlActive), skipIfNotThreadSafe: false);
+            RaisePropertyChanged(nameof(IsManualControlActive));
         }
 
         void OnConnectedDevicesChanged(object? sender, EventArgs e)
@@ -158,7 +158,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Trainers
             // keeps HasControl current on any control-related change.
             if (e.ValueName == nameof(FitnessMachineHandler.TargetPower) ||
                 e.ValueName == nameof(FitnessMachineHandler.TargetSpeed) ||
-                e.ValueName == nameof(FitnessMachineHandler.TargetIncline) ||
+                e.ValueName == "TargetIncline" ||
                 e.ValueName == nameof(FitnessMachineHandler.HasControl))
             {
                 RefreshValue();
@@ -168,14 +168,13 @@ namespace CYMENIA.UI.Pages.RecordPage.Trainers
         void RefreshValue()
         {
             UpdateValue(
-                MeasurementIdentifier.Create(MeasurementChannel.Device, Model.MeasurementType));
+                MeasurementIdentifier.Create(MeasurementChannel.Default, Model.MeasurementType));
 
             var handler = FindConnectedTrainerHandler();
             if (handler != null)
             {
-                // HasControl is true for "Granted" or "Controlling".
-                HasControl = handler.HasControl == FTMSControlState.Controlling ||
-                             handler.HasControl == FTMSControlState.Granted;
+                // HasControl is true once the control request succeeded.
+                HasControl = handler.HasControl == FTMSControlState.Success;
             }
             else
             {
