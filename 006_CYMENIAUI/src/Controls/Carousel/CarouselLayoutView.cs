@@ -61,5 +61,16 @@ namespace CYMENIA.UI.Controls.Carousel
 			get { return (string)GetValue(TitleProperty); }
 			set { SetValue(TitleProperty, value); }
         }
+
+		/// <summary>
+		/// The view's layout, set from XAML; it becomes the view's content.
+		/// </summary>
+		public static readonly BindableProperty CenterLayoutProperty = BindablePropertyHelper.Create<CarouselLayoutView, View>(nameof(CenterLayout), null, BindingMode.OneWay,
+			(view, oldValue, newValue) => view.Content = newValue);
+		public View CenterLayout
+		{
+			get { return (View)GetValue(CenterLayoutProperty); }
+			set { SetValue(CenterLayoutProperty, value); }
+		}
 	}
 }
