@@ -141,7 +141,7 @@ namespace CYMENIA.Android
 				DefaultServiceLocator.Register<IDeviceTimerFactory> (() => { return new DefaultDeviceTimerFactory (); });
 				DefaultServiceLocator.Register<IFileSystemService> (() => { return new AndroidFileSystemService (); });
 				DefaultServiceLocator.Register<ISessionEmailHelper> (() => { return new SessionEmailHelper(); });
-				DefaultServiceLocator.Register<IAnalytics> (() => { return new MultiplexAnalytics (new SentryAnalytics (),
+				DefaultServiceLocator.Register<CYMENIA.Analytics.IAnalytics> (() => { return new MultiplexAnalytics (new SentryAnalytics (),
 				                                                                                       new Analytics.AndroidFirebaseAnalytics ()); });
 				DefaultServiceLocator.Register<ITextHelper> (() => { return new TextHelper (); });
 				DefaultServiceLocator.Register<IAppImageService> (() => { return new AndroidAppImageService (); });

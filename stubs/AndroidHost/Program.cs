@@ -14,11 +14,6 @@ namespace AndroidHost
 				return 0;
 			}
 			var session = CreateSession();
-			if (session == null)
-			{
-				Console.Error.WriteLine("AndroidHost is not wired to the app yet: see TODO(wiring) in stubs/AndroidHost/AndroidHost.csproj.");
-				return 2;
-			}
 
 			session.Start();
 			Console.WriteLine(session.Screen);
@@ -36,16 +31,16 @@ namespace AndroidHost
 			return 0;
 		}
 
-		/// <summary>The app's session, started as Android starts it (the tests use this too); null until wired.</summary>
+		/// <summary>
+		/// The app's session, started as Android starts it (the tests use this too), with the simulated
+		/// Bluetooth peripherals in range.
+		/// </summary>
 		public static HostSession CreateSession()
 		{
-#if CYMENIA_APP
+			Android.Bluetooth.Simulation.RegisterDefaultDevices();
 			return new HostSession(
 				() => new CYMENIA.Android.MainApp(IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer),
 				() => new CYMENIA.Android.MainActivity());
-#else
-			return null;
-#endif
 		}
 	}
 }

@@ -92,6 +92,10 @@ namespace CYMENIA.Android.Data
                 // in ExtraStream.
                 intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.MultipleTask | ActivityFlags.GrantReadUriPermission);
                 intent.SetType("text/plain");
+                if (emailData.Recipients is not null)
+                {
+                    intent.PutExtra(Intent.ExtraEmail, emailData.Recipients);
+                }
                 intent.PutExtra(Intent.ExtraSubject, emailData.Subject);
                 intent.PutExtra(Intent.ExtraText, emailData.Body);
                 if (emailData.Attachments is not null && emailData.Attachments.Count > 0)

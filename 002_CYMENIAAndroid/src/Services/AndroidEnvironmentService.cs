@@ -43,7 +43,7 @@ namespace CYMENIA.Android.Services
 
         public NetworkStatus GetNetworkStatus()
         {
-            return Xamarin.Essentials.Connectivity.NetworkAccess;
+            return (NetworkStatus)Xamarin.Essentials.Connectivity.NetworkAccess;
         }
 
         public bool IsNetworkWifi()

@@ -26,6 +26,11 @@ namespace CYMENIA.Common.Util
         private int Part(int index) => index < _parts.Length ? _parts[index] : 0;
 
         /// <summary>
+        /// True for 0, 0.0, 0.0.0 ... (also for a version made from empty or no text).
+        /// </summary>
+        public bool IsZero => _parts.All(x => x == 0);
+
+        /// <summary>
         /// One byte each for major, minor and build: 1.4.4 is 0x010404.
         /// </summary>
         public uint ToUInt() => (uint)(((Major & 0xFF) << 16) | ((Minor & 0xFF) << 8) | (Build & 0xFF));

@@ -384,7 +384,7 @@ namespace CYMENIA.Android.IO.Bluetooth {
         /// </summary>
         void Run(Action x)
         {
-            ThreadHelper.RunOnMainThread(() =>
+            global::Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
 {
     // Do not crash here
                 try {
@@ -392,7 +392,7 @@ namespace CYMENIA.Android.IO.Bluetooth {
                 } catch (Exception ex) {
                     Log.Error("error in gatt executor " + ex.Message, ex);
                 }
-}, false);
+});
         }
     }
 

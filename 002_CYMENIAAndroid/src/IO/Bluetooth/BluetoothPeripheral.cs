@@ -48,7 +48,7 @@ namespace CYMENIA.Android.IO.Bluetooth
 			_lastConnectDisconnectState = new LastConnectDisconnectAttemptState();
 			Services = new ReadOnlyObservableCollection<IBluetoothService>(_services);
 			Identifier = BluetoothHelper.ParseAndroidUniveralUniqueIdentifier(nativeDevice.Address);
-			SignalStrength = BluetoothPeripheralSignalStength.Far;
+			SignalStrength = BluetoothPeripheralSignalStength.None;
 			RemoveStaleAdvertisedData = true;
 			Name = nativeDevice.Name;
 			// Advertisement data is assigned last, so its update notification runs after Name and
@@ -559,7 +559,7 @@ namespace CYMENIA.Android.IO.Bluetooth
 							catch (Exception)
 							{
 							}
-						}, true);
+						});
 					}
 				}
 				finally

@@ -38,7 +38,7 @@ namespace CYMENIA.Android.UI.Renderers
 
                     // The colour goes through its hex form because the Forms and Android colour
                     // types differ.
-                    Control.SetHintTextColor(global::Android.Graphics.Color.ParseColor(element.PlaceholderColor.ToHex()));
+                    Control.SetHintTextColor(global::Android.Graphics.Color.ParseColor(element.TitleColor.ToHex()));
                 }
             }
         }

@@ -4,7 +4,6 @@ using OxyPlot;
 using OxyPlot.Xamarin.Forms;
 using OxyPlot.Xamarin.Forms.Platform.Android;
 using CYMENIA.UI.Controls;
-using CYMENIA.Drawing;
 using Xamarin.Forms.Platform.Android;
 using OxyPlot.Series;
 

@@ -67,7 +67,7 @@ namespace CYMENIA.Android.IO.Bluetooth.Android16
 			Identifier = BluetoothHelper.ParseAndroidUniveralUniqueIdentifier(nativeDevice.Address);
 			// Starts at the weakest level so that the RSSI in the advertisement data, assigned
 			// next, sets the real strength and raises SignalStrengthChanged.
-			SignalStrength = BluetoothPeripheralSignalStength.VeryWeak;
+			SignalStrength = BluetoothPeripheralSignalStength.None;
 			RemoveStaleAdvertisedData = true;
 			Name = nativeDevice.Name;
 			AdvertisedData = advertisementData;
@@ -466,7 +466,7 @@ namespace CYMENIA.Android.IO.Bluetooth.Android16
 						{
 							try { native.Dispose(); }
 							catch (Exception) { }
-						}, true);
+						});
 					}
 				}
 				finally

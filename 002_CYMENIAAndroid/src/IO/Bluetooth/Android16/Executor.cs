@@ -9,7 +9,6 @@ using CYMENIA.IO.Bluetooth;
 using CYMENIA.Common.Diagnostics;
 using CYMENIA.Common;
 using CYMENIA.IO;
-using CYMENIA.Common.Platform;
 using CYMENIA.Threading;
 using System.Collections.Concurrent;
 
@@ -463,11 +462,11 @@ namespace CYMENIA.Android.IO.Bluetooth.Android16
 
         /// <summary>
         /// Posts work to the main thread and logs any exception, so one failing listener cannot
-        /// break the callback thread. The false flag is passed through to ThreadHelper unchanged.
+        /// break the callback thread. It always posts, also when called on the main thread.
         /// </summary>
         private void Run(Action x)
         {
-            ThreadHelper.RunOnMainThread(() =>
+            global::Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
             {
                 try
                 {
@@ -477,7 +476,7 @@ namespace CYMENIA.Android.IO.Bluetooth.Android16
                 {
                     Log.Error("error in gatt executor " + ex.Message, ex);
                 }
-            }, false);
+            });
         }
 
         /// <summary>
