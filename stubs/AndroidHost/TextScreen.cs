@@ -188,7 +188,9 @@ namespace AndroidHost
 					Item(view, depth, "progress " + Math.Round(progress.Progress * 100) + "%");
 					return;
 				case Image image:
+					// Untappable images are drawn unnumbered: what they show (a check mark, an arrow) is part of the page.
 					if (HasTap(view)) Item(view, depth, "image " + Q(Source(image.Source)) + flags);
+					else if (image.Source != null) Line(depth, "image " + Q(Source(image.Source)));
 					return;
 				case BoxView _:
 					return;

@@ -204,6 +204,35 @@ namespace CYMENIA.Data
         }
 
         /// <summary>
+        /// Restores the organization's athlete deleted last (a soft delete rewrites its row, so it
+        /// comes last among the stored rows) and makes it current; false when none is deleted.
+        /// </summary>
+        public async Task<bool> UndoDeleteAsync(Organization organization)
+        {
+            if (organization == null)
+                return false;
+
+            Athlete entity;
+            await _sync.WaitAsync().ConfigureAwait(false);
+            try
+            {
+                entity = (await _dataAccess.LoadAllAsync(organization.Identification, true)).LastOrDefault(x => x.Deleted);
+            }
+            finally
+            {
+                _sync.Release();
+            }
+
+            if (entity == null)
+                return false;
+
+            entity.ClearDeleted();
+            await SaveAsync(entity);
+            await UpdateCurrent(entity);
+            return true;
+        }
+
+        /// <summary>
         /// Stores a copy of the athlete, notes included, in the target organization under a new id
         /// and the given name. The copy is not made current.
         /// </summary>

@@ -203,20 +203,21 @@ namespace Android.Bluetooth.Simulated
 		{
 			switch (command)
 			{
-				case 1: SetState(value & 0xFF & ~(_protocol == Protocol.V1_5 ? 0x10 : _protocol == Protocol.V2_0 ? 0 : 0x04)); break;
+				case 1: Received("state", value); SetState(value & 0xFF & ~(_protocol == Protocol.V1_5 ? 0x10 : _protocol == Protocol.V2_0 ? 0 : 0x04)); break;
 				case 2: ReplyState(); break;
 				case 3: Reply(3, (int)Math.Max(0, _calibrationProgressSent)); break;
-				case 4: _venturi = Math.Clamp(value, 0, 2); Reply(5, _venturi); break;
+				case 4: _venturi = Math.Clamp(value, 0, 4); Received("venturi size", value); Reply(5, _venturi); break;
 				case 5: Reply(5, _venturi); break;
-				case 6: _mask = Math.Clamp(value, 0, 4); Reply(7, _mask); break;
+				case 6: _mask = Math.Clamp(value, 0, 5); Received("mask size", value); Reply(7, _mask); break;
 				case 7: Reply(7, _mask); break;
 				case 9: Reply(9, 0); break;
-				case 10: _autoRecalibration = value; Reply(11, _autoRecalibration); break;
+				case 10: _autoRecalibration = value; Received("auto recalibration mode", value); Reply(11, _autoRecalibration); break;
 				case 11: Reply(11, _autoRecalibration); break;
-				case 12: _idleTimeoutMode = value == 0 ? 0 : 1; Reply(13, _idleTimeoutMode); break;
+				case 12: _idleTimeoutMode = value == 0 ? 0 : 1; Received("idle timeout mode", value); Reply(13, _idleTimeoutMode); break;
 				case 13: Reply(13, _idleTimeoutMode); break;
 				case 16: EnterBootloader(); break;
-				case 17: break; // zeroes the flow sensor offset: nothing the app sees
+				case 8: Received("volume correction mode", value); break; // before 1.3 only; later firmware ignores it
+				case 17: Received("flow sensor zero", value); break; // zeroes the flow sensor offset: nothing the app sees
 				case 18:
 					if (_gasCalibration != null) { if (_lastGasCalibration != null) Notify(_gasCalibration, _lastGasCalibration); }
 					else ReplyState();
@@ -246,6 +247,9 @@ namespace Android.Bluetooth.Simulated
 				case 37: Reply(36, (int)_tankPsi); Reply(37, _tankState); break;
 			}
 		}
+
+		/// <summary>What the analyzer shows its user when a setting or state command arrives (the host prints it).</summary>
+		void Received(string what, int value) => Android.App.HostEnvironment.Print($"[{Name}] {what} set to {value}");
 
 		void SetState(int state)
 		{
@@ -363,7 +367,7 @@ namespace Android.Bluetooth.Simulated
 			if (_protocol == Protocol.V2_0) record.U16(_syringeBreaths).U16(_venturi).Pad(16);
 			else record.U8(_syringeBreaths).U8(_venturi);
 			Notify(_flowCalibration, record.ToArray());
-			if (sd / mean < 0.05) _syringeFlags |= 1 << _venturi; // resting 1, medium 2, large 4
+			if (sd / mean < 0.05) _syringeFlags |= _venturi == 4 ? 1 : _venturi == 2 ? 4 : 2; // resting 1, medium (and small) 2, large 4
 			Reply(24, _syringeFlags);
 			_state = _stateBeforeCalibration;
 			ReplyState();

@@ -61,6 +61,13 @@ namespace CYMENIA.Tests.App
             }
         }
 
+        /// <summary>The number N of the element shown as `[N] ELEMENT` on the screen, e.g. `button "Save"`.</summary>
+        public static int Number(string screen, string element)
+        {
+            var match = System.Text.RegularExpressions.Regex.Match(screen, @"\[(\d+)\] " + System.Text.RegularExpressions.Regex.Escape(element));
+            return match.Success ? int.Parse(match.Groups[1].Value) : throw new InvalidOperationException(element + " is not on the screen:\n" + screen);
+        }
+
         private static string HostDll()
         {
             var dir = new DirectoryInfo(AppContext.BaseDirectory);

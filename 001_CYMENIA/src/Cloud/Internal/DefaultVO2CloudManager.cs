@@ -32,6 +32,12 @@ namespace CYMENIA.Cloud.Internal
 
         private static readonly HttpClient _client = new HttpClient();
 
+        /// <summary>
+        /// Plain JSON for the cloud: the app's global defaults (JSONFileStorage) write "$type"
+        /// names, which the cloud does not take.
+        /// </summary>
+        private static readonly JsonSerializerSettings _json = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.None };
+
         private readonly ICloudManagerConfiguration _configuration;
         private readonly SemaphoreSlim _tokenLock = new SemaphoreSlim(1, 1);
         private CancellationTokenSource _loginCancellation;
@@ -359,12 +365,27 @@ namespace CYMENIA.Cloud.Internal
         /// </summary>
         private async Task SetCurrentUserAsync(UserAccountModel user, bool notify)
         {
+            var userChanged = CurrentUser?.UserAccountId != user?.UserAccountId;
             _currentUser = user;
             _configuration.UserAccountIdentifier = user?.UserAccountId ?? string.Empty;
             _configuration.UserAccountName = user?.Name ?? string.Empty;
             _configuration.UserTermsAccepted = user?.TermsPolicyAccepted ?? false;
             _configuration.UserPrivacyAccepted = user?.PrivacyPolicyAccepted ?? false;
             await _configuration.SaveAsync();
+
+            // Each user has a database file of their own (DBProvider picks it by CurrentUser): the
+            // app's cloud manager reopens it, and the organization and athlete of the file left
+            // behind are no longer current.
+            if (userChanged && DefaultServiceLocator.Get<ICloudManager>() == this)
+            {
+                var database = DefaultServiceLocator.Get<CYMENIA.Data.DataAccess.Local.SQLite.DBProvider>();
+                if (database?.Connection != null)
+                {
+                    await database.ResetConnectionAsync();
+                }
+                await DefaultServiceLocator.Get<CYMENIA.Data.AthleteProfileManager>().UpdateCurrent(null);
+                await DefaultServiceLocator.Get<CYMENIA.Data.OrganizationManager>().UpdateCurrent(null);
+            }
 
             if (user != null)
             {
@@ -443,7 +464,7 @@ namespace CYMENIA.Cloud.Internal
                 request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
                 if (content != null)
                 {
-                    request.Content = new StringContent(JsonConvert.SerializeObject(content), Encoding.UTF8, "application/json");
+                    request.Content = new StringContent(JsonConvert.SerializeObject(content, _json), Encoding.UTF8, "application/json");
                 }
                 return await _client.SendAsync(request, token);
             }
@@ -455,7 +476,7 @@ namespace CYMENIA.Cloud.Internal
             {
                 response.EnsureSuccessStatusCode();
                 var json = await response.Content.ReadAsStringAsync();
-                return JsonConvert.DeserializeObject<T>(json);
+                return JsonConvert.DeserializeObject<T>(json, _json);
             }
         }
 

@@ -473,7 +473,7 @@ namespace CYMENIA.IO.Devices
             }
 
             var now = DateTime.Now;
-            var inProgress = devices.Count(x => x.InterrogationState == DeviceInterrogationState.InProgress || x.IsConnecting);
+            var inProgress = devices.Count(x => x.InterrogationState == DeviceInterrogationState.InProgress || IsLinking(x));
 
             foreach (var device in devices)
             {
@@ -488,9 +488,20 @@ namespace CYMENIA.IO.Devices
             }
         }
 
+        /// <summary>
+        /// A Bluetooth device reports IsConnecting until it has been interrogated; here only its
+        /// link counts, so a device found by the scan is interrogated.
+        /// </summary>
+        private static bool IsLinking(IDevice device)
+        {
+            return device is IBluetoothDevice bluetoothDevice
+                ? bluetoothDevice.Peripheral?.State == BluetoothPeripheralState.Connecting
+                : device.IsConnecting;
+        }
+
         private void EvaluateDevice(IDevice device, DateTime now, ref int inProgress)
         {
-            if (device.IsConnected || device.IsConnecting || device.IsDisconnecting)
+            if (device.IsConnected || IsLinking(device) || device.IsDisconnecting)
             {
                 return;
             }

@@ -233,7 +233,8 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
 		{
 			const string moveSelection = "Move or Copy Athlete";
 			const string deleteSelection = "Delete Athlete";
-			string selection = await UIHelper.ShowActionSheetAsync(deleteSelection, "Cancel", moveSelection);
+			const string undoSelection = "Undo Delete";
+			string selection = await UIHelper.ShowActionSheetAsync(deleteSelection, "Cancel", new[] { moveSelection, undoSelection });
 
 			switch (selection)
 			{
@@ -243,6 +244,43 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
 				case deleteSelection:
 					await DeleteAsync();
 					break;
+				case undoSelection:
+					await UndoDeleteAsync();
+					break;
+			}
+		}
+
+		/// <summary>
+		/// Brings back the athlete deleted last in the current organization, with the sessions that
+		/// were deleted with it, and makes it current.
+		/// </summary>
+		private async Task UndoDeleteAsync()
+		{
+			if (IsSessionActive)
+			{
+				await UIHelper.ShowProgressErrorAsync("Undo Delete", "Cannot restore athlete during recording.", null, "OK");
+				return;
+			}
+
+			try
+			{
+				if (await _athleteProfileManager.UndoDeleteAsync(_organizationManager.Current))
+				{
+					while (await _sessionManager.UndoDeleteAsync(_athleteProfileManager.Current))
+					{
+					}
+
+					await UIHelper.ShowAlertAsync("Restored", "The most recent deleted athlete was restored", "OK");
+				}
+				else
+				{
+					await UIHelper.ShowAlertAsync("Not Found", "There is no recent deleted athlete to restore", "OK");
+				}
+			}
+			catch (Exception e)
+			{
+				Log.Error("Unexpected error during undo delete " + e.Message, e);
+				await UIHelper.ShowAlertAsync("Error", "Unexpected error during undo delete.", "OK");
 			}
 		}
 

@@ -28,6 +28,19 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
 			Weight.NumericDecimals = 2;
 		}
 
+		protected override void OnBindingContextChanged()
+		{
+			// Leaving the view clears its context: the pickers then lose their items and would clear
+			// the model's unit and sex choices through their two-way SelectedItem bindings (saved as
+			// cm, kg and Male), so those bindings go first.
+			if (BindingContext == null)
+			{
+				foreach (var picker in new[] { HeightPicker, WeightPicker, SexPicker })
+					picker.RemoveBinding(Picker.SelectedItemProperty);
+			}
+			base.OnBindingContextChanged();
+		}
+
 		private void EditFieldUnfocused(object sender, FocusEventArgs e)
 		{
             // Saving runs without being awaited, so focus changes are never blocked. No save

@@ -41,6 +41,7 @@ namespace CYMENIA.UI.Pages.RecordPage
             : base("Record Page")
         {
             InitializeComponent();
+            BindingContext = new RecordPageModel();
 
             NavigationPage.SetBackButtonTitle(this, "Back");
 

@@ -23,7 +23,12 @@ namespace CYMENIA.UI.Pages.SettingsPage
             {
                 // Fire-and-forget so OnAppearing returns without waiting; the athlete list loads
                 // each time the page appears, not just once.
-                ThreadHelper.Forget(ThreadHelper.RunOnMainThreadAsync(async () => await model.LoadAthletesAsync(), true));
+                ThreadHelper.Forget(ThreadHelper.RunOnMainThreadAsync(async () =>
+                {
+                    var athletes = await model.LoadAthletesAsync();
+                    AthletePicker.ItemsSource = (System.Collections.IList)athletes;
+                    model.AthleteSelected = athletes[0];
+                }, true));
             }
         }
     }

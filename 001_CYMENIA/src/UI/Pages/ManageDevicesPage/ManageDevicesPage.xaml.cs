@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace CYMENIA.UI.Pages.ManageDevicesPage
 {
-    [XamlFilePath("UI/Pages/ManageDevicesPage/ManageDevicesPage.xaml")]
     public partial class ManageDevicesPage : TabPage.TabPage
     {
         /// <summary>

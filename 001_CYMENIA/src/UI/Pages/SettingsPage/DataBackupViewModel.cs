@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -29,8 +30,9 @@ namespace CYMENIA.UI.Pages.SettingsPage
     {
         private bool _isBusy;
         public ICommand ExportCommand { get; }
+        public ICommand RestoreCommand { get; }
         public bool ExportTablesMode { get; }
-        public List<string> TableFormats = new List<string>()
+        public List<string> TableFormats { get; } = new List<string>()
         {
             "CSV",
             "Excel XLSX"
@@ -38,7 +40,7 @@ namespace CYMENIA.UI.Pages.SettingsPage
         };
         private string _tableFormatSelected = "CSV";
 
-        public List<string> AverageDataIntervals = new List<string>()
+        public List<string> AverageDataIntervals { get; } = new List<string>()
         {
             "1s",
             "5s",
@@ -65,6 +67,7 @@ namespace CYMENIA.UI.Pages.SettingsPage
             else
             {
                 ExportCommand = new AsyncCommand(x => ExportAllAppAsync());
+                RestoreCommand = new AsyncCommand(x => RestoreAllAppAsync());
             }
         }
 
@@ -299,6 +302,70 @@ namespace CYMENIA.UI.Pages.SettingsPage
             catch (Exception Ex)
             {
                 Log.Error("Error during data backup", Ex);
+                ThreadHelper.Forget(UIHelper.ShowAlertAsync("Unexpected Error!", Ex.Message));
+            }
+            finally
+            {
+                IsBusy = false;
+            }
+        }
+
+        /// <summary>
+        /// Puts the files of a backup made by ExportAllAppAsync back: entries at the zip's root are
+        /// the database folder's files, the others lie under the app data folder as named.
+        /// </summary>
+        private async Task RestoreAllAppAsync()
+        {
+            if (IsBusy)
+            {
+                return;
+            }
+            IsBusy = true;
+
+            try
+            {
+                if (!await CheckActiveSessionAsync())
+                {
+                    return;
+                }//active session
+
+                // Cancel gives an empty string.
+                var zipPath = await UIHelper.ShowInputBoxAsync("Restore Data", "Path of the backup file (vo2-backup.zip):", "Restore", "Cancel");
+                if (string.IsNullOrWhiteSpace(zipPath))
+                {
+                    return;
+                }
+
+                var database = DefaultServiceLocator.Get<DBProvider>();
+                var orgManager = DefaultServiceLocator.Get<OrganizationManager>();
+                var athleteManager = DefaultServiceLocator.Get<AthleteProfileManager>();
+
+                // Nothing may point at rows of the replaced database.
+                await orgManager.UpdateCurrent(null);
+                await database.Connection.CloseAsync();
+                await DefaultServiceLocator.Get<MemfaultDBProvider>().Connection.CloseAsync();
+
+                var appRoot = DefaultServiceLocator.Get<IFileSystemService>().ApplicationDataFolder;
+                var databaseFolder = await database.GetDatabaseFolderPathAsync();
+
+                using (var zip = ZipFile.OpenRead(zipPath.Trim()))
+                {
+                    zip.ExtractToDirectory(appRoot, true);
+                    foreach (var entry in zip.Entries.Where(x => x.FullName == x.Name))
+                    {
+                        File.Move(Path.Combine(appRoot, entry.Name), Path.Combine(databaseFolder, entry.Name), true);
+                    }
+                }
+
+                await database.ResetConnectionAsync();
+                await orgManager.SelectFirstOrCreate();
+                await athleteManager.SelectFirstOrCreate(orgManager.Current);
+
+                ThreadHelper.Forget(UIHelper.ShowAlertAsync("Data Restored", "The backup was restored."));
+            }
+            catch (Exception Ex)
+            {
+                Log.Error("Error during data restore", Ex);
                 ThreadHelper.Forget(UIHelper.ShowAlertAsync("Unexpected Error!", Ex.Message));
             }
             finally

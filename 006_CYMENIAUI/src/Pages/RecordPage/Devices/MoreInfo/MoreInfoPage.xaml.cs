@@ -122,6 +122,9 @@ namespace CYMENIA.UI.Pages.RecordPage.Devices.MoreInfo
                 {
                     SettingsTableSection.Add(new MoreInfoRecalibrateTankViewCell(new MoreInfoRecalibrateTankViewCellModel(((IPeldeTixHandler)service).Device)));
                 }
+                SettingsTableSection.Add(new MoreInfoVentureViewCell(new MoreInfoVentureViewCellModel(service.Device)));
+                SettingsTableSection.Add(new MoreInfoIdleTimeoutViewCell(new MoreInfoIdleTimeoutViewCellModel(service.Device)));
+                SettingsTableSection.Add(new MoreInfoVolumeCorrectionViewCell(new MoreInfoVolumeCorrectionViewCellModel(service.Device)));
 
                 var info = service.Device.Information;
                 AddReadonlyProperty(PropertiesTableSection, "Software", info.SoftwareRevision);

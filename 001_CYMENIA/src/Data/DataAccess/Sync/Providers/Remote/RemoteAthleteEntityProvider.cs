@@ -34,6 +34,10 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote
         {
             var response = new List<Athlete>();
 
+            // No organization is current yet (e.g. right after signing in): no athletes to fetch.
+            if (!context.HasOrganizationIdentifier)
+                return new SyncEntityDelta<Athlete> { Items = response, OnCompleteItem = OnSyncCompleteItemAsync, OnComplete = OnSyncCompleteAsync };
+
             var organization = await GetOrganizationChecked(context);
 
             // Only records newer than the latest locally stored version are requested, unless a

@@ -45,6 +45,10 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote
          */
         public async Task<SyncEntityDelta<SessionData>> GetModifiedEntitiesAsync(SyncEntityContext context)
         {
+            // No athlete is current yet (e.g. a new organization): no sessions to fetch.
+            if (!context.HasAthleteIdentifier)
+                return new SyncEntityDelta<SessionData>() { Items = new List<SessionData>(), OnCompleteItem = OnSyncCompleteItemAsync, OnComplete = OnSyncCompleteAsync };
+
             var organization = await GetOrganizationChecked(context);
             var athlete = await GetAthleteChecked(context);
 

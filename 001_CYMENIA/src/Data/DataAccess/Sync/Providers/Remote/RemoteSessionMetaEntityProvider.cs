@@ -45,6 +45,10 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote
          */
         public async Task<SyncEntityDelta<SessionMeta>> GetModifiedEntitiesAsync(SyncEntityContext context)
         {
+            // No athlete is current yet (e.g. a new organization): no sessions to fetch.
+            if (!context.HasAthleteIdentifier)
+                return new SyncEntityDelta<SessionMeta>() { Items = new List<SessionMeta>(), OnCompleteItem = OnSyncCompleteItemAsync, OnComplete = OnSyncCompleteAsync };
+
             var organization = await GetOrganizationChecked(context);
             var athlete = await GetAthleteChecked(context);
 

@@ -51,7 +51,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Devices.MoreInfo
             Picker.SelectedItem = Enum.GetName(typeof(VO2VolumeCorrectionMode), model.VolumeCorrectionMode);
         }
 
-        public Data.Session CurrentSession => VO2Application.Current?.SessionManager?.CurrentSession;        
+        public Data.Session CurrentSession => CYMENIA.Util.DefaultServiceLocator.Get<Data.SessionManager>().CurrentSession;        
     }
     public class MoreInfoVolumeCorrectionViewCellModel : BaseTypes.BaseObservableObject
     {

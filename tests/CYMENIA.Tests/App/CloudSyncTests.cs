@@ -1,0 +1,77 @@
+using System.IO;
+using System.Linq;
+using CYMENIA.Tests.Cloud;
+using Newtonsoft.Json.Linq;
+using SQLite;
+using Xunit;
+
+namespace CYMENIA.Tests.App
+{
+    public class CloudSyncTests
+    {
+        private class AthleteRow
+        {
+            public string Name { get; set; }
+            public string PrimaryId { get; set; }
+        }
+
+        private static JObject Store(CloudServerProcess server) =>
+            JObject.Parse(File.ReadAllText(Path.Combine(server.DataFolder, "store.json")));
+
+        [Fact]
+        public void TwoAppFoldersShareOrganizationAndAthleteThroughTheServer()
+        {
+            using (var server = new CloudServerProcess())
+            using (var first = new HostApp())
+            using (var second = new HostApp())
+            {
+                first.Environment["CYMENIA_CLOUD_URL"] = server.Url;
+                second.Environment["CYMENIA_CLOUD_URL"] = server.Url;
+
+                // Sign up on the setup step, accept both agreements, create an organization and an athlete;
+                // the height edit asks for a sync again (a request within the minimum delay of the last sync is dropped).
+                var screens = first.Run("wait 2", "tap 5", "wait 1", "tap 5", "answer ann@example.com", "wait 1", "tap 3", "wait 1", "tap 3",
+                    "wait 1", "tap 9", "wait 3", "tap 1", "answer Team Sync", "wait 3", "tap 1", "answer Ann Sync", "wait 6", "type 9 170", "wait 12");
+                Assert.Contains("User: ann - Acc#", screens[9]);
+                Assert.Contains("entry \"Ann Sync\"", screens.Last());
+                var store = Store(server);
+                Assert.Contains(store["Organizations"], o => (string)o["Body"]["Name"] == "Team Sync");
+                Assert.Contains(store["Athletes"], a => (string)a["Body"]["Name"] == "Ann Sync");
+
+                // The second folder signs in as the same person and picks the organization the server sent.
+                screens = second.Run("wait 2", "tap 5", "wait 1", "tap 3", "answer ann@example.com", "wait 2", "tap 9", "wait 3");
+                Assert.Contains("label \"Team Sync\"", screens.Last());
+                var select = HostApp.Number(screens.Last(), "button \"Select\"");
+                screens = second.Run("wait 2", "tap 5", "wait 1", "tap 9", "wait 3", "tap " + select, "wait 3");
+                Assert.Contains("label \"Ann Sync\"", screens.Last());
+                var db = Directory.GetFiles(Path.Combine(second.AppDir, "files", "DB"), "prod-*-VO2Data.db").Single(f => !f.Contains("-default-"));
+                using (var connection = new SQLiteConnection(db))
+                {
+                    var athlete = connection.Query<AthleteRow>("select Name, PrimaryId from AthleteDTO").Single();
+                    Assert.Equal("Ann Sync", athlete.Name);
+                    Assert.False(string.IsNullOrEmpty(athlete.PrimaryId));
+                }
+            }
+        }
+
+        [Fact]
+        public void RejectedTermsSignOutAndAreAskedAgainUntilAccepted()
+        {
+            using (var server = new CloudServerProcess())
+            using (var app = new HostApp())
+            {
+                app.Environment["CYMENIA_CLOUD_URL"] = server.Url;
+
+                var screens = app.Run("wait 2", "tap 5", "wait 1", "tap 5", "answer gate@example.com", "wait 1", "tap 4", "wait 1",
+                    "tap 3", "answer gate@example.com", "wait 1", "tap 3", "wait 1", "tap 3", "wait 1");
+                Assert.Contains("[AgreementPage]", screens[5]);
+                Assert.Contains("button \"Login\"", screens[7]);
+                Assert.Contains("Terms of Use", screens[10]);
+                Assert.Contains("Privacy Policy", screens[12]);
+                Assert.Contains("label \"Connected\"", screens.Last());
+                var accepted = (JObject)Store(server)["Accounts"]["gate@example.com"]["Accepted"];
+                Assert.Equal(new[] { "TermsOfUse", "Privacy" }, accepted.Properties().Select(p => p.Name).OrderByDescending(n => n));
+            }
+        }
+    }
+}
