@@ -32,14 +32,18 @@ namespace AndroidHost
   toggle N       flip a switch, checkbox or switch cell
   tab N          select tab N (1 = first), or the tab titled N
   item N         tap list row N (ListView item tapped, CollectionView selection, TableView cell)
+  swipe N left|right  swipe on element N (to the nearest parent that takes swipes, e.g. the
+                 record tab's pages: left = next page)
   answer TEXT    press the button or list item TEXT of the open dialog. A dialog with an input
                  field: if TEXT is none of its buttons, TEXT is typed into the field and the
                  first button (OK, Sign in, ...) is pressed.
   back           the hardware back button (cancels an open dialog first)
   wait SECONDS   let the app run (timers, devices, network) for that long
+  sleep          leave the app (home button: the activity is paused and stopped)
+  resume         come back to the app (the activity is restarted, started and resumed)
   show           draw the screen again
   quit           stop the app (pause, stop, destroy) and exit
-While a dialog is open, only answer, back, wait, show and quit reach the app.
+While a dialog is open, only answer, back, wait, show, sleep, resume and quit reach the app.
 Blank lines and lines starting with # only draw the screen again.";
 
 		static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(200);
@@ -226,6 +230,20 @@ Blank lines and lines starting with # only draw the screen again.";
 					return Back(dialog);
 				case "answer":
 					return Answer(dialog, rest);
+				case "sleep":
+					if (!_started) return "the app is in the background already";
+					if (_resumed) _instrumentation.CallActivityOnPause(_activity);
+					_instrumentation.CallActivityOnStop(_activity);
+					_resumed = _started = false;
+					return null;
+				case "resume":
+					if (_started) return "the app is in the foreground already";
+					_instrumentation.CallActivityOnRestart(_activity);
+					_instrumentation.CallActivityOnStart(_activity);
+					_instrumentation.CallActivityOnResume(_activity);
+					_started = _resumed = true;
+					return null;
+				case "swipe":
 				case "tab":
 				case "tap":
 				case "type":
@@ -233,6 +251,7 @@ Blank lines and lines starting with # only draw the screen again.";
 				case "toggle":
 				case "item":
 					if (dialog != null) return "a dialog is open: answer it (or back)";
+					if (!_started) return "the app is in the background: resume it first";
 					break;
 				default:
 					return "unknown command '" + verb + "' (see --help)";
@@ -254,6 +273,7 @@ Blank lines and lines starting with # only draw the screen again.";
 				case "type": return argument == null && !(target is InputView) ? "usage: type N TEXT" : Type(target, number, argument ?? "");
 				case "pick": return argument == null ? "usage: pick N ITEM" : Pick(target, number, argument);
 				case "toggle": return Toggle(target, number);
+				case "swipe": return Swipe(target, number, argument?.Trim().ToLowerInvariant());
 				default: return Item(target, number);
 			}
 		}
@@ -336,7 +356,7 @@ Blank lines and lines starting with # only draw the screen again.";
 				case TableRow _:
 					return Item(target, number);
 			}
-			// A touch goes to the element's tap gesture, else to the nearest parent with one, else to its list row.
+			// A touch goes to the element's tap gesture, else to the nearest parent with one inside its list row, else to the row.
 			for (var element = target as Element; element != null && !(element is Page); element = element.Parent)
 			{
 				if (element is View view && view.GestureRecognizers.Any(g => g is TapGestureRecognizer || g is ClickGestureRecognizer))
@@ -350,9 +370,31 @@ Blank lines and lines starting with # only draw the screen again.";
 					return null;
 				}
 				var row = _screen.RowOf(element);
-				if (row != null) return Item(row, number);
+				if (row != null && _screen.RowOf(element.Parent) != row) return Item(row, number);
 			}
 			return "element " + number + " does not respond to a tap";
+		}
+
+		static string Swipe(object target, int number, string direction)
+		{
+			if (direction != "left" && direction != "right") return "usage: swipe N left|right";
+			// As the gesture renderers do: the swipe goes to the element, else to the nearest parent that takes swipes.
+			var start = target switch { ListRow row => row.List, ItemRow row => row.View, TableRow row => row.Table, _ => target as Element };
+			for (var element = start; element != null && !(element is Page); element = element.Parent)
+			{
+				if (element is MR.Gestures.StackLayout layout)
+				{
+					layout.RaiseSwiped(new MR.Gestures.SwipeEventArgs(direction == "left" ? MR.Gestures.Direction.Left : MR.Gestures.Direction.Right));
+					return null;
+				}
+				var swipes = element is View view ? view.GestureRecognizers.OfType<SwipeGestureRecognizer>().ToList() : new List<SwipeGestureRecognizer>();
+				if (swipes.Count > 0)
+				{
+					foreach (var swipe in swipes) swipe.SendSwiped((View)element, direction == "left" ? SwipeDirection.Left : SwipeDirection.Right);
+					return null;
+				}
+			}
+			return "element " + number + " does not respond to a swipe";
 		}
 
 		static string Type(object target, int number, string text)

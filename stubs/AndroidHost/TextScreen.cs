@@ -206,6 +206,9 @@ namespace AndroidHost
 				case ItemsView itemsView:
 					DrawItemsView(itemsView, depth);
 					return;
+				case OxyPlot.Xamarin.Forms.PlotView plot:
+					Item(view, depth, "<PlotView>" + Plot(plot.Model) + flags);
+					return;
 			}
 
 			// A value control with its own look (e.g. a numeric up-down): its value, then its content.
@@ -398,6 +401,20 @@ namespace AndroidHost
 		}
 
 		void Line(int depth, string text) => _text.Append(' ', depth * 2).Append(text).Append('\n');
+
+		/// <summary>What a plot shows, as its series' point counts and last values (the plot's renderer draws them).</summary>
+		static string Plot(OxyPlot.PlotModel model)
+		{
+			if (model == null) return "";
+			lock (model.SyncRoot)
+				return string.Concat(model.Series.OfType<OxyPlot.Series.DataPointSeries>().Where(s => s.IsVisible).Select(s =>
+				{
+					var items = s.ItemsSource?.Cast<object>().ToList();
+					var last = items != null ? items.LastOrDefault() as OxyPlot.DataPoint? : s.Points.Count > 0 ? s.Points[^1] : null;
+					return " [" + (string.IsNullOrEmpty(s.Title) ? "" : s.Title + ": ") + (items?.Count ?? s.Points.Count) + " points" +
+						(last.HasValue ? ", last " + Num(last.Value.Y) : "") + "]";
+				}));
+		}
 
 		static bool HasTap(View view) => view.GestureRecognizers.Any(g => g is TapGestureRecognizer || g is ClickGestureRecognizer);
 

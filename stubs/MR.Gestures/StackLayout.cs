@@ -8,5 +8,11 @@ namespace MR.Gestures
         public event EventHandler<SwipeEventArgs> Swiped;
 
         public event EventHandler<PanEventArgs> Panned;
+
+        /// <summary>What the renderer calls when it recognizes a swipe on this layout.</summary>
+        public void RaiseSwiped(SwipeEventArgs e) => Swiped?.Invoke(this, e);
+
+        /// <summary>What the renderer calls when a pan on this layout ends.</summary>
+        public void RaisePanned(PanEventArgs e) => Panned?.Invoke(this, e);
     }
 }

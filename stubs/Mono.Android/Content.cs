@@ -43,7 +43,9 @@ namespace Android.Content
 
 		/// <summary>
 		/// Send/SendMultiple/SendTo write the message and its files to $CYMENIA_APP_DIR/outbox/NEW/;
-		/// View prints "[browser] URL"; a chooser starts the intent it wraps.
+		/// View of an app file (a PDF, ...) copies it into $CYMENIA_APP_DIR/viewer/NEW/ as the viewer app
+		/// would show it and prints "[viewer] TYPE PATH", any other View prints "[browser] URL";
+		/// a chooser starts the intent it wraps.
 		/// </summary>
 		public virtual void StartActivity(Intent intent)
 		{
@@ -58,6 +60,11 @@ namespace Android.Content
 				case Intent.ActionSendTo:
 					var folder = Outbox.Write(intent);
 					HostEnvironment.Print("[outbox] " + folder);
+					break;
+				case Intent.ActionView when intent.Data?.LocalPath != null && File.Exists(intent.Data.LocalPath):
+					var shown = Path.Combine(HostEnvironment.Dir("viewer", DateTime.Now.ToString("yyyyMMdd-HHmmss-fff")), Path.GetFileName(intent.Data.LocalPath));
+					File.Copy(intent.Data.LocalPath, shown, true);
+					HostEnvironment.Print("[viewer] " + intent.Type + " " + shown);
 					break;
 				case Intent.ActionView:
 					HostEnvironment.Print("[browser] " + intent.DataString);

@@ -334,8 +334,8 @@ namespace Android.Bluetooth.Simulated
 			var now = Athlete.Now;
 			if (_protocol == Protocol.V2_0)
 				_lastGasCalibration = GasCalibration2(1, 20.93 + 0.02 * Gaussian(), 0.04, true);
-			else if (_protocol == Protocol.V1_5)
-				_lastGasCalibration = new Le().U16(Le.Clamp16(1480 + 40 * Gaussian())).U16(Le.Clamp16(14100 + 200 * Gaussian()))
+			else if (_protocol == Protocol.V1_5) // a healthy O2 sensor: its ADC reading well above 1600
+				_lastGasCalibration = new Le().U16(Le.Clamp16(2000 + 60 * Gaussian())).U16(Le.Clamp16(14100 + 200 * Gaussian()))
 					.U16(Le.Clamp16(_pressure * 10)).U16(Le.Clamp16(_sensorTemp * 100)).U16(Le.Clamp16((_sensorTemp + 1.5) * 100)).U16(Le.Clamp16(_humidity * 100)).ToArray();
 			if (_lastGasCalibration != null && _gasCalibration != null) Notify(_gasCalibration, _lastGasCalibration);
 			_state = _stateBeforeCalibration;
@@ -349,13 +349,13 @@ namespace Android.Bluetooth.Simulated
 
 		void SyringeCalibration(double seconds)
 		{
-			// The user pumps the syringe: a stroke in, a stroke out.
+			// The user pumps the syringe: a stroke in, a stroke out, each within about 1% of the syringe's volume.
 			_calibrationElapsed += seconds;
 			var phase = _calibrationElapsed % SyringeStrokeSeconds / SyringeStrokeSeconds;
 			SetBreathState(phase < 0.5 ? 0 : 2);
 			if (_calibrationElapsed < SyringeStrokeSeconds) return;
 			_calibrationElapsed -= SyringeStrokeSeconds;
-			_syringeStrokes.Add(_syringeVolume / 1000.0 * (1 + 0.012 * Gaussian()));
+			_syringeStrokes.Add(_syringeVolume / 1000.0 * (1 + 0.007 * Gaussian()));
 			_syringeDone++;
 			Reply(23, _syringeDone | _syringeBreaths << 8);
 			if (_syringeDone < _syringeBreaths) return;

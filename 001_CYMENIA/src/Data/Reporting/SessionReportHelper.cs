@@ -47,6 +47,8 @@ namespace CYMENIA.Data.Reporting
                 return null;
 
             var config = ConfigurationManager.Current;
+            // Reloaded: the share options page may have just changed the organization's logo.
+            await session.UpdateOrganizationAsync();
             var organization = session.OrganizationForSession;
             var imageFactory = DefaultServiceLocator.Get<IReportImageFactory>();
             if (imageFactory is ReplacementReportImageFactory replacement)

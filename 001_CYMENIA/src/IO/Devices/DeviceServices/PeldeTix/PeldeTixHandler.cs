@@ -1015,9 +1015,13 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
             RequestChangeState(PeldeTixDeviceState.Calibrating);
         }
 
+        /// <summary>
+        /// Only asks the device again: the syringe events were raised when the calibration began,
+        /// and the flow page calls this from its own syringe-event handler.
+        /// </summary>
         public void RequestFlowRecalibration()
         {
-            BeginSyringeCalibration(SyringeBreathCount, SyringeGoalVolume);
+            GetParser()?.StartSyringeCalibration(SyringeBreathCount, SyringeGoalVolume);
         }
 
         public string GetAmbientGasCalibrationProgressString()

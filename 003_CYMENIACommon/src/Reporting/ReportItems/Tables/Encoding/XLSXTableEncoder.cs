@@ -73,8 +73,8 @@ namespace CYMENIA.Common.Reporting.ReportItems.Tables.Encoding
                 }
                 ++rowIndex;
             }
-            // The false argument keeps the caller's stream open after writing.
-            workbook.Write(stream, false);
+            // leaveOpen: true keeps the caller's stream open after writing.
+            workbook.Write(stream, true);
         }
         #endregion
     }
