@@ -5,6 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 
+// The app runs in its own process per test with fixed waits, so app tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CYMENIA.Tests.App
 {
     /// <summary>
