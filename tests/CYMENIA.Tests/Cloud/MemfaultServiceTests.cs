@@ -24,6 +24,10 @@ namespace CYMENIA.Tests.Cloud
         public async Task StoredChunksAreUploadedPerDeviceAndThenRemoved()
         {
             var before = Environment.GetEnvironmentVariable("CYMENIA_MEMFAULT_URL");
+            // another test may have loaded a configuration that uploads on each stored chunk
+            var config = CYMENIA.Data.ConfigurationManager.Current;
+            var sendBefore = config?.SendMemfaultData ?? false;
+            if (config != null) config.SendMemfaultData = false;
             var files = new TempFileSystem();
             using (var server = new CloudServerProcess())
             {
@@ -72,6 +76,7 @@ namespace CYMENIA.Tests.Cloud
                 finally
                 {
                     Environment.SetEnvironmentVariable("CYMENIA_MEMFAULT_URL", before);
+                    if (config != null) config.SendMemfaultData = sendBefore;
                     if (Directory.Exists(files.ApplicationDataFolder))
                     {
                         Directory.Delete(files.ApplicationDataFolder, true);
