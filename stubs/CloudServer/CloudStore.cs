@@ -161,23 +161,6 @@ namespace CloudServer
         }
 
         /// <summary>Removes the account and everything the user owns: organizations with their athletes, sessions and data, and the user's access entries.</summary>
-        public Reply DeleteAccount(string user)
-        {
-            lock (_gate)
-            {
-                var orgs = _db.Organizations.Where(o => o.Owner == user).Select(o => o.Id).ToHashSet();
-                _db.Organizations.RemoveAll(o => orgs.Contains(o.Id));
-                foreach (var t in new[] { _db.Athletes, _db.Sessions, _db.SessionData })
-                {
-                    t.RemoveAll(r => orgs.Contains(r.OrganizationId) || r.Owner == user);
-                }
-                _db.Access.RemoveAll(e => e.User == user || orgs.Contains(e.OrganizationId));
-                var had = _db.Accounts.Remove(user);
-                Save();
-                return Reply.Ok(new { Deleted = true, AccountExisted = had, OrganizationsRemoved = orgs.Count });
-            }
-        }
-
         public static string AgreementType(string type)
         {
             var t = (type ?? "").ToLowerInvariant();

@@ -97,11 +97,9 @@ static string Str(JObject o, string name) => (string)o?.GetValue(name, StringCom
 
 static long? AthleteQuery(HttpContext ctx) => long.TryParse(ctx.Request.Query["athleteId"], out var id) ? id : null;
 
-// Account of the signed-in user (DefaultVO2CloudManager): read, create (idempotent), delete with all the user's data.
+// Account of the signed-in user (DefaultVO2CloudManager): read, create (idempotent).
 app.MapGet("/users/me", H(c => Authed(c, (u, _) => store.GetAccount(u))));
 app.MapPost("/users/me", H(c => Authed(c, (u, b) => store.CreateAccount(u, Str(b, "Name")), true)));
-app.MapDelete("/users/me", H(c => Authed(c, (u, _) => store.DeleteAccount(u))));
-app.MapPost("/users/me/delete", H(c => Authed(c, (u, _) => store.DeleteAccount(u))));
 
 // Agreements: the current text of a type (TermsOfUse / Privacy) and accepting one by id.
 app.MapGet("/agreements/{type}", (HttpContext c, string type) => Authed(c, (u, _) => store.GetAgreement(type)));
