@@ -55,6 +55,50 @@ namespace CYMENIA.Tests.App
         }
 
         [Fact]
+        public void SessionsCopiedToTheCloudOnOneAppFolderArriveWithTheirDataOnTheOther()
+        {
+            using (var server = new CloudServerProcess())
+            using (var first = new HostApp())
+            using (var second = new HostApp())
+            {
+                first.Environment["CYMENIA_CLOUD_URL"] = server.Url;
+                second.Environment["CYMENIA_CLOUD_URL"] = server.Url;
+                second.Environment["CYMENIA_SIM_DEVICES"] = "none";
+                SessionFixtures.Write(first.AppDir);
+
+                // Sign up in the settings, create an organization, and copy the offline athlete and sessions into it.
+                var screens = first.Run("wait 3", "answer Cancel", "tab Settings", "wait 1", "tap 2", "wait 1", "tap 5", "answer eve@example.com",
+                    "wait 1", "tap 3", "wait 1", "tap 3", "wait 2", "tab Athletes", "wait 1", "tap 1", "answer Team Sync", "wait 3", "back", "wait 1", "tap 6", "wait 10");
+                Assert.Contains("3 Sessions.", screens[19]);
+                Assert.Contains("Process Completed", screens.Last());
+                var store = Store(server);
+                Assert.Equal(new[] { "Free Ride", "Resting Test", "Step Test" }, store["Sessions"].Select(s => (string)s["Body"]["Name"]).OrderBy(n => n));
+                Assert.Equal(store["Sessions"].Select(s => (long)s["Id"]).OrderBy(i => i), store["SessionData"].Select(s => (long)s["Id"]).OrderBy(i => i));
+
+                // The second folder signs in as the same person on the setup steps, picks the organization and the athlete,
+                // finishes the setup and opens the feed.
+                var select = HostApp.Number(second.Run("wait 2", "tap 5", "wait 1", "tap 3", "answer eve@example.com", "wait 2", "tap 9", "wait 3").Last(), "label \"Team Sync\"") + 1;
+                var feed = second.Run("wait 2", "tap 5", "wait 1", "tap 9", "wait 3", "tap " + select, "wait 3", "tap 10", "wait 2", "tap 20", "wait 1",
+                    "tap 5", "wait 1", "answer Accept", "answer Allow", "answer Allow", "answer Allow", "answer Allow", "tap 8", "wait 1", "tap 5", "wait 3", "answer OK",
+                    "tab Sessions", "wait 2").Last();
+                Assert.Contains("Jason Old's Sessions", feed);
+                Assert.True(new[] { "Step Test", "Free Ride", "Resting Test" }.All(n => feed.Contains("label \"" + n + "\"")), feed);
+                Assert.DoesNotContain("! ", first.Errors + second.Errors);
+
+                // Meta and measurement data rows on the second folder are those of the first, matched by the server's id.
+                string Row(HostApp app, string sql) => AthleteTests.Column(app, sql, true).Single();
+                foreach (var id in store["Sessions"].Select(s => (long)s["Id"]))
+                {
+                    var meta = $"select Name || '|' || StartTime || '|' || PlanType || '|' || ProtocolPlanBlob || '|' || DevicesBlob from SessionMetaDTO where PrimaryId = '{id}'";
+                    Assert.Equal(Row(first, meta), Row(second, meta));
+                    var data = $"select DataBlob from SessionDataDTO where PrimaryId = '{id}'";
+                    Assert.Contains("\"measurements\"", Row(second, data));
+                    Assert.Equal(Row(first, data), Row(second, data));
+                }
+            }
+        }
+
+        [Fact]
         public void RejectedTermsSignOutAndAreAskedAgainUntilAccepted()
         {
             using (var server = new CloudServerProcess())
