@@ -68,9 +68,21 @@ namespace CYMENIA.Tests.App
 
                 // Sign up in the settings, create an organization, and copy the offline athlete and sessions into it.
                 var screens = first.Run("wait 3", "answer Cancel", "tab Settings", "wait 1", "tap 2", "wait 1", "tap 5", "answer eve@example.com",
-                    "wait 1", "tap 3", "wait 1", "tap 3", "wait 2", "tab Athletes", "wait 1", "tap 1", "answer Team Sync", "wait 3", "back", "wait 1", "tap 6", "wait 10");
+                    "wait 1", "tap 3", "wait 1", "tap 3", "wait 2", "tab Athletes", "wait 1", "tap 1", "answer Team Sync", "wait 3", "back", "wait 1", "tap 6", "wait 10",
+                    // Then request the account's deletion in the settings: a confirmed logout, then the request e-mail; signed out,
+                    // the app asks for an offline organization and athlete (the progress dialog left over the pickers is dismissed).
+                    "answer OK", "wait 1", "tab Settings", "wait 1", "tap 8", "wait 1", "tap 5", "answer Yes", "wait 4", "back",
+                    "tap 9", "wait 2", "tap 14", "wait 2", "back", "wait 1");
                 Assert.Contains("3 Sessions.", screens[19]);
-                Assert.Contains("Process Completed", screens.Last());
+                Assert.Contains("Process Completed", screens[22]);
+                Assert.Contains("label \"User: eve - Acc#", screens[27]);
+                Assert.Contains("dialog \"Logout\"", screens[29]);
+                Assert.Contains("[SettingsPage]", screens.Last());
+                Assert.Contains("button \"Cloud Account\"", screens.Last());
+                Assert.DoesNotContain("User: eve", screens.Last());
+                var mail = File.ReadAllText(Directory.GetFiles(Path.Combine(first.AppDir, "outbox"), "message.txt", SearchOption.AllDirectories).Single());
+                Assert.Contains("Subject: Delete Account Request - PeldeTix Cloud", mail);
+                Assert.Contains("account details: User: eve - Acc#", mail);
                 var store = Store(server);
                 Assert.Equal(new[] { "Free Ride", "Resting Test", "Step Test" }, store["Sessions"].Select(s => (string)s["Body"]["Name"]).OrderBy(n => n));
                 Assert.Equal(store["Sessions"].Select(s => (long)s["Id"]).OrderBy(i => i), store["SessionData"].Select(s => (long)s["Id"]).OrderBy(i => i));
@@ -78,9 +90,9 @@ namespace CYMENIA.Tests.App
                 // The second folder signs in as the same person on the setup steps, picks the organization and the athlete,
                 // finishes the setup and opens the feed.
                 var select = HostApp.Number(second.Run("wait 2", "tap 5", "wait 1", "tap 3", "answer eve@example.com", "wait 2", "tap 9", "wait 3").Last(), "label \"Team Sync\"") + 1;
-                var feed = second.Run("wait 2", "tap 5", "wait 1", "tap 9", "wait 3", "tap " + select, "wait 3", "tap 10", "wait 2", "tap 20", "wait 1",
+                var feed = second.Run("wait 2", "tap 5", "wait 1", "tap 9", "wait 3", "tap " + select, "wait 5", "tap 10", "wait 2", "tap 20", "wait 1",
                     "tap 5", "wait 1", "answer Accept", "answer Allow", "answer Allow", "answer Allow", "answer Allow", "tap 8", "wait 1", "tap 5", "wait 3", "answer OK",
-                    "tab Sessions", "wait 2").Last();
+                    "tab Sessions", "wait 4").Last();
                 Assert.Contains("Jason Old's Sessions", feed);
                 Assert.True(new[] { "Step Test", "Free Ride", "Resting Test" }.All(n => feed.Contains("label \"" + n + "\"")), feed);
                 Assert.DoesNotContain("! ", first.Errors + second.Errors);
