@@ -152,7 +152,11 @@ namespace CYMENIA.UI.Pages.SettingsPage
         {
             get
             {
+#if DEBUG
+                return true;
+#else
                 return false;
+#endif
             }
         }
 
