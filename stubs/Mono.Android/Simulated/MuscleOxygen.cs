@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android: simulated muscle-oxygen sensors: a Moxy that broadcasts SmO2/THb in its advertisement (service 6404D801-...) and a Sportamon NIRS sensor (7B5A0001-...; the "Fyer" model sends 17-byte NIRS packets on 7B5A0004, the others 104-byte packets on 7B5A0002).
+// Stand-in for Mono.Android: simulated muscle-oxygen sensors: a Moxy that broadcasts SmO2/THb in its advertisement (service 6404D801-..., and the heart-rate service 0x180D that the connected Moxy's scanner looks for) and a Sportamon NIRS sensor (7B5A0001-...; the "Fyer" model sends 17-byte NIRS packets on 7B5A0004, the others 104-byte packets on 7B5A0002).
 using System;
 using System.Collections.Generic;
 using Java.Util;
@@ -21,7 +21,7 @@ namespace Android.Bluetooth.Simulated
 
 		public override bool Connectable => false;
 		public override bool IsAdvertising => true;
-		public override IList<UUID> AdvertisedServiceUuids => new[] { s_service };
+		public override IList<UUID> AdvertisedServiceUuids => new[] { s_service, Uuid16(0x180D) };
 		public override IDictionary<int, byte[]> ManufacturerData { get { lock (Sync) return new Dictionary<int, byte[]> { [CompanyId] = (byte[])_payload.Clone() }; } }
 
 		protected override void Tick(double seconds)

@@ -42,5 +42,24 @@ namespace CYMENIA.Tests.App
                 Assert.Matches("^\"[^\",]+\"$", preferred);
             }
         }
+
+        [Fact]
+        public void AdvertisementOnlyMoxyConnectsAndFeedsItsTile()
+        {
+            using (var app = new HostApp())
+            {
+                app.Environment["CYMENIA_SIM_DEVICES"] = "none";
+                app.Run(StartTests.SetupSteps);
+
+                // The Moxy is read from its advertisements alone: its manufacturer data feeds the tile.
+                app.Environment["CYMENIA_SIM_DEVICES"] = "moxy";
+                var scan = app.Run("tab Devices", "wait 4")[^1];
+                var moxy = HostApp.Number(scan, "label \"Moxy 0311\"") + 2;
+                var screens = app.Run("tab Devices", "wait 4", $"tap {moxy}", "wait 2", "tab Record", "swipe 1 left", "tap 19", "tap 25",
+                    "tap 1", "tap 14", "toggle 5", "toggle 8", "back", "back", "wait 3");
+                Assert.Contains("label \"Connected\"", screens[4]);
+                Assert.Matches(@"label ""SmO2""\n +\[\d+\] label ""[\d.]+""", screens[^1]);
+            }
+        }
     }
 }

@@ -378,7 +378,7 @@ namespace CYMENIA.Android.IO.Bluetooth
                 }
                 if (advertisement[i + 1] == 0xFF && length >= 3)
                 {
-                    return advertisement.Skip(i + 4).Take(length - 3).ToArray();
+                    return advertisement.Skip(i + 2).Take(length - 1).ToArray();
                 }
                 i += length + 1;
             }
