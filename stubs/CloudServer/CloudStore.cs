@@ -392,7 +392,7 @@ namespace CloudServer
                     {
                         data.Add(Out(kind, existing, i, Delete));
                     }
-                    else if (existing.Deleted || sent != existing.Version)
+                    else if (sent != existing.Version)
                     {
                         Error(i, Conflict, $"version {sent} is not the stored version {existing.Version}{(existing.Deleted ? " (deleted)" : "")}");
                     }
