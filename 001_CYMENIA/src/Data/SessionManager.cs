@@ -238,7 +238,7 @@ namespace CYMENIA.Data
         }
 
         /// <summary>
-        /// The athlete's session left in progress (e.g. when the app was killed while recording),
+        /// The athlete's session left in progress (e.g. when the app was killed while recording), paused,
         /// or null when there is none or it has since been completed or deleted.
         /// </summary>
         public async Task<Session> RestoreInProgressSessionAsync(Athlete athlete)
@@ -263,7 +263,11 @@ namespace CYMENIA.Data
 
             var session = await LoadAsync(athlete, id);
             if (session != null && !session.IsComplete && !session.Meta.Deleted)
+            {
+                // No device is bound to a session left recording: it comes back paused, to be continued.
+                await session.PauseRecordingAsync();
                 return session;
+            }
 
             await ForgetInProgressAsync(athlete.Identification, id);
             return null;

@@ -51,8 +51,9 @@ namespace Android.Bluetooth.Simulated
 
 		// Tank calibration (2.0).
 		int _tankO2Upper = 16, _tankO2Lower, _tankCo2Upper = 4, _tankCo2Lower, _tankState;
-		double _tankPsi = 1450;
+		double _tankBar = 100; // sent raw on the 0..400 scale of a 16-bit word
 		double _tankElapsed;
+		int TankRaw => (int)(_tankBar * ushort.MaxValue / 400);
 
 		// Breathing.
 		double _breathPhase, _breathPeriod = 4, _sinceLastBreath, _uptime;
@@ -136,7 +137,7 @@ namespace Android.Bluetooth.Simulated
 			_chunkInFlight = _chunksRequested = false;
 			_chunksAcknowledged = 0;
 			if (_protocol == Protocol.V2_0) BeginAmbientCalibration(Idle); // 2.0 calibrates against room air by itself
-			else _state = Recording;                                       // older firmware records as soon as it is on
+			else BeginAmbientCalibration(Recording);                       // older firmware calibrates on the first breaths, then records
 			if (_memfaultSupported)
 			{
 				QueueChunk(1); // reboot record
@@ -243,8 +244,8 @@ namespace Android.Bluetooth.Simulated
 				case 33: _tankO2Upper = value; break;
 				case 34: _tankCo2Lower = value; break;
 				case 35: _tankCo2Upper = value; break;
-				case 36: Reply(36, (int)_tankPsi); break;
-				case 37: Reply(36, (int)_tankPsi); Reply(37, _tankState); break;
+				case 36: Reply(36, TankRaw); break;
+				case 37: Reply(36, TankRaw); Reply(37, _tankState); break;
 			}
 		}
 
@@ -378,14 +379,14 @@ namespace Android.Bluetooth.Simulated
 			_tankElapsed += seconds;
 			int next;
 			if (_tankElapsed < 3) next = 4;                                   // awaiting gas
-			else if (_tankPsi < 150) next = 2;                                // under pressure
+			else if (_tankBar < 10) next = 2;                                 // under pressure
 			else if (_tankElapsed < 13) next = 1;                             // flowing, within range
 			else next = 5;                                                    // flow finished
-			if (next == 1) _tankPsi = Math.Max(0, _tankPsi - seconds * 2.5); // the regulator lets gas out
+			if (next == 1) _tankBar = Math.Max(0, _tankBar - seconds * 0.2); // the regulator lets gas out
 			if (next != _tankState || (next == 1 && (int)(_tankElapsed * 10) % 20 == 0))
 			{
 				_tankState = next;
-				Reply(36, (int)_tankPsi);
+				Reply(36, TankRaw);
 				Reply(37, _tankState);
 			}
 			if (next == 2 && _tankElapsed > 8 || next == 5)

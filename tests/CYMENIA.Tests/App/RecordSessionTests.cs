@@ -48,9 +48,10 @@ namespace CYMENIA.Tests.App
                 var elapsed = Regex.Matches(string.Join("", screens.Skip(44)), "label \"00:(\\d\\d):(\\d\\d)\"").Select(m => int.Parse(m.Groups[1].Value) * 60 + int.Parse(m.Groups[2].Value)).ToList();
                 Assert.True(elapsed.Last() > elapsed.First() + 5, "recording goes on in the background");
 
-                // Next start: the session left recording is restored, then paused, finished and saved.
+                // Next start: the session left recording is restored paused, to be continued or finished; it is finished and saved.
                 screens = app.Run("wait 5", "answer OK", "wait 2", $"tap {setup + 2}", "wait 1", $"tap {setup + 3}", "wait 3", "tap 43", "wait 2", "answer OK", "wait 2");
                 Assert.Contains("-- dialog \"Restored Session\" --", screens[1]);
+                Assert.Contains($"[{setup + 1}] button \"Continue\"", screens[3]);
                 Assert.Contains("[FinishSessionPage]", screens[7]);
                 Assert.Contains("label \"Morning ride\"", screens[^1]);
                 Assert.DoesNotContain("! ", app.Errors);
