@@ -82,7 +82,7 @@ namespace Android.Bluetooth.Simulated
 		public bool Breathing { get; set; }
 		public TimeSpan IdleTimeout { get; set; }
 
-		/// <summary>The Nth DFU data packet (1-based, 0 = none) is refused, to show the update's failure path.</summary>
+		/// <summary>The Nth DFU packet write, init packet included (1-based, 0 = none), is refused, to show the update's failure path.</summary>
 		public static int RefuseDfuPacket { get; set; } = int.TryParse(Setting("CYMENIA_SIM_DFU_REFUSE_PACKET", "0"), out var n) ? n : 0;
 
 		public override bool Connectable => !_inBootloader && !_poweredOff;

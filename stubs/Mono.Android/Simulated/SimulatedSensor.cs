@@ -65,6 +65,7 @@ namespace Android.Bluetooth.Simulated
 			AddCharacteristic(dis, Uuid16(0x2A25), GattProperty.Read, Encoding.UTF8.GetBytes(serial));
 			FirmwareRevision = AddCharacteristic(dis, Uuid16(0x2A26), GattProperty.Read, Encoding.UTF8.GetBytes(firmware));
 			AddCharacteristic(dis, Uuid16(0x2A27), GattProperty.Read, Encoding.UTF8.GetBytes(hardware));
+			AddCharacteristic(dis, Uuid16(0x2A28), GattProperty.Read, Encoding.UTF8.GetBytes(firmware)); // software revision
 			AddCharacteristic(dis, Uuid16(0x2A29), GattProperty.Read, Encoding.UTF8.GetBytes(manufacturer));
 			return dis;
 		}
