@@ -207,7 +207,7 @@ namespace Android.Bluetooth.Simulated
 				case 1: Received("state", value); SetState(value & 0xFF & ~(_protocol == Protocol.V1_5 ? 0x10 : _protocol == Protocol.V2_0 ? 0 : 0x04)); break;
 				case 2: ReplyState(); break;
 				case 3: Reply(3, (int)Math.Max(0, _calibrationProgressSent)); break;
-				case 4: _venturi = Math.Clamp(value, 0, 4); Received("venturi size", value); Reply(5, _venturi); break;
+				case 4: _venturi = Math.Clamp(value, 0, 4); Athlete.Resting = _venturi == 4; Received("venturi size", value); Reply(5, _venturi); break; // 4: the resting user piece
 				case 5: Reply(5, _venturi); break;
 				case 6: _mask = Math.Clamp(value, 0, 5); Received("mask size", value); Reply(7, _mask); break;
 				case 7: Reply(7, _mask); break;

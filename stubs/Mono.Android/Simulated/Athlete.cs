@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android: the athlete every simulated sensor measures (a ride on a trainer and the body's answer to it), so their values agree and change over time.
+// Stand-in for Mono.Android: the athlete every simulated sensor measures (a ride on a trainer, or a rest with the resting user piece, and the body's answer to it), so their values agree and change over time.
 using System;
 using System.Threading;
 
@@ -30,6 +30,7 @@ namespace Android.Bluetooth.Simulated
 		static double s_cadenceBase = 88;
 		static TrainerMode s_mode = TrainerMode.FreeRide;
 		static double s_targetPower, s_resistance, s_targetSpeed, s_grade;
+		static bool s_resting;
 
 		static Athlete()
 		{
@@ -95,6 +96,9 @@ namespace Android.Bluetooth.Simulated
 
 		public static void FreeRide() { lock (s_lock) s_mode = TrainerMode.FreeRide; }
 
+		/// <summary>Sitting still (a resting test): without a trainer command the athlete gives no power.</summary>
+		public static bool Resting { get { lock (s_lock) return s_resting; } set { lock (s_lock) s_resting = value; } }
+
 		static double Noise() => s_random.NextDouble() * 2 - 1;
 
 		static double Lag(double value, double target, double tau, double dt) => value + (target - value) * (1 - Math.Exp(-dt / tau));
@@ -139,7 +143,7 @@ namespace Android.Bluetooth.Simulated
 					case TrainerMode.Resistance: demand = (40 + 3.6 * s_resistance) * Math.Max(0.3, s_cadence / 90); break;
 					case TrainerMode.TargetSpeed: demand = RoadPower(s_targetSpeed, 0); break;
 					case TrainerMode.Simulation: demand = s_effort * (1 + Math.Clamp(s_grade, -5, 10) * 0.04); break;
-					default: demand = s_effort; break;
+					default: demand = s_resting ? 0 : s_effort; break;
 				}
 				s_power = Math.Max(0, Lag(s_power, demand, 2.5, dt) + Noise() * 0.02 * demand);
 				var cadenceTarget = s_power < 5 ? 0 : s_cadenceBase + (s_mode == TrainerMode.Resistance ? -s_resistance * 0.15 : 0);
