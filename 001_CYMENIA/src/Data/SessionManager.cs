@@ -264,8 +264,9 @@ namespace CYMENIA.Data
             var session = await LoadAsync(athlete, id);
             if (session != null && !session.IsComplete && !session.Meta.Deleted)
             {
-                // No device is bound to a session left recording: it comes back paused, to be continued.
-                await session.PauseRecordingAsync();
+                // No device is bound to a session left recording by an earlier run: it comes back paused, to be continued.
+                if (session != CurrentSession)
+                    await session.PauseRecordingAsync();
                 return session;
             }
 

@@ -163,7 +163,7 @@ namespace CYMENIA.Tests.Core
                 var restored = await second.Sessions.RestoreInProgressSessionAsync(athlete);
                 Assert.NotNull(restored);
                 Assert.Equal(id, restored.Identification);
-                Assert.Equal(SessionState.Recording, restored.State);
+                Assert.Equal(SessionState.Paused, restored.State);
                 Assert.Equal(start, restored.Meta.StartTime);
 
                 // As the record page does: make it current, then the user finishes it.
