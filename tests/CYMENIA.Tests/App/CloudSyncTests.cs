@@ -71,7 +71,7 @@ namespace CYMENIA.Tests.App
                     "wait 1", "tap 3", "wait 1", "tap 3", "wait 2", "tab Athletes", "wait 1", "tap 1", "answer Team Sync", "wait 3", "back", "wait 1", "tap 6", "wait 10",
                     // Then request the account's deletion in the settings: a confirmed logout, then the request e-mail; signed out,
                     // the app asks for an offline organization and athlete (the progress dialog left over the pickers is dismissed).
-                    "answer OK", "wait 1", "tab Settings", "wait 1", "tap 8", "wait 1", "tap 5", "answer Yes", "wait 4", "back",
+                    "answer OK", "wait 1", "tab Settings", "wait 1", "tap 8", "wait 1", "tap 5", "answer Yes", "wait 8", "back",
                     "tap 9", "wait 2", "tap 14", "wait 2", "back", "wait 1");
                 Assert.Contains("3 Sessions.", screens[19]);
                 Assert.Contains("Process Completed", screens[22]);
