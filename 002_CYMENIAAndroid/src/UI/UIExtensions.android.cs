@@ -257,13 +257,12 @@ namespace CYMENIA.Android.UI
             {
                 builder.SetNeutralButton(cancel, (c, e) =>
                 {
-                    // Cancel returns an empty string, the same as a dismissed box with a null
-                    // cancel.
+                    // Cancel returns an empty string, the same as a dismissed box.
                     tcs.TrySetResult(string.Empty);
                 });
             }
 
-            var listener = new DialogListener(tcs, cancel);
+            var listener = new DialogListener(tcs, null);
             builder.SetOnCancelListener(listener);
             builder.SetOnDismissListener(listener);
 

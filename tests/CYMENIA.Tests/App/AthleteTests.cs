@@ -5,18 +5,18 @@ using Xunit;
 
 namespace CYMENIA.Tests.App
 {
-    /// <summary>Job 3: athletes, typed into the app as a user would.</summary>
+    /// <summary>Athletes, typed into the app as a user would.</summary>
     public class AthleteTests
     {
         /// <summary>The app's database: the offline one, or the signed-in user's own.</summary>
         internal static string Database(HostApp app, bool signedIn = false) =>
             Directory.GetFiles(Path.Combine(app.AppDir, "files", "DB"), "prod-*-VO2Data.db").Single(f => f.Contains("-default-") != signedIn);
 
-        internal static string[] Column(HostApp app, string query, bool signedIn = false)
+        internal static string[] Column(HostApp app, string query, bool signedIn = false, params object[] args)
         {
             using (var db = new SQLiteConnection(Database(app, signedIn)))
             {
-                return db.QueryScalars<string>(query).ToArray();
+                return db.QueryScalars<string>(query, args).ToArray();
             }
         }
 
@@ -71,8 +71,11 @@ namespace CYMENIA.Tests.App
                 Assert.Contains("The most recent deleted athlete was restored", screens.Last());
                 Assert.Equal(new[] { "Anna Test|0", "Ben Lund|0" }, Column(app, "select Name || '|' || Deleted from AthleteDTO order by Name"));
 
-                screens = app.Run("wait 2", "tab 3", "wait 1");
+                // Back on the create box creates nothing.
+                screens = app.Run("wait 2", "tab 3", "wait 1", "tap 1", "wait 1", "tap 1", "back", "wait 1");
                 Assert.Contains("label \"Ben Lund 0kg\"", screens[3]);
+                Assert.Contains("-- dialog \"Create Athlete\" --", screens[6]);
+                Assert.Equal(new[] { "Anna Test|0", "Ben Lund|0" }, Column(app, "select Name || '|' || Deleted from AthleteDTO order by Name"));
                 Assert.DoesNotContain("! ", app.Errors);
             }
         }
