@@ -6,7 +6,7 @@ using Xunit;
 
 namespace CYMENIA.Tests.App
 {
-    /// <summary>Jobs 11 and 12: the feed of recorded sessions, and reviewing, editing and deleting one.</summary>
+    /// <summary>The feed of recorded sessions, and reviewing, editing and deleting one.</summary>
     public class FeedReviewTests
     {
         /// <summary>The number shown in the label right after the label TITLE (a metric's value).</summary>
@@ -36,7 +36,7 @@ namespace CYMENIA.Tests.App
 
                 var review = app.Run("wait 3", "answer Cancel", "tab Sessions", "wait 1", Open(feed, "Step Test"), "wait 3").Last();
 
-                // The generated test: 10 steps of 1 min up to 325 W, VO2 = 250 mL/min + 10.5 mL/min per W for 72.5 kg.
+                // The generated test: 10 steps of 1 min up to 325 W, VO2 = 250 mL/min + 10.5 mL/min per W, per kg of the 159.8 lb athlete.
                 Assert.Contains("== Step Test ==", review);
                 Assert.Equal(325, Metric(review, "Power max"));
                 Assert.InRange(Metric(review, "VO2 max"), 48, 52);
@@ -66,15 +66,15 @@ namespace CYMENIA.Tests.App
 
                 // The session name is cut to its 128 characters as it is typed.
                 Assert.Equal(new[] { name.Substring(0, 128) + "|Felt strong|Cycling|1" },
-                    AthleteTests.Column(app, "select Name || '|' || Notes || '|' || ActivityType || '|' || SummaryExcluded from SessionMetaDTO where Id like '%step1'"));
+                    AthleteTests.Column(app, "select Name || '|' || Notes || '|' || ActivityType || '|' || SummaryExcluded from SessionMetaDTO where Id like ?", false, "%step1"));
 
                 var screens = app.Run("wait 3", "answer Cancel", "tab Sessions", "wait 1", Open(feed, "Free Ride"), "wait 3", "tap 1", "answer Delete", "answer Delete", "wait 1");
-                Assert.Equal(new[] { "1" }, AthleteTests.Column(app, "select Deleted from SessionMetaDTO where Id like '%free1'"));
+                Assert.Equal(new[] { "1" }, AthleteTests.Column(app, "select Deleted from SessionMetaDTO where Id like ?", false, "%free1"));
 
                 screens = app.Run("wait 3", "answer Cancel", "tab Sessions", "wait 1", "tap 1", "answer Undo Delete", "wait 2");
                 Assert.Contains("items: Undo Delete | Cancel", screens[5]);
                 Assert.Contains("The most recent deleted session was restored", screens.Last());
-                Assert.Equal(new[] { "0" }, AthleteTests.Column(app, "select Deleted from SessionMetaDTO where Id like '%free1'"));
+                Assert.Equal(new[] { "0" }, AthleteTests.Column(app, "select Deleted from SessionMetaDTO where Id like ?", false, "%free1"));
                 Assert.DoesNotContain("! ", app.Errors);
             }
         }

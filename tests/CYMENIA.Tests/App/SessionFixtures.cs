@@ -5,6 +5,7 @@ using System.Linq;
 using CYMENIA.Common.Data;
 using CYMENIA.Common.Data.Protocols;
 using CYMENIA.Common.Data.Protocols.Default;
+using CYMENIA.Common.Data.Units;
 using CYMENIA.Data;
 using CYMENIA.Data.DataAccess.Local.JSON;
 using CYMENIA.Data.DataAccess.Local.JSON.DTO;
@@ -14,10 +15,11 @@ namespace CYMENIA.Tests.App
 {
     /// <summary>
     /// An app folder of an older version (JSON files written with the app's own writer and DTOs,
-    /// migrated by the app on start), past its start pages, holding athlete "Jason Old" (72.5 kg)
-    /// and three sessions with generated physiological data: "Free Ride" (HR, power, GPS),
-    /// "Step Test" (step-test plan, 10 steps of 1 min from 100 W by 25 W, VO2 rising linearly with
-    /// power) and "Resting Test" (resting-test plan, settle-in and measurement phases).
+    /// migrated by the app on start), past its start pages, holding athlete "Jason Old" (159.8 lb,
+    /// 72.5 kg) and three sessions with generated physiological data (no VO2 per kg: the app works
+    /// it out from the weight): "Free Ride" (HR, power, GPS), "Step Test" (step-test plan, 10 steps
+    /// of 1 min from 100 W by 25 W, VO2 rising linearly with power) and "Resting Test"
+    /// (resting-test plan, settle-in and measurement phases).
     /// </summary>
     public static class SessionFixtures
     {
@@ -30,7 +32,7 @@ namespace CYMENIA.Tests.App
         {
             var files = Path.Combine(appDir, "files");
             var recordings = Directory.CreateDirectory(Path.Combine(files, "Users", "u1", "Recordings", "Data")).Parent.FullName;
-            var user = new UserDTO { Identification = "u1", Name = "Jason Old", Height = 180, Weight = Weight, BirthDate = new DateTime(1990, 4, 1) };
+            var user = new UserDTO { Identification = "u1", Name = "Jason Old", Height = 180, Weight = 159.8f, WeightUnit = WeightUnit.Pound, BirthDate = new DateTime(1990, 4, 1) };
             JSONFileStorage.SerializeAsync(Path.Combine(files, "config.json"), DataTransformer.Transform(new Configuration { ShowStartupPages = false })).Wait();
             JSONFileStorage.SerializeAsync(Path.Combine(files, "Users", "u1", "user.json"), user).Wait();
 
@@ -67,7 +69,6 @@ namespace CYMENIA.Tests.App
                     var ve = v / 1000 * (26 + Math.Max(0, watts - 220) * 0.08);
                     var rf = 12 + 0.09 * watts;
                     Add(MeasurementType.OxygenConsumption, t, v);
-                    Add(MeasurementType.OxygenConsumptionByWeight, t, v / Weight);
                     Add(MeasurementType.CarbonDioxideProduction, t, v * rer);
                     Add(MeasurementType.RespiratoryExchangeRatio, t, rer);
                     Add(MeasurementType.Ventilation, t, ve);

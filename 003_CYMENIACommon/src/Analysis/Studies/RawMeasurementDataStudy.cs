@@ -140,7 +140,7 @@ namespace CYMENIA.Common.Analysis.Studies {
         /// series itself.
         /// </summary>
         private static IMeasurementData ProcessOxygenConsumption(IMeasurementFactory factory, IMeasurementSession session) {
-            float weight = session.AthleteWeight;
+            float weight = session.AthleteWeightKilograms();
             if (Math.Abs(weight) > float.Epsilon) {
                 IMeasurementData vo2 = session.Measurements.Where(x => x.MeasurementType == MeasurementType.OxygenConsumption).FirstOrDefault();
                 IMeasurementData vo2ByWeight = session.Measurements.Where(x => x.MeasurementType == MeasurementType.OxygenConsumptionByWeight).FirstOrDefault();
@@ -161,7 +161,7 @@ namespace CYMENIA.Common.Analysis.Studies {
         /// Same rule as for VO2: needs a non-zero weight and no recorded per-weight series.
         /// </summary>
         private static IMeasurementData ProcessCarbonDioxideProduction(IMeasurementFactory factory, IMeasurementSession session) {
-            float weight = session.AthleteWeight;
+            float weight = session.AthleteWeightKilograms();
             if (Math.Abs(weight) > float.Epsilon) {
                 IMeasurementData vco2 = session.Measurements.Where(x => x.MeasurementType == MeasurementType.CarbonDioxideProduction).FirstOrDefault();
                 IMeasurementData vco2ByWeight = session.Measurements.Where(x => x.MeasurementType == MeasurementType.CarbonDioxideProductionByWeight).FirstOrDefault();
