@@ -191,8 +191,9 @@ namespace CYMENIA.Android
 				DefaultServiceLocator.Register<DeviceSettingsManager> (() => { return new DeviceSettingsManager (); });
 
 				DefaultServiceLocator.Register<IBluetoothCentral>(() => { 
-					// Set to true to swap in the simulated central without changing any consumer.
-					bool useSimulatedBT = false;
+					// The debug page's "Simulate Bluetooth" setting swaps in the simulated central
+					// without changing any consumer; it is read once the configuration is loaded.
+					bool useSimulatedBT = ConfigurationManager.Current.SimulateBluetoothEnabled;
 					if (useSimulatedBT) {
 						return new SimulatedBluetoothCentral ();
 					}

@@ -46,6 +46,12 @@ namespace CYMENIA.Tests.App
                 Assert.DoesNotContain("! ", app.Errors);
                 var db = Directory.GetFiles(Path.Combine(app.AppDir, "files", "DB"), "*-default-VO2Data.db").Single();
                 Assert.Equal(new[] { "Placeholder Athlete" }, AthleteNames(db));
+
+                // "Simulate Bluetooth" runs the next start over the simulated central, which lists no device in range.
+                app.Environment["CYMENIA_SIM_DEVICES"] = "heartrate";
+                Assert.Contains("label \"HRM Strap", app.Run("wait 2", "tab Devices", "wait 4")[^1]);
+                app.Run(open.Append("toggle " + (HostApp.Number(debug, "label \"Simulate Bluetooth\"") + 1)).Append("wait 1").ToArray());
+                Assert.DoesNotContain("label \"HRM Strap", app.Run("wait 2", "tab Devices", "wait 4")[^1]);
             }
         }
     }
