@@ -29,9 +29,11 @@ namespace CYMENIA.Tests.App
 
                 // The bootloader drops a data packet: the handler's checksum check fails the transfer.
                 app.Environment["CYMENIA_SIM_DFU_REFUSE_PACKET"] = "5";
-                var failed = app.Run("wait 8", "tab Settings", $"tap {update}", "wait 8", $"tap {now}", "wait 25")[^1];
-                Assert.Contains("A Problem occurred during update and has not been applied.", failed);
-                Assert.Contains("firmware update data loss", failed);
+                var failed = app.Run("wait 8", "tab Settings", $"tap {update}", "wait 8", $"tap {now}", "wait 25", "tab Devices", "wait 2");
+                Assert.Contains("A Problem occurred during update and has not been applied.", failed[^3]);
+                Assert.Contains("firmware update data loss", failed[^3]);
+                // The bootloader the update used is disconnected.
+                Assert.Matches("label \"PeldeTix VO2 DFU\"\\n\\s*\\[\\d+\\] label \"Tap to connect\"", failed[^1]);
 
                 app.Environment.Remove("CYMENIA_SIM_DFU_REFUSE_PACKET");
                 var commands = new List<string> { "wait 8", "tab Settings", $"tap {update}", "wait 8", $"tap {now}" };

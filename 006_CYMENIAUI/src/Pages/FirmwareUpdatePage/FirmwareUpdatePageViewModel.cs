@@ -541,9 +541,10 @@ namespace CYMENIA.UI.Pages.FirmwareUpdatePage
 				}
 				else
 				{
-					SetState(FirmwareUpdateState.Error);
-
+					// Disconnected before the Error state clears _dfuDevice.
 					_dfuDevice?.Disconnect(true);
+
+					SetState(FirmwareUpdateState.Error);
 				}
 			}
 			catch (Exception e)
