@@ -48,9 +48,6 @@ namespace Auth0.OidcClient
 		/// </summary>
 		public static Func<string, CancellationToken, Task<string>> SignInPrompt { get; set; }
 
-		/// <summary>The e-mail signed in now, or null after logout.</summary>
-		public static string SessionEmail { get; private set; }
-
 		public async Task<LoginResult> LoginAsync(object extraParameters = null, CancellationToken cancellationToken = default)
 		{
 			var signup = Parameter(extraParameters, "screen_hint") == "signup";
@@ -68,7 +65,6 @@ namespace Auth0.OidcClient
 			if (cancellationToken.IsCancellationRequested || string.IsNullOrEmpty(email)) return new LoginResult("UserCancel");
 			if (!email.Contains('@')) return new LoginResult("invalid_request", "Not an e-mail address: " + email);
 
-			SessionEmail = email;
 			var expiration = DateTimeOffset.Now + Lifetime;
 			var idToken = IdToken(email);
 			var result = new LoginResult();
@@ -83,7 +79,6 @@ namespace Auth0.OidcClient
 
 		public Task<BrowserResultType> LogoutAsync(bool federated = false, object extraParameters = null, CancellationToken cancellationToken = default)
 		{
-			SessionEmail = null;
 			return Task.FromResult(BrowserResultType.Success);
 		}
 

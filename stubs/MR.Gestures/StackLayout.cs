@@ -11,8 +11,5 @@ namespace MR.Gestures
 
         /// <summary>What the renderer calls when it recognizes a swipe on this layout.</summary>
         public void RaiseSwiped(SwipeEventArgs e) => Swiped?.Invoke(this, e);
-
-        /// <summary>What the renderer calls when a pan on this layout ends.</summary>
-        public void RaisePanned(PanEventArgs e) => Panned?.Invoke(this, e);
     }
 }

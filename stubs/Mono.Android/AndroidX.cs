@@ -52,8 +52,6 @@ namespace Google.Android.Material.Snackbar
 {
 	public class Snackbar : Java.Lang.Object
 	{
-		public const int LengthIndefinite = -2;
-		public const int LengthShort = -1;
 		public const int LengthLong = 0;
 
 		Snackbar(string text, int duration) { Text = text; Duration = duration; }

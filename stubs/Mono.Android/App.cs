@@ -70,12 +70,6 @@ namespace Android.App
 
 		public Android.Views.View FindViewById(int id) => id == _content.Id ? _content : _content.FindViewById(id);
 
-		public virtual void SetContentView(Android.Views.View view)
-		{
-			_content.RemoveAllViews();
-			_content.AddView(view);
-		}
-
 		/// <summary>
 		/// Opens an Allow/Deny dialog in DialogQueue for each permission not yet granted, one after
 		/// the other (back counts as Deny), then calls OnRequestPermissionsResult on the main thread.
@@ -147,11 +141,5 @@ namespace Android.App
 		public void CallActivityOnPause(Activity activity) => activity.OnPause();
 		public void CallActivityOnStop(Activity activity) => activity.OnStop();
 		public void CallActivityOnDestroy(Activity activity) => activity.OnDestroy();
-
-		public void CallActivityOnNewIntent(Activity activity, Intent intent)
-		{
-			activity.Intent = intent;
-			activity.OnNewIntent(intent);
-		}
 	}
 }

@@ -71,8 +71,6 @@ namespace Android.Bluetooth
 
 		public bool Enable() { Simulation.AdapterEnabled = true; return true; }
 		public bool Disable() { Simulation.AdapterEnabled = false; return true; }
-
-		public BluetoothDevice GetRemoteDevice(string address) => Simulation.Device(address);
 	}
 
 	public sealed class BluetoothDevice : Java.Lang.Object
@@ -408,13 +406,6 @@ namespace Android.Bluetooth
 			var peripheral = Connected();
 			if (peripheral == null) return false;
 			_queue.Post(TimeSpan.Zero, () => Deliver(cb => cb.OnReadRemoteRssi(this, peripheral.Rssi, GattStatus.Success)));
-			return true;
-		}
-
-		public bool RequestMtu(int mtu)
-		{
-			if (Connected() == null) return false;
-			_queue.Post(TimeSpan.Zero, () => Deliver(cb => cb.OnMtuChanged(this, Math.Clamp(mtu, 23, 517), GattStatus.Success)));
 			return true;
 		}
 

@@ -198,8 +198,6 @@ namespace Android.Bluetooth.LE
 			}
 		}
 
-		public void FlushPendingScanResults(ScanCallback callback) { }
-
 		ScanResult MakeResult(SimulatedPeripheral p)
 		{
 			int jitter;

@@ -23,10 +23,6 @@ namespace Android.Content
 		public virtual ContentResolver ContentResolver { get; } = new ContentResolver();
 
 		public virtual Java.IO.File FilesDir => new Java.IO.File(HostEnvironment.Dir("files"));
-		public virtual Java.IO.File CacheDir => new Java.IO.File(HostEnvironment.Dir("cache"));
-
-		public virtual Java.IO.File GetExternalFilesDir(string type) =>
-			new Java.IO.File(type == null ? HostEnvironment.Dir("external", "files") : HostEnvironment.Dir("external", "files", type));
 
 		public virtual Java.Lang.Object GetSystemService(string name)
 		{

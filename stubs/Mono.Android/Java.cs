@@ -12,16 +12,6 @@ namespace Java.Util
 
 		public static UUID FromString(string name) => new UUID(Guid.Parse(name));
 
-		public static UUID RandomUUID() => new UUID(Guid.NewGuid());
-
-		public static UUID NameUUIDFromBytes(byte[] name)
-		{
-			var hash = System.Security.Cryptography.MD5.HashData(name);
-			hash[6] = (byte)((hash[6] & 0x0f) | 0x30);
-			hash[8] = (byte)((hash[8] & 0x3f) | 0x80);
-			return FromString(Convert.ToHexString(hash).Insert(20, "-").Insert(16, "-").Insert(12, "-").Insert(8, "-"));
-		}
-
 		public override string ToString() => _value.ToString("D").ToLowerInvariant();
 		public bool Equals(UUID other) => other is not null && other._value == _value;
 		public override bool Equals(object obj) => Equals(obj as UUID);
@@ -91,13 +81,6 @@ namespace Java.IO
 			var dir = System.IO.Path.GetDirectoryName(AbsolutePath);
 			if (!System.IO.Directory.Exists(dir)) throw new IOException("No such directory: " + dir);
 			System.IO.File.WriteAllBytes(Path, Array.Empty<byte>());
-			return true;
-		}
-
-		public bool Mkdirs()
-		{
-			if (Exists()) return false;
-			System.IO.Directory.CreateDirectory(Path);
 			return true;
 		}
 

@@ -31,8 +31,6 @@ namespace Android.OS
 			get { lock (s_lock) { return s_main ??= new Looper(); } }
 		}
 
-		public static Looper MyLooper() => MainLooper.IsCurrentThread ? MainLooper : null;
-
 		/// <summary>Makes the calling thread the main thread.</summary>
 		public static void PrepareMainLooper() => MainLooper.Bind();
 
@@ -74,9 +72,6 @@ namespace Android.OS
 			}
 		}
 
-		/// <summary>Number of posted actions not run yet (due or not).</summary>
-		public int PendingCount { get { lock (_sync) return _queue.Count; } }
-
 		/// <summary>Runs every action that is due now, including those they post that are due at once.</summary>
 		public int RunPending()
 		{
@@ -110,20 +105,6 @@ namespace Android.OS
 				RunOnce(left);
 			}
 			RunPending();
-		}
-
-		/// <summary>Pumps until the condition holds (true) or the timeout passes (false).</summary>
-		public bool RunUntil(Func<bool> condition, TimeSpan timeout)
-		{
-			var end = _clock.Elapsed + timeout;
-			while (true)
-			{
-				RunPending();
-				if (condition()) return true;
-				var left = end - _clock.Elapsed;
-				if (left <= TimeSpan.Zero || IsQuitting) return condition();
-				RunOnce(left < TimeSpan.FromMilliseconds(20) ? left : TimeSpan.FromMilliseconds(20));
-			}
 		}
 
 		/// <summary>Pumps until Quit is called.</summary>

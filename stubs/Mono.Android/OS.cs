@@ -39,11 +39,9 @@ namespace Android.OS
 	{
 		readonly Dictionary<string, object> _values = new Dictionary<string, object>();
 
-		public ICollection<string> KeySet() => _values.Keys;
 		public bool ContainsKey(string key) => _values.ContainsKey(key);
 		public void PutString(string key, string value) => _values[key] = value;
 		public string GetString(string key) => _values.TryGetValue(key, out var v) ? v as string : null;
-		public object Get(string key) => _values.TryGetValue(key, out var v) ? v : null;
 		public int Size() => _values.Count;
 	}
 

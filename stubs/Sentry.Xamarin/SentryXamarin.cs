@@ -1,7 +1,5 @@
-// Stand-in for Sentry.Xamarin: SentryXamarin.Init hands the options on to the served Sentry SDK; events stay on this machine.
+// Stand-in for Sentry.Xamarin: SentryXamarin.Init hands the options on to the served Sentry SDK; nothing is sent.
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Sentry.Extensibility;
@@ -27,7 +25,7 @@ namespace Sentry
 	{
 		/// <summary>
 		/// Initializes SentrySdk with the configured options. Nothing is sent over the network:
-		/// envelopes go to an in-memory transport (SentryXamarin.Envelopes) unless a transport was set.
+		/// envelopes go to a transport that drops them unless a transport was set.
 		/// </summary>
 		public static IDisposable Init(Action<SentryXamarinOptions> configure)
 		{
@@ -42,24 +40,9 @@ namespace Sentry
 
 		static readonly LocalTransport Transport = new LocalTransport();
 
-		/// <summary>The last envelopes (events, sessions, transactions) the SDK would have sent.</summary>
-		public static IReadOnlyList<Envelope> Envelopes => Transport.Kept;
-
 		sealed class LocalTransport : ITransport
 		{
-			readonly List<Envelope> _kept = new List<Envelope>();
-
-			public IReadOnlyList<Envelope> Kept { get { lock (_kept) return _kept.ToList(); } }
-
-			public Task SendEnvelopeAsync(Envelope envelope, CancellationToken cancellationToken = default)
-			{
-				lock (_kept)
-				{
-					_kept.Add(envelope);
-					if (_kept.Count > 100) _kept.RemoveAt(0);
-				}
-				return Task.CompletedTask;
-			}
+			public Task SendEnvelopeAsync(Envelope envelope, CancellationToken cancellationToken = default) => Task.CompletedTask;
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Essentials Permissions and Platform: Linux has no runtime permissions, so what the app checks is granted.
+// Stand-in for Xamarin.Essentials Permissions and Platform: a permission's status is what the person answered on the Android stand-in's permission dialog.
 using System;
 using System.Threading.Tasks;
 
@@ -26,7 +26,16 @@ namespace Xamarin.Essentials
 
         public class LocationAlways : BasePermission
         {
-            public override Task<PermissionStatus> CheckStatusAsync() => Task.FromResult(PermissionStatus.Granted);
+            /// <summary>Fine location, and from Android 10 on background location too.</summary>
+            public override Task<PermissionStatus> CheckStatusAsync()
+            {
+                var context = Android.App.Application.Context;
+                var granted = context != null
+                    && context.CheckSelfPermission(Android.Manifest.Permission.AccessFineLocation) == Android.Content.PM.Permission.Granted
+                    && (Android.OS.Build.VERSION.SdkInt < Android.OS.BuildVersionCodes.Q
+                        || context.CheckSelfPermission(Android.Manifest.Permission.AccessBackgroundLocation) == Android.Content.PM.Permission.Granted);
+                return Task.FromResult(granted ? PermissionStatus.Granted : PermissionStatus.Denied);
+            }
         }
     }
 

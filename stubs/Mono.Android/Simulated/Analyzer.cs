@@ -88,9 +88,6 @@ namespace Android.Bluetooth.Simulated
 		public override bool Connectable => !_inBootloader && !_poweredOff;
 		public override bool IsAdvertising => Connectable && ConnectionCount == 0;
 
-		/// <summary>Switches a timed-out analyzer back on.</summary>
-		public void PowerOn() { lock (Sync) { _poweredOff = false; _sinceLastBreath = 0; } }
-
 		static Protocol ProtocolOf(string version, out int legacyLevel, out bool memfault)
 		{
 			legacyLevel = 0;
