@@ -98,12 +98,12 @@ namespace CYMENIA.Tests.App
                 Assert.DoesNotContain("! ", first.Errors + second.Errors);
 
                 // Meta and measurement data rows on the second folder are those of the first, matched by the server's id.
-                string Row(HostApp app, string sql) => AthleteTests.Column(app, sql, true).Single();
                 foreach (var id in store["Sessions"].Select(s => (long)s["Id"]))
                 {
-                    var meta = $"select Name || '|' || StartTime || '|' || PlanType || '|' || ProtocolPlanBlob || '|' || DevicesBlob from SessionMetaDTO where PrimaryId = '{id}'";
+                    string Row(HostApp app, string sql) => AthleteTests.Column(app, sql, true, id.ToString()).Single();
+                    var meta = "select Name || '|' || StartTime || '|' || PlanType || '|' || ProtocolPlanBlob || '|' || DevicesBlob from SessionMetaDTO where PrimaryId = ?";
                     Assert.Equal(Row(first, meta), Row(second, meta));
-                    var data = $"select DataBlob from SessionDataDTO where PrimaryId = '{id}'";
+                    var data = "select DataBlob from SessionDataDTO where PrimaryId = ?";
                     Assert.Contains("\"measurements\"", Row(second, data));
                     Assert.Equal(Row(first, data), Row(second, data));
                 }

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace CYMENIA.Tests.App
 {
-    /// <summary>Jobs 15 and 16: local data migration from the JSON files, backup to a zip and restore.</summary>
+    /// <summary>Local data migration from the JSON files, backup to a zip and restore.</summary>
     public class DataBackupTests
     {
         /// <summary>

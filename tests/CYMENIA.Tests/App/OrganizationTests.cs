@@ -10,7 +10,7 @@ using static CYMENIA.Tests.App.AthleteTests;
 namespace CYMENIA.Tests.App
 {
     /// <summary>
-    /// Job 2: organizations (a second one needs a cloud sign-in), and an athlete moved between them.
+    /// Organizations (a second one needs a cloud sign-in), and an athlete moved between them.
     /// The move's sessions are written with the core's services, so the class runs in their collection.
     /// </summary>
     [Collection("Core")]
@@ -83,13 +83,13 @@ namespace CYMENIA.Tests.App
                 Assert.Contains("Moving Complete", screens[12]);
                 Assert.Contains("label \"Club Sud\"", screens.Last());
                 Assert.Contains("label \"2 Sessions Recorded\"", screens.Last());
-                var sud = Column(app, "select Id from OrganizationDTO where Name = 'Club Sud'", true).Single();
+                var sud = Column(app, "select Id from OrganizationDTO where Name = ?", true, "Club Sud").Single();
                 Assert.Equal(new[] { "Club Nord|1", "Club Sud|0" }, Column(app,
                     "select o.Name || '|' || a.Deleted from AthleteDTO a join OrganizationDTO o on o.Id = a.OrganizationId order by o.Name", true));
-                var ben = Column(app, $"select Id from AthleteDTO where OrganizationId = '{sud}'", true).Single();
+                var ben = Column(app, "select Id from AthleteDTO where OrganizationId = ?", true, sud).Single();
                 Assert.Equal(new[] { "one", "two" }, Column(app,
-                    $"select Name from SessionMetaDTO where AthleteId = '{ben}' and OrganizationId = '{sud}' and Deleted = 0 order by Name", true));
-                Assert.Equal(2, Column(app, $"select Id from SessionDataDTO where AthleteId = '{ben}' and Deleted = 0", true).Length);
+                    "select Name from SessionMetaDTO where AthleteId = ? and OrganizationId = ? and Deleted = 0 order by Name", true, ben, sud));
+                Assert.Equal(2, Column(app, "select Id from SessionDataDTO where AthleteId = ? and Deleted = 0", true, ben).Length);
                 Assert.DoesNotContain("! ", app.Errors);
             }
         }

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace CYMENIA.Tests.App
 {
-    /// <summary>Job 13: reports (PDF), data tables (CSV/XLSX), FIT file, share and e-mail.</summary>
+    /// <summary>Reports (PDF), data tables (CSV/XLSX), FIT file, share and e-mail.</summary>
     public class ReportTests
     {
         /// <summary>Element numbers of the report path, read once from the screens (the fixture is the same for every test).</summary>

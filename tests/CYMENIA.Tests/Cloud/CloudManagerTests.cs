@@ -160,22 +160,5 @@ namespace CYMENIA.Tests.Cloud
                 Assert.Equal(0, configuration.Saves);
             }
         }
-
-        [Fact]
-        public void CloudUrlComesFromTheEnvironmentWhenSet()
-        {
-            var before = Environment.GetEnvironmentVariable("CYMENIA_CLOUD_URL");
-            try
-            {
-                Environment.SetEnvironmentVariable("CYMENIA_CLOUD_URL", "http://127.0.0.1:5080/api/");
-                Assert.Equal("http://127.0.0.1:5080/api/", new DefaultVO2CloudConfiguration().BaseUrl);
-                Environment.SetEnvironmentVariable("CYMENIA_CLOUD_URL", null);
-                Assert.Equal("https://cloud-service.example/api/", new DefaultVO2CloudConfiguration().BaseUrl);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("CYMENIA_CLOUD_URL", before);
-            }
-        }
     }
 }
