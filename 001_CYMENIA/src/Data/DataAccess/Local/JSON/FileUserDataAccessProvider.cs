@@ -53,7 +53,11 @@ namespace CYMENIA.Data.DataAccess.Local.JSON
                     // laod each user's data
                     var id = Path.GetFileName(directory);
                     // LoadAsync returns an empty Athlete when a folder has no user.json, so such
-                    // folders still add an entry.
+                    // folders are skipped here.
+                    if (!File.Exists(Path.Combine(directory, FileName)))
+                    {
+                        continue;
+                    }
                     var user = await LoadAsync(organizationIdentifier, id);
                     // Each subfolder name is taken as the user identification, including the
                     // "null" folder.
