@@ -14,7 +14,7 @@ namespace CYMENIA.Data.DataAccess.Local.JSON
         /// <summary>
         /// Sets process-wide defaults that every CreateDefault serializer starts from: enums as
         /// camel-case strings, non-public default constructors allowed, and type names written and
-        /// read.
+        /// read, with reading limited to the types accepted by LocalTypesBinder.
         /// </summary>
         static JSONFileStorage()
         {
@@ -22,8 +22,42 @@ namespace CYMENIA.Data.DataAccess.Local.JSON
                 { 
                     Converters = { new StringEnumConverter() {NamingStrategy = new CamelCaseNamingStrategy() } }, 
                     ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor, 
-                    TypeNameHandling =  TypeNameHandling.All 
+                    TypeNameHandling =  TypeNameHandling.All,
+                    SerializationBinder = new LocalTypesBinder()
                 };
+        }
+
+        /// <summary>
+        /// Resolves type names read from a file only to application types, generic collections,
+        /// primitives, strings and enums.
+        /// </summary>
+        private sealed class LocalTypesBinder : DefaultSerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = base.BindToType(assemblyName, typeName);
+                if (!IsAllowed(type))
+                    throw new JsonSerializationException("Type '" + typeName + "' is not permitted in this file.");
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                    return IsAllowed(type.GetElementType());
+                if (type.IsGenericType && !type.IsGenericTypeDefinition)
+                {
+                    foreach (Type argument in type.GetGenericArguments())
+                        if (!IsAllowed(argument))
+                            return false;
+                    type = type.GetGenericTypeDefinition();
+                }
+                if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(Nullable<>))
+                    return true;
+                string ns = type.Namespace ?? string.Empty;
+                return ns == "System.Collections.Generic" || ns == "System.Collections.ObjectModel"
+                    || ns == "CYMENIA" || ns.StartsWith("CYMENIA.", StringComparison.Ordinal);
+            }
         }
 
         /// <summary>
