@@ -268,8 +268,9 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
             }
 
             var notifications = new List<SyncEntityUpdateEvent>();
+            var pending = new List<Tuple<AccessDTO, SyncResult>>();
             
-            await GetDatabaseConnection().RunInTransactionAsync(async (connection) =>
+            await GetDatabaseConnection().RunInTransactionAsync((connection) =>
             {
                 // Old rows are keyed before DeleteAll so that each new record can be compared with
                 // its previous value.
@@ -309,7 +310,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
                     {
                         if (current[key].Access != dto.Access)
                         {
-                            await AddNotification(notifications, dto, SyncResult.MERGE);
+                            pending.Add(Tuple.Create(dto, SyncResult.MERGE));
                         }
                         // Whatever is left in current after the loop has no new record and is
                         // reported as REJECTED.
@@ -317,7 +318,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
                     }
                     else
                     {
-                        await AddNotification(notifications, dto, SyncResult.ACCEPTED);
+                        pending.Add(Tuple.Create(dto, SyncResult.ACCEPTED));
                     }
 
                     connection.Insert(dto);
@@ -325,9 +326,14 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
 
                 foreach (var dto in current.Values)
                 {
-                    await AddNotification(notifications, dto, SyncResult.REJECTED);
+                    pending.Add(Tuple.Create(dto, SyncResult.REJECTED));
                 }
             });
+
+            foreach (var item in pending)
+            {
+                await AddNotification(notifications, item.Item1, item.Item2);
+            }
 
             // Events are sent on the main thread only after the transaction has finished, so
             // listeners see the committed table.
@@ -362,9 +368,9 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
 
         private async Task<ISyncEntity> FindEntity(AccessDTO dto)
         {
-            // An empty or "*" athlete id refers to the organization itself; a "-" id falls through
-            // to the athlete lookup.
-            if (String.IsNullOrEmpty(dto.AthleteId) || dto.AthleteId == "*")
+            // An empty, "*" or "-" athlete id refers to the organization itself; any other id
+            // goes to the athlete lookup.
+            if (String.IsNullOrEmpty(dto.AthleteId) || dto.AthleteId == "*" || dto.AthleteId == "-")
             {
                 var service = DefaultServiceLocator.Get<IOrganizationDataAccessProvider>();
                 return await service.GetEntityFromSyncHandleAsync(SyncEntityProviderMode.Primary, new SyncEntityHandle(dto.OrganizationId, SyncEntityVersion.ZERO));
