@@ -310,6 +310,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
                             {
                                 record.ModifiedFields = string.Empty;
                                 await InsertAsync(record, SYNCED, false, false);
+                                await InsertCachedAsync(record);
                                 await delta.OnCompleteItem(entity, SyncResult.ACCEPTED);
                             }
                         }
