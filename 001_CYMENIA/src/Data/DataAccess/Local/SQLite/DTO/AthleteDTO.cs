@@ -58,10 +58,11 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.DTO
             // returns false on null or a different runtime type.
             if (!base.Equals(other)) return false;
 
-            // Sex is not compared here, so two athletes that differ only in Sex count as equal.
+            // Sex is compared as its stored name, like the other string fields.
             return
                 string.Equals(OrganizationId, other.OrganizationId) &&
                 string.Equals(Name, other.Name) &&
+                string.Equals(Sex, other.Sex) &&
                 string.Equals(HeightUnit, other.HeightUnit) &&
                 string.Equals(WeightUnit, other.WeightUnit) &&
                 BirthDate == other.BirthDate &&
