@@ -32,12 +32,12 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.DTO
 
         public bool Equals(ThresholdZonesDTO other)
         {
-             // VT1 and VT2 are compared with Equals on the instances, so both must be non-null
+             // VT1 and VT2 are compared with the default equality comparer, so either may be null
              // here.
              return CalculationType == other.CalculationType &&
                    IsEdited == other.IsEdited &&
-                   VT1.Equals(other.VT1) &&
-                   VT2.Equals(other.VT2) &&
+                   EqualityComparer<ThresholdDTO>.Default.Equals(VT1, other.VT1) &&
+                   EqualityComparer<ThresholdDTO>.Default.Equals(VT2, other.VT2) &&
                    Zones.SafeSequenceEqual(other.Zones);
         }
 
