@@ -147,7 +147,7 @@ namespace CYMENIA.Data.DataAccess.Sync
 
         public override int GetHashCode()
         {
-            return _set.GetHashCode();
+            return _set.Aggregate(0, (h, s) => h ^ s.GetHashCode());
         }
         #endregion
     }
