@@ -25,13 +25,13 @@ namespace CYMENIA.Data.DataAccess.Sync.Internal
 
         public async Task InitializeAsync()
         {
-            // The check is made on the ProviderRecord wrappers, not on the providers they hold.
-            if (_primary is IInitializable primaryInitializable)
+            // The check is made on the providers held by the ProviderRecord wrappers.
+            if (_primary.Provider is IInitializable primaryInitializable)
             {
                 await primaryInitializable.InitializeAsync();
             }
 
-            if (_secondary is IInitializable secondaryInitializable)
+            if (_secondary.Provider is IInitializable secondaryInitializable)
             {
                 await secondaryInitializable.InitializeAsync();
             }
