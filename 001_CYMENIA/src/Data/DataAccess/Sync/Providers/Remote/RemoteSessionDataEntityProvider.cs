@@ -124,9 +124,10 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote
                     // Reply with latest version timestamp
                     apiData.VersionTimeStamp = latestVersion.vts;
 
-                    // The list index is what the server echoes back as result.Index, so it must
+                    // The sentList index is what the server echoes back as result.Index, so it must
                     // keep the order of the items as sent.
                     var entityList = delta.Items.ToList();
+                    var sentList = new List<SessionData>();
                     foreach (var entity in entityList) {
                         var handle = await GetHandleAsync(entity);
 
@@ -144,6 +145,7 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote
                             continue;
                         }
                         apiData.Data.Add(sessionDataDto);
+                        sentList.Add(entity);
                     }
 
                     // Syncronise with remote
@@ -152,9 +154,9 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote
 
                     // Handle replies with merge data
                     foreach (var result in response.Data) {
-                        // Assumes every reply index is within entityList; an out-of-range index
+                        // Assumes every reply index is within sentList; an out-of-range index
                         // throws and is only logged.
-                        var entity = entityList[result.Index];
+                        var entity = sentList[result.Index];
                         var versionHandle = result.SessionId.ToString();
                         var version = new SyncEntityVersion(result.VersionTimeStamp);
 
@@ -180,7 +182,7 @@ namespace CYMENIA.Data.DataAccess.Sync.Providers.Remote
                     }
 
                     foreach (var result in response.Error) {
-                        var entity = entityList[result.Index];
+                        var entity = sentList[result.Index];
                         if (result.Code == EntityErrorCode.NotFound) {
                             // NotFound drops the local handle, so the entity has no server id
                             // afterwards.
