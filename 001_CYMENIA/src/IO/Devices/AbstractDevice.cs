@@ -62,13 +62,26 @@ namespace CYMENIA.IO.Devices
             {
                 var hash = Information.ValueHash;
                 // When the information hash alone is not unique, a hex hash of the display name is
-                // appended so devices of the same model stay apart. string.GetHashCode is not
-                // guaranteed stable across runs, so stored keys may not match after a restart.
+                // appended so devices of the same model stay apart. The hash is computed the same
+                // way on every run, so stored keys still match after a restart.
                 if (!Information.IsUniqueHash && !string.IsNullOrWhiteSpace(DisplayName))
                 {
-                    hash += "-" + DisplayName.GetHashCode().ToString("x8");
+                    hash += "-" + GetStableHash(DisplayName);
                 }
                 return hash;
+            }
+        }
+
+        private static string GetStableHash(string value)
+        {
+            unchecked
+            {
+                uint hash = 2166136261;
+                foreach (var c in value)
+                {
+                    hash = (hash ^ c) * 16777619;
+                }
+                return hash.ToString("x8");
             }
         }
 
@@ -320,7 +333,11 @@ namespace CYMENIA.IO.Devices
 
         public MeasurementValue GetMostRecentData(MeasurementIdentifier typeId)
         {
-            _measurementCache.TryGetValue(typeId, out var result);
+            MeasurementValue result;
+            lock (_measurementCache)
+            {
+                _measurementCache.TryGetValue(typeId, out result);
+            }
             return result;
         }
 
@@ -601,7 +618,10 @@ namespace CYMENIA.IO.Devices
 
             // The cache and the last-measurement time update even when no session is recording.
             this.LastMeasurmentTime = DateTime.Now;
-            _measurementCache[measurement.Id] = measurement;
+            lock (_measurementCache)
+            {
+                _measurementCache[measurement.Id] = measurement;
+            }
 
             var session = this.GetCurrentSession();
             if (session != null)
@@ -625,9 +645,12 @@ namespace CYMENIA.IO.Devices
             }
 
             this.LastMeasurmentTime = DateTime.Now;
-            foreach (var item in batch.Items)
+            lock (_measurementCache)
             {
-                _measurementCache[item.Id] = item;
+                foreach (var item in batch.Items)
+                {
+                    _measurementCache[item.Id] = item;
+                }
             }
 
             var session = this.GetCurrentSession();
