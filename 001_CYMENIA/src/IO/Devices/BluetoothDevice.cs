@@ -133,7 +133,7 @@ namespace CYMENIA.IO.Devices
             {
                 return;
             }
-            else if (!IsConnected)
+            else if (!IsConnected && peripheral.State != BluetoothPeripheralState.Connecting)
             {
                 return;
             }
