@@ -53,6 +53,8 @@ namespace CYMENIA.IO.Devices
             NotifyPropertyChanged("HardwareRevision");
             NotifyPropertyChanged("SoftwareRevision");
             NotifyPropertyChanged("ValueHash");
+            NotifyPropertyChanged("IsUniqueHash");
+            NotifyPropertyChanged("IsValid");
         }
     }
 }
