@@ -132,7 +132,7 @@ namespace Android.Bluetooth.Simulated
 	/// <summary>
 	/// An ANT+ FE-C trainer bridged over Bluetooth. Every half second it sends one ANT broadcast
 	/// message (0xA4, length 9, 0x4E, channel, eight page bytes, XOR checksum), alternating page 16
-	/// (general data: elapsed time, distance, speed in mm/s, laid out as the app's parser reads it)
+	/// (general data: equipment type 25, trainer; elapsed time, distance, speed in mm/s, FE state)
 	/// and page 25 (trainer data: cadence, accumulated and instantaneous power, FE state). Commands
 	/// written in (0xA4, length, 0x4F, channel, page, ..., checksum): page 48 basic resistance,
 	/// 49 target power (0.25 W), 51 track resistance (grade), 70 request page; 48, 49 and 51 are
@@ -226,8 +226,8 @@ namespace Android.Bluetooth.Simulated
 			if (_generalNext)
 			{
 				var speed = Le.Clamp16(now.SpeedKmh / 3.6 * 1000);
-				Notify(_tx, Message(new byte[] { 0x10, (byte)((int)(_elapsed * 4) & 0xFF), (byte)((int)now.DistanceM & 0xFF),
-					(byte)speed, (byte)(speed >> 8), 0xFF, (byte)state, 0xFF }));
+				Notify(_tx, Message(new byte[] { 0x10, 25, (byte)((int)(_elapsed * 4) & 0xFF), (byte)((int)now.DistanceM & 0xFF),
+					(byte)speed, (byte)(speed >> 8), 0xFF, (byte)state }));
 				return;
 			}
 			var erg = Athlete.Mode == TrainerMode.TargetPower;

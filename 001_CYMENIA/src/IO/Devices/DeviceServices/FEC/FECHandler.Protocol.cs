@@ -115,6 +115,9 @@ namespace CYMENIA.IO.Devices.DeviceServices.FEC
             {
                 int offset = 0;
 
+                // Skips the page number byte.
+                offset += 1;
+
                 //Equipment Type
                 var equipmentType = Common.Util.EnumUtil.Convert<EquipmentType>(bytes[offset], EquipmentType.None); offset += 1;
 
