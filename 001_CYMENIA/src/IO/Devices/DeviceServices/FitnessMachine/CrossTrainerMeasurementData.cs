@@ -9,9 +9,9 @@ namespace CYMENIA.IO.Devices.DeviceServices.FitnessMachine
         CrossTrainerMeasurementData(byte[] bytes)
         {
             int i = 0;
-            // Fields follow the 16-bit flags in a fixed order, and offset i advances only past the
-            // fields that are present.
-            Flags = (CrossTrainerMeasurementDataFlags) BitConverter.ToUInt16(bytes, i); i += 2;
+            // Fields follow the 3-byte flags field (low 16 bits decoded) in a fixed order, and offset i
+            // advances only past the fields that are present.
+            Flags = (CrossTrainerMeasurementDataFlags) BitConverter.ToUInt16(bytes, i); i += 3;
 
             InstantSpeed = 0f;
             if (HasInstantSpeed)
