@@ -667,10 +667,10 @@ public class FitnessMachineHandler : BaseBluetoothHandler<FitnessMachineSettings
 
                     if (Settings.RecordSpeed)
                     {
-                        // Average pace is divided by 500 and the result treated as metres per
-                        // second before converting, for example a pace of 120 gives 0.24 m/s,
-                        // about 0.86 km/h.
-                        batch.Add(MeasurementType.Speed, Math.Max(0, MeasurementUnitConverter.Meter.PerSecondToKilometersPerHour((float)measurement.AveragePace / 500)));
+                        // 500 is divided by the average pace (seconds per 500 m) to get metres per
+                        // second before converting, for example a pace of 120 gives about 4.17 m/s,
+                        // about 15 km/h. A pace of 0 is recorded as 0.
+                        batch.Add(MeasurementType.Speed, Math.Max(0, MeasurementUnitConverter.Meter.PerSecondToKilometersPerHour(measurement.AveragePace > 0 ? 500f / (float)measurement.AveragePace : 0f)));
                     }
                 }
 
