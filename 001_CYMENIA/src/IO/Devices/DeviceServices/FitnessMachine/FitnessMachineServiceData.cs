@@ -246,7 +246,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.FitnessMachine
         public float AverageStrokeRate { get; }
         public bool HasAverageStrokeRate => Flags.HasFlag(RowerMeasurementDataFlags.AverageStrokeRate);
         public float InstantPace { get; }
-        public bool HasInstantPace => !Flags.HasFlag(RowerMeasurementDataFlags.InstantPace);
+        public bool HasInstantPace => Flags.HasFlag(RowerMeasurementDataFlags.InstantPace);
         public float AveragePace { get; }
         public bool HasAveragePace => Flags.HasFlag(RowerMeasurementDataFlags.AveragePace);
         public uint TotalDistance { get; }
