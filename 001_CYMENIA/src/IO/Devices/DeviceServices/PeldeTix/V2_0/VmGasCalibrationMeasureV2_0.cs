@@ -75,8 +75,8 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V2_0
 
             const double O2CoefficientDivisor = 500000d;
             var rawCoefficient = converter.ToUInt16(0, "");
-            // Example: raw 50000 / 500000 gives 0.1 after rounding to two places.
-            measurement.O2Coefficient = Math.Round(rawCoefficient / O2CoefficientDivisor, decimalCount);
+            // Example: raw 50000 / 500000 gives 0.1.
+            measurement.O2Coefficient = rawCoefficient / O2CoefficientDivisor;
 
             var uintFirst = converter.ToUInt32(0, "");
 
