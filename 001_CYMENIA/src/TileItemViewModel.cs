@@ -70,6 +70,7 @@ namespace CYMENIA
                 {
                     // The reference is kept if removal fails, so a later toggle can retry removing
                     // the same tile.
+                    UpdateTile();
                     var wasRemoved = _parentModel.RemoveDataboardTile(_realTile);
                     if (wasRemoved)
                     {

@@ -73,6 +73,7 @@ namespace CYMENIA
                 if (!value && _realTile != null)
                 {
                     // The tile reference is kept if removal fails, so a later toggle can retry it.
+                    UpdateTile();
                     if (_parentModel.RemoveDataboardTile(_realTile))
                     {
                         _realTile = null;
