@@ -34,6 +34,7 @@ namespace CYMENIA.UI.Controls.Databoard
 
         public DataboardTileView()
         {
+            MainGrid = new Grid();
             InitializeComponent();
         }
 
