@@ -128,7 +128,8 @@ namespace CYMENIA.UI.Controls.Databoard
                 foreach (var item in newValueAsEnumerable)
                 {
                     var view = control.CreateChildViewFor(item);
-                    control.Children.Add(view);
+                    if (view != null)
+                        control.Children.Add(view);
                 }
             }
 
@@ -205,7 +206,8 @@ namespace CYMENIA.UI.Controls.Databoard
                         foreach (var item in ItemsSource)
                         {
                             var view = CreateChildViewFor(item);
-                            Children.Add(view);
+                            if (view != null)
+                                Children.Add(view);
                         }
                     }
 
