@@ -113,6 +113,9 @@ namespace CYMENIA.UI.Controls.Databoard
         /// </summary>
         protected virtual void OnUpdateTheme()
         {
+            if (Tiles == null)
+                return;
+
             foreach (var tile in Tiles)
             {
                 if (tile.IsDisposed == false && tile.Model != null)

@@ -124,6 +124,9 @@ namespace CYMENIA.UI.Controls.Databoard
         /// </summary>
         protected override void OnUpdateTheme()
         {
+            if (Tiles == null)
+                return;
+
             foreach (var tile in Tiles)
             {
                 // Disposed tiles and tiles without a model are skipped.
