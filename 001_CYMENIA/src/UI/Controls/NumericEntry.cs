@@ -123,7 +123,7 @@ namespace CYMENIA.UI.Controls
                     }
                 }
                 // update the bindable value, the the last text
-                if (!MathUtil.FloatEquals(newVal, NumericValue.GetValueOrDefault()))
+                if (!NumericValue.HasValue || !MathUtil.FloatEquals(newVal, NumericValue.GetValueOrDefault()))
                 {
                     NumericValue = newVal;
                 }
