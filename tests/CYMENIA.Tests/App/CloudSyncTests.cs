@@ -68,15 +68,15 @@ namespace CYMENIA.Tests.App
 
                 // Sign up in the settings, create an organization, and copy the offline athlete and sessions into it.
                 var screens = first.Run("wait 3", "answer Cancel", "tab Settings", "wait 1", "tap 2", "wait 1", "tap 5", "answer eve@example.com",
-                    "wait 1", "tap 3", "wait 1", "tap 3", "wait 2", "tab Athletes", "wait 1", "tap 1", "answer Team Sync", "wait 3", "back", "wait 1", "tap 6", "wait 10",
+                    "wait 1", "tap 3", "wait 1", "tap 3", "wait 2", "tab Athletes", "wait 1", "tap 1", "answer Team Sync", "wait 3", "wait 1", "tap 6", "wait 10",
                     // Then request the account's deletion in the settings: a confirmed logout, then the request e-mail; signed out,
                     // the app asks for an offline organization and athlete (the progress dialog left over the pickers is dismissed).
                     "answer OK", "wait 1", "tab Settings", "wait 1", "tap 8", "wait 1", "tap 5", "answer Yes", "wait 8", "back",
                     "tap 9", "wait 2", "tap 14", "wait 2", "back", "wait 1");
-                Assert.Contains("3 Sessions.", screens[19]);
-                Assert.Contains("Process Completed", screens[22]);
-                Assert.Contains("label \"User: eve - Acc#", screens[27]);
-                Assert.Contains("dialog \"Logout\"", screens[29]);
+                Assert.Contains("3 Sessions.", screens[18]);
+                Assert.Contains("Process Completed", screens[21]);
+                Assert.Contains("label \"User: eve - Acc#", screens[26]);
+                Assert.Contains("dialog \"Logout\"", screens[28]);
                 Assert.Contains("[SettingsPage]", screens.Last());
                 Assert.Contains("button \"Cloud Account\"", screens.Last());
                 Assert.DoesNotContain("User: eve", screens.Last());

@@ -22,8 +22,9 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
 
 		protected override void OnDisappearing()
 		{
+			// The base tells the model PageDisappearing, also when a page is pushed over this
+			// still current tab.
 			base.OnDisappearing();
-			Device.BeginInvokeOnMainThread(() => this.OnIsCurrentTabChanged());
 		}
 
 		protected override void OnIsCurrentTabChanged()

@@ -53,13 +53,17 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
         }
 
         /// <summary>
-        /// Disappearing goes through the same tab check, so the model gets PageDisappearing when
-        /// the tab is no longer current.
+        /// Disappearing always tells the model PageDisappearing, whether or not the tab is still
+        /// the current one.
         /// </summary>
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            OnIsCurrentTabChanged();
+            AthleteProfilePageModel pageModel = BindingContext as AthleteProfilePageModel;
+            if (pageModel != null)
+            {
+                pageModel.PageDisappearing();
+            }
         }
     }
 }
