@@ -140,7 +140,7 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
         /// </summary>
         public int NotesMaxLength
         {
-            get { return 2000; }
+            get { return 1024; }
         }
 
         /// <summary>
@@ -471,8 +471,7 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
             string notes = Notes;
             if (!string.IsNullOrEmpty(notes))
             {
-                // Only 1024 characters are stored, even though NotesMaxLength allows 2000 in the
-                // editor.
+                // Only 1024 characters are stored, matching NotesMaxLength in the editor.
                 notes = notes.Length > 1024 ? notes.Substring(0, 1024) : notes;
             }
             user.Notes = notes;
