@@ -262,22 +262,27 @@ namespace CYMENIA.UI.Pages.FeedPage
 
         void ShowActionsMenu()
         {
-            // The continuation runs on whatever thread finishes the sheet task. Dismissing with
+            // The chosen action is handled on the main thread. Dismissing with
             // Cancel matches neither case and does nothing.
             UIHelper.ShowActionSheetAsync(null, null, @"Refresh", "Cancel", "Undo Delete").ContinueWith(x =>
             {
                 var result = x.Result;
 
-                switch (result)
+                ThreadHelper.Forget(ThreadHelper.RunOnMainThreadAsync(async () =>
                 {
-                    case "Undo Delete":
-                        ThreadHelper.Forget(UndoDelete());
-                        break;
+                    switch (result)
+                    {
+                        case "Undo Delete":
+                            ThreadHelper.Forget(UndoDelete());
+                            break;
 
-                    case "Refresh":
-                        Refresh();
-                        break;
-                }
+                        case "Refresh":
+                            Refresh();
+                            break;
+                    }
+
+                    await Task.FromResult(true);
+                }));
             });
         }
 
