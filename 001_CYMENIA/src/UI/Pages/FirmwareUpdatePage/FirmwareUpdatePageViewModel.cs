@@ -530,10 +530,11 @@ namespace CYMENIA.UI.Pages.FirmwareUpdatePage
             }
             else
             {
+                IBluetoothDevice failedDevice = _dfuDevice;
                 SetState(FirmwareUpdateState.Error);
-                // Error sets _dfuDevice to null. This line therefore needs the device reference to
-                // still be set at this point.
-                _dfuDevice.Disconnect(true);
+                // Error sets _dfuDevice to null. The reference taken before it is used here, and a
+                // cancel may already have cleared it.
+                failedDevice?.Disconnect(true);
             }
         }
 
