@@ -158,7 +158,7 @@ namespace CYMENIA.UI.Pages.ManageDevicesPage
         private void OnUpdateDevices()
         {
             // Device-change refreshes are skipped while the scanner is not enabled.
-            if (!DeviceScanner.IsEnabled) return;
+            if (DeviceScanner?.IsEnabled != true) return;
             Refresh();
         }
 
@@ -191,6 +191,7 @@ namespace CYMENIA.UI.Pages.ManageDevicesPage
                                 else
                                 {
                                     _deviceMap.Remove(device.UUID);
+                                    list.Remove(device.UUID);
                                     Devices.Remove(vm);
                                     vm?.Dispose();
                                 }
