@@ -255,8 +255,9 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
                             await Task.FromResult(true);
                         });
                     }
-                    catch (Exception)
+                    catch (Exception x)
                     {
+                        Log.Error("refresh athletes error", x);
                     }
                     finally
                     {

@@ -216,8 +216,9 @@ namespace CYMENIA.UI.Pages.OrganizationProfilePage
                         await Task.FromResult(true);
                     }, true);
                 }
-                catch(Exception)
+                catch(Exception x)
                 {
+                    Log.Error("refresh organizations error", x);
                 }
                 finally
                 {
@@ -229,7 +230,13 @@ namespace CYMENIA.UI.Pages.OrganizationProfilePage
                 // The filter changed while loading, so the cached list is filtered again without a
                 // sync.
                 if (filter != this.SearchFilter)
-                    Refresh(false);
+                {
+                    await ThreadHelper.RunOnMainThreadAsync(async () =>
+                    {
+                        Refresh(false);
+                        await Task.FromResult(true);
+                    }, true);
+                }
             });
         }
 
