@@ -42,6 +42,10 @@ namespace CYMENIA.UI.Pages.ProtocolPage
 
             _valueRange = ProtocolHelper.GetSettingValues(_plan.IntensityType, _model.Type);
 
+            var displayModelValue = _internalUnit != _displayUnit
+                ? MeasurementUnitConverter.Convert(_internalUnit, _displayUnit, _model.Value)
+                : _model.Value;
+
             if (_valueRange.Values != null)
             {
                 // The option equal to the stored value, compared with a float tolerance, becomes
@@ -50,7 +54,7 @@ namespace CYMENIA.UI.Pages.ProtocolPage
                 {
                     var xvm = new ProtocolSettingValueViewModel(this, $"{item} {UnitsLabel}", item);
                     dict.Add(xvm);
-                    if (MathUtil.FloatEquals(_model.Value, item))
+                    if (MathUtil.FloatEquals(displayModelValue, item))
                         Value = xvm;
                 }
             }
@@ -59,7 +63,7 @@ namespace CYMENIA.UI.Pages.ProtocolPage
             // extra option so the current value is still shown and selected.
             if (Value == null)
             {
-                Value = new ProtocolSettingValueViewModel(this, $"{_model.Value} {UnitsLabel}", _model.Value);
+                Value = new ProtocolSettingValueViewModel(this, $"{displayModelValue} {UnitsLabel}", displayModelValue);
                 dict.Add(Value);
             }
 
