@@ -31,6 +31,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Databoard.EditDataboard
         public List<MeasurementIdentifier> GenerateEditTiles()
         {
             var ids = new List<MeasurementIdentifier>();
+            var idDeviceTypes = new List<DeviceType>();
             var channels = (MeasurementChannel[])Enum.GetValues(typeof(MeasurementChannel));
             // get all measurement identifiers that have a channel and type relationship supported by the device type
             foreach (var deviceType in IOHelper.DeviceTypes)
@@ -43,6 +44,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Databoard.EditDataboard
                         if (supportedType.CanUserAddToDataboard() && supportedType.GetSupportsMeasurementChannels().Contains(channel))
                         {
                             ids.Add(MeasurementIdentifier.Create(channel, supportedType));
+                            idDeviceTypes.Add(deviceType);
                         }
                     }
                 }
@@ -50,6 +52,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Databoard.EditDataboard
 
             // generate viewmodels for each of the measurement identifiers
             var dictionary = new Dictionary<DeviceType, EditDeviceTypeViewModel>();
+            var index = 0;
             foreach (var id in ids)
             {
                 var viewCellModel = new EditDataboardItemViewCellModel(this, id,
@@ -59,7 +62,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Databoard.EditDataboard
 
                 // find the devicetype this id belongs to
                 // generate a device type viewmodel if it doesn't exist and add it to the list
-                var deviceType = IOHelper.GetDeviceTypeForMeasurementType(id.Type).FirstOrDefault();
+                var deviceType = idDeviceTypes[index++];
                 if (!dictionary.ContainsKey(deviceType))
                 {
                     var deviceTypeModel = new EditDeviceTypeViewModel(deviceType);
