@@ -35,7 +35,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Devices.Connected
             venturiPicker.Unfocused += (sender, args) =>
             {
                 var connectedDevice = BindingContext as ConnectedDeviceViewModel;
-                if (connectedDevice == null)
+                if (connectedDevice == null || venturiPicker.SelectedItem == null)
                 {
                     return;
                 }
@@ -55,7 +55,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Devices.Connected
             maskPicker.Unfocused += (sender, args) =>
             {
                 var connectedDevice = BindingContext as ConnectedDeviceViewModel;
-                if (connectedDevice == null)
+                if (connectedDevice == null || maskPicker.SelectedItem == null)
                 {
                     return;
                 }
