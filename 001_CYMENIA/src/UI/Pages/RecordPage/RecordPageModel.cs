@@ -221,10 +221,13 @@ namespace CYMENIA.UI.Pages.RecordPage
             var profileManager = DefaultServiceLocator.Get<AthleteProfileManager>();
             var athlete = profileManager.Current;
 
-            // The alert does not stop the flow. A null athlete still goes on to session creation.
+            // Without an athlete, the user is alerted and no session is created.
             if (athlete == null)
+            {
                 _ = ThreadHelper.Forget(UIHelper.ShowAlertAsync("Athlete Required",
                     "Please select or create an athlete", null, "OK"));
+                return;
+            }
 
             if (!VO2Application.Current.DeviceCentral.HasConnectedDevices)
             {
