@@ -26,6 +26,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Summary
         /// </summary>
         private List<TableSection> _dynamicSections = new List<TableSection>();
         private List<Cell> _dynamicCells = new List<Cell>();
+        private FinishSessionViewModel _viewModel;
 
         #endregion
 
@@ -36,7 +37,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Summary
         {
             // Set before InitializeComponent so bindings in the XAML resolve against this view
             // model as soon as they are created.
-            BindingContext = new FinishSessionViewModel(sessionIdentifier);
+            BindingContext = _viewModel = new FinishSessionViewModel(sessionIdentifier);
 
             InitializeComponent();
         }
@@ -49,8 +50,12 @@ namespace CYMENIA.UI.Pages.RecordPage.Summary
         {
             base.OnAppearing();
 
-            // OnDisappearing clears BindingContext, so after the page has disappeared once this
-            // check fails and nothing is reloaded.
+            // OnDisappearing clears BindingContext, so it is restored here before reloading.
+            if (BindingContext == null)
+            {
+                BindingContext = _viewModel;
+            }
+
             if (BindingContext is FinishSessionViewModel viewModel)
             {
                 viewModel
