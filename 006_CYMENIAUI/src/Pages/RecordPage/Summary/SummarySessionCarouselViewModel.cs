@@ -123,6 +123,8 @@ namespace CYMENIA.UI.Pages.RecordPage.Summary
             if (sessionManager != null)
             {
                 sessionManager.SessionChanged -= OnSessionChanged;
+                if (sessionManager.CurrentSession != null)
+                    sessionManager.CurrentSession.ElapsedTimeChanged -= OnSessionUpdated;
             }
         }
 
@@ -447,7 +449,9 @@ namespace CYMENIA.UI.Pages.RecordPage.Summary
         {
             ThreadHelper.RunOnMainThread(() =>
             {
-                var subPlotModels = _measurementTypePlotModels.Values.ToList();
+                List<PlotModel> subPlotModels;
+                lock (_sync)
+                    subPlotModels = _measurementTypePlotModels.Values.ToList();
 
                 var currentSession = DefaultServiceLocator.Get<SessionManager>().CurrentSession;
                 if (currentSession != null)

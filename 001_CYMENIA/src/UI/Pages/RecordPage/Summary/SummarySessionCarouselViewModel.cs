@@ -92,7 +92,11 @@ namespace CYMENIA.UI.Pages.RecordPage.Summary
 
 			var sessionManager = VO2Application.Current?.SessionManager;
 			if (sessionManager != null)
+			{
 				sessionManager.SessionChanged -= OnSessionChanged;
+				if (sessionManager.CurrentSession != null)
+					sessionManager.CurrentSession.ElapsedTimeChanged -= OnSessionUpdated;
+			}
 		}
 
 		/// <summary>
@@ -391,7 +395,9 @@ namespace CYMENIA.UI.Pages.RecordPage.Summary
 			{
 				// Fallback list used when there is no current session; in that case no rebuild or
 				// reorder happens.
-				var plotModels = _measurementTypePlotModels.Values.ToList();
+				List<PlotModel> plotModels;
+				lock (_sync)
+					plotModels = _measurementTypePlotModels.Values.ToList();
 
 				//Reset current units
 				Session session = VO2Application.Current.SessionManager.CurrentSession;
