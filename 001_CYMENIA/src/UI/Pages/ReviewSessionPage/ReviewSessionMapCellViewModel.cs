@@ -48,9 +48,10 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage
                     MapRoute = GetCoordinates(lat, lon);
                 }
 
-                // Runs even when MapRoute is empty, where Min and Max on the empty lists throw;
+                // Runs only when MapRoute has points, since Min and Max need a non-empty list;
                 // the finally block still clears IsBusy.
-                CalculateViewRadius();
+                if (MapRoute.Count > 0)
+                    CalculateViewRadius();
 
             }
             finally
