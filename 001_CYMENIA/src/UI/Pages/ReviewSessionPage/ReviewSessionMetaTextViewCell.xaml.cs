@@ -21,6 +21,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage
 
             editor.RemoveBinding(Editor.TextProperty);
             editor.Keyboard = Keyboard.Create(KeyboardFlags.CapitalizeWord);
+            editor.ClearValue(InputView.MaxLengthProperty);
 
             if (BindingContext is ReviewSessionMetaTextCellViewModel model)
             {
@@ -36,7 +37,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage
                         binding.Source);
                     // The binding is copied rather than reused, so each cell holds its own binding
                     // object.
-                    editor.SetBinding(Entry.TextProperty, newBinding);
+                    editor.SetBinding(Editor.TextProperty, newBinding);
                 }
 
                 if (model.MaxLength != null)
