@@ -335,10 +335,13 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage
 
       _athleteItems.Add(new ReviewSessionMetaCellViewModel(model, "Values for this Session", ""));
 
-      // AthleteForSession is dereferenced here without the null check used above, so these rows
-      // need a session athlete to be present.
-      _athleteItems.Add(new ReviewSessionMetaHeightViewModel(model, "   Height " + HeightUnitHelper.ToShortString(model.AthleteForSession.HeightUnit), 1, 500));
-      _athleteItems.Add(new ReviewSessionMetaWeightViewModel(model, "   Weight " + (WeightUnitHelper.ToShortString(model.AthleteForSession.WeightUnit, model.AthleteForSession.Weight)), 1, 500));
+      // These rows read the session athlete's units, so they are added only when a session
+      // athlete is present.
+      if (athlete != null)
+      {
+        _athleteItems.Add(new ReviewSessionMetaHeightViewModel(model, "   Height " + HeightUnitHelper.ToShortString(model.AthleteForSession.HeightUnit), 1, 500));
+        _athleteItems.Add(new ReviewSessionMetaWeightViewModel(model, "   Weight " + (WeightUnitHelper.ToShortString(model.AthleteForSession.WeightUnit, model.AthleteForSession.Weight)), 1, 500));
+      }
     }
 
     void CreateDetailItems(Session model)
