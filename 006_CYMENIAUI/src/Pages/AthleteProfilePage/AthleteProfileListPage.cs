@@ -110,6 +110,8 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
                 .Subscribe(OnSearchFilterChanged, e => Log.Error("Subscribe searchFilterChanged", e));
 
             DefaultServiceLocator.Get<SessionManager>().SessionChanged += OnSessionChanged;
+            if (DefaultServiceLocator.Get<SessionManager>().CurrentSession != null)
+                DefaultServiceLocator.Get<SessionManager>().CurrentSession.StateChanged += OnSessionStateChanged;
         }
 
         public IBaseCommand RefreshCommand { get; private set; }

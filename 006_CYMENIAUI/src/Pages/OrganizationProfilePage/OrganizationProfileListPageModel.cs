@@ -53,6 +53,8 @@ namespace CYMENIA.UI.Pages.OrganizationProfilePage
             // This subscription is never removed here, so the session manager keeps this model
             // alive.
             DefaultServiceLocator.Get<SessionManager>().SessionChanged += OnSessionChanged;
+            if (DefaultServiceLocator.Get<SessionManager>().CurrentSession != null)
+                DefaultServiceLocator.Get<SessionManager>().CurrentSession.StateChanged += OnSessionStateChanged;
         }
 
         public IBaseCommand RefreshCommand { get; private set; }

@@ -37,6 +37,8 @@ namespace CYMENIA.UI.Pages.OrganizationProfilePage
         {
             SelectCustomLogoCommand = new AsyncCommand(OnSelectCustomLogoCommand);
             DefaultServiceLocator.Get<SessionManager>().SessionChanged += OnSessionChanged;
+            if (DefaultServiceLocator.Get<SessionManager>().CurrentSession != null)
+                DefaultServiceLocator.Get<SessionManager>().CurrentSession.StateChanged += OnSessionStateChanged;
             DefaultServiceLocator.Get<OrganizationManager>().CurrentChanged += OnOrganizationChanged;
         }
 

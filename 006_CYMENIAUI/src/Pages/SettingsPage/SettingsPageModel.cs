@@ -76,6 +76,8 @@ namespace CYMENIA.UI.Pages.SettingsPage
             // IsSessionActive updates while the page exists.
             var sessionManager = DefaultServiceLocator.Get<SessionManager>();
             sessionManager.SessionChanged += OnSessionChanged;
+            if (sessionManager.CurrentSession != null)
+                sessionManager.CurrentSession.StateChanged += OnSessionStateChanged;
 
             // The upload indicator starts off and is switched only by the MemfaultService start
             // and stop events attached below.

@@ -57,6 +57,8 @@ namespace CYMENIA.UI.Pages.SettingsPage
             // This handler is removed in OnDispose. Without that, the app-wide session manager
             // would keep this model reachable.
             VO2Application.Current.SessionManager.SessionChanged += OnSessionChanged;
+            if (VO2Application.Current.SessionManager.CurrentSession != null)
+                VO2Application.Current.SessionManager.CurrentSession.StateChanged += OnSessionStateChanged;
         }
 
         public CloudSettingsViewModel CloudSettings { get; }
