@@ -57,9 +57,9 @@ namespace CYMENIA.UI.Pages.StartPage
                 // definitions never leaves leftovers from the other orientation.
                 MainGrid.ColumnDefinitions.Clear();
                 MainGrid.RowDefinitions.Clear();
-                foreach (RowDefinition r in rowDefinitions)
+                foreach (ColumnDefinition c in colDefinitions)
                 {
-                    MainGrid.RowDefinitions.Add(r);
+                    MainGrid.ColumnDefinitions.Add(c);
                 }
                 StepsStack.SetValue(Grid.RowProperty, 0);
                 StepsStack.SetValue(Grid.ColumnProperty, 1);
@@ -68,9 +68,9 @@ namespace CYMENIA.UI.Pages.StartPage
             {
                 MainGrid.RowDefinitions.Clear();
                 MainGrid.ColumnDefinitions.Clear();
-                foreach (ColumnDefinition c in colDefinitions)
+                foreach (RowDefinition r in rowDefinitions)
                 {
-                    MainGrid.ColumnDefinitions.Add(c);
+                    MainGrid.RowDefinitions.Add(r);
                 }
                 StepsStack.SetValue(Grid.RowProperty, 1);
                 StepsStack.SetValue(Grid.ColumnProperty, 0);

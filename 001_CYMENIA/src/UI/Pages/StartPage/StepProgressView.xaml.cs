@@ -66,8 +66,8 @@ namespace CYMENIA.UI.Pages.StartPage
                 MainGrid.ColumnDefinitions.Clear();
                 MainGrid.RowDefinitions.Clear();
 
-                foreach (RowDefinition def in rowDefinitions)
-                    MainGrid.RowDefinitions.Add(def);
+                foreach (ColumnDefinition def in colDefinitions)
+                    MainGrid.ColumnDefinitions.Add(def);
 
                 Grid.SetRow(StepsStack, 0);
                 Grid.SetColumn(StepsStack, 1);
@@ -77,8 +77,8 @@ namespace CYMENIA.UI.Pages.StartPage
                 MainGrid.RowDefinitions.Clear();
                 MainGrid.ColumnDefinitions.Clear();
 
-                foreach (ColumnDefinition def in colDefinitions)
-                    MainGrid.ColumnDefinitions.Add(def);
+                foreach (RowDefinition def in rowDefinitions)
+                    MainGrid.RowDefinitions.Add(def);
 
                 Grid.SetRow(StepsStack, 1);
                 Grid.SetColumn(StepsStack, 0);
