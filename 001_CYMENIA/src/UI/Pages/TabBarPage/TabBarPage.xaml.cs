@@ -56,8 +56,7 @@ namespace CYMENIA.UI.Pages.TabBarPage
             set
             {
                 // The value is also copied to the built-in tab colour. A binding that writes the
-                // bindable property directly skips this setter and leaves the built-in colour
-                // unchanged.
+                // bindable property directly skips this setter; OnPropertyChanged copies it then.
                 SelectedTabColor = value;
                 SetValue(TabItemSelectedColorProperty, value);
             }
@@ -74,6 +73,18 @@ namespace CYMENIA.UI.Pages.TabBarPage
                 UnselectedTabColor = value;
                 SetValue(TabItemUnselectedColorProperty, value);
             }
+        }
+
+        /// <summary>
+        /// Called when a property value changes.
+        /// </summary>
+        protected override void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
+        {
+            base.OnPropertyChanged(propertyName);
+            if (propertyName == TabItemSelectedColorProperty.PropertyName)
+                SelectedTabColor = TabItemSelectedColor;
+            else if (propertyName == TabItemUnselectedColorProperty.PropertyName)
+                UnselectedTabColor = TabItemUnselectedColor;
         }
 
         /// <summary>
