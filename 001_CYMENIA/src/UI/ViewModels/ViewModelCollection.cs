@@ -94,11 +94,17 @@ namespace CYMENIA.UI.ViewModels
             {
                 case NotifyCollectionChangedAction.Add:
                 {
+                    int index = e.NewStartingIndex;
                     foreach (TModel x in e.NewItems)
                     {
                         TViewModel viewModel = GetViewModel(x);
                         if (viewModel != null)
-                            Items.Add(viewModel);
+                        {
+                            if (index >= 0 && index <= Items.Count)
+                                Items.Insert(index++, viewModel);
+                            else
+                                Items.Add(viewModel);
+                        }
                     }
                     break;
                 }
@@ -149,8 +155,14 @@ namespace CYMENIA.UI.ViewModels
                 }
 
                 case NotifyCollectionChangedAction.Move:
+                {
+                    TViewModel viewModel = Items[e.OldStartingIndex];
+                    Items.RemoveAt(e.OldStartingIndex);
+                    Items.Insert(e.NewStartingIndex, viewModel);
+                    break;
+                }
                 default:
-                    // Move and any other action are not handled and throw.
+                    // Any other action is not handled and throws.
                     throw new ArgumentOutOfRangeException();
             }
         }
