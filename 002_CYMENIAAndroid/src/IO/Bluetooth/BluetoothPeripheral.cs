@@ -610,7 +610,7 @@ namespace CYMENIA.Android.IO.Bluetooth
 			}
 
 			// Signal strength follows the RSSI of each advertisement.
-			UpdateReadRssi(AdvertisedData.Rssi);
+			if (AdvertisedData != null) UpdateReadRssi(AdvertisedData.Rssi);
 
 			AdvertisedDataUpdated?.Invoke(this, new BluetoothPeripheralEventArgs(this));
 		}

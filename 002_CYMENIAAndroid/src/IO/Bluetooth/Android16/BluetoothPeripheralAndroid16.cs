@@ -211,7 +211,7 @@ namespace CYMENIA.Android.IO.Bluetooth.Android16
 					}
 					else if (task.IsCanceled || task.IsCompleted)
 					{
-						if (State == BluetoothPeripheralState.Connected) return;
+						if (State == BluetoothPeripheralState.Connected || _connectCompletion != source) return;
 						Disconnect(false);
 					}
 				});
@@ -509,7 +509,7 @@ namespace CYMENIA.Android.IO.Bluetooth.Android16
 			{
 				UpdateDisplayName();
 			}
-			UpdateReadRssi((int)AdvertisedData.Rssi);
+			if (AdvertisedData != null) UpdateReadRssi((int)AdvertisedData.Rssi);
 			AdvertisedDataUpdated?.Invoke(this, new BluetoothPeripheralEventArgs(this));
 		}
 
