@@ -214,14 +214,14 @@ namespace CYMENIA.Android.IO.Bluetooth.Android16
                 // and unmanaged resources.
                 if (closeTarget != null)
                 {
-                    // An explicit Dispose only disconnects and never calls Close. Only the
-                    // disposing=false path closes the gatt.
+                    // An explicit Dispose disconnects and then closes the gatt. The
+                    // disposing=false path only closes it.
                     if (disposing)
                     {
                         // Call the appropriate methods to clean up
                         // managed resources here.
                         closeTarget.Disconnect();
-
+                        closeTarget.Close();
                     }
                     else
                     {
