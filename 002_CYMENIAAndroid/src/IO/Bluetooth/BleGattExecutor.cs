@@ -90,9 +90,11 @@ namespace CYMENIA.Android.IO.Bluetooth {
             lock (_queue) {
                 // Dropping the in-flight action lets the next ProcessQueue start work even though
                 // its callback will never arrive.
+                var current = _currentAction;
                 _currentAction = null;
                 var queue = new Queue<ServiceAction>(_queue);
                 _queue.Clear();
+                current?.Cancel(this, _gattHandle);
                 foreach (var action in queue) {
                     action.Cancel(this, _gattHandle);
                 }
