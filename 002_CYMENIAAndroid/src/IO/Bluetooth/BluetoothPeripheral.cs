@@ -202,7 +202,7 @@ namespace CYMENIA.Android.IO.Bluetooth
 				{
 					// If the wait ends by completion, cancellation or timeout and the peripheral
 					// is not Connected, the attempt is torn down as a non-user disconnect.
-					if (State == BluetoothPeripheralState.Connected)
+					if (State == BluetoothPeripheralState.Connected || _connectCompletion != completion)
 					{
 						return;
 					}
