@@ -56,8 +56,10 @@ namespace CYMENIA.Android.Services
                         newHeight = (int)((double)newHeight * scale);
                     }
 
-                    // Resize returns a new bitmap and the decoded one is not disposed here.
-                    skBitmap = skBitmap.Resize(new SKSizeI(newWidth, newHeight), SKFilterQuality.High);
+                    // Resize returns a new bitmap, so the decoded one is disposed once copied.
+                    var resized = skBitmap.Resize(new SKSizeI(newWidth, newHeight), SKFilterQuality.High);
+                    skBitmap.Dispose();
+                    skBitmap = resized;
                 }
             }
 
