@@ -38,8 +38,8 @@ namespace CYMENIA.Common.Analysis.Studies.Calories
 			var choPercentage = CarbohydrateOxidationEnergy(cho);
 			var fatPercentage = FatOxidationEnergy(fat);
 
-			// When both oxidations clamp to zero this divides 0 by 0, giving NaN, which Math.Max
-			// passes through.
+			// When both oxidations clamp to zero the result is 0 rather than dividing 0 by 0.
+			if (choPercentage + fatPercentage == 0) return 0;
 			return Math.Max(0, Math.Round(choPercentage / (choPercentage + fatPercentage) * 100.0, 0));
 		}
 
@@ -50,6 +50,7 @@ namespace CYMENIA.Common.Analysis.Studies.Calories
 			var choPercentage = CarbohydrateOxidationEnergy(cho);
 			var fatPercentage = FatOxidationEnergy(fat);
 
+			if (choPercentage + fatPercentage == 0) return 0;
 			return Math.Max(0, Math.Round(fatPercentage / (choPercentage + fatPercentage) * 100.0, 0));
 		}
 	}
