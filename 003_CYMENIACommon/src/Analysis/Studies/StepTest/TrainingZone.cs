@@ -314,9 +314,9 @@ namespace CYMENIA.Common.Analysis.Studies.StepTest
     {
         public TrainingZones(double vo2Max, LinearRelationship vo2ToHr, LinearRelationship vo2ToLoad, LinearRelationship vo2ToCal, MeasurementUnit unit)
         {
-            // Without the heart rate or load relationships, or with no uptake value, the list
-            // stays empty.
-            if (vo2ToHr == null || vo2ToLoad == null || double.IsNaN(vo2Max))
+            // Without the heart rate, load or calorie relationships, or with no uptake value, the
+            // list stays empty.
+            if (vo2ToHr == null || vo2ToLoad == null || vo2ToCal == null || double.IsNaN(vo2Max))
                 return;
             // Enum.GetValues returns members sorted by value, so the loop follows zone order.
             TrainingZoneTypes[] zoneTypes = (TrainingZoneTypes[])Enum.GetValues(typeof(TrainingZoneTypes));
