@@ -226,6 +226,7 @@ namespace CYMENIA.Common.Analysis.Studies.StepTest
 				PointValue newP = value;
 				PointValue oldP = _internalList[index];
 				_internalList[index] = newP;
+				RSquare=double.NaN;
 				// Take the old point out of the sums and add the new one. Min and max are fully
 				// rescanned because the replaced point may have been an extreme.
 				ComputeSums(oldP, SumMode.Subtract);
