@@ -59,9 +59,9 @@ namespace CYMENIA.Common.Data
         {
             get
             {
-                // Count < 1 already means the list is empty, so a set holding only empty series is
-                // not reported as empty.
-                return _measurements.Count < 1 && _measurements.Find(x => x.IsEmpty == false) == null;
+                // The set is empty when it holds no series or when every series it holds has no
+                // points.
+                return _measurements.Count < 1 || _measurements.Find(x => x.IsEmpty == false) == null;
             }
         }
 
