@@ -254,7 +254,7 @@ namespace CYMENIA.Common.Data
 
 		public bool Equals(PointValue other) => X.DoubleEquals(other.X) && Y.DoubleEquals(other.Y);
 		public override bool Equals(object obj) => obj is PointValue && Equals((PointValue)obj);
-		public override int GetHashCode() => HashCode.Combine(X, Y);
+		public override int GetHashCode() => HashCode.Combine((int)X, (int)Y);
 		public override string ToString() => $"{X},{Y}";
 	}
 }
