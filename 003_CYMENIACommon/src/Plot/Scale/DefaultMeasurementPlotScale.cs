@@ -321,8 +321,9 @@ namespace CYMENIA.Common.Plot.Scale
                 // oxidation types, which have an offset but no scale case in this class.
                 double step = scale.MajorStep ?? 20.0;
 
-                // The minimum is clamped to 0 when the data minus the offset would not stay
-                // positive. Otherwise the floor of a positive quotient keeps it at 0 or above. As
+                // For data that is not negative, the minimum is clamped to 0 when the data minus
+                // the offset would not stay positive; negative data is floored like the maximum
+                // is ceiled. Otherwise the floor of a positive quotient keeps it at 0 or above. As
                 // a result, Minimum from the scale parameters (such as the -100 for HbDiff) is not
                 // used here.
                 if (minimumDataValue > offset)
@@ -331,7 +332,9 @@ namespace CYMENIA.Common.Plot.Scale
                 }
                 else
                 {
-                    minimum = 0;
+                    minimum = minimumDataValue < 0
+                        ? (Math.Floor((minimumDataValue - offset) / step)) * step
+                        : 0;
                 }
                 // The extra 0.05 step leaves a twentieth of a step of headroom above the
                 // rounded-up top. This means the highest tick never sits exactly on the plot edge.
