@@ -33,8 +33,8 @@ namespace CYMENIA.Common.Reporting.Reports
 				columnData.Add(TableValue("Start Time", dtsess.ToString("T")));
 			}
 
-			// The mm:ss format drops hours: an elapsed time of 1 h 5 min 3 s shows as 05:03.
-			columnData.Add(TableValue("Elapsed Time", session.ElapsedTime.ToString("mm\\:ss")));
+			// Whole hours are printed before the minutes and seconds: 1 h 5 min 3 s shows as 1:05:03.
+			columnData.Add(TableValue("Elapsed Time", ((int)session.ElapsedTime.TotalHours).ToString() + session.ElapsedTime.ToString("\\:mm\\:ss")));
 			columnData.Add(TableValue("Notes", session.Notes ?? ""));
 
 			columnData.Add(TableValue("AthleteId", DefaultIfEmpty(session.CloudAthleteIdentification, session.AthleteIdentification)));

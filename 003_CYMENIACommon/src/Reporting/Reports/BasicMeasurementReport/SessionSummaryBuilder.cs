@@ -51,8 +51,8 @@ namespace CYMENIA.Common.Reporting.Reports.BasicMeasurementReport
                 AppendLabelWithValue(stringBuilder, "Start Time", date.ToString("T"));
 
             }
-            // The "mm\:ss" format drops whole hours, so a 1 h 5 min session prints as 05:00.
-            AppendLabelWithValue(stringBuilder, "Elapsed Time", session.ElapsedTime.ToString("mm\\:ss"));
+            // Whole hours are printed before the minutes and seconds, so a 1 h 5 min session prints as 1:05:00.
+            AppendLabelWithValue(stringBuilder, "Elapsed Time", ((int)session.ElapsedTime.TotalHours).ToString() + session.ElapsedTime.ToString("\\:mm\\:ss"));
             stringBuilder.Append("Notes: ");
             stringBuilder.AppendLine();
             stringBuilder.Append(session.Notes ?? "");
@@ -110,7 +110,7 @@ namespace CYMENIA.Common.Reporting.Reports.BasicMeasurementReport
                 AppendLabelWithValue(stringBuilder, "Workout Date", date.ToString("d"));
                 AppendLabelWithValue(stringBuilder, "Start Time", date.ToString("T"));
             }
-            AppendLabelWithValue(stringBuilder, "Elapsed Time", session.ElapsedTime.ToString("mm\\:ss"));
+            AppendLabelWithValue(stringBuilder, "Elapsed Time", ((int)session.ElapsedTime.TotalHours).ToString() + session.ElapsedTime.ToString("\\:mm\\:ss"));
             stringBuilder.Append("Notes: ");
             stringBuilder.AppendLine();
             stringBuilder.Append(session.Notes ?? "");
