@@ -70,10 +70,9 @@ namespace CYMENIA.Common.Reporting.Reports
 
 		public BasicMeasurementReportBuilder Name(string name)
 		{
-			// Calling Name also resets the average interval to one second, so AverageInterval must
-			// be called after Name or its value is lost.
+			// Calling Name also sets the average interval to one second when none has been set yet.
 			_name = name;
-			_averageInterval = TimeSpan.FromSeconds(1);
+			if (_averageInterval == TimeSpan.Zero) _averageInterval = TimeSpan.FromSeconds(1);
 			return this;
 		}
 
