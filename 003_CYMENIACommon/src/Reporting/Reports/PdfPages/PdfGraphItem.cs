@@ -43,9 +43,9 @@ namespace CYMENIA.Common.Reporting.Reports.PdfPages
                 DrawGraphBackground(page, plotStartPoint, plotWidth, plotHeight, _plot);
 
                 var metricsStartPoint = new PdfScreenPoint(plotStartPoint.X, plotStartPoint.Y - numberOfMetricRows);
-                // This dereferences _plot without a null check, unlike the reserved-height
+                // This tolerates a missing _plot, like the reserved-height
                 // calculation above.
-                DrawMetrics(page, metricsStartPoint, plotWidth, _plot.PlotItems);
+                DrawMetrics(page, metricsStartPoint, plotWidth, _plot?.PlotItems);
             }
             if (renderPass == 2)
             {
