@@ -626,6 +626,7 @@ namespace CYMENIA.Common.Reporting.Reports.PdfPages
 			plot.Update(true);
 			plot.Render(this, width, height);
 			base.SetOffset(new PdfScreenPoint(0, 0));
+			base.ResetClip();
 		}
 
 		public void DrawGraphProtocolBackground(PdfScreenPoint pt, double width, double height, IMeasurementSession session, ProtocolActualData protocolData, double duration, bool doDrawPhaseTitles = true, double phaseTitleMargin = 5, PdfColor phaseTitleColor = default(PdfColor))
