@@ -160,10 +160,10 @@ namespace CYMENIA.PDF
             for (var i = 0; i < Sections.Count; i++)
             {
                 var section = Sections[i];
-                // A section starting before ScaleStart is pinned to the left edge, but its width
-                // is still taken from its full range, so it can run past the bar.
+                // A section starting before ScaleStart is pinned to the left edge, and its width
+                // is taken from its range clamped to the scale.
                 var sectionLeft = Bounds.Left + Math.Max(section.ScaleStart - ScaleStart, 0) * pointToPositionMapping;
-                var sectionWidth = (section.ScaleEnd - section.ScaleStart) * pointToPositionMapping;
+                var sectionWidth = (Math.Min(section.ScaleEnd, ScaleEnd) - Math.Max(section.ScaleStart, ScaleStart)) * pointToPositionMapping;
                 var sectionStyle = PdfScaleSectionStyles.Centre;
                 // Only the rounded style gives end sections caps. The first section takes the left
                 // cap, even when it is the only one.

@@ -111,10 +111,10 @@ namespace CYMENIA.Common.Reporting.Reports.PdfPages {
 
 			for (var i = 0; i < Sections.Count; i++) {
 				var section = Sections[i];
-				// A section starting before ScaleStart is clamped to the left edge, but its width
-				// is still taken from its full range.
+				// A section starting before ScaleStart is clamped to the left edge, and its width
+				// is taken from its range clamped to the scale.
 				var sectionX = Bounds.Left + (Math.Max(section.ScaleStart - ScaleStart, 0) * scaleMultiplier);
-				var sectionWidth = ((section.ScaleEnd - section.ScaleStart) * scaleMultiplier);
+				var sectionWidth = ((Math.Min(section.ScaleEnd, ScaleEnd) - Math.Max(section.ScaleStart, ScaleStart)) * scaleMultiplier);
 				var style = PdfScaleSectionStyles.Centre;
 				// Only the first and last sections get rounded ends; with a single section it is
 				// drawn as LeftMost only.
