@@ -79,8 +79,8 @@ namespace CYMENIA.Common.Reporting.Reports.PdfPages {
 			startX += rowHeight;
 
 			for (int rowIndex = 0; rowIndex < rowCount; rowIndex++) {
-				// visibleRows of zero does not stop the loop, so every row is drawn.
-				if (visibleRows > 0 && rowIndex >= visibleRows) {
+				// Rows past visibleRows are left out; none are drawn when it is zero or less.
+				if (rowIndex >= visibleRows) {
 					break;
 				}
 
