@@ -99,7 +99,7 @@ namespace CYMENIA.Common.Serialization.Fit {
 			// developer fields. Keep this order of writes.
 			encoder.Write( CreateFileRecords( session ) );
 			encoder.Write( CreateDeviceRecords( session ) );
-			// Timer start event plus one record per distinct second. Requires session.StartTime.
+			// Timer start event plus one record per distinct second. A missing start time falls back to the epoch.
 			encoder.Write( CreateMeasurementRecords( session, measurements ) );
 			encoder.Write( CreateWorkoutRecords( session, protocolData ) );
 			encoder.Write( CreateSessionRecords( session ) );
@@ -213,9 +213,8 @@ namespace CYMENIA.Common.Serialization.Fit {
 				.AverageInterval( TimeSpan.FromSeconds( 1 ) ).Measurements( measurements ).Create().DataSet;
 
 			var enumerator = new MeasurementEnumerator( measurements );
-			// This throws when StartTime has no value. SessionStartTime falls back to the epoch,
-			// but this path does not.
-			DateTimeOffset measurementTime = session.StartTime.Value;
+			// When StartTime has no value, this falls back to the epoch like SessionStartTime.
+			DateTimeOffset measurementTime = session.StartTime ?? new DateTimeOffset( SessionStartTime( session ).GetDateTime() ).ToLocalTime();
 			DateTime lastRecordTimestamp = DateTime.MinValue;
 
 			RecordMesg record = null;
@@ -237,10 +236,9 @@ namespace CYMENIA.Common.Serialization.Fit {
 			// representation where the multiple measurement values have the same time stamp.
 			// It appears InTrainer actually makes these calculations back from the native FIT file.
 			foreach ( MeasurementSample sample in samples ) {
-				// Only default-channel samples are written. Multi-channel SmO2, THb and similar
-				// series still get developer fields registered, with suffixed names, but their
-				// values never reach a record here.
-				if ( sample.Identifier.Channel != MeasurementChannel.Default ) {
+				// Only supported samples are written. Multi-channel SmO2, THb and similar
+				// series are written to their developer fields, registered with suffixed names.
+				if ( !IsMeasurmentSupported( sample.Identifier ) ) {
 					continue;
 				}
 
