@@ -665,7 +665,7 @@ namespace CYMENIA.Common.Translation
         Report_RMR_Interpret_HRV_Fast,
         [Translation("Body Mass Index")]
         Report_RMR_Interpret_BMI_Title,
-        [Translation("BMI = height[cm] / weight[kg] ^ 2")]
+        [Translation("BMI = weight[kg] / height[m] ^ 2")]
         Report_RMR_Interpret_BMI_Details_One,
         [Translation("BMI is an approximate measure of much weight someone is carrying relative to their height. BMI between 20 and 25 have been associated with lower risk of all-cause mortality. Very muscular people will score artificially high on the BMI scale.")]
         Report_RMR_Interpret_BMI_Details_Two,
