@@ -53,8 +53,8 @@ namespace CYMENIA.OxyPlot
     {
       foreach (var ax in Plot.Axes)
       {
-        // An axis with a null key throws here, because Equals is called on the key itself.
-        if (ax.Key.Equals(OxyPlotHelper.XaxisKey))
+        // An axis with a null key is skipped, because the static string comparison accepts null.
+        if (string.Equals(ax.Key, OxyPlotHelper.XaxisKey))
         {
           return new DefaultMeasurementPlotAxis(ax);
         }

@@ -168,7 +168,7 @@ namespace CYMENIA.UI.Controls
         {
             foreach (var axis in model.Axes)
             {
-                if (axis.Key.Equals(XaxisKey))
+                if (XaxisKey.Equals(axis.Key))
                 {
                     return axis;
                 }
