@@ -270,7 +270,7 @@ namespace CYMENIA.PDF
         {
             Document.SaveState();
             Document.SetClippingRectangle(offset.X + rect.Left,
-                                          offset.Y + rect.Bottom,
+                                          Document.PageHeight - (offset.Y + rect.Bottom),
                                           rect.Width,
                                           rect.Height, false);
             return true;
@@ -403,7 +403,7 @@ namespace CYMENIA.PDF
 
             // Only the destination area stays visible. The image is scaled so that the chosen
             // source region lands on it.
-            Document.SetClippingRectangle(destX, Document.PageHeight - (destY - destHeight), destWidth, destHeight, false);
+            Document.SetClippingRectangle(destX, Document.PageHeight - (destY + destHeight), destWidth, destHeight, false);
 
             // The translation uses the image's lower-left corner in page units, and the scale
             // covers its full size. This means the image is drawn into a unit square.
@@ -500,7 +500,7 @@ namespace CYMENIA.PDF
                     if (doesntFit)
                         str = str.Remove(str.Length - lwLen - 1, lwLen);
                 }
-                else
+                else if (wordIdx - lineNum > 1)
                 {
                     wordIdx--;
                     int tempId = words[wordIdx].Length;
@@ -794,10 +794,11 @@ namespace CYMENIA.PDF
             // While the plot renders, every coordinate it draws is shifted by pt. Afterwards the
             // offset is set back to the origin, not to its earlier value.
             SetOffset(pt);
-            PdfRect rect = new PdfRect(pt.X, pt.Y, width, height);
+            PdfRect rect = new PdfRect(0, 0, width, height);
             SetClip(rect);
             plot.Update(true);
             plot.Render(this, width, height);
+            ResetClip();
             SetOffset(new PdfScreenPoint(0, 0));
         }
 

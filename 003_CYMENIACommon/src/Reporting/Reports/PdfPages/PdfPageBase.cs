@@ -604,9 +604,9 @@ namespace CYMENIA.Common.Reporting.Reports.PdfPages
 				return;
 
 			// Plot coordinates are relative to this offset; it is set back to the origin once
-			// rendering ends.
+			// rendering ends. The clip is relative to it too.
 			base.SetOffset(pt);
-			PdfRect clip = new PdfRect(pt.X, pt.Y, width, height);
+			PdfRect clip = new PdfRect(0, 0, width, height);
 			base.SetClip(clip);
 
 			// Only series tagged with a SeriesMeasurement are retitled with the translated
