@@ -163,6 +163,7 @@ namespace CYMENIA.UI.Behavior
 		private void Button_Pressed(object sender, EventArgs e)
 		{
 			_isReleased = false;
+			DeInitializeTimer();
 			InitializeTimer();
 		}
 
