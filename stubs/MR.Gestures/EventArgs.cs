@@ -34,11 +34,15 @@ namespace MR.Gestures
 
     public class PanEventArgs : BaseGestureEventArgs
     {
-        public PanEventArgs(Point totalDistance)
+        public PanEventArgs(Point totalDistance, Point deltaDistance)
         {
             TotalDistance = totalDistance;
+            DeltaDistance = deltaDistance;
         }
 
         public Point TotalDistance { get; }
+
+        /// <summary>The distance moved since the previous pan event of the same gesture.</summary>
+        public Point DeltaDistance { get; }
     }
 }

@@ -108,12 +108,14 @@ namespace CYMENIA.UI.Controls.Carousel
 
 			// A pan past 30 units pages the carousel: dragging right goes back one page, dragging
 			// left goes forward one page, both clamped to the existing pages.
-			if (e.TotalDistance.X > 30)
+			var previousX = e.TotalDistance.X - e.DeltaDistance.X;
+
+			if (e.TotalDistance.X > 30 && previousX <= 30)
 			{
 				SelectedIndex = Math.Max(0, this.SelectedIndex - 1);
 				e.Handled = true;
 			}
-			else if (e.TotalDistance.X < -30)
+			else if (e.TotalDistance.X < -30 && previousX >= -30)
 			{
 				SelectedIndex = Math.Min(Children.Count - 1, this.SelectedIndex + 1);
 				e.Handled = true;

@@ -30,15 +30,17 @@ namespace CYMENIA.UI.Controls.Carousel
             if (DateTime.Now < s_ignoreSwipeGestureUntil)
                 return;
 
-            // Detect sliding motion
-            if (e.TotalDistance.X > 30)
+            // Detect sliding motion, once per drag: only the event that crosses 30 pages.
+            var previousX = e.TotalDistance.X - e.DeltaDistance.X;
+
+            if (e.TotalDistance.X > 30 && previousX <= 30)
             {
                 // A drag of more than 30 to the right goes back one view and stops at the first
                 // view.
                 SelectedIndex = Math.Max(0, SelectedIndex - 1);
                 e.Handled = true;
             }
-            else if (e.TotalDistance.X < -30)
+            else if (e.TotalDistance.X < -30 && previousX >= -30)
             {
                 // A drag of more than 30 to the left goes forward one view and stops at the last.
                 // With no children this gives -1, which the SelectedIndex callback ignores.
