@@ -55,7 +55,8 @@ namespace CYMENIA.UI.Controls.Carousel
 		/// </summary>
 		private void ToolbarItemsChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{
-			MessagingCenter.Send(((ObservableCollection<ToolbarItem>)sender).ToList(), "UpdateToolbarItems", false);
+			if (IsCurrentTab)
+				MessagingCenter.Send(((ObservableCollection<ToolbarItem>)sender).ToList(), "UpdateToolbarItems", false);
 		}
 
 		public IBaseCommand ShownCommand { get; protected set; }
@@ -145,7 +146,8 @@ namespace CYMENIA.UI.Controls.Carousel
 
 		private void ToolbarItemsChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{
-			MessagingCenter.Send(((ObservableCollection<ToolbarItem>)sender).ToList(), "UpdateToolbarItems", false);
+			if (IsCurrentTab)
+				MessagingCenter.Send(((ObservableCollection<ToolbarItem>)sender).ToList(), "UpdateToolbarItems", false);
 		}
 
 		public IBaseCommand ShownCommand { get; protected set; }

@@ -124,7 +124,8 @@ namespace CYMENIA.UI.Controls.Carousel
         private void ToolbarItemsChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             // Tell the host shell/layout to update the toolbar items
-            MessagingCenter.Send(((ObservableCollection<ToolbarItem>)sender).ToList(), "UpdateToolbarItems", false);
+            if (IsCurrentTab)
+                MessagingCenter.Send(((ObservableCollection<ToolbarItem>)sender).ToList(), "UpdateToolbarItems", false);
         }
 
         /// <summary>
@@ -272,7 +273,8 @@ namespace CYMENIA.UI.Controls.Carousel
         private void ToolbarItemsChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             // Tell the host shell/layout to update the toolbar items
-            MessagingCenter.Send(((ObservableCollection<ToolbarItem>)sender).ToList(), "UpdateToolbarItems", false);
+            if (IsCurrentTab)
+                MessagingCenter.Send(((ObservableCollection<ToolbarItem>)sender).ToList(), "UpdateToolbarItems", false);
         }
 
         /// <summary>
