@@ -97,7 +97,8 @@ namespace CYMENIA.UI.Controls.Databoard
 				foreach (object item in items)
 				{
 					View view = control.CreateChildViewFor(item);
-					control.Children.Add(view);
+					if (view != null)
+						control.Children.Add(view);
 				}
 			}
 
@@ -172,7 +173,8 @@ namespace CYMENIA.UI.Controls.Databoard
 							if (item != null)
 							{
 								View view = CreateChildViewFor(item);
-								Children.Add(view);
+								if (view != null)
+									Children.Add(view);
 							}
 						}
 					}
