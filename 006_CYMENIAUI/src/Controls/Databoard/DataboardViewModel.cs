@@ -68,6 +68,7 @@ namespace CYMENIA.UI.Controls.Databoard
 
 				// One view model is created per model tile through CreateTileViewModel, so
 				// subclasses can supply other tile types.
+				Tiles?.Dispose();
 				Tiles = new ViewModelCollection<DataboardTileViewModel, DataboardTile>(newModel.Tiles,
 					x => CreateTileViewModel(x), true);
 			}
@@ -75,10 +76,10 @@ namespace CYMENIA.UI.Controls.Databoard
 			{
 				Name = string.Empty;
 
+				Tiles?.Dispose();
+
 				Tiles = new ViewModelCollection<DataboardTileViewModel, DataboardTile>(Enumerable.Empty<DataboardTile>(),
 					x => CreateTileViewModel(x), true);
-
-				Tiles?.Dispose();
 			}
 		}
 

@@ -69,6 +69,7 @@ namespace CYMENIA.UI.Controls.Databoard
             if (newModel != null)
             {
                 Name = Model.Name;
+                Tiles?.Dispose();
                 Tiles = new ViewModelCollection<DataboardTileViewModel, DataboardTile>(newModel.Tiles, x => CreateTileViewModel(x), true);
             }
             else
