@@ -18,15 +18,20 @@ namespace CYMENIA.UI.Controls
         public static async Task ShowRecordTab()
         {
             var rootPage = Application.Current.MainPage as RootPage;
-            // When the main page is not a RootPage the awaited task is null and awaiting it throws
-            // NullReferenceException.
-            await rootPage?.ShowRecordTabAsync();
+            // When the main page is not a RootPage nothing is shown.
+            if (rootPage != null)
+            {
+                await rootPage.ShowRecordTabAsync();
+            }
         }
 
         public static async Task ShowSessionsTab()
         {
             var rootPage = Application.Current.MainPage as RootPage;
-            await rootPage?.ShowSessionsTabAsync();
+            if (rootPage != null)
+            {
+                await rootPage.ShowSessionsTabAsync();
+            }
         }
 
         /// <summary>

@@ -76,7 +76,8 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
 		{
 			// The recording flow is cancelled before the athletes tab is opened.
 			GoCancel();
-			await (Xamarin.Forms.Application.Current.MainPage as RootPage.RootPage)?.ShowAthletesTabAsync();
+			if (Xamarin.Forms.Application.Current.MainPage is RootPage.RootPage rootPage)
+				await rootPage.ShowAthletesTabAsync();
 		}
 	}
 }

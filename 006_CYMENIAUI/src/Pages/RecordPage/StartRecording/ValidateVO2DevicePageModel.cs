@@ -38,7 +38,8 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
             if (!await CheckFirmwareUpdatesAsync())
             {
                 GoCancel();
-                await (Application.Current.MainPage as RootPage.RootPage)?.ShowSettingsTabAsync(true);
+                if (Application.Current.MainPage is RootPage.RootPage rootPage)
+                    await rootPage.ShowSettingsTabAsync(true);
             }
 
             // Always false, so the step itself is never displayed.
