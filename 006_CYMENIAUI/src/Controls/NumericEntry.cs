@@ -119,9 +119,8 @@ namespace CYMENIA.UI.Controls
                         v = this.NumericMaxValue ?? 0;
                 }
 
-                // A null NumericValue compares as 0, so typing 0 into an empty box leaves the
-                // value null and the text is cleared again below.
-                if (!MathUtil.FloatEquals(v, NumericValue ?? 0))
+                // A null NumericValue is always replaced, so typing 0 into an empty box stores 0.
+                if (NumericValue == null || !MathUtil.FloatEquals(v, NumericValue.Value))
                 {
                     NumericValue = v;
                 }
