@@ -23,11 +23,9 @@ namespace CYMENIA.UI.Controls
         {
             InitializeComponent();
 
-            // Subscribes to singleton managers and never unsubscribes, so the managers keep this
-            // control alive and keep calling Refresh for as long as they live.
-            DefaultServiceLocator.Get<OrganizationManager>().CurrentChanged += OnOrganizationChanged;
-            DefaultServiceLocator.Get<IDataSyncManager>().IsBusyChanged += OnIsBusyChanged;
-            DefaultServiceLocator.Get<IDataSyncManager>().ModeChanged += OnModeChanged;
+            // The managers are singletons, so they reach this control only through a weak link: a
+            // control whose page is gone is neither kept alive nor refreshed by them.
+            ManagerLink.Attach(this);
             // Initial pull so the header is correct before any of the three events fires.
             Refresh();
         }
@@ -56,21 +54,6 @@ namespace CYMENIA.UI.Controls
             set { SetValue(IsDataSyncDisabledProperty, value); }
         }
 
-        private void OnOrganizationChanged(object sender, System.EventArgs args)
-        {
-            Refresh();
-        }
-
-        private void OnIsBusyChanged(object sender, System.EventArgs e)
-        {
-            Refresh();
-        }
-
-        private void OnModeChanged(object sender, System.EventArgs e)
-        {
-            Refresh();
-        }
-
         private void Refresh()
         {
             // Manager events may be raised from background sync threads; bindable properties feed
@@ -96,6 +79,41 @@ namespace CYMENIA.UI.Controls
                     // cloud grid, so it is visible only while IsCloud is also true.
                     IsDataSyncDisabled = DefaultServiceLocator.Get<IDataSyncManager>().Mode == DataSyncMode.Disabled;
                 });
+        }
+
+        /// <summary>
+        /// Hands the managers' events on to the control while it lives, and unhooks itself once
+        /// the control has been collected.
+        /// </summary>
+        private sealed class ManagerLink
+        {
+            private readonly System.WeakReference<OrganizationInfoControl> _control;
+
+            private ManagerLink(OrganizationInfoControl control)
+            {
+                _control = new System.WeakReference<OrganizationInfoControl>(control);
+            }
+
+            public static void Attach(OrganizationInfoControl control)
+            {
+                var link = new ManagerLink(control);
+                DefaultServiceLocator.Get<OrganizationManager>().CurrentChanged += link.OnChanged;
+                DefaultServiceLocator.Get<IDataSyncManager>().IsBusyChanged += link.OnChanged;
+                DefaultServiceLocator.Get<IDataSyncManager>().ModeChanged += link.OnChanged;
+            }
+
+            private void OnChanged(object sender, System.EventArgs e)
+            {
+                if (_control.TryGetTarget(out OrganizationInfoControl control))
+                {
+                    control.Refresh();
+                    return;
+                }
+
+                DefaultServiceLocator.Get<OrganizationManager>().CurrentChanged -= OnChanged;
+                DefaultServiceLocator.Get<IDataSyncManager>().IsBusyChanged -= OnChanged;
+                DefaultServiceLocator.Get<IDataSyncManager>().ModeChanged -= OnChanged;
+            }
         }
     }
 }
