@@ -115,7 +115,7 @@ namespace CYMENIA.UI.Controls.Wizard.ViewModels
                     next = null;
 
                     // From the starting index -1, a step of 1 gives index 0, the first item.
-                    newIndex = Math.Max(0, newIndex + direction);
+                    newIndex = newIndex < 0 ? Math.Max(0, newIndex + direction) : newIndex + direction;
 
                     if (newIndex <0 || newIndex >= Items.Count)
                     {
@@ -146,6 +146,12 @@ namespace CYMENIA.UI.Controls.Wizard.ViewModels
                         await current.HideAsyc();
                     }
                     await next.ShowAsync();
+                }
+                else if (direction < 0)
+                {
+                    // Ran past the first item: going back from the first item cancels, as
+                    // PreviousItemAsync does when it can't go back.
+                    _completion.TrySetCanceled();
                 }
                 else
                 {
@@ -234,7 +240,7 @@ namespace CYMENIA.UI.Controls.Wizard.ViewModels
             base.OnDispose(disposing);
             foreach (var item in Items)
             {
-                item.Dispose();
+                item?.Dispose();
             }
             Items.Clear();
             CurrentItem = null;
