@@ -105,7 +105,7 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
 			}
 		}
 
-		public int NotesMaxLength { get { return 2000; } }
+		public int NotesMaxLength { get { return 1024; } }
 
 		public PickerViewModel HeightUnits { get; }
 		public PickerViewModel WeightUnits { get; }
@@ -548,8 +548,7 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
 				string s = Notes;
 				if (!string.IsNullOrEmpty(s))
 				{
-					// Cut to 1024 characters even though the editor allows NotesMaxLength of 2000,
-					// so a 1500 character note is saved as its first 1024.
+					// Cut to 1024 characters, the same as the editor limit NotesMaxLength.
 					s = s.Length <= 1024 ? s : s.Substring(0, 1024);
 				}
 				athlete.Notes = s;
