@@ -173,9 +173,9 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
                   .OrderBy(x => x.StartTime);
 
 
-               // Union removes a record that appears in both lists; the result is the step tests
-               // followed by the combined sessions, each group oldest first.
-               var combinedSessionRecords = recentStepTestRecords.Union(recentRmsSessionRecords);
+               // Union removes a record that appears in both lists; the result is sorted so all
+               // sessions run oldest first.
+               var combinedSessionRecords = recentStepTestRecords.Union(recentRmsSessionRecords).OrderBy(x => x.StartTime);
 
                //try to load each session, not an efficient design, but prevents bad 
                // session files from interupting user experience.
@@ -641,17 +641,19 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
          }
          catch (TaskCanceledException)
          {
+            success = false;
             this.onError("Cancelled", $"The operation did not complete.");
          }
          catch (Exception ex)
          {
             Log.Error("Error during delete athlete.", ex);
+            success = false;
 
             this.onError("Warning", $"Unexpected error occured. Please try again. {ex.Message}.");
          }
 
-         // Stays false when the service throws; an exception thrown during the delete loop after
-         // success was set still returns true, with the error fields filled.
+         // Stays false when the service throws, including during the delete loop, with the error
+         // fields filled.
          return success;
       }
 
