@@ -180,9 +180,8 @@ namespace CYMENIA.UI.Pages.FeedPage
 
         public override int GetHashCode()
         {
-            // Combines the base hash with the identification, so rows that Equals counts as equal
-            // can still hash differently.
-            return HashCode.Combine(base.GetHashCode(), Model?.Identification);
+            // Uses the identification, so rows that Equals counts as equal hash the same.
+            return HashCode.Combine(Model?.Identification);
         }
     }
 }

@@ -40,7 +40,7 @@ namespace CYMENIA.UI.Pages.FeedPage
 
         public override int GetHashCode()
         {
-            return HashCode.Combine(base.GetHashCode(), Title);
+            return HashCode.Combine(Title);
         }
     }
 }
