@@ -217,6 +217,7 @@ namespace CYMENIA.UI.Pages.FeedPage
                 // The filter is captured once, so every row in this pass matches the same text
                 // even if the user keeps typing.
                 var filter = SearchFilter;
+                var tabIndex = SelectedTabIndex;
                 using (BeginBusy())
                 {
                     try
@@ -238,7 +239,7 @@ namespace CYMENIA.UI.Pages.FeedPage
                         await ProcessInProgressSessions(user, _itemsCache);
 
                         IOrderedEnumerable<IGrouping<DateTime, SessionRecord>> dateSources = null;
-                        if (SelectedTabIndex == INPROGRESS_TAB_INDEX)
+                        if (tabIndex == INPROGRESS_TAB_INDEX)
                         {
                             // Not-started sessions go on the in-progress tab along with
                             // in-progress ones. The name match ignores case by lowering both
@@ -288,9 +289,9 @@ namespace CYMENIA.UI.Pages.FeedPage
                     }
                 }
 
-                // If the filter changed while this pass ran, the throttle is cleared and another
-                // refresh runs with the new text.
-                if (filter != SearchFilter)
+                // If the filter or tab changed while this pass ran, the throttle is cleared and
+                // another refresh runs with the new text and tab.
+                if (filter != SearchFilter || tabIndex != SelectedTabIndex)
                 {
                     _lastRefresh = DateTime.MinValue;
                     Refresh(false);
