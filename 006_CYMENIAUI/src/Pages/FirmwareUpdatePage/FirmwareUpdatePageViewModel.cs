@@ -353,6 +353,7 @@ namespace CYMENIA.UI.Pages.FirmwareUpdatePage
 			{
 				await Task.Delay(YEILD_INTERVAL_MS);
 				SelectedUpdate = await DefaultServiceLocator.Get<VO2FirmwareUpdateService>().FindAvailableUpdateForDeviceAsync(SelectedVO2Device);
+				if (_currentState != FirmwareUpdateState.FindUpdate) break;
 
 				if (SelectedUpdate != null)
 				{

@@ -384,6 +384,7 @@ namespace CYMENIA.UI.Pages.FirmwareUpdatePage
                 await Task.Delay(YEILD_INTERVAL_MS);
 
                 SelectedUpdate = await updateService.FindAvailableUpdateForDeviceAsync(SelectedVO2Device);
+                if (_currentState != FirmwareUpdateState.FindUpdate) break;
 
                 if (SelectedUpdate != null)
                 {
