@@ -194,8 +194,8 @@ namespace CYMENIA.UI.Pages.ManageDevicesPage
 					if (dc != null)
 					{
 						// Every key starts as a removal candidate; keys the central still reports
-						// as valid are struck out, and whatever remains after the loop is removed
-						// and disposed.
+						// as valid, or already removed in the loop, are struck out, and whatever
+						// remains after the loop is removed and disposed.
 						var devicesLeftInList = _deviceMap.Keys.ToList();
 						foreach (var d in dc.GetDevices())
 						{
@@ -211,6 +211,7 @@ namespace CYMENIA.UI.Pages.ManageDevicesPage
 								}
 								else
 								{
+									devicesLeftInList.Remove(d.UUID);
 									_deviceMap.Remove(d.UUID);
 									Devices.Remove(vm);
 									vm?.Dispose();
