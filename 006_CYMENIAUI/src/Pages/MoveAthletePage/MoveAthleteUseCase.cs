@@ -203,10 +203,12 @@ namespace CYMENIA.UI.Pages.MoveAthletePage
             }
             catch (System.Threading.Tasks.TaskCanceledException)
             {
+                success = false;
                 this.onError("Cancelled", "The operation did not complete.");
             }
             catch (Exception e)
             {
+                success = false;
                 Log.Error("Error during move athlete.", e);
                 this.onError("Warning", "Unexpected error occured. Please try again. " + e.Message + ".");
             }
