@@ -418,8 +418,10 @@ namespace CYMENIA.UI.Pages.MoveSessionPage
             }
             catch (Exception ex)
             {
-                // An exception returns false without setting an error title or detail.
+                // An exception returns false with a generic error title and detail.
                 Log.Error("Error during load athlete list.", ex);
+                success = false;
+                onError("Failed", "Unexpected error occurred, Please try again.");
             }
 
             return success;
