@@ -47,8 +47,8 @@ namespace CYMENIA.UI.Pages.ProtocolPage
         private void SetupSettingValues()
         {
             var list = new List<ProtocolSettingValueViewModel>();
-            // The stored value is converted once for the fallback entry used when it matches no
-            // fixed value.
+            // The stored value is converted once to the display unit, for matching and for the
+            // fallback entry used when it matches no fixed value.
             float minMaxVal = MeasurementUnitConverter.Convert(_internalUnit, _displayUnit, _model.Value);
             _valueRange = ProtocolSettingValues.GetSettingValues(_plan.IntensityType, _model.Type);
             if (_valueRange.Values != null)
@@ -57,9 +57,9 @@ namespace CYMENIA.UI.Pages.ProtocolPage
                 {
                     var vm = new ProtocolSettingValueViewModel(this, string.Format("{0} {1}", d, UnitsLabel), d);
                     list.Add(vm);
-                    // Matching uses the raw internal value against the listed values, so the
-                    // listed values must be in the internal unit to be found.
-                    if (MathUtil.FloatEquals(_model.Value, d))
+                    // Matching uses the display-unit value against the listed values, which are
+                    // in the display unit.
+                    if (MathUtil.FloatEquals(minMaxVal, d))
                     {
                         // Selecting a listed value writes it back through the unit conversion.
                         Value = vm;
@@ -72,7 +72,7 @@ namespace CYMENIA.UI.Pages.ProtocolPage
             if (Value == null)
             {
                 // Its a min max value or a value which was entered in another unit
-                Value = new ProtocolSettingValueViewModel(this, string.Format("{0} {1}", _model.Value, UnitsLabel), minMaxVal);
+                Value = new ProtocolSettingValueViewModel(this, string.Format("{0} {1}", minMaxVal, UnitsLabel), minMaxVal);
                 list.Add(Value);
             }
             Items = list;
