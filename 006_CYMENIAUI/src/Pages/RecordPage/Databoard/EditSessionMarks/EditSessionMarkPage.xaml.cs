@@ -11,9 +11,21 @@ namespace CYMENIA.UI.Pages.RecordPage.Databoard.EditSessionMarks
 	{ 
 		public EditSessionMarkPage(Session model) : base("Session Marks") 
 		{
+			_session = model;
 			BindingContext = new EditSessionMarkPageModel(model); 
 			InitializeComponent(); 
 			NavigationPage.SetBackButtonTitle(this, "Back"); 
+		}
+
+		private readonly Session _session;
+
+		protected override void OnAppearing()
+		{
+			// The page model saves and disposes itself when the page hides, so a page shown again
+			// gets a new one before the base tells it the page appears.
+			if (BindingContext == null)
+				BindingContext = new EditSessionMarkPageModel(_session);
+			base.OnAppearing();
 		}
 
 		protected override void OnDisappearing() 
