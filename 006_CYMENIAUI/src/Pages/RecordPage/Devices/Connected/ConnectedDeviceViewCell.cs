@@ -29,6 +29,11 @@ namespace CYMENIA.UI.Pages.RecordPage.Devices.Connected
 
                 // Only the picker's close commits a choice; selecting an item alone does not save
                 // it.
+                if (venturiPicker.SelectedItem == null)
+                {
+                    return;
+                }
+
                 model.SetVenturiSize(VO2VenturiSizeHelper.ConvertVenturiToEnum(
                         venturiPicker.SelectedItem.ToString()));
             };
@@ -40,6 +45,11 @@ namespace CYMENIA.UI.Pages.RecordPage.Devices.Connected
                 var model = BindingContext as ConnectedDeviceViewModel;
 
                 if (model == null)
+                {
+                    return;
+                }
+
+                if (maskPicker.SelectedItem == null)
                 {
                     return;
                 }

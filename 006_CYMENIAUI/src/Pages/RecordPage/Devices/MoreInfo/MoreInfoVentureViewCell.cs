@@ -28,6 +28,11 @@ namespace CYMENIA.UI.Pages.RecordPage.Devices.MoreInfo
             Picker.Unfocused += (sender, args) =>
             {
                 // Saves whatever name is selected when the picker closes, even if it is unchanged.
+                if (Picker.SelectedItem == null)
+                {
+                    return;
+                }
+
                 model.SetVenturiSize(VO2VenturiSizeHelper.ConvertVenturiToEnum(Picker.SelectedItem.ToString()));
             };
         }

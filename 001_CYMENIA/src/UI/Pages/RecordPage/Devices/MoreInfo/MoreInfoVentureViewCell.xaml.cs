@@ -21,7 +21,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Devices.MoreInfo
 
             // The chosen name is turned back into the enum and saved on unfocus, even when the
             // selection did not change.
-            Picker.Unfocused += (s, e) => model.SetVenturiSize(Common.Data.TypeExtensions.VO2VenturiSizeHelper.ConvertVenturiToEnum(Picker.SelectedItem.ToString()));
+            Picker.Unfocused += (s, e) => { if (Picker.SelectedItem != null) model.SetVenturiSize(Common.Data.TypeExtensions.VO2VenturiSizeHelper.ConvertVenturiToEnum(Picker.SelectedItem.ToString())); };
         }
     }
 
