@@ -43,7 +43,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Devices.MoreInfo
             {
                 // A name that does not parse to a MeasurementChannel is ignored and the service
                 // keeps its channel.
-                if (Enum.TryParse(Picker.SelectedItem.ToString(), out MeasurementChannel value))
+                if (Enum.TryParse(Picker.SelectedItem?.ToString(), out MeasurementChannel value))
                 {
                     model.SetValue(value);
                 }
