@@ -26,17 +26,26 @@ namespace CYMENIA.UI.Pages.RecordPage.Summary
         // Track all created TableSection instances so we can remove them and avoid duplicates
         readonly List<TableSection> _dynamicSections = new List<TableSection>();
         readonly List<Cell> _dynamicCells = new List<Cell>();
+        readonly string _sessionIdentifier;
 
         public FinishSessionPage(string sessionIdentifier)
             : base("Finish Session Page")
         {
             InitializeComponent();
 
+            _sessionIdentifier = sessionIdentifier;
             BindingContext = new FinishSessionViewModel(sessionIdentifier);
         }
 
         protected override void OnAppearing()
         {
+            // The view model disposes itself when the page disappears, so a page shown again gets
+            // a new one, set before the base tells it the page appears.
+            if (BindingContext == null)
+            {
+                BindingContext = new FinishSessionViewModel(_sessionIdentifier);
+            }
+
             base.OnAppearing();
 
             var viewModel = BindingContext as FinishSessionViewModel;
@@ -58,8 +67,8 @@ namespace CYMENIA.UI.Pages.RecordPage.Summary
         {
             base.OnDisappearing();
 
-            // Clearing the binding context here means a page shown again has no view model, so
-            // OnAppearing then skips the reload and Setup.
+            // Clearing the binding context here releases the view model while away; OnAppearing
+            // sets a new one before the reload and Setup.
             BindingContext = null;
         }
 
