@@ -194,6 +194,8 @@ namespace CYMENIA.UI.Pages.RecordPage.Trainers
 
             device.ConnectedStateChanged -= OnConnectedStateChanged;
             device.DeviceValueChanged -= OnDeviceValueChanged;
+
+            RefreshValue();
         }
 
         void OnConnectedStateChanged(object sender, EventArgs e)
