@@ -30,7 +30,8 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewPlotGraph
             if (_session != null && BindingContext != null)
             {
                 Athlete currentAthlete = DefaultServiceLocator.Get<AthleteProfileManager>().Current;
-                if (!_session.AthleteForSession.Identification.Equals(currentAthlete.Identification))
+                var owner = _session.AthleteForSession;
+                if (currentAthlete == null || (owner != null && !owner.Identification.Equals(currentAthlete.Identification)))
                 {
                     // OnAppearing cannot await, so the pop is started and not waited on here.
                     ThreadHelper.Forget(Navigation.PopAsync());   
