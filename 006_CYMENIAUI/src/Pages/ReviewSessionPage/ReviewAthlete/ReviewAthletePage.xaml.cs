@@ -27,7 +27,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewAthlete
                 Athlete athlete = DefaultServiceLocator.Get<AthleteProfileManager>().Current;
                 // Leaves the page when the session's athlete is not the logged-in profile; the pop
                 // is not awaited.
-                if (!viewModel.Model.AthleteForSession.IdentificationEquals(athlete))
+                if (viewModel.Model.AthleteForSession != null && !viewModel.Model.AthleteForSession.IdentificationEquals(athlete))
                 {
                     ThreadHelper.Forget(Navigation.PopAsync());
                 }

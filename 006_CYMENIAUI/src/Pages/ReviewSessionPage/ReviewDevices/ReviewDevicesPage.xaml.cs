@@ -25,7 +25,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewDevices
                 var athlete = session.AthleteForSession;
                 // Runs on every appearance, so returning here after switching athlete closes the
                 // page.
-                if (!athlete.IdentificationEquals(current))
+                if (athlete != null && !athlete.IdentificationEquals(current))
                 {
                     // OnAppearing returns void, so the pop is started without being awaited.
                     this.Navigation.PopAsync().Forget();

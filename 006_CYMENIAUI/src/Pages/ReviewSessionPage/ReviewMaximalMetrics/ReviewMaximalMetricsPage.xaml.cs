@@ -40,7 +40,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewMaximalMetrics
                 {
                     return;
                 }
-                if (!vm.Model.AthleteForSession.IdentificationEquals(currentAthlete))
+                if (vm.Model.AthleteForSession != null && !vm.Model.AthleteForSession.IdentificationEquals(currentAthlete))
                 {
                     ThreadHelper.Forget(Navigation.PopAsync());   
                 }

@@ -26,7 +26,8 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewSessionMarks
                 // is selected pops it.
                 var profile = DefaultServiceLocator.Get<AthleteProfileManager>().Current;
 
-                if (!viewModel.Model.AthleteForSession.IdentificationEquals(profile))
+                if (viewModel.Model.AthleteForSession != null &&
+                    !viewModel.Model.AthleteForSession.IdentificationEquals(profile))
                 {
                     // OnAppearing is void and cannot await the pop, so the returned task goes to
                     // Forget.

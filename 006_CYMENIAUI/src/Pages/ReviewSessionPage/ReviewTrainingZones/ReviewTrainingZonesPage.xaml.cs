@@ -43,7 +43,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewTrainingZones
 
                 // A different athlete was selected while this page sat in the stack, so the
                 // session here belongs to someone else and the page must close.
-                if (!vm.Model.AthleteForSession.IdentificationEquals(currentAthlete))
+                if (vm.Model.AthleteForSession != null && !vm.Model.AthleteForSession.IdentificationEquals(currentAthlete))
                 {
                     // OnAppearing cannot await, so the pop is started and left to finish on its
                     // own.

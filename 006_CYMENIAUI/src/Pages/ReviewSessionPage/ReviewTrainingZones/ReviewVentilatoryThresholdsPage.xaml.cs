@@ -47,7 +47,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewTrainingZones
 
                 // The session's athlete no longer matches the selected one, so this page is stale
                 // and must close.
-                if (!vm.Model.AthleteForSession.IdentificationEquals(currentAthlete))
+                if (vm.Model.AthleteForSession != null && !vm.Model.AthleteForSession.IdentificationEquals(currentAthlete))
                 {
                     // The pop is not awaited, so OnAppearing returns before navigation finishes.
                     ThreadHelper.Forget(this.Navigation.PopAsync());
