@@ -36,6 +36,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewTrainingZones
 #region Private Fields
 
 		private TaskCompletionSource<bool> _tcs;
+		private bool _saveCancelled;
 		private readonly TrainingZoneContainer _original;
 
 		private StepTestMetricsReviewItemViewModel _metricsViewModel;
@@ -157,6 +158,10 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewTrainingZones
 		private async Task OnOkAsync()
 		{
 			await SaveAsync();
+			if (_saveCancelled)
+			{
+				return;
+			}
 			await NavigationUtil.PopModalAsync(Navigation);
 			_tcs.TrySetResult(true);
 		}
@@ -196,6 +201,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewTrainingZones
 		private async Task SaveAsync()
 		{
 			var manager = DefaultServiceLocator.Get<SessionManager>();
+			_saveCancelled = false;
 
 			try
 			{
@@ -210,10 +216,11 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewTrainingZones
 						await CalculateTrainingZonesAsync();
 					}
 					
-					// Cancelling the warning leaves without saving, yet OnOkAsync still closes the
-					// page afterwards.
+					// Cancelling the warning leaves without saving, and OnOkAsync keeps the page
+					// open.
 					if (!await ValidateTrainingZonesAsync())
 					{
+						_saveCancelled = true;
 						return;
 					}
 					
