@@ -198,6 +198,7 @@ namespace CYMENIA.UI.Tabs.Record.ViewModels
 
 			await ThreadHelper.RunOnBackgroundThread(async () =>
 			{
+				var reload = false;
 				using (context)
 				{
 					try
@@ -242,7 +243,7 @@ namespace CYMENIA.UI.Tabs.Record.ViewModels
 							
 							// A stale entity means the stored session changed underneath; the user
 							// is told, then the session is synced and reloaded.
-							await ReLoadSessionAsync();
+							reload = true;
 						}
 						catch (Exception ex)
 						{
@@ -256,6 +257,11 @@ namespace CYMENIA.UI.Tabs.Record.ViewModels
 					{
 						UpdateButtonState();
 					}
+				}
+
+				if (reload)
+				{
+					await ReLoadSessionAsync();
 				}
 			});
 		}
@@ -274,6 +280,7 @@ namespace CYMENIA.UI.Tabs.Record.ViewModels
 				return;
 			}
 
+			var reload = false;
 			using (BeginBusy(""))
 			{
 				UpdateButtonState();
@@ -299,7 +306,7 @@ namespace CYMENIA.UI.Tabs.Record.ViewModels
 					{
 						await UIHelper.ShowAlertAsync("Delete Failed",
 							"Unexpected error, session needs to be reloaded. Please try again.", "OK");
-						await ReLoadSessionAsync();
+						reload = true;
 					}
 					catch (Exception e)
 					{
@@ -313,6 +320,11 @@ namespace CYMENIA.UI.Tabs.Record.ViewModels
 				{
 					UpdateButtonState();
 				}
+			}
+
+			if (reload)
+			{
+				await ReLoadSessionAsync();
 			}
 		}
 
