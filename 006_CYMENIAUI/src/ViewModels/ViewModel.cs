@@ -200,10 +200,10 @@ namespace CYMENIA.UI.ViewModels
         {
             get 
             {
-                // The first modal page, if there is one, takes precedence. Otherwise the last page
+                // The topmost modal page, if there is one, takes precedence. Otherwise the last page
                 // on the navigation stack is returned.
                 var page = 
-                    Navigation.ModalStack?.FirstOrDefault() ??
+                    Navigation.ModalStack?.LastOrDefault() ??
                     Navigation.NavigationStack.LastOrDefault();
                 return page;
             }
