@@ -1,6 +1,7 @@
 using System.Linq;
 using CYMENIA.Common.Data;
 using CYMENIA.IO.Bluetooth;
+using CYMENIA.IO.Devices.DeviceServices.FEC;
 using CYMENIA.IO.Devices.DeviceServices.FitnessMachine;
 using Xunit;
 
@@ -37,6 +38,35 @@ namespace CYMENIA.Tests.Devices
             // A target power set on the machine is reported through the status characteristic.
             service[BluetoothCharacteristicType.FitnessMachineStatus].Notify(0x08, 0x2C, 0x01);
             Assert.Equal(300f, handler.TargetPower);
+        }
+
+        [Fact]
+        public void RowerCrossTrainerAndFeCTrainerSpeedsAreReadFromTheirOwnFields()
+        {
+            var service = new TestService(BluetoothServiceType.FitnessMachine,
+                BluetoothCharacteristicType.RowerData,
+                BluetoothCharacteristicType.CrossTrainerData);
+            var handler = new FitnessMachineHandler(new ConnectedTestDevice(), service);
+            var recorder = new MeasurementRecorder(handler);
+            handler.DiscoverCharacteristics();
+
+            // Rower: average pace (0x10) with stroke rate and count: 20 strokes/min, 5 strokes,
+            // 120 s per 500 m, which is 15 km/h.
+            service[BluetoothCharacteristicType.RowerData].Notify(0x10, 0x00, 0x28, 0x05, 0x00, 0x78, 0x00);
+            Assert.Equal(15f, recorder.Value(MeasurementType.Speed), 2);
+            Assert.Equal(20f, recorder.Value(MeasurementType.Cadence));
+
+            // Cross trainer: three flag bytes, then the speed: 12.50 km/h.
+            service[BluetoothCharacteristicType.CrossTrainerData].Notify(0x00, 0x00, 0x00, 0xE2, 0x04);
+            Assert.Equal(12.5f, recorder.Value(MeasurementType.Speed), 2);
+
+            // FE-C general data page 16 from a trainer (type 25): 5000 mm/s, which is 18 km/h.
+            var fec = new TestService(BluetoothServiceType.Trax_FE_C, BluetoothCharacteristicType.FE_C_RX, BluetoothCharacteristicType.FE_C_TX);
+            var trainer = new FECHandler(new ConnectedTestDevice(), fec);
+            var trainerRecorder = new MeasurementRecorder(trainer);
+            trainer.DiscoverCharacteristics();
+            fec[BluetoothCharacteristicType.FE_C_TX].Notify(0xA4, 0x09, 0x4E, 0x05, 0x10, 0x19, 0x00, 0x00, 0x88, 0x13, 0xFF, 0x30, 0x00);
+            Assert.Equal(18f, trainerRecorder.Value(MeasurementType.Speed), 2);
         }
     }
 }
