@@ -52,6 +52,8 @@ namespace CYMENIA.Tests.App
             using (var app = new HostApp())
             {
                 WriteJsonAppFolder(app.AppDir);
+                // A user folder that holds no user file is no athlete, and so not the current one.
+                Directory.CreateDirectory(Path.Combine(app.AppDir, "files", "Users", "u2", "Recordings"));
 
                 var screens = app.Run("wait 3", "answer Cancel", "tab Sessions", "wait 1");
 

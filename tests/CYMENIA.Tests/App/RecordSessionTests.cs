@@ -15,6 +15,7 @@ namespace CYMENIA.Tests.App
         /// The start-recording steps with the analyzer (2.0: tank and syringe calibrations) and the
         /// heart-rate strap, a recording with marks, a pause, the app sent to the background and back,
         /// then a restart: the session is restored, finished and saved with what the devices sent.
+        /// The session-marks page and the finish page each go to the background and back while shown.
         /// </summary>
         [Fact]
         public void ACalibratedSessionIsRecordedRestoredAndSavedWithTheDevicesValues()
@@ -36,7 +37,7 @@ namespace CYMENIA.Tests.App
                     "tap 6", "wait 15", "tap 9", "wait 1", "tap 4", "tap 7", "wait 1", "tap 7", "tap 10", "wait 1",
                     "tap 5", "wait 30", "tap 8", "wait 2",
                     "tap 27", "wait 6", "swipe 5 left", "wait 6",
-                    "tap 2", "wait 1", "tap 7", "answer Text Value", "type 8 Hill start",
+                    "tap 2", "wait 1", "sleep", "wait 2", "resume", "wait 2", "tap 7", "answer Text Value", "type 8 Hill start",
                     "tap 10", "answer Number - RPE\\SPO2\\Lactate\\Other", "pick 11 RPE", "type 13 13", "tap 2", "wait 1",
                     "tap 24", "wait 1", "tap 23", "sleep", "wait 4", "resume", "wait 3");
                 Assert.Contains("label \"Calibration complete.\"", screens[14]);
@@ -44,12 +45,13 @@ namespace CYMENIA.Tests.App
                 Assert.Contains("button \"Start\"", screens[26]);
                 var plot = Regex.Match(screens[30], "VO2\\[mL/min\\]\"\\n\\s+\\[\\d+\\] <PlotView> \\[(\\d+) points, last ([\\d.]+)\\]");
                 Assert.True(plot.Success, screens[30]);
-                Assert.Contains("button \"Finish\"", screens[42]);
-                var elapsed = Regex.Matches(string.Join("", screens.Skip(44)), "label \"00:(\\d\\d):(\\d\\d)\"").Select(m => int.Parse(m.Groups[1].Value) * 60 + int.Parse(m.Groups[2].Value)).ToList();
+                Assert.Contains("button \"Finish\"", screens[46]);
+                var elapsed = Regex.Matches(string.Join("", screens.Skip(48)), "label \"00:(\\d\\d):(\\d\\d)\"").Select(m => int.Parse(m.Groups[1].Value) * 60 + int.Parse(m.Groups[2].Value)).ToList();
                 Assert.True(elapsed.Last() > elapsed.First() + 5, "recording goes on in the background");
 
                 // Next start: the session left recording is restored paused, to be continued or finished; it is finished and saved.
-                screens = app.Run("wait 5", "answer OK", "wait 2", $"tap {setup + 2}", "wait 1", $"tap {setup + 3}", "wait 3", "tap 43", "wait 2", "answer OK", "wait 2");
+                screens = app.Run("wait 5", "answer OK", "wait 2", $"tap {setup + 2}", "wait 1", $"tap {setup + 3}", "wait 3",
+                    "sleep", "wait 2", "resume", "wait 3", "tap 43", "wait 2", "answer OK", "wait 2");
                 Assert.Contains("-- dialog \"Restored Session\" --", screens[1]);
                 Assert.Contains($"[{setup + 1}] button \"Continue\"", screens[3]);
                 Assert.Contains("[FinishSessionPage]", screens[7]);
