@@ -288,7 +288,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.FEC
             None = 0,
             General = 16,
             Treadmill = 19,
-            GeneEllipticalral = 20,
+            Elliptical = 20,
             StationaryBike = 21,
             Rower = 22,
             Climber = 23,
