@@ -61,16 +61,16 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix
 
         public bool IsDataWithinRange()
         {
-            bool isV02OutOfRange = (this.FeO2 <= 0 || this.FeO2 >= 21);
-            bool isV02ByWeightOutOfRange = (this.VO2 <= 0 || this.VO2 >= 10000);
-            bool isCO2OutOfRange = (this.FeCO2 < 0 || this.FeCO2 >= 15);
-            bool isCO2ByWeightOutOfRange = (this.VCO2 < 0 || this.VCO2 >= 10000);
+            bool isFeO2OutOfRange = (this.FeO2 <= 0 || this.FeO2 >= 21);
+            bool isVO2OutOfRange = (this.VO2 <= 0 || this.VO2 >= 10000);
+            bool isFeCO2OutOfRange = (this.FeCO2 < 0 || this.FeCO2 >= 15);
+            bool isVCO2OutOfRange = (this.VCO2 < 0 || this.VCO2 >= 10000);
 
             return
-                !isV02OutOfRange &&
-                !isV02ByWeightOutOfRange &&
-                !isCO2OutOfRange &&
-                !isCO2ByWeightOutOfRange;
+                !isFeO2OutOfRange &&
+                !isVO2OutOfRange &&
+                !isFeCO2OutOfRange &&
+                !isVCO2OutOfRange;
         }
 
         /// <summary>
