@@ -176,12 +176,12 @@ namespace CYMENIA.Data.Protocols
                 var last = session.Data.RemoveLastProtocolData();
                 if (last != null)
                 {
-                    var spd = session.Data.GetMeasurementsData(GetProtocolStepIntensityMeasurementIdentifier(false));
-                    if (spd != null)
+                    var intensityData = session.Data.GetMeasurementsData(GetProtocolStepIntensityMeasurementIdentifier(false));
+                    if (intensityData != null)
                     {
                         // The record time is floored to whole seconds to line up with the
                         // once-per-second intensity samples.
-                        spd.RemoveLastMeasurements(TimeSpan.FromSeconds(Math.Floor(last.Time.TotalSeconds)));
+                        intensityData.RemoveLastMeasurements(TimeSpan.FromSeconds(Math.Floor(last.Time.TotalSeconds)));
                     }
                 }
             }
