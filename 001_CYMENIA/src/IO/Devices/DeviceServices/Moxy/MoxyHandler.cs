@@ -42,15 +42,15 @@ namespace CYMENIA.IO.Devices.DeviceServices.Moxy
                 // The saturation percentage feeds SmO2, and the total haemoglobin
                 // concentration feeds THb.
                 float muscleO2 = measurement.CurrentSaturatedHemoglobinPercentage;
-                float stO2 = measurement.TotalHemoglobinConcentration;
+                float totalHemoglobin = measurement.TotalHemoglobinConcentration;
                 // The packet is dropped whole if either value is out of range, so SmO2 and THb
                 // always arrive together in one batch.
-                if (MoxyMeasurementHelper.IsValidMeasurement(muscleO2, stO2) == false)
+                if (MoxyMeasurementHelper.IsValidMeasurement(muscleO2, totalHemoglobin) == false)
                     return;
 
                 MeasurementValueBatch timestampedMeasurements = this.CreateMeasurementBatch(new TimeSpan());
                 timestampedMeasurements.Add(MeasurementType.SmO2, muscleO2);
-                timestampedMeasurements.Add(MeasurementType.THb, stO2);
+                timestampedMeasurements.Add(MeasurementType.THb, totalHemoglobin);
 
                 this.RaiseMeasurementReceived(timestampedMeasurements);
             }
