@@ -221,16 +221,16 @@ namespace CYMENIA.IO.Devices
                 BitConverter.ToUInt16(data, offset);
                 offset += 2;
 
-                ushort tha = BitConverter.ToUInt16(data, offset);
+                ushort rawWord = BitConverter.ToUInt16(data, offset);
                 // The third word is in 0.1 units, rounded and clamped to 0.1–100. For example, raw
                 // 123 gives 12.3.
-                float tHb = MathUtil.Clamp(0.1f, (float)Math.Round((tha * 0.1f), 2), 100f);
+                float tHb = MathUtil.Clamp(0.1f, (float)Math.Round((rawWord * 0.1f), 2), 100f);
                 offset += 2;
 
-                tha = BitConverter.ToUInt16(data, offset);
+                rawWord = BitConverter.ToUInt16(data, offset);
                 // The fourth word is in hundredths, clamped to 0.01–3199. For example, raw 6550
                 // gives 65.5. It is sent as the saturation value.
-                float deltatHb = MathUtil.Clamp(0.01f, (float)Math.Round(tha / 100.0f, 2), 3199f);
+                float deltatHb = MathUtil.Clamp(0.01f, (float)Math.Round(rawWord / 100.0f, 2), 3199f);
 
                 MoxyAdvertisementHandler serviceHandler = GetServiceHandler<MoxyAdvertisementHandler>();
 
