@@ -227,11 +227,11 @@ namespace CYMENIA.Data
 
                 // Each term is floored before subtracting. For example, step start 60.7 s,
                 // duration 30 s and elapsed 75.9 s give 60 + 30 - 75 = 15 s.
-                var sec1 = Math.Floor(ProtocolData.CurrentStepStartTime.TotalSeconds);
-                var sec2 = Math.Floor(ProtocolData.CurrentStepDurationTime.TotalSeconds);
-                var sec3 = Math.Floor(ElapsedTime.TotalSeconds);
+                var stepStartSeconds = Math.Floor(ProtocolData.CurrentStepStartTime.TotalSeconds);
+                var stepDurationSeconds = Math.Floor(ProtocolData.CurrentStepDurationTime.TotalSeconds);
+                var elapsedSeconds = Math.Floor(ElapsedTime.TotalSeconds);
 
-                return TimeSpan.FromSeconds(sec1 + sec2 - sec3);
+                return TimeSpan.FromSeconds(stepStartSeconds + stepDurationSeconds - elapsedSeconds);
             }
         }
 
