@@ -250,7 +250,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.DFU
         /// </summary>
         async Task<int> WaitForPRN ()
         {
-            var q = await ThreadHelper.TimeoutAfter ( _packetsReceivedNotificationCompletion.Task , TimeSpan.FromSeconds ( 6 ), _cancelToken );
+            await ThreadHelper.TimeoutAfter ( _packetsReceivedNotificationCompletion.Task , TimeSpan.FromSeconds ( 6 ), _cancelToken );
 
             uint prn = 0;
 
