@@ -56,7 +56,7 @@ using Xamarin.Forms;
 using CYMENIA.UI;
 using CYMENIA.UI.Analytics;
 using CYMENIA.UI.Themes;
-using Platform = Xamarin.Forms.Platform.Android.FormsAppCompatActivity;
+using FormsAppCompatActivity = Xamarin.Forms.Platform.Android.FormsAppCompatActivity;
 using Thread = System.Threading.Thread;
 using Manifest = Android.Manifest;
 using Permission = Android.Content.PM.Permission;
@@ -77,7 +77,7 @@ namespace CYMENIA.Android
 		DataHost       = Constants.Auth0.Domain,
 		DataScheme     = Constants.PackageName,
 		Categories     = new[] {Intent.CategoryDefault, Intent.CategoryBrowsable})]
-	public class MainActivity : Platform, ActivityCompat.IOnRequestPermissionsResultCallback
+	public class MainActivity : FormsAppCompatActivity, ActivityCompat.IOnRequestPermissionsResultCallback
 	{
 		private const int REQUEST_LOCATION_ID = 1039;
 		private const int REQUEST_SCAN_ID     = 1041;
@@ -98,8 +98,8 @@ namespace CYMENIA.Android
 			// captured.
 			InitCrashReporting();
 			base.OnCreate (savedInstanceState);
-			Platform.TabLayoutResource = Resource.Layout.tabs;
-			Platform.ToolbarResource = Resource.Layout.toolbar;
+			FormsAppCompatActivity.TabLayoutResource = Resource.Layout.tabs;
+			FormsAppCompatActivity.ToolbarResource = Resource.Layout.toolbar;
 
 			Forms.Init(this, savedInstanceState);
 			FormsMaps.Init(this, savedInstanceState);
