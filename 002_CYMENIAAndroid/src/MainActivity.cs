@@ -342,8 +342,7 @@ namespace CYMENIA.Android
 			RequestPermissions(permission, requestId);
 			// Completed by OnRequestPermissionsResult with the outcome of the first permission in
 			// the request.
-			var x = await _tcsPermission.Task;
-			return x;
+			return await _tcsPermission.Task;
 		}
 
 		/// <summary>
