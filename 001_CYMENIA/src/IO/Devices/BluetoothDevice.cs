@@ -474,10 +474,10 @@ namespace CYMENIA.IO.Devices
             }
 
             // Check to see if we have the device information service.
-            bool hasServices = devicePeripheral.Services.FirstOrDefault(x => x.Type == BluetoothServiceType.DeviceInformation) != null;
+            bool hasDeviceInformationService = devicePeripheral.Services.FirstOrDefault(x => x.Type == BluetoothServiceType.DeviceInformation) != null;
 
             // If were in an interrogate state and we dont have the device information service, cancel the completion of the interrogate state.
-            if (InterrogationState == DeviceInterrogationState.InProgress && !hasServices)
+            if (InterrogationState == DeviceInterrogationState.InProgress && !hasDeviceInformationService)
             {
                 this._servicesDiscoveredCompletion?.TrySetCanceled();
             }
