@@ -10,7 +10,7 @@ using CYMENIA.Util;
 using Xamarin.Forms;
 
 using global::SQLite;
-using SQLiteConnection = global::SQLite.SQLiteAsyncConnection;
+using SQLiteAsyncConnection = global::SQLite.SQLiteAsyncConnection;
 using CYMENIA.Data.DataAccess.Local.SQLite.DTO;
 
 namespace CYMENIA.Data.DataAccess.Local.SQLite
@@ -22,7 +22,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
     {
         #region Fields
 
-        private SQLiteConnection _connection;
+        private SQLiteAsyncConnection _connection;
         private readonly ICloudManager _cloudManager;
 
         #endregion
@@ -47,7 +47,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
 
         #region Public Properties
 
-        public SQLiteConnection Connection
+        public SQLiteAsyncConnection Connection
         {
             get { return _connection; }
         }
@@ -91,7 +91,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
 
             // The second argument is SQLite-net's storeDateTimeAsTicks set to false, so dates are
             // stored as text.
-            _connection = new SQLiteConnection(fullDatabasePath, false);
+            _connection = new SQLiteAsyncConnection(fullDatabasePath, false);
             UseAccessRestrictions = user != null;
 
             // Table creation and migration run on every reconnect.
