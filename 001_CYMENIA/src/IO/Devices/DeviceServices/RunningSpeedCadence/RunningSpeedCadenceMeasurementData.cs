@@ -54,7 +54,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.RunningSpeedCadence
             }
             private set
             {
-                this._speed = CYMENIA.Common.Util.MathUtil.Clamp(0f, value, 10000f);
+                this._speed = CYMENIA.Common.Util.MathUtil.Clamp(SPEED_MIN, value, SPEED_MAX);
             }
         }
 
@@ -66,7 +66,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.RunningSpeedCadence
             }
             private set
             {
-                this._cadence = CYMENIA.Common.Util.MathUtil.Clamp(0f, value, 10000f);
+                this._cadence = CYMENIA.Common.Util.MathUtil.Clamp(CADENCE_MIN, value, CADENCE_MAX);
             }
         }
 

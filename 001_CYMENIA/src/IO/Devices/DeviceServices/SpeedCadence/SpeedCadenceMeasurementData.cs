@@ -75,7 +75,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.SpeedCadence
             {
                 // Values pass through MathUtil.Clamp with bounds 0 and 10000, which match
                 // SPEED_MIN and SPEED_MAX.
-                this._speed = CYMENIA.Common.Util.MathUtil.Clamp(0f, value, 10000f);
+                this._speed = CYMENIA.Common.Util.MathUtil.Clamp(SPEED_MIN, value, SPEED_MAX);
             }
         }
 
@@ -87,7 +87,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.SpeedCadence
             }
             set
             {
-                this._cadence = CYMENIA.Common.Util.MathUtil.Clamp(0f, value, 10000f);
+                this._cadence = CYMENIA.Common.Util.MathUtil.Clamp(CADENCE_MIN, value, CADENCE_MAX);
             }
         }
 
