@@ -62,25 +62,25 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
         {
             // A null name becomes empty, then is trimmed and cut to 128 characters, so the stored
             // value is never null.
-            dto.Name = OrEmpty(dto.Name).Trim().Truncate(128);
+            dto.Name = OrEmpty(dto.Name).Trim().Truncate(Constants.Data.ORGANIZATION_NAME_MAX_LEN);
         }
 
         public static void Sanitize(AthleteDTO dto)
         {
-            dto.Name = OrEmpty(dto.Name).Trim().Truncate(128);
+            dto.Name = OrEmpty(dto.Name).Trim().Truncate(Constants.Data.ATHLETE_NAME_MAX_LEN);
             // Notes get a larger 2000-character limit than names; trimming happens before
             // truncation, so leading spaces never use up the limit.
-            dto.Notes = OrEmpty(dto.Notes).Trim().Truncate(2000);
+            dto.Notes = OrEmpty(dto.Notes).Trim().Truncate(Constants.Data.ATHLETE_NOTES_MAX_LEN);
         }
 
         public static void Sanitize(SessionMetaDTO dto)
         {
-            dto.Name = OrEmpty(dto.Name).Trim().Truncate(128);
-            dto.Notes = OrEmpty(dto.Notes).Trim().Truncate(2000);
+            dto.Name = OrEmpty(dto.Name).Trim().Truncate(Constants.Data.SESSION_NAME_MAX_LEN);
+            dto.Notes = OrEmpty(dto.Notes).Trim().Truncate(Constants.Data.SESSION_NOTES_MAX_LEN);
             // The system fields share the 128-character name limit.
-            dto.SystemName = OrEmpty(dto.SystemName).Trim().Truncate(128);
-            dto.SystemModel = OrEmpty(dto.SystemModel).Trim().Truncate(128);
-            dto.SystemPlatform = OrEmpty(dto.SystemPlatform).Trim().Truncate(128);
+            dto.SystemName = OrEmpty(dto.SystemName).Trim().Truncate(Constants.Data.SESSION_SYSTEM_NAME_MAX_LEN);
+            dto.SystemModel = OrEmpty(dto.SystemModel).Trim().Truncate(Constants.Data.SESSION_SYSTEM_MODEL_MAX_LEN);
+            dto.SystemPlatform = OrEmpty(dto.SystemPlatform).Trim().Truncate(Constants.Data.SESSION_SYSTEM_PLATFORM_MAX_LEN);
         }
 
         /// <summary>
@@ -92,25 +92,25 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
 
         public static void Sanitize(Organization entity)
         {
-            entity.Name = OrEmpty(entity.Name).Trim().Truncate(128);
+            entity.Name = OrEmpty(entity.Name).Trim().Truncate(Constants.Data.ORGANIZATION_NAME_MAX_LEN);
         }
 
         public static void Sanitize(Athlete entity)
         {
-            entity.Name = OrEmpty(entity.Name).Trim().Truncate(128);
-            entity.Notes = OrEmpty(entity.Notes).Trim().Truncate(2000);
+            entity.Name = OrEmpty(entity.Name).Trim().Truncate(Constants.Data.ATHLETE_NAME_MAX_LEN);
+            entity.Notes = OrEmpty(entity.Notes).Trim().Truncate(Constants.Data.ATHLETE_NOTES_MAX_LEN);
         }
 
         public static void Sanitize(SessionMeta entity)
         {
-            entity.Name = OrEmpty(entity.Name).Trim().Truncate(128);
-            entity.Notes = OrEmpty(entity.Notes).Trim().Truncate(2000);
+            entity.Name = OrEmpty(entity.Name).Trim().Truncate(Constants.Data.SESSION_NAME_MAX_LEN);
+            entity.Notes = OrEmpty(entity.Notes).Trim().Truncate(Constants.Data.SESSION_NOTES_MAX_LEN);
 
             // ToList takes a snapshot because UpdateDeviceInformation may change the device
             // collection while it is being looped over.
             foreach (var device in entity.Devices.ToList())
             {
-                var userDescriptionLengthLimit = 50;
+                var userDescriptionLengthLimit = Constants.Data.DEVICE_DESCRIPTION_MAX_LEN;
                 // Devices are only rebuilt when the raw description is over 50 characters; shorter
                 // ones keep their original whitespace.
                 if (OrEmpty(device.UserDescription).Length > userDescriptionLengthLimit)
