@@ -188,7 +188,7 @@ namespace CYMENIA.Data.Model
 		/// <summary>
 		/// Limit for the UI to enforce; the setter does not check it.
 		/// </summary>
-		public int NotesMaxLength { get { return 2000; }}
+		public int NotesMaxLength { get { return Constants.Data.SESSION_NOTES_MAX_LEN; }}
 
         public DateTime? StartTime {
 			get
