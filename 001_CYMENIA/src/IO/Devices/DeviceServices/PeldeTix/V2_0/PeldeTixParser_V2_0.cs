@@ -49,8 +49,8 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V2_0
                     if (data.Length == 4)
                     {
                         // Command from a PeldeTix device
-                        var cmd = EnumUtil.Convert(((byte)data[0] | ((byte)data[1] << 8)), PeldeTixDeviceCommandType.VM_BLE_UNKNOWN_RESPONSE);
-                        var val = (byte)data[2] | ((byte)data[3] << 8);
+                        var cmd = EnumUtil.Convert((data[0] | (data[1] << 8)), PeldeTixDeviceCommandType.VM_BLE_UNKNOWN_RESPONSE);
+                        var val = data[2] | (data[3] << 8);
                         ReceiveCommand(cmd, (ushort)val);
                         break;
                     }

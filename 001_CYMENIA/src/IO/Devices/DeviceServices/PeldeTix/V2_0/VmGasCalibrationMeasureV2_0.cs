@@ -83,7 +83,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.PeldeTix.V2_0
             const int offset = 30;
             // The top two bits hold the type, so it is 0 to 3; unknown values become
             // VM_CALIBRATION_TYPE_NONE.
-            var type = (uint)(uintFirst >> offset);
+            var type = uintFirst >> offset;
             measurement.GasCalibrationType = EnumUtil.Convert<VmGasCalibrationType>((int)type, VmGasCalibrationType.VM_CALIBRATION_TYPE_NONE);
 
             // Shifting the unsigned value left then right clears the two type bits. The low 30
