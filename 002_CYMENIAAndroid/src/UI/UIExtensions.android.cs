@@ -140,8 +140,7 @@ namespace CYMENIA.Android.UI
                 builder.Show();
             });
 
-            var result = await taskCompletionSource.Task.ConfigureAwait(false);
-            return result;
+            return await taskCompletionSource.Task.ConfigureAwait(false);
         }
 
         public async Task<string> ShowAlertAsync(string title, string message, string accept, string destructive, string cancel, bool reverseOrder)
@@ -186,8 +185,7 @@ namespace CYMENIA.Android.UI
                 builder.Show();
             });
 
-            var res = await tcs.Task;
-            return res;
+            return await tcs.Task;
         }
 
         public async Task ShowNotificationAsync(string title, string message)
@@ -207,8 +205,7 @@ namespace CYMENIA.Android.UI
 
         public async Task<bool> ShowProgressAsync(string title, string message, global::System.TimeSpan? timeoutInterval, string cancelCaption)
         {
-            var result = await GetProgressView().ShowAsync(title, message, timeoutInterval, cancelCaption).ConfigureAwait(false);
-            return result;
+            return await GetProgressView().ShowAsync(title, message, timeoutInterval, cancelCaption).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -216,14 +213,12 @@ namespace CYMENIA.Android.UI
         /// </summary>
         public async Task<bool> ShowProgressSuccessAsync(string title, string message, global::System.TimeSpan? timeoutInterval, string cancelCaption)
         {
-            var result = await GetProgressView().ShowAsync(title, message, timeoutInterval, cancelCaption).ConfigureAwait(false);
-            return result;
+            return await GetProgressView().ShowAsync(title, message, timeoutInterval, cancelCaption).ConfigureAwait(false);
         }
 
         public async Task<bool> ShowProgressErrorAsync(string title, string message, global::System.TimeSpan? timeoutInterval, string cancelCaption)
         {
-            var result = await GetProgressView().ShowAsync(title, message, timeoutInterval, cancelCaption).ConfigureAwait(false);
-            return result;
+            return await GetProgressView().ShowAsync(title, message, timeoutInterval, cancelCaption).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -231,8 +226,7 @@ namespace CYMENIA.Android.UI
         /// </summary>
         public async Task<bool> UpdateProgressAsync(string newTitle, string newMessage, string newCancelCaption)
         {
-            var result = await GetProgressView().UpdateAsync(newTitle, newMessage).ConfigureAwait(false);
-            return result;
+            return await GetProgressView().UpdateAsync(newTitle, newMessage).ConfigureAwait(false);
         }
 
         public async Task<string> ShowInputBoxAsync(string title, string message, string accept, string cancel)
@@ -271,8 +265,7 @@ namespace CYMENIA.Android.UI
                 builder.Show();
             });
 
-            var res = await tcs.Task;
-            return res;
+            return await tcs.Task;
         }
 
         public async Task<double?> ShowNumericInputBoxAsync(string title, string message, string accept, string cancel)
