@@ -490,8 +490,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
             SQLBuilder builder = new SQLBuilder("select * from " + TableName);
             builder.Where("Id = ?");
 
-            DTO dto = (await this.GetDatabase().Connection.QueryAsync<DTO>(builder.Create(), entityId)).FirstOrDefault();
-            return dto;
+            return (await this.GetDatabase().Connection.QueryAsync<DTO>(builder.Create(), entityId)).FirstOrDefault();
         }
 
         private async Task<DTO> FindAsync(T entity)
@@ -580,8 +579,7 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite
             SQLBuilder builder = new SQLBuilder("select * from " + CachedTableName);
             builder.Where("Id = ?");
 
-            CACHDTO cachedDto = (await this.GetDatabase().Connection.QueryAsync<CACHDTO>(builder.Create(), entity.Identification)).FirstOrDefault();
-            return cachedDto;
+            return (await this.GetDatabase().Connection.QueryAsync<CACHDTO>(builder.Create(), entity.Identification)).FirstOrDefault();
         }
 
         private async Task InsertCachedAsync(DTO data)
