@@ -109,8 +109,7 @@ namespace CYMENIA.Services.Firmware
             // Throws NotSupportedException for names starting with "http"; a missing resource
             // yields an empty stream rather than an error.
             using (var stream = await this.GetResourceAsync(meta.Location, progressCallback)) {
-                var data = FirmwareUpdateArchive.Load(stream);
-                return data;
+                return FirmwareUpdateArchive.Load(stream);
             }
         }
 
