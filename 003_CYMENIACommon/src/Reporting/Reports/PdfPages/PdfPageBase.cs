@@ -343,62 +343,62 @@ namespace CYMENIA.Common.Reporting.Reports.PdfPages
 		{
 			endYPos = TableHeight + yOffset;
 
-			double leftTableMarder = XMargin;
+			double cellLeft = XMargin;
 
 			// Row 1
 			// Workout name
-			PdfRect infoRect = PdfRect.Create(leftTableMarder, yOffset, (leftTableMarder + FifthPw * 2), yOffset + 22);
+			PdfRect infoRect = PdfRect.Create(cellLeft, yOffset, (cellLeft + FifthPw * 2), yOffset + 22);
 			var name = this.Session.Name;
 			// Curly apostrophes are swapped for plain ones in names and notes before they are
 			// drawn.
 			if (name != null) name = name.Replace("’", $"'");
 			DrawDataCellDefault(infoRect, TranslationID.Report_Info_WorkoutName, name);
-			leftTableMarder += FifthPw * 2;
+			cellLeft += FifthPw * 2;
 
 			// Athlete name
-			infoRect = PdfRect.Create(leftTableMarder, yOffset, (leftTableMarder + FifthPw * 2), yOffset + 22);
+			infoRect = PdfRect.Create(cellLeft, yOffset, (cellLeft + FifthPw * 2), yOffset + 22);
 			// The athlete name is cut to 40 characters so it fits its cell; a null name stays
 			// null.
 			var athleteName = this.Session.AthleteName?.Replace("’", $"'").Truncate(40);
 			DrawDataCellDefault(infoRect, TranslationID.Report_Info_AthleteName, athleteName);
-			leftTableMarder += FifthPw * 2;
+			cellLeft += FifthPw * 2;
 
 			// Weight
-			infoRect = PdfRect.Create(leftTableMarder, yOffset, (leftTableMarder + FifthPw), yOffset + 22);
+			infoRect = PdfRect.Create(cellLeft, yOffset, (cellLeft + FifthPw), yOffset + 22);
 			var weight = AthleteWeightAndUnitsString();
 			DrawDataCellDefault(infoRect, TranslationID.Report_Info_Weight, weight);
 
 			// Row 2
 			// Date/Time
-			leftTableMarder = XMargin;
+			cellLeft = XMargin;
 			yOffset += 22;
 
-			infoRect = PdfRect.Create(leftTableMarder, yOffset, (leftTableMarder + FifthPw * 2), yOffset + 22);
+			infoRect = PdfRect.Create(cellLeft, yOffset, (cellLeft + FifthPw * 2), yOffset + 22);
 
 			// StartTime must have a value here; the time is shown in the session's own time zone,
 			// in the short "g" format of the current culture.
 			var date = DateTimeUtil.Convert(Session.StartTime.Value, this.Session.TimeZoneOffset, this.Session.TimeZoneName);
 			DrawDataCellDefault(infoRect, TranslationID.Report_Info_Date, date.ToString("g"));
-			leftTableMarder += FifthPw * 2;
+			cellLeft += FifthPw * 2;
 
 			// Athlete date of birth
-			infoRect = PdfRect.Create(leftTableMarder, yOffset, (leftTableMarder + FifthPw * 1), yOffset + 22);
+			infoRect = PdfRect.Create(cellLeft, yOffset, (cellLeft + FifthPw * 1), yOffset + 22);
 
 			// The birth date is written year-first, followed by the age in brackets.
 			var parsedDate = this.Session.AthleteBirthDate.ToString("yyyy/MM/dd");
 
 			var dob = $"{parsedDate} ({this.Session.AthleteAge})";
 			DrawDataCellDefault(infoRect, TranslationID.Report_Info_DOB, dob);
-			leftTableMarder += FifthPw * 1;
+			cellLeft += FifthPw * 1;
 
 			// Sex
-			infoRect = PdfRect.Create(leftTableMarder, yOffset, (leftTableMarder + FifthPw * 1), yOffset + 22);
+			infoRect = PdfRect.Create(cellLeft, yOffset, (cellLeft + FifthPw * 1), yOffset + 22);
 			var sex = this.Session.AthleteSex.ToString();
 			DrawDataCellDefault(infoRect, TranslationID.Report_Info_Sex, sex);
-			leftTableMarder += FifthPw * 1;
+			cellLeft += FifthPw * 1;
 
 			// Height
-			infoRect = PdfRect.Create(leftTableMarder, yOffset, (leftTableMarder + FifthPw), yOffset + 22);
+			infoRect = PdfRect.Create(cellLeft, yOffset, (cellLeft + FifthPw), yOffset + 22);
 
 			var heigh = AthleteHeightAndUnitsString();
 			DrawDataCellDefault(infoRect, TranslationID.Report_Info_Height, heigh);
@@ -421,12 +421,12 @@ namespace CYMENIA.Common.Reporting.Reports.PdfPages
 		/// </summary>
 		internal void DrawInfoTable2(double yOffset)
 		{
-			double leftTableMarder = XMargin;
+			double tableLeft = XMargin;
 			double cellWidth = FifthPw;
 			double cellHeight = 22;
 
 			// Elapsed
-			var xPos = leftTableMarder;
+			var xPos = tableLeft;
 			PdfRect infoRect = PdfRect.Create(xPos, yOffset, (xPos + cellWidth), yOffset + cellHeight);
 			// The hh format shows hours modulo 24, so an elapsed time of a day or more loses its
 			// days.
@@ -461,7 +461,7 @@ namespace CYMENIA.Common.Reporting.Reports.PdfPages
             base.DrawDataCellMultiline(infoRect, PdfColors.Gray, title, PdfColors.Gray, ScalePadding, noteValue, PdfColors.Black, 12);
 
 			// Row 2
-			xPos = leftTableMarder;
+			xPos = tableLeft;
 			yOffset += cellHeight;
 
 			// Venturi Size
