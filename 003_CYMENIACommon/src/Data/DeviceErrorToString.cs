@@ -19,11 +19,11 @@ namespace CYMENIA.Common.Data
         /// </summary>
         public static string GetErrorHeader(int errorCode)
         {
-            if (errorCode >= 50 && errorCode < 100) { return "Analyzer Warning"; }
-            if (errorCode >= 100 && errorCode < 120) { return "Analyzer Re-Calibrating"; }
+            if (errorCode >= DeviceErrorConstants.WarningErrorOffset && errorCode < DeviceErrorConstants.O2CalibrationErrorOffset) { return "Analyzer Warning"; }
+            if (errorCode >= DeviceErrorConstants.O2CalibrationErrorOffset && errorCode < DeviceErrorConstants.DiagnosticErrorOffset) { return "Analyzer Re-Calibrating"; }
             // Everything from 120 up counts as diagnostic, including 999 and any unlisted higher
             // code.
-            if (errorCode >= 120) { return "Diagnostic Error"; }
+            if (errorCode >= DeviceErrorConstants.DiagnosticErrorOffset) { return "Diagnostic Error"; }
 
             return "Fatal Analyzer Error";
         }
@@ -34,7 +34,7 @@ namespace CYMENIA.Common.Data
         /// </summary>
         public static bool IsDiagnosticError(int errorCode)
         {
-            if (errorCode >= 120) { return true; }
+            if (errorCode >= DeviceErrorConstants.DiagnosticErrorOffset) { return true; }
             return false;
         }
 
@@ -130,7 +130,7 @@ namespace CYMENIA.Common.Data
 
                 // Returns only a prefix, so the caller is expected to append the informational
                 // text.
-                case 999: return "Info: ";
+                case DeviceErrorConstants.DiagnositicError: return "Info: ";
             }
 
             // Unknown codes still yield a message that shows the number, for example "Error Code:
