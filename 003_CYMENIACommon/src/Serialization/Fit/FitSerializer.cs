@@ -147,7 +147,7 @@ namespace CYMENIA.Common.Serialization.Fit {
 			// The byte cast truncates ages outside 0 to 255. Any sex other than Male is written as
 			// Female.
 			userProfileMesg.SetAge( ( byte )session.AthleteAge );
-			userProfileMesg.SetGender( ( ( AthleteSex )session.AthleteSex ) == AthleteSex.Male
+			userProfileMesg.SetGender( session.AthleteSex == AthleteSex.Male
 				? Gender.Male
 				: Gender.Female );
 			userProfileMesg.SetHeight( session.AthleteHeightMeters() );

@@ -24,7 +24,7 @@ namespace CYMENIA.Common.Analysis.Studies.Average
 			{
 				if (data == null || data.IsEmpty) continue;
 				var points = data
-					.GroupBy(x => (long)(x.Time.Ticks / interval.Ticks))
+					.GroupBy(x => x.Time.Ticks / interval.Ticks)
 					.OrderBy(x => x.Key)
 					.Select(x => factory.CreateDataPoint(TimeSpan.FromTicks(x.Key * interval.Ticks), x.Average(p => p.Value), x.Any(p => p.IsReal)))
 					.ToList();
