@@ -152,8 +152,7 @@ namespace CYMENIA.Common.Data
 
             foreach (var m in _measurements)
             {
-                var enm = new EnumeratorRecord(m);
-                _measurementEnumerators[m.MeasurementIdentifier] = enm;
+                _measurementEnumerators[m.MeasurementIdentifier] = new EnumeratorRecord(m);
             }
         }
 
