@@ -310,8 +310,7 @@ namespace CYMENIA.Common.Analysis.Studies.VentilatoryThreshold
                 // That is a fallback. In the unlikely/unwanted situation where we do not actually have the VCO2.
                 vcO2AtVtTime = VCO2Data.FindAtTime(vtTime, VTTimeTolerance).Value;
             }
-            var threshold = new Threshold(vtTime, hrAtVtTime, vo2AtVtTime, intensityAtVtTime, vcO2AtVtTime);
-            return threshold;
+            return new Threshold(vtTime, hrAtVtTime, vo2AtVtTime, intensityAtVtTime, vcO2AtVtTime);
         }
     }
 }

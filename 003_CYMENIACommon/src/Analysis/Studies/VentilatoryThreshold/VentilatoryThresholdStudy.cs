@@ -39,8 +39,7 @@ namespace CYMENIA.Common.Analysis.Studies.VentilatoryThreshold
         public static VentilatoryThresholdMetrics Create(IMeasurementSession session, IMeasurementFactory factory, RawMeasurementDataSet rawData, ProtocolActualData protocolData)
         {
             var athleteData = CreateAthleteData(session);
-            var item = new VentilatoryThresholdMetrics(athleteData, session, rawData.DataSet, protocolData);
-            return item;
+            return new VentilatoryThresholdMetrics(athleteData, session, rawData.DataSet, protocolData);
         }
 
         private static StepTestAthlete CreateAthleteData(IMeasurementSession session)

@@ -74,8 +74,7 @@ namespace CYMENIA.Common.Reporting.Reports.RmrReport
             // This runs RmrStudy unconditionally, so metrics exist even when the settings would
             // have skipped the study; it may be a second run on the same package.
             RmrStudy.Create(analysis, _session);
-            var metrics = analysis.FindByType<RmrMetrics>(null);
-            return metrics;
+            return analysis.FindByType<RmrMetrics>(null);
 
         }
     }
