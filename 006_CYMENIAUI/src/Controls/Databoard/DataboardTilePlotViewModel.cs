@@ -62,10 +62,10 @@ namespace CYMENIA.UI.Controls.Databoard
                 Min = double.MaxValue;
                 Max = double.MinValue;
 
-                if (Series is AreaSeries as_)
+                if (Series is AreaSeries areaSeries)
                 {
                     // The area series's secondary point list has to be cleared separately here.
-                    as_.Points2.Clear();//HACK: fixes bug in AreaSeries.Clear()
+                    areaSeries.Points2.Clear();//HACK: fixes bug in AreaSeries.Clear()
                 }
             }
 
