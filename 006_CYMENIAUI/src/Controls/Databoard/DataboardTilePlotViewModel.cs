@@ -894,56 +894,56 @@ namespace CYMENIA.UI.Controls.Databoard
 
             var newPoints = new List<DataPoint>(points.Count);
 
-            double sumTimestamp = 0;
+            double groupStartX = 0;
             double sumY = 0;
             int cnt = 0;
 
-            void accuStart(DataPoint p)
+            void startGroup(DataPoint p)
             {
-                sumTimestamp = p.X;
+                groupStartX = p.X;
                 sumY = p.Y;
                 cnt = 1;
             }
-            void accy(DataPoint p)
+            void accumulate(DataPoint p)
             {
                 sumY += p.Y;
                 cnt++;
             }
-            void accumAVG()
+            void writeGroupAverage()
             {
-                newPoints.Add(new DataPoint(sumTimestamp, sumY / cnt));
+                newPoints.Add(new DataPoint(groupStartX, sumY / cnt));
             }
 
             foreach (var p in points)
             {
                 if (cnt == 0)
                 {
-                    accuStart(p);
+                    startGroup(p);
                 }
                 else
                 {
                     // Points are grouped while within one second of the group's first X. Since
                     // callers floor times to whole seconds, this merges equal seconds: inputs at
                     // 10, 10, 11 give (10, avg of two) and (11, value).
-                    if (p.X < sumTimestamp + 1)
+                    if (p.X < groupStartX + 1)
                     {
                         //accu
-                        accy(p);
+                        accumulate(p);
                     }
                     else
                     {
                         //AVG and write
-                        accumAVG();
+                        writeGroupAverage();
 
                         //start new avg
-                        accuStart(p);
+                        startGroup(p);
                     }
                 }
             }
 
             if (cnt > 0)
             {
-                accumAVG();
+                writeGroupAverage();
             }
 
             return newPoints;
