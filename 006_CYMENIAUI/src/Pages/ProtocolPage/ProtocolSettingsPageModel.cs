@@ -259,16 +259,16 @@ namespace CYMENIA.UI.Pages.ProtocolPage
             if (answer != "Yes")
                 return;
 
-            var apm = DefaultServiceLocator.Get<AthleteProfileManager>();
+            var athleteProfileManager = DefaultServiceLocator.Get<AthleteProfileManager>();
             var planFactory = DefaultServiceLocator.Get<IProtocolPlanFactory>();
-            var ai = apm.Current;
+            var athlete = athleteProfileManager.Current;
             var plan = ProtocolPlan;
             // Nothing is reset without both a plan and a current athlete, because the defaults
             // depend on the athlete's weight.
-            if (plan == null || ai == null)
+            if (plan == null || athlete == null)
                 return;
 
-            planFactory.AssignDefaultValues(plan, ai.Weight);
+            planFactory.AssignDefaultValues(plan, athlete.Weight);
             // The settings view models must be rebuilt so they show the new values.
             ProtocolPlan = null;
             ProtocolPlan = plan;
@@ -302,7 +302,7 @@ namespace CYMENIA.UI.Pages.ProtocolPage
             {
                 var profileManager = DefaultServiceLocator.Get<AthleteProfileManager>();
                 var planFactory = DefaultServiceLocator.Get<IProtocolPlanFactory>();
-                var ai = profileManager.Current;
+                var athlete = profileManager.Current;
                 IProtocolPlan plan = null;
                 // When the custom plan cannot be found, execution falls through and a new plan is
                 // built below, as for a built-in protocol.
@@ -333,8 +333,8 @@ namespace CYMENIA.UI.Pages.ProtocolPage
                             {
                                 // If intensity type changes we need to set default values
                                 planFactory.SetIntensityType(plan, intensityType.Value);
-                                if (ai != null)
-                                    planFactory.AssignDefaultValues(plan, ai.Weight);
+                                if (athlete != null)
+                                    planFactory.AssignDefaultValues(plan, athlete.Weight);
                             }
                             else
                             {
@@ -348,8 +348,8 @@ namespace CYMENIA.UI.Pages.ProtocolPage
                             {
                                 // If intensity type changes we need to set default values
                                 planFactory.SetIntensityType(plan, intensityType.Value);
-                                if (ai != null)
-                                    planFactory.AssignDefaultValues(plan, ai.Weight);
+                                if (athlete != null)
+                                    planFactory.AssignDefaultValues(plan, athlete.Weight);
                             }
                         }
                     }
@@ -364,7 +364,7 @@ namespace CYMENIA.UI.Pages.ProtocolPage
                         // different sub type was requested.
                         plan = planFactory.Create(type, hasIntensitiyTypeSubType ? subType ?? ProtocolPlanSubType.None : ProtocolPlanSubType.None);
                         planFactory.SetIntensityType(plan, intensityType.Value);
-                        var lastUsedPlan = ConfigurationManager.Current?.GetLastUsedProtocolPlan(type, ai);
+                        var lastUsedPlan = ConfigurationManager.Current?.GetLastUsedProtocolPlan(type, athlete);
                         // The last used plan is only reused when both its intensity type and sub
                         // type match. Otherwise athlete defaults apply, and with no athlete the
                         // factory values stay unchanged.
@@ -373,10 +373,10 @@ namespace CYMENIA.UI.Pages.ProtocolPage
                             // We have found the plan used previously, use this one
                             planFactory.CopySettingsValues(lastUsedPlan, plan);
                         }
-                        else if (ai != null)
+                        else if (athlete != null)
                         {
                             // Use defaults based on athlete profile
-                            planFactory.AssignDefaultValues(plan, ai.Weight);
+                            planFactory.AssignDefaultValues(plan, athlete.Weight);
                         }
 
                     }
@@ -385,7 +385,7 @@ namespace CYMENIA.UI.Pages.ProtocolPage
                         var planSubType = subType ?? ProtocolPlanSubType.None;
                         // With no intensity type, the intensity type of the last used plan is
                         // adopted.
-                        var lastUsedPlan = ConfigurationManager.Current?.GetLastUsedProtocolPlan(type, ai);
+                        var lastUsedPlan = ConfigurationManager.Current?.GetLastUsedProtocolPlan(type, athlete);
                         if (lastUsedPlan != null && lastUsedPlan.SubType == planSubType)
                         {
                             // We have found a plan of the same sub type, use this one
@@ -393,12 +393,12 @@ namespace CYMENIA.UI.Pages.ProtocolPage
                             planFactory.SetIntensityType(plan, lastUsedPlan.IntensityType);
                             planFactory.CopySettingsValues(lastUsedPlan, plan);
                         }
-                        else if (ai != null)
+                        else if (athlete != null)
                         {
                             // Use defaults based on athlete profile
                             plan = planFactory.Create(type, hasIntensitiyTypeSubType ? subType ?? ProtocolPlanSubType.None : ProtocolPlanSubType.None);
                             // Use default for intesity type
-                            planFactory.AssignDefaultValues(plan, ai.Weight);
+                            planFactory.AssignDefaultValues(plan, athlete.Weight);
                         }
                         else
                         {
