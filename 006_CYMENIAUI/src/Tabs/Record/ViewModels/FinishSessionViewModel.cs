@@ -115,11 +115,11 @@ namespace CYMENIA.UI.Tabs.Record.ViewModels
 				{
 					try
 					{
-						var mgr = DefaultServiceLocator.Get<SessionManager>();
-						var mgr2 = DefaultServiceLocator.Get<AthleteProfileManager>();
+						var sessionManager = DefaultServiceLocator.Get<SessionManager>();
+						var athleteProfileManager = DefaultServiceLocator.Get<AthleteProfileManager>();
 						// Without both a current session and a current athlete there is nothing to
 						// finish, so the page closes.
-						if (!mgr.HasCurrentSession || !mgr2.HasCurrent)
+						if (!sessionManager.HasCurrentSession || !athleteProfileManager.HasCurrent)
 						{
 							ThreadHelper.Forget(ClosePageAsync());
 							return;
@@ -127,18 +127,18 @@ namespace CYMENIA.UI.Tabs.Record.ViewModels
 
 						try
 						{
-							await mgr.PerformSyncAsync();
+							await sessionManager.PerformSyncAsync();
 						}
 						catch (CloudLoginRequiredException)
 						{
 							await AttemptLoginAsync();
-							await mgr.PerformSyncAsync();
+							await sessionManager.PerformSyncAsync();
 						}
 
 						// Reload after syncing so the model reflects any changes the sync brought
 						// in.
-						await mgr.ReloadCurrentAsync();
-						Model = mgr.CurrentSession;
+						await sessionManager.ReloadCurrentAsync();
+						Model = sessionManager.CurrentSession;
 					}
 					catch (Exception ex)
 					{
