@@ -343,13 +343,13 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
             switch (errorCode)
             {
                 // flow calibration errors
-                case 204:
+                case FlowCalibrationErrorConstants.GoalVolumeOutOfRange:
                     s = "Volume out of range.\nCauses: no filter disc installed, wrong user piece selected or not pumping the syringe end-to-end.";
                     break;
-                case 205:
+                case FlowCalibrationErrorConstants.StandardDeviationTooHigh:
                     s = "Calibration reset from to much variance between each breath (tidal volumes).";
                     break;
-                case 211:
+                case FlowCalibrationErrorConstants.RfOutOfRange:
                     s = "Respiratory frequency out of range.\nPump with the metronome on-screen.";
                     break;
             }
