@@ -114,7 +114,7 @@ public partial class ProtocolSelectionPage : BaseStartRecordingView
             var frame = new Frame
             {
                 Style = (Style)FindResource("protocolFrameStyle"),
-                BackgroundColor = Color.FromRgb(0, 83, 134),
+                BackgroundColor = SecondaryFrameColor,
                 Content = grid
             };
             return frame;
