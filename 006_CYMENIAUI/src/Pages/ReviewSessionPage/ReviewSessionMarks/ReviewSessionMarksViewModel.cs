@@ -49,11 +49,8 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewSessionMarks
 
         public void UpdateModel(Session model)
         {
-            // Assumes every Session is a Session; the cast throws otherwise.
-            var itms = ((Session)model).Data.LogData.Where(x => x.Type.IsSessionMark())
+            Items = model.Data.LogData.Where(x => x.Type.IsSessionMark())
                             .Select(x => new SessionMarkViewModel(x)).ToList();
-
-            Items = itms;
         }
     }
 
