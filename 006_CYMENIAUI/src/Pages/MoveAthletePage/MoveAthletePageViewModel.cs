@@ -169,7 +169,7 @@ namespace CYMENIA.UI.Pages.MoveAthletePage
 
 			// With no option selected, the default makes this a move, which is the destructive
 			// path.
-			var isMoveOperation = (int)MoveOptions.GetSelectedItemValueOrDefault(MOVE_MODE) == MOVE_MODE;
+			var isMoveOperation = MoveOptions.GetSelectedItemValueOrDefault(MOVE_MODE) == MOVE_MODE;
 			var operationName = isMoveOperation ? "Moving" : "Copying";
 
             // Only moves ask for confirmation, because they delete the source data afterwards. Any

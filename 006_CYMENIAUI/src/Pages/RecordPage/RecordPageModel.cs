@@ -291,8 +291,7 @@ namespace CYMENIA.UI.Pages.RecordPage
             ThreadHelper.RunOnMainThread(() =>
             {
                 CurrentAthlete = null;
-                Athlete athlete = _athleteProfileManager.Current as Athlete;
-                CurrentAthlete = athlete;
+                CurrentAthlete = _athleteProfileManager.Current;
             });
         }
 
@@ -555,7 +554,7 @@ namespace CYMENIA.UI.Pages.RecordPage
             {
                 // 1) Ensure an athlete is selected first, maybe move this 
                 // to the top level as a wizard step greeting.
-                Athlete currentAthlete = _athleteProfileManager.Current as Athlete;
+                Athlete currentAthlete = _athleteProfileManager.Current;
 
                 if (currentAthlete == null)
                 {

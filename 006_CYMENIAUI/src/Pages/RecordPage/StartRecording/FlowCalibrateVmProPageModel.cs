@@ -228,7 +228,7 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
                 return;
             }
 
-            var handler = CheckedDeviceHandlerValid as IPeldeTixHandler;
+            var handler = CheckedDeviceHandlerValid;
             if (handler == null)
             {
                 CalibrationStatusString = "Not connected";
@@ -458,7 +458,7 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
 
         private void BeginMetronome()
         {
-            var handler = CheckedDeviceHandlerValid as IPeldeTixHandler;
+            var handler = CheckedDeviceHandlerValid;
             if(handler == null)
             {
                 return;

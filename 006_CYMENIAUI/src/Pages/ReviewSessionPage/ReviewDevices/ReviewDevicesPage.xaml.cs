@@ -21,7 +21,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewDevices
             if (this.BindingContext is ReviewDevicesViewModel viewModel)
             {
                 var current = DefaultServiceLocator.Get<AthleteProfileManager>().Current;
-                var session = (Session)viewModel.Model;
+                var session = viewModel.Model;
                 var athlete = session.AthleteForSession;
                 // Runs on every appearance, so returning here after switching athlete closes the
                 // page.

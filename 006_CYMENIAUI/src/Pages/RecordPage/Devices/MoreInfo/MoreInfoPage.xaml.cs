@@ -145,7 +145,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Devices.MoreInfo
             }
             else if (service is IFitnessMachineHandler fitnessMachine)
             {
-                SettingsTableSection.Add(new MoreInfoFitnessMachineViewCell(new MoreInfoFitnessMachineViewCellModel(fitnessMachine as IFitnessMachineHandler)));
+                SettingsTableSection.Add(new MoreInfoFitnessMachineViewCell(new MoreInfoFitnessMachineViewCellModel(fitnessMachine)));
             }
         }
 
