@@ -874,8 +874,7 @@ namespace CYMENIA.UI.Controls.Databoard
         {
             // Times are floored to whole seconds, so 12.9 s plots at 12 s.
             var x = TimeSpanAxis.ToDouble(TimeSpan.FromSeconds(Math.Floor(dataPoint.Time.TotalSeconds)));
-            var point = new DataPoint(x, dataPoint.Value);
-            return point;
+            return new DataPoint(x, dataPoint.Value);
         }
 
 

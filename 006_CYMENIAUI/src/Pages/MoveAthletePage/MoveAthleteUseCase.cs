@@ -245,8 +245,7 @@ namespace CYMENIA.UI.Pages.MoveAthletePage
             onProgress(callback, $"Syncing data, please wait...", 0);
             // The boolean sync result is returned to the caller, but every call in this class
             // ignores it.
-            bool result =  await DefaultServiceLocator.Get<SessionManager>().PerformSyncAsync(token, true, true);
-            return result;
+            return await DefaultServiceLocator.Get<SessionManager>().PerformSyncAsync(token, true, true);
         }
 
         private void onProgress(IProgressCallback callback, string message, float percentage)

@@ -176,8 +176,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Protocols
 
             // The resting layout uses a plain DataboardViewModel, while the intensity layout uses
             // ProtocolDataboardViewModel.
-            var viewModel = new ProtocolCarouselViewModel(new DataboardViewModel(databoard));
-            return viewModel;
+            return new ProtocolCarouselViewModel(new DataboardViewModel(databoard));
         }
 
         private static ProtocolCarouselViewModel CreateProtocolView(ProtocolIntensityType intensityType, bool showIncline)
@@ -322,8 +321,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Protocols
                 tile.Location = new Point(8, row + 1);
             }
 
-            var viewModel = new ProtocolCarouselViewModel(new ProtocolDataboardViewModel(databoard));
-            return viewModel;
+            return new ProtocolCarouselViewModel(new ProtocolDataboardViewModel(databoard));
         }
 
         /// <summary>
