@@ -47,7 +47,7 @@ namespace CYMENIA.Tests.App
                 Assert.Contains("label \"Club Nord\"", screens[3]);
                 Assert.Contains("Minimum 3 characters", screens[6]);
                 Assert.Equal(3, screens[7].Split("button \"Select\"").Length);
-                Assert.Contains("No athletes found", screens[10]);
+                Assert.Contains("No athletes found", screens[11]);
                 Assert.Contains("entry \"Club Ost\"", screens[14]);
                 Assert.Contains("label \"Club Ost Team\"", screens[19]);
                 Assert.Contains("label \"Club Nord\"", screens.Last());
