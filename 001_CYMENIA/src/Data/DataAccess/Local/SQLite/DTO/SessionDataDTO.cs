@@ -61,10 +61,6 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.DTO
         }
     }
 
-    /// <summary>
-    /// Unlike the other cache types, this constructor keeps VTS, PrimaryVTS and ModifiedFields from
-    /// the source, and only reassigns fields already copied.
-    /// </summary>
     internal class CacheSessionDataDTO : SessionDataDTO
     {
         public CacheSessionDataDTO() : base()
@@ -73,6 +69,9 @@ namespace CYMENIA.Data.DataAccess.Local.SQLite.DTO
 
         public CacheSessionDataDTO(SessionDataDTO value) : base(value)
         {
+            VTS = 0;
+            PrimaryVTS = 0;
+            ModifiedFields = "";
             OrganizationId = value.OrganizationId;
             AthleteId = value.AthleteId;
             ElapsedTime = value.ElapsedTime;
