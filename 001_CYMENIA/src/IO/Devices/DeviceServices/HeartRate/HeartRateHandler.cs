@@ -39,10 +39,9 @@ namespace CYMENIA.IO.Devices.DeviceServices.HeartRate
 
                     if (measurement.HasRRIntervals)
                     {
-                        // Only the first RR interval of a packet is raised; any others are
-                        // discarded.
-                        if (measurement.RRIntervals.Length > 0)
-                            RaiseMeasurementReceived(MeasurementType.HeartRRInterval, measurement.RRIntervals[0]);
+                        // Every RR interval of a packet is raised, in the order received.
+                        foreach (var rrInterval in measurement.RRIntervals)
+                            RaiseMeasurementReceived(MeasurementType.HeartRRInterval, rrInterval);
                     }
                 }
             }
