@@ -64,7 +64,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Devices.MoreInfo
 
             AddReadonlyProperty(PropertiesTableSection, "Name", device.DisplayName);
             AddReadonlyProperty(PropertiesTableSection, "Battery", $"{device.BatteryInformation.Level}%");
-            AddReadonlyProperty(PropertiesTableSection, "Version", info.ModelNumber);
+            AddReadonlyProperty(PropertiesTableSection, "Version", info.FirmwareRevision);
             AddReadonlyProperty(PropertiesTableSection, "System ID", info.SystemID);
             AddReadonlyProperty(PropertiesTableSection, "Model Number", info.ModelNumber);
             AddReadonlyProperty(PropertiesTableSection, "Serial Number", info.SerialNumber);
