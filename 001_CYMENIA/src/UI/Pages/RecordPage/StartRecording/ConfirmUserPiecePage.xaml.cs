@@ -8,7 +8,6 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
     {
         public ConfirmUserPiecePage() : base("VM Pro User Piece")
         {
-            // The XAML shows VO2VenturiSize.Small as the Medium piece and Medium as Large.
             InitializeComponent();
         }
 
