@@ -40,6 +40,15 @@ namespace CYMENIA.Tests.App
                 var config = File.ReadAllText(Path.Combine(app.AppDir, "files", "config.json"));
                 var preferred = Regex.Match(config, "\"preferredDevices\":\\{[^}]*\"\\$values\":\\[([^\\]]*)\\]").Groups[1].Value;
                 Assert.Matches("^\"[^\",]+\"$", preferred);
+
+                // The analyzer's More Info page: its flow calibration row puts the device in flow calibration.
+                record = app.Run("wait 12", "tab Record", "wait 1")[^1];
+                var moreInfo = "tap " + HostApp.Number(record, "button \"More Info\"");
+                var page = app.Run("wait 12", "tab Record", "wait 1", moreInfo, "wait 2")[^1];
+                screens = app.Run("wait 12", "tab Record", "wait 1", moreInfo, "wait 2",
+                    "tap " + (HostApp.Number(page, "label \"Flow Calibration\"") + 1), "answer Yes", "wait 2");
+                Assert.Contains("[PeldeTix VO2 5C30] state set to 3", screens[^2] + screens[^1]);
+                Assert.Contains("label \"Select the calibration syringe:\"", screens[^1]);
             }
         }
 

@@ -36,7 +36,7 @@ namespace CYMENIA.UI.Pages.RecordPage.Devices.MoreInfo
             // without checking.
             if (_service != null)
             {
-                _service.RequestAmbientGasRecalibration();
+                _service.RequestFlowRecalibration();
             }
         }
     }
