@@ -316,9 +316,9 @@ namespace CYMENIA.UI.Pages.RecordPage.Protocols
                 new Size(4, 2), DataboardTileType.Label, MeasurementType.Ventilation);
             if (databoard.AddTile(tileSetting, out tile))
             {
-                // Two 2-high meters stacked at rows 11 and 12 sit beside the 4-high plot that
+                // Two 2-high meters stacked at rows 11 and 13 sit beside the 4-high plot that
                 // starts at row 11.
-                tile.Location = new Point(8, row + 1);
+                tile.Location = new Point(8, row + 2);
             }
 
             return new ProtocolCarouselViewModel(new ProtocolDataboardViewModel(databoard));
