@@ -102,12 +102,15 @@ namespace CYMENIA.UI.Pages.RecordPage.StartRecording
             }
 
             // The flags above are plain auto-properties with no change notification, so the
-            // bindings are refreshed by hand here.
+            // bindings and the size commands' can-execute states are refreshed by hand here.
             RaisePropertyChanged(nameof(IsLargeVisible));
             RaisePropertyChanged(nameof(MediumLabel));
             RaisePropertyChanged(nameof(IsLargeEnabled));
             RaisePropertyChanged(nameof(IsMediumEnabled));
             RaisePropertyChanged(nameof(IsRmrEnabled));
+            SelectLargeSizeCommand.ChangeCanExecute();
+            SelectMediumSizeCommand.ChangeCanExecute();
+            SelectRestingSizeCommand.ChangeCanExecute();
         }
 
         public override async Task<bool> PrepareToHideAsync(bool navigateBack)
