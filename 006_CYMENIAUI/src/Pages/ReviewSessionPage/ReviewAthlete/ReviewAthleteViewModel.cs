@@ -54,9 +54,12 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewAthlete
                 _athleteItems.Add(new ReviewSessionMetaCellViewModel(model, "   Sex", $"{athlete.Sex}"));
             }
 
+            // The session's height and weight are the athlete's, so a session without an athlete
+            // has none to show.
+            if (athlete == null)
+                return;
+
             _athleteItems.Add(new ReviewSessionMetaCellViewModel(model, "Values for this Session", ""));
-            // AthleteForSession is dereferenced here without the null check used above, so a
-            // session without an athlete fails at this line.
             _athleteItems.Add(new ReviewSessionMetaHeightViewModel(model, "   Height " + HeightUnitHelper.ToShortString(model.AthleteForSession.HeightUnit), 1.0f, 500.0f));
             _athleteItems.Add(new ReviewSessionMetaWeightViewModel(model, "   Weight " + WeightUnitHelper.ToShortString(model.AthleteForSession.WeightUnit, model.AthleteForSession.Weight), 1.0f, 500.0f));
         }
