@@ -548,8 +548,9 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewTrainingZones
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // Values that are neither a zone type nor a zone view model fall back to GREEN.
-            TrainingZoneTypes zone = TrainingZoneTypes.VeryLight;
+            // Values that are neither a zone type nor a zone view model fall back to the green
+            // (Moderate) zone. The colours are the report's zone colours.
+            TrainingZoneTypes zone = TrainingZoneTypes.Moderate;
             if (value is TrainingZoneTypes type)
             {
                 zone = type;
@@ -562,23 +563,24 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewTrainingZones
 
             switch (zone)
             {
-                case TrainingZoneTypes.VeryLight:
+                case TrainingZoneTypes.Light:
                     {
                         return Color.FromRgb(209, 227, 243);
                     }
-                case TrainingZoneTypes.Light:
+                case TrainingZoneTypes.Moderate:
                     {
                         return Color.PaleGreen;
                     }
-                case TrainingZoneTypes.Moderate:
+                case TrainingZoneTypes.Vigorous:
                     {
                         return Color.FromRgb(255, 233, 119);
                     }
-                case TrainingZoneTypes.Vigorous:
+                case TrainingZoneTypes.Maximal:
                     {
                         return Color.FromRgb(255, 208, 123);
                     }
-                // Zone types without an entry of their own show light grey.
+                // The grey (VeryLight) zone and zone types without an entry of their own show
+                // light grey.
                 default:
                     return Color.LightGray;
             }
