@@ -82,6 +82,7 @@ namespace CYMENIA.UI.Controls.Databoard {
       base.OnDispose(disposing);
       // The handler is detached from the current session so a disposed tile stops receiving ticks.
       UnBindSessionElapsedTime();
+      DisposeUtil.SafeDispose(_checkInactivityTimer);
     }
 
     #endregion //Cleanup
@@ -310,6 +311,10 @@ namespace CYMENIA.UI.Controls.Databoard {
         if(_checkInactivityTimer == null || _checkInactivityTimer.IsDisposed) {
           _checkInactivityTimer = new DeviceTimer("inactivity timer", InactivityCheckInterval, OnCheckTimeoutOfValues);
         }
+      }else {
+        // A tile switched from measured data to a clock-driven value stops the running timer, so
+        // it never blanks that value.
+        DisposeUtil.SafeDispose(_checkInactivityTimer);
       }
 
     }
