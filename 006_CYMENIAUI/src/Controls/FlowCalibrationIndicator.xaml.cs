@@ -34,36 +34,38 @@ namespace CYMENIA.UI.Controls
             // no progress until we get the first report
             progressCtrl.Progress = MinProgress;
 
-            MessageHelper.Subscribe<VO2FlowCalibrationEvent>(this, (sender, message) =>
-            {
-                ThreadHelper.RunOnMainThread(() =>
-                {
-                    // A null report keeps these defaults and counts as calibrated, so the control
-                    // hides and the bar shows full.
-                    bool doCalibrate = false;
-                    double progress = 0;
-                    if (message != null)
-                    {
-                        doCalibrate = !message.IsCalibrated;
-                        progress = message.Progress;
-                    }
-
-                    if (DoHideWhenNotCalibrating)
-                    {
-                        base.Opacity = (doCalibrate ? CYMENIA.Constants.OPACTY_FULL : CYMENIA.Constants.OPACTY_ZERO);
-                    }
-                    // A negative report is clamped to zero. Once calibrated, the bar stays at 100
-                    // whatever progress was last reported.
-                    progressCtrl.Progress = doCalibrate
-                        ? Math.Max(MinProgress, progress)
-                        : MaxProgress;
-                });
-            });
-
-            // this also fires when the device is initially seen.. so we don't really need the bluetooth_connect messages but use of this we get more details when available
-            DefaultServiceLocator.Get<DeviceCentral>().ConnectedDevicesChanged += DeviceCentral_ConnectedDevicesChanged;
+            // The messenger and the device central live as long as the app, so they reach this
+            // control only through a weak link: a control whose page is gone is neither kept alive
+            // nor updated by them.
+            ServiceLink.Attach(this);
             UpdateVisibility();
 		}
+
+        private void OnFlowCalibrationEvent(object sender, VO2FlowCalibrationEvent message)
+        {
+            ThreadHelper.RunOnMainThread(() =>
+            {
+                // A null report keeps these defaults and counts as calibrated, so the control
+                // hides and the bar shows full.
+                bool doCalibrate = false;
+                double progress = 0;
+                if (message != null)
+                {
+                    doCalibrate = !message.IsCalibrated;
+                    progress = message.Progress;
+                }
+
+                if (DoHideWhenNotCalibrating)
+                {
+                    base.Opacity = (doCalibrate ? CYMENIA.Constants.OPACTY_FULL : CYMENIA.Constants.OPACTY_ZERO);
+                }
+                // A negative report is clamped to zero. Once calibrated, the bar stays at 100
+                // whatever progress was last reported.
+                progressCtrl.Progress = doCalibrate
+                    ? Math.Max(MinProgress, progress)
+                    : MaxProgress;
+            });
+        }
 
         private void DeviceCentral_ConnectedDevicesChanged(object sender, EventArgs e)
         {
@@ -97,6 +99,56 @@ namespace CYMENIA.UI.Controls
                 {
                     base.Opacity = CYMENIA.Constants.OPACTY_ZERO;
                 }
+            }
+        }
+
+        /// <summary>
+        /// Hands the calibration messages and device changes on to the control while it lives,
+        /// and unhooks itself once the control has been collected.
+        /// </summary>
+        private sealed class ServiceLink
+        {
+            private readonly WeakReference<FlowCalibrationIndicator> _control;
+
+            private ServiceLink(FlowCalibrationIndicator control)
+            {
+                _control = new WeakReference<FlowCalibrationIndicator>(control);
+            }
+
+            public static void Attach(FlowCalibrationIndicator control)
+            {
+                var link = new ServiceLink(control);
+                MessageHelper.Subscribe<VO2FlowCalibrationEvent>(link, link.OnFlowCalibrationEvent);
+                // this also fires when the device is initially seen.. so we don't really need the bluetooth_connect messages but use of this we get more details when available
+                DefaultServiceLocator.Get<DeviceCentral>().ConnectedDevicesChanged += link.OnConnectedDevicesChanged;
+            }
+
+            private void OnFlowCalibrationEvent(object sender, VO2FlowCalibrationEvent message)
+            {
+                if (TryGetControl(out FlowCalibrationIndicator control))
+                {
+                    control.OnFlowCalibrationEvent(sender, message);
+                }
+            }
+
+            private void OnConnectedDevicesChanged(object sender, EventArgs e)
+            {
+                if (TryGetControl(out FlowCalibrationIndicator control))
+                {
+                    control.DeviceCentral_ConnectedDevicesChanged(sender, e);
+                }
+            }
+
+            private bool TryGetControl(out FlowCalibrationIndicator control)
+            {
+                if (_control.TryGetTarget(out control))
+                {
+                    return true;
+                }
+
+                MessageHelper.Unsubscribe<VO2FlowCalibrationEvent>(this);
+                DefaultServiceLocator.Get<DeviceCentral>().ConnectedDevicesChanged -= OnConnectedDevicesChanged;
+                return false;
             }
         }
     }
