@@ -53,6 +53,9 @@ namespace CYMENIA.Tests.Core
             Assert.Null(session.Meta.StartTime);
             session.Name = "Morning ride";
             session.Notes = "easy spin";
+            // Each edit names its field among those changed since the last sync.
+            Assert.Contains("Name", session.Meta.ModifiedSinceLastSyncFields.Values);
+            Assert.Contains("Notes", session.Meta.ModifiedSinceLastSyncFields.Values);
 
             // Start: Recording, with the start time, saved at once.
             var beforeStart = DateTime.UtcNow;

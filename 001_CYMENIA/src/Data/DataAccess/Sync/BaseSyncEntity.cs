@@ -79,11 +79,12 @@ namespace CYMENIA.Data.DataAccess.Sync
         }
 
         /// <summary>
-        /// The field name is not recorded in ModifiedSinceLastSyncFields; only the flag is set.
+        /// Sets the flag and records the field name in ModifiedSinceLastSyncFields.
         /// </summary>
         public void MarkModified(string fieldName)
         {
             IsModified = true;
+            ModifiedSinceLastSyncFields.Add(fieldName);
         }
 
         public void ClearModified()
