@@ -68,5 +68,19 @@ namespace CYMENIA.Tests.Devices
             fec[BluetoothCharacteristicType.FE_C_TX].Notify(0xA4, 0x09, 0x4E, 0x05, 0x10, 0x19, 0x00, 0x00, 0x88, 0x13, 0xFF, 0x30, 0x00);
             Assert.Equal(18f, trainerRecorder.Value(MeasurementType.Speed), 2);
         }
+
+        [Fact]
+        public void TreadmillInclinationIsSignedAndADownhillOneIsRecordedAsZero()
+        {
+            var service = new TestService(BluetoothServiceType.FitnessMachine, BluetoothCharacteristicType.TreadmillData);
+            var handler = new FitnessMachineHandler(new ConnectedTestDevice(), service);
+            var recorder = new MeasurementRecorder(handler);
+            handler.DiscoverCharacteristics();
+
+            // Flags: inclination and ramp angle (0x08), speed present: 8.00 km/h, inclination -20, ramp 0.
+            service[BluetoothCharacteristicType.TreadmillData].Notify(0x08, 0x00, 0x20, 0x03, 0xEC, 0xFF, 0x00, 0x00);
+            Assert.Equal(8f, recorder.Value(MeasurementType.Speed), 2);
+            Assert.Equal(0f, recorder.Value(MeasurementType.Inclination));
+        }
     }
 }

@@ -413,7 +413,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.FitnessMachine
             }
             Inclination = 0;
             if (HasInclination)
-                Inclination = (uint)buffer.ToInt16(context: "Inclination");
+                Inclination = buffer.ToInt16(context: "Inclination");
             // The ramp angle and elevation gains are read only to advance the buffer; their values
             // are discarded.
             if (HasRampAngle)
@@ -433,7 +433,7 @@ namespace CYMENIA.IO.Devices.DeviceServices.FitnessMachine
         public uint TotalDistance { get; }
         
         public bool HasTotalDistance => Flags.HasFlag(TreadMillMeasurementDataFlags.TotalDistance);
-        public uint Inclination { get; }
+        public int Inclination { get; }
 
         public bool HasInclination => Flags.HasFlag(TreadMillMeasurementDataFlags.InclinationSetting);
 
