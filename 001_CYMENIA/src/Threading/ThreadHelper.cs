@@ -243,6 +243,9 @@ namespace CYMENIA.Threading
             if (completedTask.IsCanceled)
                 return TaskResponse.Cancelled;
 
+            if (completedTask.IsFaulted)
+                return TaskResponse.Failure;
+
             return completedTask == delayTask ? TaskResponse.TimedOut : TaskResponse.Success;
         }
 
