@@ -106,6 +106,9 @@ namespace CYMENIA.UI.Controls.Carousel
 			if (DateTime.Now < s_ignoreSwipeGestureUntil)
 				return;
 
+			if (Children.Count < 1)
+				return;
+
 			// A pan past 30 units pages the carousel: dragging right goes back one page, dragging
 			// left goes forward one page, both clamped to the existing pages.
 			var previousX = e.TotalDistance.X - e.DeltaDistance.X;

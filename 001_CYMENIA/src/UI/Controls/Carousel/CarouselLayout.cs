@@ -30,6 +30,9 @@ namespace CYMENIA.UI.Controls.Carousel
             if (DateTime.Now < s_ignoreSwipeGestureUntil)
                 return;
 
+            if (Children.Count < 1)
+                return;
+
             // Detect sliding motion, once per drag: only the event that crosses 30 pages.
             var previousX = e.TotalDistance.X - e.DeltaDistance.X;
 
@@ -43,7 +46,6 @@ namespace CYMENIA.UI.Controls.Carousel
             else if (e.TotalDistance.X < -30 && previousX >= -30)
             {
                 // A drag of more than 30 to the left goes forward one view and stops at the last.
-                // With no children this gives -1, which the SelectedIndex callback ignores.
                 SelectedIndex = Math.Min(Children.Count - 1, SelectedIndex + 1);
                 e.Handled = true;
             }
