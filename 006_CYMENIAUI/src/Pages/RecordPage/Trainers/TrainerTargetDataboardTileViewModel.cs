@@ -97,6 +97,17 @@ namespace CYMENIA.UI.Pages.RecordPage.Trainers
                 DetachDevice();
         }
 
+        protected override void OnDispose(bool disposing)
+        {
+            // The sync service and the device central outlive the databoard, so a discarded tile
+            // lets go of them and of its trainer.
+            GetService().AutoSyncEnabledChanged -= OnAutoSyncEnabledChanged;
+            DefaultServiceLocator.Get<DeviceCentral>().ConnectedDevicesChanged -= OnConnectedDevicesChanged;
+            DetachDevice();
+
+            base.OnDispose(disposing);
+        }
+
         protected override void UpdateInactivityTimer(MeasurementType measurementType)
         {
             // Target tiles never time out — they always reflect the current value.
