@@ -68,7 +68,16 @@ namespace CYMENIA.Tests.App
                 Assert.Equal(new[] { name.Substring(0, 128) + "|Felt strong|Cycling|1" },
                     AthleteTests.Column(app, "select Name || '|' || Notes || '|' || ActivityType || '|' || SummaryExcluded from SessionMetaDTO where Id like ?", false, "%step1"));
 
-                var screens = app.Run("wait 3", "answer Cancel", "tab Sessions", "wait 1", Open(feed, "Free Ride"), "wait 3", "tap 1", "answer Delete", "answer Delete", "wait 1");
+                // The maximal heart rate is edited and saved; reopened and left unchanged, it asks nothing.
+                var maximal = "tap " + (HostApp.Number(review, "label \"Maximal Metrics\"") - 1);
+                var edit = app.Run("wait 3", "answer Cancel", "tab Sessions", "wait 1", Open(feed, "Step Test"), "wait 3", maximal, "wait 2").Last();
+                var screens = app.Run("wait 3", "answer Cancel", "tab Sessions", "wait 1", Open(feed, "Step Test"), "wait 3", maximal, "wait 2",
+                    "type " + HostApp.Number(edit, "entry \"190\"") + " 195", "tap " + HostApp.Number(edit, "\"OK\""), "wait 2", maximal, "wait 2", "tap 1", "wait 2");
+                Assert.Contains("entry \"195\"", screens[^3]);
+                Assert.DoesNotContain("Save Changes", screens[^2] + screens[^1]);
+                Assert.Contains("[ReviewSessionPage]", screens[^1]);
+
+                screens = app.Run("wait 3", "answer Cancel", "tab Sessions", "wait 1", Open(feed, "Free Ride"), "wait 3", "tap 1", "answer Delete", "answer Delete", "wait 1");
                 Assert.Equal(new[] { "1" }, AthleteTests.Column(app, "select Deleted from SessionMetaDTO where Id like ?", false, "%free1"));
 
                 screens = app.Run("wait 3", "answer Cancel", "tab Sessions", "wait 1", "tap 1", "answer Undo Delete", "wait 2");

@@ -199,8 +199,7 @@ namespace CYMENIA.Common.Data.MaximalMetrics
     public static class MaximalMetricsContainerHelper
     {
         /// <summary>
-        /// MaximalMetricsContainer does not override Equals, so for two distinct instances this is
-        /// reference equality and returns false.
+        /// Compares the edited flag and every value, so a container equals its Clone.
         /// </summary>
         public static bool Equals(MaximalMetricsContainer a, MaximalMetricsContainer b)
         {
@@ -214,7 +213,10 @@ namespace CYMENIA.Common.Data.MaximalMetrics
                 return true;
             }
 
-            return a != null && b != null && a.Equals(b);
+            return a != null && b != null &&
+                   a.IsEdited == b.IsEdited &&
+                   a.Vo2.Equals(b.Vo2) && a.Hr.Equals(b.Hr) && a.Intensity.Equals(b.Intensity) &&
+                   a.Ve.Equals(b.Ve) && a.Tv.Equals(b.Tv) && a.Rf.Equals(b.Rf);
         }
     }
 }

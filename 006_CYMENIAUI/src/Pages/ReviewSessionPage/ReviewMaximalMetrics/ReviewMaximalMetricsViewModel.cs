@@ -57,7 +57,7 @@ namespace CYMENIA.UI.Pages.ReviewSessionPage.ReviewMaximalMetrics
             {
                 // The save prompt appears only when edited values differ from those already stored
                 // on the session, or none are stored.
-                if (Model.Meta.Maximal == null || MaximalMetrics.Model != Model.Meta.Maximal)
+                if (Model.Meta.Maximal == null || !MaximalMetricsContainerHelper.Equals(MaximalMetrics.Model, Model.Meta.Maximal))
                 {
                     var result = await UIHelper.ShowAlertAsync("Save Changes", "Do you want to save your changes?", "Yes", null, "No");
                     if (result.Equals("Yes"))
