@@ -5,8 +5,8 @@ namespace CYMENIA.Common.Data.Protocols
     public static class ProtocolIntensityTypeHelper
     {
         /// <summary>
-        /// Power and any unlisted intensity type share the power mapping because the default label
-        /// sits on the Power case.
+        /// Wattage and any unlisted intensity type share the power mapping because the default label
+        /// sits on the Wattage case.
         /// </summary>
         public static MeasurementType GetMeasurementType(this ProtocolIntensityType type)
         {

@@ -79,7 +79,7 @@ namespace CYMENIA.Common.Data.TrainingZones
         }
 
         /// <summary>
-        /// None and any unknown zone type share the Warm Up title with VeryLight.
+        /// Any unknown zone type shares the Warm Up title with VeryLight.
         /// </summary>
         public string GetTitle()
         {

@@ -436,11 +436,11 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
 
             if (HeightUnitSelected == "inches")
             {
-                user.HeightUnit = HeightUnit.Inches;
+                user.HeightUnit = HeightUnit.Inch;
             }
             else
             {
-                user.HeightUnit = HeightUnit.Centimeters;
+                user.HeightUnit = HeightUnit.Centimeter;
             }
 
             if (WeightInput.HasValue)
@@ -461,11 +461,11 @@ namespace CYMENIA.UI.Pages.AthleteProfilePage
 
             if (WeightUnitSelected == "lbs")
             {
-                user.WeightUnit = Common.Data.Units.WeightUnit.Pounds;
+                user.WeightUnit = Common.Data.Units.WeightUnit.Pound;
             }
             else
             {
-                user.WeightUnit = Common.Data.Units.WeightUnit.Kilograms;
+                user.WeightUnit = Common.Data.Units.WeightUnit.Kilogram;
             }
 
             string notes = Notes;

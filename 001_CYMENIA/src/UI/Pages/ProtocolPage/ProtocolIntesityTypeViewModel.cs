@@ -27,11 +27,11 @@ namespace CYMENIA.UI.Pages.ProtocolPage
 			UnitsLabel = "";
 			Description = "";
 			var dict = new List<ProtocolSettingValueViewModel>();
-			dict.Add(new ProtocolSettingValueViewModel(this, "Wattage", ProtocolIntensityType.Power));
+			dict.Add(new ProtocolSettingValueViewModel(this, "Wattage", ProtocolIntensityType.Wattage));
 			dict.Add(new ProtocolSettingValueViewModel(this, "Speed", ProtocolIntensityType.Speed));
 
 			// If the plan has neither type, Value stays null and nothing is preselected.
-			if (_plan.IntensityType == ProtocolIntensityType.Power)
+			if (_plan.IntensityType == ProtocolIntensityType.Wattage)
 			{
 				Value = dict[0];
 			}
